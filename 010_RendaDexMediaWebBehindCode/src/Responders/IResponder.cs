@@ -1,0 +1,21 @@
+namespace RendaDex.Media.Web.BehindCode.Responders
+{
+    /// <summary>
+    /// 响应器接口
+    /// </summary>
+    public interface IResponder
+    {
+        /// <summary>
+        /// 响应器标识
+        /// </summary>
+        string ID { get; }
+
+        void Prepare();
+
+        /// <summary>
+        /// Takes no arguments and returns nothing, so input and output travel through state outside
+        /// the call.
+        /// </summary>
+        void Process();
+    }
+}

@@ -1,0 +1,49 @@
+#region Namespace
+
+using System.Web;
+
+using RendaDex.Media.Web.BehindCode.Utility;
+
+#endregion
+
+namespace RendaDex.Media.Web.BehindCode.Responders.implement
+{
+    public class CssResponder : BaseResponder, IResponder
+    {
+        #region IResponder Members
+
+        public string ID
+        {
+            get { return "css"; }
+        }
+
+        #endregion
+
+        #region IResponder Members
+
+        public void Process()
+        {
+            #region Preparation
+
+            HttpRequest request = HttpContext.Current.Request;
+
+            HttpResponse response = HttpContext.Current.Response;
+
+            response.ClearHeaders();
+
+            #endregion
+
+            string path = request.Params.Get("path");
+
+            ResponseCachedFile(request, response, path);
+        }
+
+        #endregion
+
+        private void ResponseCachedFile(HttpRequest request, HttpResponse response, string path)
+        {
+            string fileName = request.MapPath(path);
+            ServerTool.ProcessCachedFile(fileName, request, response, "text/css");
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace RendaDex.Media.Model.DB.WM
+{
+    public partial class TelevisionModuleGroupRelModel
+    {
+        public string Id { get; set; }
+        /// <summary>
+        /// This link carries display names rather than ids for the television, ward and module
+        /// group.
+        /// </summary>
+        public string TelevisionName { get; set; }
+        public string WardName { get; set; }
+        public string ModuleGroup { get; set; }
+        public DateTime CreateTime { get; set; }
+        public DateTime ModifyTime { get; set; }
+    }
+}
