@@ -1,10 +1,13 @@
 #!/bin/bash
-# Builds every part and runs the tests (under Mono); ends with "N passed, N failed".
+# Builds every part, starts MariaDB in the test host's namespace (scripts/db.sh) and runs the
+# tests (under Mono) inside that namespace; ends with "N passed, N failed". Needs root.
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+dotnet build RendaDexMedia.sln || exit 1
+bash scripts/db.sh || exit 1
 out=$(mktemp)
-dotnet test RendaDexMedia.sln 2>&1 | tee "$out"
+ip netns exec rdx env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 passed=$(grep -oE 'Passed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')
 failed=$(grep -oE 'Failed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')

@@ -43,7 +43,7 @@ namespace RendaDex.Media.Service.Utilities
                     if (fileName == null)
                         continue;
                     // File paths are taken relative to the directory of this assembly's CodeBase.
-                    string assemblyDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase);
+                    string assemblyDir = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                     string file = assemblyDir + "\\" + fileName;
 
                     XmlDocument xml = new XmlDocument();

@@ -21,7 +21,7 @@ namespace RendaDex.Media.Service.Utilities
         static ServiceConfiguration()
         {
             xml = new XmlDocument();
-            xmlFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + "\\xml\\Media.Service.xml";
+            xmlFile = Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + "\\xml\\Media.Service.xml";
             xml.Load(xmlFile);
         }
 

@@ -18,7 +18,7 @@ namespace RendaDex.Media.Service.Utilities
 
         static SubServerConfiguration()
         {
-            xmlFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) + "\\xml\\SubServer.xml";
+            xmlFile = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath) + "\\xml\\SubServer.xml";
             xml.XmlResolver = null;
             // The file is loaded once, in the static constructor. If it is missing or malformed,
             // every later use of this type throws TypeInitializationException.

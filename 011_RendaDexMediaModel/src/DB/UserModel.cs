@@ -41,6 +41,10 @@ namespace RendaDex.Media.Model.DB
         /// Stores a single group id, separate from the many-to-many GroupUserRefModel rows.
         /// </summary>
         private string groupId = "";
+        /// <summary>
+        /// No expiry (the database column is empty) reads as DateTime.MaxValue.
+        /// </summary>
+        private DateTime expiredTime = DateTime.MaxValue;
 
         public string Id
         {
@@ -151,6 +155,11 @@ namespace RendaDex.Media.Model.DB
         {
             get { return groupId; }
             set { groupId = value; }
+        }
+        public DateTime ExpiredTime
+        {
+            get { return expiredTime; }
+            set { expiredTime = value; }
         }
     }
 }

@@ -1,0 +1,130 @@
+-- Schema of the media publishing database (MySQL / MariaDB). One table per model, named after it,
+-- columns named after its properties. Safe to load again: every table is created only if missing.
+
+CREATE TABLE IF NOT EXISTS `user` (
+  `Id` varchar(64) NOT NULL,
+  `Account` varchar(255) NOT NULL,
+  `Password` varchar(255) default NULL,
+  `Code` varchar(255) default NULL,
+  `Name` varchar(255) default NULL,
+  `State` varchar(16) default '1',
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `Bak0` varchar(255) default NULL,
+  `Bak1` varchar(255) default NULL,
+  `Bak2` varchar(255) default NULL,
+  `Bak3` varchar(255) default NULL,
+  `Bak4` varchar(255) default NULL,
+  `Bak5` varchar(255) default NULL,
+  `Bak6` varchar(255) default NULL,
+  `Bak7` varchar(255) default NULL,
+  `Bak8` varchar(255) default NULL,
+  `Bak9` varchar(255) default NULL,
+  `Remark` varchar(1024) default NULL,
+  `GroupId` varchar(64) default NULL,
+  `expiredTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `Account` (`Account`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `group` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Code` varchar(255) default NULL,
+  `Desc` varchar(1024) default NULL,
+  `ParentId` varchar(64) default NULL,
+  `Remark` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `role` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `State` varchar(16) default '1',
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `groupuserref` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `UserId` (`UserId`),
+  KEY `GroupId` (`GroupId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `userroleref` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) NOT NULL,
+  `RoleId` varchar(64) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `UserId` (`UserId`),
+  KEY `RoleId` (`RoleId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `rolepermissionref` (
+  `Id` varchar(64) NOT NULL,
+  `RoleId` varchar(64) NOT NULL,
+  `PermissionId` varchar(255) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `RoleId` (`RoleId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `userwechat` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `UserId` (`UserId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `userattr` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) NOT NULL,
+  `Name` varchar(255) NOT NULL,
+  `Value` text,
+  PRIMARY KEY (`Id`),
+  KEY `UserId` (`UserId`,`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `actionlog` (
+  `Id` varchar(255) NOT NULL,
+  `Type` varchar(255) default NULL,
+  `Account` varchar(255) default NULL,
+  `UserName` varchar(255) default NULL,
+  `Ip` varchar(255) default NULL,
+  `Actions` varchar(255) default NULL,
+  `Time` datetime default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `sysconfig` (
+  `TagKey` varchar(255) NOT NULL,
+  `Value` text,
+  `Name` varchar(255) default NULL,
+  `State` varchar(64) default NULL,
+  `Remark` varchar(1024) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  PRIMARY KEY (`TagKey`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `message` (
+  `MessageId` varchar(64) NOT NULL,
+  `SourceId` varchar(64) default NULL,
+  `TargetId` varchar(255) default NULL,
+  `Category` int NOT NULL default 0,
+  `Type` int NOT NULL default 0,
+  `Data` longblob,
+  `DataLength` int NOT NULL default 0,
+  `CreateTime` datetime default NULL,
+  `ExpiredTime` datetime default NULL,
+  `Priority` int NOT NULL default 0,
+  `State` int NOT NULL default 0,
+  PRIMARY KEY (`MessageId`),
+  KEY `TargetId` (`TargetId`,`Category`,`Type`)
+) DEFAULT CHARSET=utf8;
