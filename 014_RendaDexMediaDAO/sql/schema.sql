@@ -128,3 +128,12 @@ CREATE TABLE IF NOT EXISTS `message` (
   PRIMARY KEY (`MessageId`),
   KEY `TargetId` (`TargetId`,`Category`,`Type`)
 ) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmdictionary` (
+  `Id` varchar(64) NOT NULL,
+  `parentCode` varchar(255) default NULL,
+  `dicCode` varchar(255) NOT NULL,
+  `dicValue` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `parentCode` (`parentCode`)
+) DEFAULT CHARSET=utf8;

@@ -4,8 +4,6 @@ using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Web.BehindCode.Models;
-using RendaDex.Media.Web.BehindCode.Requests;
-using RendaDex.Media.Constant.Module;
 
 
 namespace RendaDex.Media.Web.BehindCode.API

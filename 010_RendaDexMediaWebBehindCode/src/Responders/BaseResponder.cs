@@ -7,7 +7,6 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Web;
 using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Web.BehindCode.Models;
 using NLog;

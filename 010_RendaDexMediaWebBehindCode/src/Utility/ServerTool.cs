@@ -3,7 +3,6 @@ using System.Web;
 using System.IO;
 using RendaDex.Media.Serialization;
 using System.Threading;
-using Common.Lib.Cache;
 using System.Web.Caching;
 using NLog;
 namespace RendaDex.Media.Web.BehindCode.Utility

@@ -1,7 +1,5 @@
 using System;
 using System.Xml.XPath;
-using Common.Lib;
-using Common.Lib.DB;
 using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Serialization;

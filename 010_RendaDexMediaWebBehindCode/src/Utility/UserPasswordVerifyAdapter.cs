@@ -1,4 +1,3 @@
-using Common.Lib.Languages;
 using RendaDex.Media.Validate;
 using RendaDex.Media.Web.BehindCode.Responders;
 

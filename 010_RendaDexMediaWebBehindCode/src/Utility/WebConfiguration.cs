@@ -4,7 +4,6 @@ using System.IO;
 using System.Configuration;
 
 using RendaDex.Media.Serialization;
-using Common.Lib.DB;
 
 namespace RendaDex.Media.Web.BehindCode.Utility
 {

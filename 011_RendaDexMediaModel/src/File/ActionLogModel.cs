@@ -81,6 +81,8 @@ namespace RendaDex.Media.Model.File
                 /// 登录日志
                 /// </summary>
                 public const string LoginLog = "loginLog";
+                public const string LoginLogFalse = "loginLogFalse";
+                public const string LoginLogActiveSession = "loginLogActiveSession";
 
                 /// <summary>
                 /// IP策略表日志

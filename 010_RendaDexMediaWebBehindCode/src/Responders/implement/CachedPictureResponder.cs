@@ -4,7 +4,6 @@ using System.Web;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
-using RendaDex.Media.Util;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 
 using RendaDex.Media.Model;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Common;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Web.BehindCode.Utility;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using RendaDex.Media.Model.Resources;
 
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;

@@ -4,14 +4,10 @@ using RendaDex.DBUtility;
 using RendaDex.Media.Model;
 using RendaDex.Media.Service;
 using RendaDex.Media.Model.File;
-using RendaDex.Media.Model.Media;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Serialization;
 using System.Collections.Generic;
-using RendaDex.Media.Web.BehindCode.Queue;
-using RendaDex.Media.Web.BehindCode.Managers;
-using RendaDex.Media.Web.BehindCode.Schedule;
 using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Web.BehindCode.Models;
 

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="RendaDex.Media.Web.API" %>
+<html><body><form id="form1" runat="server"></form></body></html>

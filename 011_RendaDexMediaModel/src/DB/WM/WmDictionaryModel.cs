@@ -1,0 +1,15 @@
+using System;
+
+namespace RendaDex.Media.Model.DB.WM
+{
+    /// <summary>
+    /// One entry of a ward-media dictionary (table wmdictionary): its code and its text.
+    /// </summary>
+    [Serializable]
+    public class WmDictionaryModel
+    {
+        public string Id { get; set; }
+        public string dicCode { get; set; }
+        public string dicValue { get; set; }
+    }
+}
