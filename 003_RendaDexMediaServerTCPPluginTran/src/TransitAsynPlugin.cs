@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 using RendaDex.Media.Server.PluginManager.Categories;
 using RendaDex.Media.Server.PluginManager.Utilities;
+using RendaDex.Media.Server.PluginManager.PluginDefine;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.NetWork;
@@ -15,7 +16,7 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
     /// Handles one message type: replies to the client at once and hands the parsed request to
     /// TransitAsynEx for background relay.
     /// </summary>
-    public class TransitAsynPlugin : ITCPPlugin
+    public class TransitAsynPlugin : ITCPPlugin, IOutputable
     {
         private delegate void OutputHandler(string message, bool saveAll);
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.NetWork;
-using RendaDex.Media.Model.Log;
 using DBServiceClient.DBClient;
 using RendaDex.Media.Messaging.Protocol;
 using RendaDex.Media.Serialization;

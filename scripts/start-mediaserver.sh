@@ -1,0 +1,39 @@
+#!/bin/bash
+# Starts the media server (015) inside the test host namespace (scripts/netns.sh) under Xvfb, in
+# the background, and waits until its TCP port answers. "stop" ends it. Needs root.
+#   bash scripts/start-mediaserver.sh        start (builds 015 first if its exe is missing)
+#   bash scripts/start-mediaserver.sh stop   stop
+set -euo pipefail
+cd "$(dirname "$0")/.."
+BIN=015_RendaDexMediaServer/bin/Debug
+PIDFILE=$BIN/mediaserver.pid
+
+if [ "${1:-}" = stop ]; then
+    if [ -f "$PIDFILE" ]; then
+        kill -- -"$(cat "$PIDFILE")" 2>/dev/null || true
+        rm -f "$PIDFILE"
+        echo "Media server stopped"
+    fi
+    exit 0
+fi
+
+bash scripts/netns.sh
+[ -f "$BIN/RendaDex.Media.Server.exe" ] || dotnet build 015_RendaDexMediaServer/RendaDexMediaServer.csproj
+CFG=$BIN/App_Data/ServerConfiguration.xml
+IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
+PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
+mkdir -p "$BIN/logs"
+# setsid gives the server, xvfb-run and Xvfb one process group, which "stop" ends.
+ip netns exec rdx env MONO_IOMAP=all setsid xvfb-run -a -s "-screen 0 1024x768x24" \
+    mono "$BIN/RendaDex.Media.Server.exe" >"$BIN/logs/console.log" 2>&1 &
+echo $! >"$PIDFILE"
+for _ in $(seq 60); do
+    if (exec 3<>"/dev/tcp/$IP/$PORT") 2>/dev/null; then
+        echo "Media server listening on $IP:$PORT (log: $BIN/logs/)"
+        exit 0
+    fi
+    kill -0 "$(cat "$PIDFILE")" 2>/dev/null || break
+    sleep 1
+done
+echo "Media server did not start; see $BIN/logs/console.log" >&2
+exit 1
