@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -45,6 +46,9 @@ namespace RendaDex.Media.Server
             control.Dock = DockStyle.Fill;
             page.Controls.Add(control);
             tabs.TabPages.Add(page);
+            // The handle is made here, on the window's thread, so that a line written from a
+            // listener thread goes through BeginInvoke instead of racing this thread.
+            IntPtr handle = control.Handle;
         }
 
         /// <summary>
