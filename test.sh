@@ -1,14 +1,21 @@
 #!/bin/bash
-# Builds every part, starts MariaDB in the test host's namespace (scripts/db.sh) and runs the
-# tests (under Mono) inside that namespace; ends with "N passed, N failed". Needs root.
+# Builds every part, starts the database, the web application and the media server on the test
+# host (scripts/*.sh), runs the tests (under Mono) inside its namespace, stops the programs;
+# ends with "N passed, N failed". Needs root.
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build RendaDexMedia.sln || exit 1
-bash scripts/db.sh || exit 1
 out=$(mktemp)
-ip netns exec rdx env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
-rc=${PIPESTATUS[0]}
+rc=0
+bash scripts/start-web.sh || rc=1
+bash scripts/start-mediaserver.sh || rc=1
+if [ "$rc" -eq 0 ]; then
+    ip netns exec rdx env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
+    rc=${PIPESTATUS[0]}
+fi
+bash scripts/start-mediaserver.sh stop
+bash scripts/start-web.sh stop
 passed=$(grep -oE 'Passed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')
 failed=$(grep -oE 'Failed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')
 rm -f "$out"

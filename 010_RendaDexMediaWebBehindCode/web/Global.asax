@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="RendaDex.Media.Web.Global" %>
