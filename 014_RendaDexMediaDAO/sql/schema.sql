@@ -128,3 +128,96 @@ CREATE TABLE IF NOT EXISTS `message` (
   PRIMARY KEY (`MessageId`),
   KEY `TargetId` (`TargetId`,`Category`,`Type`)
 ) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `player` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `DeviceId` varchar(255) NOT NULL,
+  `CreateTime` datetime default NULL,
+  `RefreshTime` datetime default NULL,
+  `State` int unsigned NOT NULL default 0,
+  `Variation` int NOT NULL default 0,
+  `Platform` varchar(255) default NULL,
+  `bk1` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `playerattribute` (
+  `Id` varchar(64) NOT NULL,
+  `PlayerId` varchar(64) NOT NULL,
+  `Name` varchar(255) NOT NULL,
+  `Value` text,
+  `Remark` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `PlayerId` (`PlayerId`,`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `groupplayerref` (
+  `Id` varchar(64) NOT NULL,
+  `PlayerId` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `PlayerId` (`PlayerId`),
+  KEY `GroupId` (`GroupId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `playerupdatetask` (
+  `Id` varchar(64) NOT NULL,
+  `Mac` varchar(255) default NULL,
+  `PackageName` varchar(1024) default NULL,
+  `CreateTime` datetime default NULL,
+  `FinishTime` datetime default NULL,
+  `State` int NOT NULL default 0,
+  `Remark` varchar(1024) default NULL,
+  `Bak0` varchar(255) default NULL,
+  `Bak1` varchar(255) default NULL,
+  `Bak2` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `Mac` (`Mac`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `programsend` (
+  `Id` varchar(64) NOT NULL,
+  `ProgramId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Len` int NOT NULL default 0,
+  `Priority` int NOT NULL default 1,
+  `BeginTime` datetime default NULL,
+  `EndTime` datetime default NULL,
+  `Order` int NOT NULL default 0,
+  `DeviceId` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `SendState` varchar(64) default NULL,
+  `CheckState` varchar(64) default NULL,
+  `SendUserId` varchar(64) default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  `UncheckUserId` varchar(64) default NULL,
+  `CancelUserId` varchar(64) default NULL,
+  `SendTime` datetime default NULL,
+  `CheckTime` datetime default NULL,
+  `UncheckTime` datetime default NULL,
+  `CancelTime` datetime default NULL,
+  `Data` text,
+  `Batch` varchar(255) default NULL,
+  `ResetTimes` varchar(64) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`),
+  KEY `Batch` (`Batch`)
+) DEFAULT CHARSET=utf8;
+
+-- The programs ever sent (ProgramSendDAO.AddS); no model of its own.
+CREATE TABLE IF NOT EXISTS `programsendlog` (
+  `ProgramId` varchar(64) NOT NULL,
+  PRIMARY KEY (`ProgramId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `playerpassword` (
+  `DeviceID` varchar(255) NOT NULL,
+  `LastPassword` varchar(64) default NULL,
+  `LastTime` datetime default NULL,
+  `Password` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `Enable` int NOT NULL default 0,
+  PRIMARY KEY (`DeviceID`)
+) DEFAULT CHARSET=utf8;
