@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace RendaDex.Media.Tests
+{
+    /// <summary>
+    /// A browser-like client of the web application that test.sh starts on the test host: one
+    /// cookie jar, requests to its pages with form fields.
+    /// </summary>
+    public class WebClientSession : IDisposable
+    {
+        public const string Site = "http://10.77.0.2:6101";
+        public const string AdminAccount = "admin";
+        public const string AdminPassword = "Admin@123";
+
+        private readonly HttpClient client;
+
+        public WebClientSession()
+        {
+            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(90) };
+        }
+
+        public HttpResponseMessage Send(string page, params string[] fields)
+        {
+            var form = new List<KeyValuePair<string, string>>();
+            for (int i = 0; i + 1 < fields.Length; i += 2) form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
+            return client.PostAsync(Site + "/" + page, new FormUrlEncodedContent(form)).Result;
+        }
+
+        public string Text(string page, params string[] fields)
+        {
+            return Send(page, fields).Content.ReadAsStringAsync().Result;
+        }
+
+        public JObject Json(string page, params string[] fields)
+        {
+            return JObject.Parse(Text(page, fields));
+        }
+
+        public bool Login(string account = AdminAccount, string password = AdminPassword)
+        {
+            return (bool)Json("Login.aspx", "responderID", "login", "action", "do", "account", account, "password", password, "language", "en")["first"];
+        }
+
+        public void Dispose()
+        {
+            client.Dispose();
+        }
+    }
+}
