@@ -7,8 +7,6 @@ using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.File;
 using RendaDex.Media.Web.BehindCode.Models;
-using RendaDex.Media.Utility;
-using RendaDex.Media.Web.BehindCode.Misc;
 using NLog;
 using RendaDex.Media.Web.BehindCode.Utility;
 

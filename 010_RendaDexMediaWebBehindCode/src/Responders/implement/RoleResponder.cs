@@ -11,7 +11,6 @@ using RendaDex.Media.Serialization;
 using RendaDex.Media.Model.Web;
 using Newtonsoft.Json.Linq;
 using RendaDex.Media.Model.File;
-using RendaDex.Media.Serialization.Json;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

@@ -6,7 +6,6 @@ using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Responders;
-using RendaDex.Media.Web.BehindCode.Security;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

@@ -13,7 +13,7 @@ using RendaDex.Media.Model.File;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
-using RendaDex.Media.Validate.UserPasswordVerification;
+using static RendaDex.Media.Validate.UserPasswordVerification;
 using RendaDex.Media.Web.BehindCode.Utility;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
