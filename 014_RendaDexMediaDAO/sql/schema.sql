@@ -136,6 +136,8 @@ CREATE TABLE IF NOT EXISTS `wmdictionary` (
   `dicValue` varchar(1024) default NULL,
   PRIMARY KEY (`Id`),
   KEY `parentCode` (`parentCode`)
+) DEFAULT CHARSET=utf8;
+
 CREATE TABLE IF NOT EXISTS `player` (
   `Id` varchar(64) NOT NULL,
   `Name` varchar(255) default NULL,
@@ -227,4 +229,45 @@ CREATE TABLE IF NOT EXISTS `playerpassword` (
   `CreateTime` datetime default NULL,
   `Enable` int NOT NULL default 0,
   PRIMARY KEY (`DeviceID`)
+) DEFAULT CHARSET=utf8;
+
+-- Player logs: the template of the month tables log + yyyyMM that LogsDAO makes like it; its
+-- columns are those the log uploads fill (item holds LogModel's Url, itemtype its Type).
+CREATE TABLE IF NOT EXISTS `log` (
+  `logdate` datetime NOT NULL,
+  `category` varchar(64) default NULL,
+  `itemtype` varchar(255) default NULL,
+  `programID` varchar(64) default NULL,
+  `item` text,
+  `len` bigint NOT NULL default 0,
+  `deviceID` varchar(255) NOT NULL,
+  KEY `deviceID` (`deviceID`,`logdate`)
+) DEFAULT CHARSET=utf8;
+
+-- Debug and error lines of the players (no model: read back as text).
+CREATE TABLE IF NOT EXISTS `debug` (
+  `debugdate` datetime NOT NULL,
+  `item` varchar(255) default NULL,
+  `content` text,
+  `deviceID` varchar(255) NOT NULL,
+  KEY `deviceID` (`deviceID`,`debugdate`)
+) DEFAULT CHARSET=utf8;
+
+-- Face-recognition logs: the template of the month tables facelog + yyyyMM (FaceLogDAO).
+CREATE TABLE IF NOT EXISTS `facelog` (
+  `Id` varchar(64) NOT NULL,
+  `DeviceId` varchar(255) NOT NULL,
+  `LogDate` datetime NOT NULL,
+  `Category` varchar(64) default NULL,
+  `ProgramId` varchar(64) default NULL,
+  `ItemType` varchar(255) default NULL,
+  `Item` varchar(1000) default NULL,
+  `Gender` int NOT NULL default 0,
+  `AgeString` varchar(64) default NULL,
+  `BatchNo` varchar(64) default NULL,
+  `Bk` varchar(255) default NULL,
+  `Bk1` varchar(255) default NULL,
+  `Bk2` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`,`LogDate`)
 ) DEFAULT CHARSET=utf8;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using RendaDex.DBUtility;
@@ -106,6 +107,63 @@ namespace RendaDex.Media.DBDAO
             string sql = string.Format("update `{0}` set {1} where `{2}` = @{2}", table,
                 string.Join(",", columns.Select(c => "`" + c + "` = @" + c)), key);
             return Execute(conn, sql, Values(model, columns.Concat(new[] { key }).ToArray()));
+        }
+
+        /// <summary>
+        /// Writes every row of the memory table into the table of its TableName, one column each,
+        /// then empties it, so that a memory table a service keeps starts empty at its next upload.
+        /// </summary>
+        protected static void Insert(DbConnection conn, DataTable table)
+        {
+            string[] columns = table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
+            string sql = string.Format("insert into `{0}` ({1}) values ({2})", table.TableName,
+                string.Join(",", columns.Select(c => "`" + c + "`")), string.Join(",", columns.Select(c => "@" + c)));
+            foreach (DataRow row in table.Rows)
+            {
+                Execute(conn, sql, columns.Select(c => P("@" + c, row[c])).ToArray());
+            }
+            table.Clear();
+        }
+
+        /// <summary>
+        /// The name of the table of d's month among the tables made like the template table prefix.
+        /// </summary>
+        protected static string DateTable(string prefix, DateTime d)
+        {
+            return prefix + d.ToString("yyyyMM", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Makes table like the template table prefix unless it exists (so an existing table costs
+        /// no DDL, which would end the caller's transaction).
+        /// </summary>
+        protected static bool CreateDateTable(DbConnection conn, string prefix, string table)
+        {
+            if (Count(conn, "select count(1) from information_schema.tables where table_schema = database() and table_name = @name", P("@name", table)) == 0)
+            {
+                Execute(conn, string.Format("create table if not exists `{0}` like `{1}`", table, prefix));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The month tables of prefix from start's month to end's, oldest first; the (empty)
+        /// template table when there is none.
+        /// </summary>
+        protected static List<string> DateTables(DbConnection conn, string prefix, DateTime start, DateTime end)
+        {
+            string first = DateTable(prefix, start), last = DateTable(prefix, end);
+            List<string> tables = Strings(conn, "select table_name from information_schema.tables where table_schema = database() and table_name regexp @pattern order by table_name",
+                P("@pattern", "^" + prefix + "[0-9]{6}$")).Where(t => string.CompareOrdinal(t, first) >= 0 && string.CompareOrdinal(t, last) <= 0).ToList();
+            return tables.Count == 0 ? new List<string> { prefix } : tables;
+        }
+
+        /// <summary>
+        /// "(select ... union all select ...) alias": select, with {0} for the table, over each table.
+        /// </summary>
+        protected static string Union(List<string> tables, string select, string alias)
+        {
+            return "(" + string.Join(" union all ", tables.Select(t => string.Format(select, "`" + t + "`"))) + ") " + alias;
         }
 
         private static DbParameter[] Values(object model, string[] columns)
