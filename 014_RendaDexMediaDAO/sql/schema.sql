@@ -239,7 +239,7 @@ CREATE TABLE IF NOT EXISTS `log` (
   `itemtype` varchar(255) default NULL,
   `programID` varchar(64) default NULL,
   `item` text,
-  `len` bigint NOT NULL default 0,
+  `len` bigint default NULL,
   `deviceID` varchar(255) NOT NULL,
   KEY `deviceID` (`deviceID`,`logdate`)
 ) DEFAULT CHARSET=utf8;
