@@ -9,10 +9,11 @@ STATE="${RDX_STATE:-/var/tmp/rdx}"
 WEB="$ROOT/010_RendaDexMediaWebBehindCode/web"
 NS="ip netns exec rdx"
 stop() {
-    for f in "$STATE/nginx.pid" "$STATE/fastcgi.pid"; do
-        [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
-        rm -f "$f"
-    done
+    [ -f "$STATE/nginx.pid" ] && kill "$(cat "$STATE/nginx.pid")" 2>/dev/null || true
+    # setsid made the FastCGI server the leader of its own process group: end the whole group.
+    [ -f "$STATE/fastcgi.pid" ] && kill -- -"$(cat "$STATE/fastcgi.pid")" 2>/dev/null || true
+    rm -f "$STATE/nginx.pid" "$STATE/fastcgi.pid"
+    sleep 1
 }
 if [ "${1:-}" = "stop" ]; then stop; exit 0; fi
 stop
@@ -44,7 +45,7 @@ http {
     }
 }
 CONF
-$NS env MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:9000 \
+$NS env MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:9000 \
     > "$STATE/web.log" 2>&1 &
 echo $! > "$STATE/fastcgi.pid"
 $NS nginx -c "$STATE/nginx.conf"
@@ -53,4 +54,5 @@ for i in $(seq 1 120); do
     [ "$code" = "200" ] && break
     sleep 1
 done
+if [ "$code" != "200" ]; then echo "The web application did not start; see $STATE/web.log" >&2; exit 1; fi
 echo "Web application: http://10.77.0.2:6101/ (login: Login.aspx?responderID=login)"

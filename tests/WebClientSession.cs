@@ -38,7 +38,8 @@ namespace RendaDex.Media.Tests
 
         public JObject Json(string page, params string[] fields)
         {
-            return JObject.Parse(Text(page, fields));
+            string text = Text(page, fields);
+            try { return JObject.Parse(text); } catch (Exception) { throw new Exception(page + " " + string.Join(",", fields) + " => " + text); }
         }
 
         public bool Login(string account = AdminAccount, string password = AdminPassword)

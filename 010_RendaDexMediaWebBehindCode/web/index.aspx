@@ -1,2 +1,1 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="RendaDex.Media.Web.index" %>
-<html><body><form id="form1" runat="server"></form></body></html>

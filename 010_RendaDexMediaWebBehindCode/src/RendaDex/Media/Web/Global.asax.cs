@@ -1,6 +1,7 @@
 using NLog;
 using RendaDex.Media.Model;
 using RendaDex.Media.Model.DB;
+using RendaDex.Media.Constant;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Constant;
 using RendaDex.Media.Web.BehindCode.Handlers;
