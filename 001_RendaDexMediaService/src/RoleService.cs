@@ -115,7 +115,7 @@ namespace RendaDex.Media.Service
             }
         }
 
-        public IList<RoleModel> FindPage(int start, int limit, string sort, string direction, string filter, out int count)
+        public List<RoleModel> FindPage(int start, int limit, string sort, string direction, string filter, out int count)
         {
             using (DbConnection conn = GetConnection())
             {

@@ -68,6 +68,14 @@ namespace RendaDex.Media.Serialization
         }
 
         /// <summary>
+        /// Untyped: a JObject, a JArray or a plain value.
+        /// </summary>
+        public static object DeserializeObject(string json)
+        {
+            return DeserializeObject<object>(json);
+        }
+
+        /// <summary>
         /// Use jsDateFormat = true to read text written by SerializeObject with JavaScript dates.
         /// </summary>
         public static T DeserializeObject1<T>(string json, bool jsDateFormat)

@@ -45,6 +45,24 @@ namespace RendaDex.Media.Web.BehindCode.Models
             set { iconClass = value; }
         }
 
+        private string system = string.Empty;
+        /// <summary>
+        /// 属于哪个系统
+        /// </summary>
+        public string _System
+        {
+            get { return system; }
+            set { system = value; }
+        }
+        private string enable = string.Empty;
+        /// <summary>
+        /// 是否允许: "1" 开启, "0" 禁止
+        /// </summary>
+        public string Enable
+        {
+            get { return enable; }
+            set { enable = value; }
+        }
         private string remark = string.Empty;
         /// <summary>
         /// 备注

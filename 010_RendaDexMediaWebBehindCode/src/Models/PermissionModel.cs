@@ -54,5 +54,15 @@ namespace RendaDex.Media.Web.BehindCode.Models
             get { return moduleDisplayName; }
             set { moduleDisplayName = value; }
         }
+
+        private string system = string.Empty;
+        /// <summary>
+        /// 所属系统
+        /// </summary>
+        public string _System
+        {
+            get { return system; }
+            set { system = value; }
+        }
     }
 }

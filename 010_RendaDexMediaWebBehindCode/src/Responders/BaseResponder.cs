@@ -46,6 +46,21 @@ namespace RendaDex.Media.Web.BehindCode.Responders
                 res.Write(json);
             }
         }
+        /// <param name="iosDateTime">除了callback回调，还需要处理ios平台-%D</param>
+        protected void ResponseWrite(ResponseModel rm, bool iosDateTime)
+        {
+            if (!iosDateTime || rm == null)
+            {
+                ResponseWrite(rm);
+                return;
+            }
+            string content = JsonHelper.SerializeObjectIosDateTime(rm);
+            string callback = HttpContext.Current.Request.Params.Get("callback");
+            if (!string.IsNullOrEmpty(callback) && callbackPattern.IsMatch(callback))
+                content = callback + "(" + content + ")";
+            HttpContext.Current.Response.Write(content);
+        }
+
         protected void ResponseWrite(object obj)
         {
             HttpRequest req = HttpContext.Current.Request;

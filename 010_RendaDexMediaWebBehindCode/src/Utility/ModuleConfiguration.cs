@@ -202,5 +202,92 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             ShortcutItem[] a = v.ToArray();
             return a;
         }
+
+        /// <summary>
+        /// 读取所有权限
+        /// </summary>
+        /// <returns></returns>
+        public static PermissionModel[] GetAllPermissions(string system)
+        {
+            List<PermissionModel> lst = new List<PermissionModel>();
+            XmlNodeList nodeList = xml.SelectNodes("/modules/module");
+            foreach (XmlNode node in nodeList)
+            {
+                string nodeSystem = node.Attributes["system"] != null ? node.Attributes["system"].Value : "sw-media-manage-platform";
+                string enable = node.Attributes["enable"] != null ? node.Attributes["enable"].Value : "1";
+                if ("0".Equals(enable)) continue;
+
+                if (nodeSystem.Equals(system))
+                {
+                    string moduleId = node.Attributes["moduleId"].Value;
+                    string moduleDisplayName = node.Attributes["displayName"].Value;
+
+                    XmlNodeList childNodes = node.ChildNodes;
+                    foreach (XmlNode pNode in childNodes)
+                    {
+                        if (pNode.Name != "permission")
+                        {
+                            continue;
+                        }
+                        PermissionModel item = new PermissionModel();
+                        item.ModuleId = moduleId;
+                        item.ModuleDisplayName = moduleDisplayName;
+                        item.Id = pNode.Attributes["id"].Value;
+                        item.DisplayName = pNode.Attributes["displayName"].Value;
+                        item.Remak = pNode.Attributes["remark"].Value;
+                        item._System = nodeSystem;
+                        lst.Add(item);
+                    }
+                }
+            }
+            return lst.ToArray();
+        }
+
+        /// <summary>
+        /// 读取所有模块
+        /// </summary>
+        /// <returns></returns>
+        public static Module[] GetAllModuleModels()
+        {
+            List<Module> lst = new List<Module>();
+            XmlNodeList nodeList = xml.SelectNodes("/modules/module");
+            foreach (XmlNode node in nodeList)
+            {
+                Module item = new Module();
+                item.ModuleId = node.Attributes["moduleId"].Value;
+                item.DisplayName = node.Attributes["displayName"].Value;
+                item._System = node.Attributes["system"] != null ? node.Attributes["system"].Value : "sw-media-manage-platform";
+                item.Enable = node.Attributes["enable"] != null ? node.Attributes["enable"].Value : "1";
+                lst.Add(item);
+            }
+            return lst.ToArray();
+        }
+
+        /// <summary>
+        /// 启用模块
+        /// </summary>
+        /// <param name="modules"></param>
+        public static void EnableModules(List<string> modules)
+        {
+            XmlNodeList nodeList = xml.SelectNodes("/modules/module");
+            foreach (XmlNode node in nodeList)
+            {
+                string moduleId = node.Attributes["moduleId"].Value;
+                XmlAttribute attr = node.Attributes["enable"];
+                if (attr == null)
+                    attr = xml.CreateAttribute("enable");
+                if (modules != null && modules.Contains(moduleId))
+                {
+                    attr.Value = "1";
+                }
+                else
+                {
+                    attr.Value = "0";
+                }
+                node.Attributes.Append(attr);
+            }
+
+            xml.Save(xmlFile);
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace RendaDex.Media.DBDAO
             return GetCount(conn, null);
         }
 
-        public IList<RoleModel> GetPage(int start, int limit, string sort, string direction, string filter, DbConnection conn)
+        public List<RoleModel> GetPage(int start, int limit, string sort, string direction, string filter, DbConnection conn)
         {
             return Query<RoleModel>(conn, "select * from `role`" + Where(filter) + PageHelper.OrderBy(sort, direction, "Name") + " limit @start, @limit",
                 P("@start", start), P("@limit", limit));

@@ -16,7 +16,7 @@ namespace RendaDex.Media.IDAO
         List<RoleModel> GetAllRoleModel(DbConnection conn);
         int GetCount(DbConnection conn, string filter);
         int GetCount(DbConnection conn);
-        IList<RoleModel> GetPage(int start, int limit, string sort, string direction, string filter, DbConnection conn);
+        List<RoleModel> GetPage(int start, int limit, string sort, string direction, string filter, DbConnection conn);
         RoleModel GetRoleById(string id, DbConnection conn);
         List<RoleModel> GetRoleByName(string roleName, DbConnection connection);
         void Modify(RoleModel roleModel, DbConnection conn);

@@ -342,7 +342,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             ResponseModel model = new ResponseModel();
             model.First = true;
 
-            Module[] modules = ModuleConfiguration.GetAllModules();
+            Module[] modules = ModuleConfiguration.GetAllModuleModels();
 
             for (int i = 0; i < modules.Length; i++)
             {

@@ -349,7 +349,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     ServiceManager.GetByType(typeof(UserService)) as UserService;
                 var users = service.FindUserPage(pagnuml, pagsize, orderfield,
                                                          ordertype, where.ToString(), dbParameters,
-                                                         ref recordcount);
+                                                         out recordcount);
                 responseModel.First = true;
                 responseModel.Second = users;
                 responseModel.Third = recordcount;
