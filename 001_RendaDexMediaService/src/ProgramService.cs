@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.Common;
-using DotNetOracleHelper.Fw;
 
 using RendaDex.Media.DBDAO;
 using RendaDex.Media.IDAO;
