@@ -271,3 +271,82 @@ CREATE TABLE IF NOT EXISTS `facelog` (
   PRIMARY KEY (`Id`),
   KEY `DeviceId` (`DeviceId`,`LogDate`)
 ) DEFAULT CHARSET=utf8;
+
+-- Programs (ProgramModel; LockPassword holds ProgramService's encrypted lock) and their Xml.
+CREATE TABLE IF NOT EXISTS `program` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `State` varchar(16) default 'n',
+  `Bak0` varchar(255) default NULL,
+  `Bak1` varchar(255) default NULL,
+  `Bak2` varchar(255) default NULL,
+  `Bak3` varchar(255) default NULL,
+  `Bak4` varchar(255) default NULL,
+  `Bak5` varchar(255) default NULL,
+  `Bak6` varchar(255) default NULL,
+  `Bak7` varchar(255) default NULL,
+  `Bak8` varchar(255) default NULL,
+  `Bak9` varchar(255) default NULL,
+  `Remark` varchar(1000) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `CategoryId` varchar(64) default NULL,
+  `Json` longtext,
+  `LockPassword` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `Name` (`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `programcontent` (
+  `ProgramId` varchar(64) NOT NULL,
+  `Xml` longtext,
+  PRIMARY KEY (`ProgramId`)
+) DEFAULT CHARSET=utf8;
+
+-- Program templates: the program's columns; their Xml.
+CREATE TABLE IF NOT EXISTS `programtemplate` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `State` varchar(16) default 'n',
+  `Bak0` varchar(255) default NULL,
+  `Bak1` varchar(255) default NULL,
+  `Bak2` varchar(255) default NULL,
+  `Bak3` varchar(255) default NULL,
+  `Bak4` varchar(255) default NULL,
+  `Bak5` varchar(255) default NULL,
+  `Bak6` varchar(255) default NULL,
+  `Bak7` varchar(255) default NULL,
+  `Bak8` varchar(255) default NULL,
+  `Bak9` varchar(255) default NULL,
+  `Remark` varchar(1000) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `CategoryId` varchar(64) default NULL,
+  `Json` longtext,
+  PRIMARY KEY (`Id`),
+  KEY `Name` (`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `programtemplatecontent` (
+  `TemplateId` varchar(64) NOT NULL,
+  `Xml` longtext,
+  PRIMARY KEY (`TemplateId`)
+) DEFAULT CHARSET=utf8;
+
+-- Program lines (ProgramLineModel): a program's date range, week days and devices.
+CREATE TABLE IF NOT EXISTS `programline` (
+  `ID` varchar(64) NOT NULL,
+  `ProgramId` varchar(64) default NULL,
+  `ProgramName` varchar(255) default NULL,
+  `BeginTime` datetime default NULL,
+  `EndTime` datetime default NULL,
+  `Weeks` varchar(255) default NULL,
+  `DeviceIds` text,
+  `PlayerIds` text,
+  PRIMARY KEY (`ID`),
+  KEY `ProgramId` (`ProgramId`)
+) DEFAULT CHARSET=utf8;
