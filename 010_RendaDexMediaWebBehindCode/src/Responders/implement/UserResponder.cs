@@ -327,7 +327,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             FindSorter(request.Params.Get("sort"), out orderfield, out ordertype);
             var where = new StringBuilder();
             var state = -1;
-            int.TryParse(request.Params.Get("state"), out state);
+            if (!int.TryParse(request.Params.Get("state"), out state)) state = -1;
             if (state != -1)
                 where.AppendFormat("state ='{0}' and ", state);
             var name = request.Params.Get("name");
