@@ -306,30 +306,7 @@ CREATE TABLE IF NOT EXISTS `programcontent` (
 ) DEFAULT CHARSET=utf8;
 
 -- Program templates: the program's columns; their Xml.
-CREATE TABLE IF NOT EXISTS `programtemplate` (
-  `Id` varchar(64) NOT NULL,
-  `Name` varchar(255) default NULL,
-  `State` varchar(16) default 'n',
-  `Bak0` varchar(255) default NULL,
-  `Bak1` varchar(255) default NULL,
-  `Bak2` varchar(255) default NULL,
-  `Bak3` varchar(255) default NULL,
-  `Bak4` varchar(255) default NULL,
-  `Bak5` varchar(255) default NULL,
-  `Bak6` varchar(255) default NULL,
-  `Bak7` varchar(255) default NULL,
-  `Bak8` varchar(255) default NULL,
-  `Bak9` varchar(255) default NULL,
-  `Remark` varchar(1000) default NULL,
-  `CreateTime` datetime default NULL,
-  `ModifyTime` datetime default NULL,
-  `CreateUserId` varchar(64) default NULL,
-  `ModifyUserId` varchar(64) default NULL,
-  `CategoryId` varchar(64) default NULL,
-  `Json` longtext,
-  PRIMARY KEY (`Id`),
-  KEY `Name` (`Name`)
-) DEFAULT CHARSET=utf8;
+CREATE TABLE IF NOT EXISTS `programtemplate` LIKE `program`;
 
 CREATE TABLE IF NOT EXISTS `programtemplatecontent` (
   `TemplateId` varchar(64) NOT NULL,
