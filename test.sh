@@ -11,7 +11,7 @@ rc=0
 bash scripts/start-web.sh || rc=1
 bash scripts/start-mediaserver.sh || rc=1
 if [ "$rc" -eq 0 ]; then
-    ip netns exec rdx env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
+    ip netns exec "${RDX_NS:-rdx}" env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
     rc=${PIPESTATUS[0]}
 fi
 bash scripts/start-mediaserver.sh stop

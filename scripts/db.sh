@@ -8,7 +8,7 @@ ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 STATE="${RDX_STATE:-/var/tmp/rdx}"
 DATA="$STATE/mysql"
 SOCK="$STATE/mysqld.sock"
-NS="ip netns exec rdx"
+NS="ip netns exec ${RDX_NS:-rdx}"
 if [ "${1:-}" = "stop" ]; then
     [ -f "$STATE/mysqld.pid" ] && kill "$(cat "$STATE/mysqld.pid")" 2>/dev/null || true
     exit 0

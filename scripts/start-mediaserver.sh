@@ -24,11 +24,11 @@ IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
 mkdir -p "$BIN/logs"
 # setsid gives the server, xvfb-run and Xvfb one process group, which "stop" ends.
-ip netns exec rdx env MONO_IOMAP=all setsid xvfb-run -a -s "-screen 0 1024x768x24" \
+ip netns exec "${RDX_NS:-rdx}" env MONO_IOMAP=all setsid xvfb-run -a -s "-screen 0 1024x768x24" \
     mono "$BIN/RendaDex.Media.Server.exe" >"$BIN/logs/console.log" 2>&1 &
 echo $! >"$PIDFILE"
 for _ in $(seq 60); do
-    if (exec 3<>"/dev/tcp/$IP/$PORT") 2>/dev/null; then
+    if ip netns exec "${RDX_NS:-rdx}" bash -c "exec 3<>/dev/tcp/$IP/$PORT" 2>/dev/null; then
         echo "Media server listening on $IP:$PORT (log: $BIN/logs/)"
         exit 0
     fi

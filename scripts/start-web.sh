@@ -7,7 +7,7 @@ set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 STATE="${RDX_STATE:-/var/tmp/rdx}"
 WEB="$ROOT/010_RendaDexMediaWebBehindCode/web"
-NS="ip netns exec rdx"
+NS="ip netns exec ${RDX_NS:-rdx}"
 stop() {
     [ -f "$STATE/nginx.pid" ] && kill "$(cat "$STATE/nginx.pid")" 2>/dev/null || true
     # setsid made the FastCGI server the leader of its own process group: end the whole group.
@@ -50,7 +50,7 @@ $NS env MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$WEB" /socke
 echo $! > "$STATE/fastcgi.pid"
 $NS nginx -c "$STATE/nginx.conf"
 for i in $(seq 1 120); do
-    code=$(curl -s -o /dev/null -w "%{http_code}" --max-time 60 "http://10.77.0.2:6101/sw.aspx?responderID=session" || true)
+    code=$($NS curl -s -o /dev/null -w "%{http_code}" --max-time 60 "http://10.77.0.2:6101/sw.aspx?responderID=session" || true)
     [ "$code" = "200" ] && break
     sleep 1
 done

@@ -866,8 +866,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 var sKet = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 try
                 {
-                    // Type is always overwritten to Add, whatever the caller set.
-                    taskModel.Type = DirectoryPackageTaskModel.TaskType.Add;
+                    // Type is always overwritten to NewTask, whatever the caller set.
+                    taskModel.Type = DirectoryPackageTaskModel.TaskType.NewTask;
                     // TargetFile is sent as a physical path on this server; ListTask strips that
                     // root prefix again.
                     taskModel.TargetFile = HttpContext.Current.Request.MapPath(taskModel.TargetFile);
@@ -915,7 +915,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 bool result = false;
                 DirectoryPackageTaskModel task = new DirectoryPackageTaskModel();
                 task.Id = id;
-                task.Type = DirectoryPackageTaskModel.TaskType.Delete;
+                task.Type = DirectoryPackageTaskModel.TaskType.DeleteTask;
                 byte[] sendData = MessageHelper.Pack(1001, task);
                 Socket sKet = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 try
@@ -963,7 +963,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     List<DirectoryPackageTaskModel> result = new List<DirectoryPackageTaskModel>();
                     DirectoryPackageTaskModel task = new DirectoryPackageTaskModel();
                     task.Id = userId;
-                    task.Type = DirectoryPackageTaskModel.TaskType.List;
+                    task.Type = DirectoryPackageTaskModel.TaskType.ListTask;
                     byte[] sendData = MessageHelper.Pack(1001, task);
 
                     sKet.SendTimeout = sKet.ReceiveTimeout = WebConfiguration.Timeout * 1000;
