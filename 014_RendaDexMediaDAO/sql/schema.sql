@@ -327,3 +327,98 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `category` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `Remark` varchar(255) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `scheduling` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `Remark` varchar(255) default NULL,
+  `CategoryId` varchar(64) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `schedulingcontent` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `ProgramId` varchar(64) default NULL,
+  `SchedulingId` varchar(64) default NULL,
+  `BeginTime` datetime default NULL,
+  `EndTime` datetime default NULL,
+  `Date` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `SchedulingId` (`SchedulingId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `timeline` (
+  `ID` varchar(64) NOT NULL,
+  `PlineId` varchar(64) default NULL,
+  `EleId` varchar(255) default NULL,
+  `EleName` varchar(255) default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `timepart` (
+  `ID` varchar(64) NOT NULL,
+  `LineId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `IsTiming` varchar(16) default NULL,
+  `Begintime` varchar(64) default NULL,
+  `Length` int NOT NULL default 0,
+  `Mode` varchar(64) default NULL,
+  `Remark` varchar(255) default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `timeslotuser` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) default NULL,
+  `ManagerUserId` varchar(64) default NULL,
+  `TimeSlotId` varchar(64) default NULL,
+  `Order` int NOT NULL default 0,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `resourcerecipe` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `TimePartId` varchar(64) default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `Remark` varchar(255) default NULL,
+  `State` varchar(64) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `resourcerecipeitem` (
+  `Id` varchar(64) NOT NULL,
+  `RecipeId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Path` varchar(1024) default NULL,
+  `Type` varchar(64) default NULL,
+  `Length` int NOT NULL default 0,
+  `Priority` int NOT NULL default 0,
+  `Volume` int NOT NULL default 0,
+  `State` varchar(64) default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  `CheckTime` datetime default NULL,
+  `UserName` varchar(255) default NULL,
+  `ResourceDate` varchar(64) default NULL,
+  `Size` bigint NOT NULL default 0,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;

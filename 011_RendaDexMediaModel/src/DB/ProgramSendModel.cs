@@ -202,6 +202,15 @@ namespace RendaDex.Media.Model.DB
         }
 
         public string Mac { get; set; }
+        /// <summary>
+        /// Account and name of the user who sent it (shown with the send, not stored).
+        /// </summary>
+        public string Account { get; set; }
+        public string UserName { get; set; }
+        /// <summary>
+        /// "y" when the program was sent before (in the program send log), else "n".
+        /// </summary>
+        public string isProgramAlreadySend { get; set; }
         private string resetTimes;
         public string ResetTimes
         {

@@ -3,8 +3,6 @@ using NLog;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.API;
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Model.Element;
-using RendaDex.Media.Model.ElementData;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Models;

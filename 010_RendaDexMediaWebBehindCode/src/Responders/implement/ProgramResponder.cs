@@ -443,7 +443,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 int count = 0;
-                IList<ProgramModel> list = ProService.PageFind(nPage, nStart, nLimit, sortField, sortType, ref count);
+                IList<ProgramModel> list = ProService.PageFind(nPage, nStart, nLimit, sortField, sortType, out count);
                 foreach (var model in list)
                 {
                     model.Json = XmlToJson(model.Xml);

@@ -10,11 +10,8 @@ using RendaDex.Media.Model.File;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Attribute;
-using RendaDex.Media.Web.BehindCode.Entity;
 using RendaDex.Media.Web.BehindCode.Utility;
 using System.Xml;
-using DBUtility;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

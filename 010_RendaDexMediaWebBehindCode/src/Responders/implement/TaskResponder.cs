@@ -9,7 +9,7 @@ using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Responders;
-using RendaDex.Media.Web.BehindCode.Utility.MediaServerTool;
+using static RendaDex.Media.Web.BehindCode.Utility.MediaServerTool;
 
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement

@@ -11,7 +11,6 @@ using RendaDex.Media.Serialization;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Utility;
-using DBUtility;
 using ICSharpCode.SharpZipLib.Zip;
 
 

@@ -5,6 +5,7 @@ using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Model;
 using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
+using RendaDex.Media.Model.Web;
 using RendaDex.Media.Web.BehindCode.Models;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
