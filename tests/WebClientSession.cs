@@ -31,6 +31,11 @@ namespace RendaDex.Media.Tests
             return client.PostAsync(Site + "/" + page, new FormUrlEncodedContent(form)).Result;
         }
 
+        public HttpResponseMessage Send(string page, HttpContent content)
+        {
+            return client.PostAsync(Site + "/" + page, content).Result;
+        }
+
         public string Text(string page, params string[] fields)
         {
             return Send(page, fields).Content.ReadAsStringAsync().Result;
