@@ -216,8 +216,9 @@ namespace RendaDex.Media.Tests
                 string partId = (string)added["second"]["id"];
                 Assert.False((bool)web.Json("sw.aspx", "responderID", "timeline", "action", "addTimepart", "data", part.ToString())["first"]);
 
-                var line = new JObject { ["ID"] = lineId, ["ProgramId"] = programId, ["ProgramName"] = "P", ["BeginTime"] = "2026-06-01", ["EndTime"] = "2026-06-30",
-                    ["Weeks"] = "1,3,", ["DeviceIds"] = "", ["PlayerIds"] = "" };
+                string deviceId = AddPlayer();
+                var line = new JObject { ["ID"] = lineId, ["ProgramId"] = programId, ["ProgramName"] = "P", ["BeginTime"] = "2026-06-01", ["EndTime"] = "2026-06-07",
+                    ["Weeks"] = "1,3,", ["DeviceIds"] = deviceId + ",", ["PlayerIds"] = "" };
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "timeline", "action", "saveProgramLine", "data", line.ToString())["first"]);
                 JToken saved = LineOf(web, programId);
                 Assert.Equal("1,3", (string)saved["weeks"]);
@@ -235,6 +236,10 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("Name " + account, (string)grid["userName"]);
                 Assert.Equal("Morning", (string)grid["timePartName"]);
                 Assert.Equal("empty", (string)grid["state"]);
+
+                // One send a planned day (Monday 1 and Wednesday 3 June) to the line's player.
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "sendToPlayer", "programId", programId, "timePartIds", new JArray(partId).ToString())["first"]);
+                Assert.Equal(new[] { 1, 3 }, Sends(web, deviceId).Select(x => DateTimeOffset.FromUnixTimeMilliseconds((long)x["beginTime"].First).LocalDateTime.Day).OrderBy(d => d));
             }
         }
 
