@@ -36,5 +36,8 @@ if ! $SQL -e "use rendadex" 2>/dev/null; then
              GRANT ALL ON rendadex.* TO 'rendadex'@'127.0.0.1';
              GRANT ALL ON rendadex.* TO 'rendadex'@'localhost';"
 fi
+# The database upgrade (DbUpgradeService) runs its scripts under an account it makes for them.
+$SQL -e "GRANT ALL ON rendadex.* TO 'rendadex'@'127.0.0.1', 'rendadex'@'localhost' WITH GRANT OPTION;
+         GRANT CREATE USER ON *.* TO 'rendadex'@'127.0.0.1', 'rendadex'@'localhost';"
 $SQL rendadex < "$ROOT/014_RendaDexMediaDAO/sql/schema.sql"
 echo "MariaDB: 127.0.0.1:3306 inside namespace rdx, database rendadex (socket $SOCK)"

@@ -33,12 +33,13 @@ namespace RendaDex.Media.Service
         {
             using (DbConnection conn = GetConnection())
             {
+                // The connection string goes back through connStr together with the directory,
+                // read before Open, which drops the password from it.
+                connStr = conn.ConnectionString;
                 if (conn.State != System.Data.ConnectionState.Open)
                 {
                     conn.Open();
                 }
-                // The connection string goes back through connStr together with the directory.
-                connStr = conn.ConnectionString;
                 return dao.GetBaseDir(conn);
             }
         }

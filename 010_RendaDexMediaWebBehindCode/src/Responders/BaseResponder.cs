@@ -358,5 +358,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             return hasPermissioin;
         }
  
+    
+        /// <summary>
+        /// 响应器是否需要验证是否登录
+        /// </summary>
+        /// <returns></returns>
+        public virtual bool CheckLoginOrNot()
+        {
+            return false;
+        }
     }
 }

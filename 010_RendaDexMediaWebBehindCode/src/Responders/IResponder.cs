@@ -17,5 +17,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders
         /// the call.
         /// </summary>
         void Process();
+
+        /// <returns>已经登录返回ture，否则返回false</returns>
+        bool CheckLoginOrNot();
     }
 }

@@ -59,7 +59,18 @@ namespace RendaDex.Media.Web.BehindCode.Responders
                         reponder = responders[responderID.ToLower()] as IResponder;
                 }
 
-                if (null != reponder)
+                if (null != reponder && reponder.CheckLoginOrNot() && HttpContext.Current.Session["USER"] == null)
+                {
+                    HttpContext.Current.Session.Abandon();
+
+                    LoginHelper.ClearCookies();
+
+                    var responseModel = new ResponseModel();
+                    responseModel.First = false;
+                    responseModel.Success = "sw_no_login";
+                    response.Write(JsonHelper.SerializeObject(responseModel));
+                }
+                else if (null != reponder)
                 {
                     reponder.Prepare();
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Model.DB.SystemManage;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;
 

@@ -126,7 +126,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
         /// <summary>
         /// Dumps the configured database to a new timestamped .sql file in the backup folder by
-        /// running mysqldump through cmd.exe.
+        /// running mariadb-dump through the shell.
         /// </summary>
         private void Backup(HttpRequest request, HttpResponse response)
         {
@@ -142,6 +142,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var serve = "";
                 var port = "";
                 var database = "";
+                var user = "";
+                var password = "";
                 foreach (var setting in baseSettingArr)
                 {
                     if (setting.Contains("server"))
@@ -150,24 +152,30 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         port = setting.Replace("port=", "");
                     if (setting.Contains("database"))
                         database = setting.Replace("database=", "");
+                    if (setting.Contains("user id"))
+                        user = setting.Replace("user id=", "");
+                    if (setting.Contains("password"))
+                        password = setting.Replace("password=", "");
                 }
 
                 // This gives a name such as media_yyyyMMddHHmmss.sql. The timestamp has one-second
                 // precision, so two backups started within the same second target the same file.
                 var physicalFileName = WebConfiguration.BackupPath + database + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".sql";
 
-                // The bare drive letter switches cmd to the drive of baseDir; for example,
-                // "D:/mysql" gives "D". The cd then makes mysqldump resolve from the MySQL bin
-                // folder. --routines and --triggers put stored routines and triggers into the
-                // dump. cmd performs the '>' redirection, so the target folder must already exist.
+                // The cd makes the dump tool resolve from the database's bin folder, and the
+                // account is the connection string's. --routines and --triggers put stored routines
+                // and triggers into the dump. The shell performs the '>' redirection, so the target
+                // folder must already exist.
                 var command = string.Format(
-                  "{0}: && cd {1} && mysqldump -h{2} -P{3} -uroot -pYOUR_DB_PASSWORD --routines --triggers {4} > {5}",
+                  "cd {1} && mariadb-dump -h{2} -P{3} -u{6} -p{7} --routines --triggers {4} > {5}",
                   baseDir.Split(':')[0],
                   baseDir + "/bin",
                   serve,
                   port,
                   database,
-                  request.MapPath(physicalFileName));
+                  request.MapPath(physicalFileName),
+                  user,
+                  password);
 
                 //文件夹不存在就创建一个
                 if (!Directory.Exists(Path.GetDirectoryName(request.MapPath(physicalFileName))))
@@ -193,7 +201,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
         /// <summary>
         /// Restores the configured database from a named backup file by feeding the file to the
-        /// mysql client on stdin.
+        /// mariadb client on stdin.
         /// </summary>
         private void Recovery(HttpRequest request, HttpResponse response)
         {
@@ -222,6 +230,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var serve = "";
                 var port = "";
                 var database = "";
+                var user = "";
+                var password = "";
                 foreach (var setting in baseSettingArr)
                 {
                     if (setting.Contains("server"))
@@ -230,18 +240,24 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         port = setting.Replace("port=", "");
                     if (setting.Contains("database"))
                         database = setting.Replace("database=", "");
+                    if (setting.Contains("user id"))
+                        user = setting.Replace("user id=", "");
+                    if (setting.Contains("password"))
+                        password = setting.Replace("password=", "");
                 }
 
                 var fileName = WebConfiguration.BackupPath + physicalFileName;
 
                 var command = string.Format(
-                   "{0}: && cd {1} && mysql -h{2} -P{3} -uroot -pYOUR_DB_PASSWORD {4} < {5}",
+                   "cd {1} && mariadb -h{2} -P{3} -u{6} -p{7} {4} < {5}",
                     baseDir.Split(':')[0],
                     baseDir + "/bin",
                     serve,
                     port,
                     database,
-                    request.MapPath(fileName));
+                    request.MapPath(fileName),
+                    user,
+                    password);
 
                 var execuResult = ExecuteCommand(command);
                 resp.First = execuResult.Result;
@@ -603,11 +619,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             var resultModel = new BusinessResultModel();
             try
             {
-                // Runs the command in cmd.exe by writing it to stdin. Success is judged only from
+                // Runs the command in the shell by writing it to stdin. Success is judged only from
                 // stderr; stdout is not read.
                 var myPro = new Process();
                 //指定启动进程是调用的应用程序
-                var psi = new ProcessStartInfo("cmd.exe");
+                var psi = new ProcessStartInfo("/bin/sh");
                 psi.UseShellExecute = false;
                 psi.CreateNoWindow = true;
                 psi.RedirectStandardOutput = true;
@@ -616,15 +632,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 myPro.StartInfo = psi;
                 myPro.Start();
 
-                // "& Exit" closes cmd after the command whatever its result, so WaitForExit can
-                // return.
-                myPro.StandardInput.WriteLine(command + " & Exit ");
+                // "; exit" closes the shell after the command whatever its result, so WaitForExit
+                // can return.
+                myPro.StandardInput.WriteLine(command + " ; exit ");
                 myPro.StandardInput.AutoFlush = true;
                 myPro.WaitForExit();
 
                 var errorMsg = myPro.StandardError.ReadToEnd();
 
-                // mysql and mysqldump write warnings to stderr even when they succeed. Stderr text
+                // mariadb and mariadb-dump write warnings to stderr even when they succeed. Stderr text
                 // containing "Warning" is therefore counted as success.
                 if (!String.IsNullOrWhiteSpace(errorMsg) && !errorMsg.Contains("Warning"))
                 {

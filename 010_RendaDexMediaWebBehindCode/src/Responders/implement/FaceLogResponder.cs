@@ -129,7 +129,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 if (!string.IsNullOrEmpty(request.Params.Get("maxAge")))
                     maxAge = int.Parse(request.Params.Get("maxAge"));
                 var faceLogService = new FaceLogService();
-                var results = faceLogService.FindStatPage(terminal, itemList, startDate, endDate, minAge, maxAge, iStart, iLimit, ref totalCount);
+                var results = faceLogService.FindStatPage(terminal, itemList, startDate, endDate, minAge, maxAge, iStart, iLimit, out totalCount);
                 // Third carries the total matching count, while Second holds only the requested
                 // page.
                 result.First = true;
@@ -249,7 +249,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 if (!string.IsNullOrEmpty(request.Params.Get("maxAge")))
                     maxAge = int.Parse(request.Params.Get("maxAge"));
                 var faceLogService = new FaceLogService();
-                var results = faceLogService.FindStatisticPage(terminal, type, startDate, endDate, minAge, maxAge, iStart, iLimit, ref totalCount);
+                var results = faceLogService.FindStatisticPage(terminal, type, startDate, endDate, minAge, maxAge, iStart, iLimit, out totalCount);
                 result.First = true;
                 result.Second = results;
                 result.Third = totalCount;
@@ -387,7 +387,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 // totalCount is filled by the service through ref and returned in Third alongside
                 // the page.
-                var results=faceLogService.FindDetailPage(terminal, type, startDate, endDate, minAge, maxAge, iStart, iLimit, ref totalCount);
+                var results=faceLogService.FindDetailPage(terminal, type, startDate, endDate, minAge, maxAge, iStart, iLimit, out totalCount);
 
                 result.First = true;
                 result.Second = results;

@@ -8,7 +8,6 @@ using System.IO;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model;
-using RendaDex.Media.DBUtility;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using System.Data;
