@@ -385,7 +385,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var faceLogService = new FaceLogService();
                 var totalCount = 0;
 
-                // totalCount is filled by the service through ref and returned in Third alongside
+                // totalCount is filled by the service through out and returned in Third alongside
                 // the page.
                 var results=faceLogService.FindDetailPage(terminal, type, startDate, endDate, minAge, maxAge, iStart, iLimit, out totalCount);
 
