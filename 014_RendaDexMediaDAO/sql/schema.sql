@@ -422,13 +422,17 @@ CREATE TABLE IF NOT EXISTS `resourcerecipeitem` (
   `Size` bigint NOT NULL default 0,
   PRIMARY KEY (`Id`)
 ) DEFAULT CHARSET=utf8;
+
 -- The database structure version: the latest row is the current one (DbUpgradeDAO); the
 -- upgrade scripts (web/MysqlScript/Structure) add a row each.
 CREATE TABLE IF NOT EXISTS `dbupgrade` (
   `Id` int NOT NULL auto_increment,
   `VersionName` varchar(32) NOT NULL,
   `UpgradeTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
 INSERT INTO `dbupgrade` (`VersionName`, `UpgradeTime`) SELECT '1.0.0', now() FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `dbupgrade`);
+
 -- Plays summed per device, hour (day) and item from the log tables (StatisticDAO).
 CREATE TABLE IF NOT EXISTS `statistics_hour` (
   `DeviceId` varchar(255) NOT NULL,
@@ -438,14 +442,22 @@ CREATE TABLE IF NOT EXISTS `statistics_hour` (
   `Times` bigint NOT NULL default 0,
   `Len` bigint NOT NULL default 0,
   KEY `DeviceId` (`DeviceId`,`LogDate`)
+) DEFAULT CHARSET=utf8;
 CREATE TABLE IF NOT EXISTS `statistics_day` LIKE `statistics_hour`;
+
 CREATE TABLE IF NOT EXISTS `playeronline` (
+  `Id` varchar(64) NOT NULL,
   `DeviceId` varchar(255) NOT NULL,
   `LogDate` datetime NOT NULL,
   `OnlineTime` bigint NOT NULL default 0,
+  PRIMARY KEY (`Id`),
   KEY `DeviceId` (`DeviceId`,`LogDate`)
+) DEFAULT CHARSET=utf8;
 CREATE TABLE IF NOT EXISTS `playerruntime` (
+  `Id` varchar(64) NOT NULL,
   `DeviceId` varchar(255) NOT NULL,
   `LogDate` datetime NOT NULL,
   `Runtime` bigint NOT NULL default 0,
+  PRIMARY KEY (`Id`),
   KEY `DeviceId` (`DeviceId`,`LogDate`)
+) DEFAULT CHARSET=utf8;
