@@ -36,6 +36,11 @@ namespace RendaDex.Media.Tests
             return Send(page, fields).Content.ReadAsStringAsync().Result;
         }
 
+        public string Post(string page, HttpContent content)
+        {
+            return client.PostAsync(Site + "/" + page, content).Result.Content.ReadAsStringAsync().Result;
+        }
+
         public JObject Json(string page, params string[] fields)
         {
             string text = Text(page, fields);

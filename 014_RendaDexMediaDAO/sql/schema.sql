@@ -327,3 +327,157 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Ad playlists and their ads; adplayerref: the players (player.Id) each ad is sent to.
+CREATE TABLE IF NOT EXISTS `adlist` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `Remark` varchar(1024) default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `AdModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `Name` (`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `ad` (
+  `Id` varchar(64) NOT NULL,
+  `AdListId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Path` varchar(1024) default NULL,
+  `Type` varchar(64) default NULL,
+  `BeginDate` datetime default NULL,
+  `EndDate` datetime default NULL,
+  `BeginTime` datetime default NULL,
+  `IsTiming` tinyint(1) NOT NULL default 0,
+  `Length` int NOT NULL default 0,
+  `Volume` int NOT NULL default 0,
+  `Priority` int NOT NULL default 0,
+  `Bak0` varchar(255) default NULL,
+  `State` varchar(64) default NULL,
+  `SendTime` datetime default NULL,
+  `SendUserId` varchar(64) default NULL,
+  `CheckTime` datetime default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  `UncheckTime` datetime default NULL,
+  `UncheckUserId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `ResubmitTime` datetime default NULL,
+  `ResubmitUserId` varchar(64) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `AdListId` (`AdListId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `adplayerref` (
+  `AdId` varchar(64) NOT NULL,
+  `PlayerId` varchar(64) NOT NULL,
+  KEY `AdId` (`AdId`),
+  KEY `PlayerId` (`PlayerId`)
+) DEFAULT CHARSET=utf8;
+
+-- Areas (cities) for the weather; weather rows name the area's Url as CityId.
+CREATE TABLE IF NOT EXISTS `area` (
+  `Id` varchar(64) NOT NULL,
+  `ParentId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `DisplayName` varchar(255) default NULL,
+  `Url` varchar(1024) default NULL,
+  `Level` int NOT NULL default 0,
+  `CityX` varchar(64) default NULL,
+  `CityY` varchar(64) default NULL,
+  `ShouldCollect` tinyint(1) NOT NULL default 0,
+  PRIMARY KEY (`Id`),
+  KEY `ParentId` (`ParentId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `currentweather` (
+  `Id` varchar(64) NOT NULL,
+  `CityId` varchar(255) default NULL,
+  `CollectTime` datetime default NULL,
+  `WindDirection` varchar(255) default NULL,
+  `WindLevel` int NOT NULL default 0,
+  `Humidity` varchar(64) default NULL,
+  `Temperature` varchar(64) default NULL,
+  `IssueTime` datetime default NULL,
+  `DisplayName` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `CityId` (`CityId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `weather` (
+  `Id` varchar(64) NOT NULL,
+  `CityId` varchar(255) default NULL,
+  `Date` datetime default NULL,
+  `CollectTime` datetime default NULL,
+  `DayWeather` varchar(255) default NULL,
+  `NightWeather` varchar(255) default NULL,
+  `MaxTemperature` int NOT NULL default 0,
+  `MinTemperature` int NOT NULL default 0,
+  `Wind` varchar(255) default NULL,
+  `WindDescription` varchar(255) default NULL,
+  `IssueTime` datetime default NULL,
+  `DisplayName` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `CityId` (`CityId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `datasource` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Src` varchar(1024) default NULL,
+  `Remarks` varchar(1024) default NULL,
+  `Type` varchar(64) default NULL,
+  `Status` varchar(64) default NULL,
+  `Time` varchar(64) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `dataexchange` (
+  `Id` varchar(64) NOT NULL,
+  `TargetId` varchar(255) default NULL,
+  `Type` int NOT NULL default 0,
+  `Category` int NOT NULL default 0,
+  `State` int NOT NULL default 0,
+  `InTime` datetime default NULL,
+  `OutTime` datetime default NULL,
+  `Content` longtext,
+  PRIMARY KEY (`Id`),
+  KEY `State` (`State`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `dataexchangelog` (
+  `Id` varchar(64) default NULL,
+  `TargetId` varchar(255) default NULL,
+  `Type` int NOT NULL default 0,
+  `Category` int NOT NULL default 0,
+  `State` int NOT NULL default 0,
+  `InTime` datetime default NULL,
+  `OutTime` datetime default NULL,
+  `Content` longtext,
+  `LogTime` datetime default NULL,
+  KEY `Id` (`Id`)
+) DEFAULT CHARSET=utf8;
+
+-- RSS sources: a name and the feed's address (RssValue).
+CREATE TABLE IF NOT EXISTS `rss` (
+  `RssID` int NOT NULL auto_increment,
+  `RssName` varchar(255) default NULL,
+  `RssValue` varchar(2048) default NULL,
+  `UpdateTime` datetime default NULL,
+  PRIMARY KEY (`RssID`),
+  KEY `RssName` (`RssName`)
+) DEFAULT CHARSET=utf8;
+
+-- Duty rosters: one per terminal name and week.
+CREATE TABLE IF NOT EXISTS `shiftmanager` (
+  `ID` varchar(64) NOT NULL,
+  `TerminalName` varchar(255) default NULL,
+  `Week` varchar(64) default NULL,
+  `Content` longtext,
+  `Photo` mediumtext,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`ID`),
+  KEY `TerminalName` (`TerminalName`,`Week`)
+) DEFAULT CHARSET=utf8;

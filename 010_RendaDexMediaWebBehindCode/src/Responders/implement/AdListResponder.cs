@@ -7,8 +7,6 @@ using RendaDex.Media.Model.Web;
 using System.Web;
 using System.Text;
 using RendaDex.Media.Model.File;
-using RendaDex.Media.Model.Constant;
-using ICSharpCode.SharpZipLib.Zip;
 using System.IO;
 using RendaDex.Media.Web.BehindCode.Utility;
 
@@ -101,10 +99,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 List<string> adListIds = JsonHelper.DeserializeObject<List<string>>(data);
-                AdListService service = this.ServiceManager.GetByType(typeof(AdListService)) as AdListService;
+                AdListService service = ServiceManager.GetByType(typeof(AdListService)) as AdListService;
                 StringBuilder sb = new StringBuilder();
 
-                AdService adservice = this.ServiceManager.GetByType(typeof(AdService)) as AdService;
+                AdService adservice = ServiceManager.GetByType(typeof(AdService)) as AdService;
                 List<string> deviceIds = new List<string>();
                 List<string> adIds = new List<string>();
 
@@ -164,7 +162,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 AdListModel adList = JsonHelper.DeserializeObject<AdListModel>(data);
-                AdListService service = this.ServiceManager.GetByType(typeof(AdListService)) as AdListService;
+                AdListService service = ServiceManager.GetByType(typeof(AdListService)) as AdListService;
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
 
                 if (string.IsNullOrEmpty(adList.CreateUserId) && SystemUserConfiguration.HasAccount(user.Account))
@@ -221,7 +219,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                     adList.CreateTime = DateTime.Now;
 
-                    AdListService service = this.ServiceManager.GetByType(typeof(AdListService)) as AdListService;
+                    AdListService service = ServiceManager.GetByType(typeof(AdListService)) as AdListService;
                     string id = service.Add(adList);
 
                     if (string.IsNullOrEmpty(id))
@@ -268,7 +266,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
-                AdListService service = this.ServiceManager.GetByType(typeof(AdListService)) as AdListService;
+                AdListService service = ServiceManager.GetByType(typeof(AdListService)) as AdListService;
 
                 if (SystemUserConfiguration.HasAccount(user.Account) || this.PermissionAdViewOthers(user))
                 {
@@ -303,7 +301,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             try
             {
-                AdListService service = this.ServiceManager.GetByType(typeof(AdListService)) as AdListService;
+                AdListService service = ServiceManager.GetByType(typeof(AdListService)) as AdListService;
                 AdListModel model = service.FindById(adListId);
 
                 if (model != null)
@@ -311,7 +309,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     model.Name = name;
                     model.Id = string.Empty;
 
-                    AdService adservice = this.ServiceManager.GetByType(typeof(AdService)) as AdService;
+                    AdService adservice = ServiceManager.GetByType(typeof(AdService)) as AdService;
                     List<AdModel> adList = adservice.FindByAdListId(adListId);
 
                     DateTime now = DateTime.Now;

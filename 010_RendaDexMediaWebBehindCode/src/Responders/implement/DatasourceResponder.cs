@@ -10,7 +10,6 @@ using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using System.Data;
-using RendaDex.Media.Web.BehindCode.Managers;
 using RendaDex.Media.Web.BehindCode.Utility;
 using System.Collections.Generic;
 using System.Data.Common;

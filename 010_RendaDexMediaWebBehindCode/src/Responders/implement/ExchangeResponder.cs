@@ -71,7 +71,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             try
             {
-                DataExchangeService service = this.ServiceManager.GetByType(typeof(DataExchangeService)) as DataExchangeService;
+                DataExchangeService service = ServiceManager.GetByType(typeof(DataExchangeService)) as DataExchangeService;
                 resp.Second = service.FindById(id).Content;
                 resp.First = true;
             }
@@ -105,7 +105,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             try
             {
-                DataExchangeService service = this.ServiceManager.GetByType(typeof(DataExchangeService)) as DataExchangeService;
+                DataExchangeService service = ServiceManager.GetByType(typeof(DataExchangeService)) as DataExchangeService;
                 service.SetState(id, int.Parse(state));
                 resp.First = true;
             }

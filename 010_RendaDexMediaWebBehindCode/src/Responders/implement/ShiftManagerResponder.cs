@@ -227,7 +227,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 int totalCount = 0;
                 ShiftManagerService pls = ServiceManager.GetByType(typeof(ShiftManagerService)) as ShiftManagerService;
-                var list = pls.FindPage(start, pagesize, ref totalCount);
+                var list = pls.FindPage(start, pagesize, out totalCount);
                 mcrm.First = true;
                 mcrm.Second = list;
                 mcrm.Third = totalCount;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 
 using Newtonsoft.Json;
-using RendaDex.Media.Model.Resources;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;
 
@@ -13,7 +12,6 @@ using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Model;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Validating;
 using RendaDex.Media.CommonLibrary;
 
 using RendaDex.Media.Constant;
