@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace RendaDex.Media.Model.DB
 {
     /// <summary>
-    /// An ad of an ad playlist (AdListId): a file (Name, Path) played on its players; State is
-    /// "unchecked", "checked" or "checkfailed".
+    /// An ad of a playlist (table ad). State is "unchecked", "checked" or "checkfailed"; PlayerIds
+    /// (table adplayerref, not a column) are the players the ad's playlist plays on.
     /// </summary>
     [Serializable]
     public class AdModel
@@ -15,7 +15,25 @@ namespace RendaDex.Media.Model.DB
         public string Name { get; set; }
         public string Path { get; set; }
         public string Type { get; set; }
+        public DateTime BeginDate { get; set; }
+        public DateTime EndDate { get; set; }
+        public DateTime BeginTime { get; set; }
+        public bool IsTiming { get; set; }
+        public int Length { get; set; }
+        public int Volume { get; set; }
+        public int Priority { get; set; }
+        public string Bak0 { get; set; }
         public string State { get; set; }
+        public DateTime SendTime { get; set; }
+        public string SendUserId { get; set; }
+        public DateTime CheckTime { get; set; }
+        public string CheckUserId { get; set; }
+        public DateTime UncheckTime { get; set; }
+        public string UncheckUserId { get; set; }
+        public DateTime ModifyTime { get; set; }
+        public string ModifyUserId { get; set; }
+        public DateTime ResubmitTime { get; set; }
+        public string ResubmitUserId { get; set; }
         public List<string> PlayerIds { get; set; }
     }
 }

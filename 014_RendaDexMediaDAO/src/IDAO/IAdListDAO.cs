@@ -7,6 +7,14 @@ namespace RendaDex.Media.IDAO
 {
     public interface IAdListDAO
     {
-        void SetAdModifyTime(string adListId, DateTime now, DbConnection con);
+        string Add(AdListModel model, DbConnection con);
+        void Modify(AdListModel model, DbConnection con);
+        void Delete(string adListId, DbConnection con);
+        List<AdListModel> FindAll(DbConnection con);
+        AdListModel FindById(string id, DbConnection con);
+        List<AdListModel> FindByName(string name, DbConnection con);
+        List<AdListModel> FindByUserId(string userId, DbConnection con);
+        DateTime FindAdModifyTime(string adListId, DbConnection con);
+        void SetAdModifyTime(string adListId, DateTime adModifyTime, DbConnection con);
     }
 }
