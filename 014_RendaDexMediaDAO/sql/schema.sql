@@ -186,6 +186,23 @@ CREATE TABLE IF NOT EXISTS `playerupdatetask` (
   KEY `Mac` (`Mac`)
 ) DEFAULT CHARSET=utf8;
 
+CREATE TABLE IF NOT EXISTS `cacheserver` (
+  `dbID` bigint NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Ip` varchar(64) default NULL,
+  `Port` int NOT NULL default 0,
+  `LastModifiedUser` varchar(255) default NULL,
+  `LastModifiedTime` datetime default NULL,
+  PRIMARY KEY (`dbID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `cacheserver_resource` (
+  `csID` bigint NOT NULL,
+  `rsID` bigint NOT NULL,
+  `Status` int NOT NULL default 0,
+  PRIMARY KEY (`csID`,`rsID`)
+) DEFAULT CHARSET=utf8;
+
 CREATE TABLE IF NOT EXISTS `programsend` (
   `Id` varchar(64) NOT NULL,
   `ProgramId` varchar(64) default NULL,

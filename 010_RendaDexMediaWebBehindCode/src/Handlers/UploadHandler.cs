@@ -27,12 +27,12 @@ namespace RendaDex.Media.Web.BehindCode.Handlers
                 try
                 {
                     handleSubFiles( WebConfiguration.PlayerLogPath);
-                    Thread.Sleep(30 * 1000);
                 }
                 catch (Exception ex)
                 {
                     nlog.Error(ex);
                 }
+                Thread.Sleep(30 * 1000);
             }
         }
 

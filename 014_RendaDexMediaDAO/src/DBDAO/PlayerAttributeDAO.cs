@@ -32,7 +32,7 @@ namespace RendaDex.Media.DBDAO
 
         public bool DeleteByPlayerIdAndName(string playerId, string attrName, DbConnection connection)
         {
-            return Execute(connection, "delete from `playerattribute` where `PlayerId` = @playerId and `Name` = @name", P("@playerId", playerId), P("@name", attrName)) >= 0;
+            return Execute(connection, "delete from `playerattribute` where `PlayerId` = @playerId and `Name` = @name", P("@playerId", playerId), P("@name", attrName)) > 0;
         }
 
         public PlayerAttributeModel FindByDeviceIdAndName(string deviceId, string attrName, DbConnection connection)

@@ -1,7 +1,6 @@
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {
     using RendaDex.Media.Constant;
-    using RendaDex.Media.Constant.Enums;
     using RendaDex.Media.Model.DB;
     using RendaDex.Media.Model.File;
     using RendaDex.Media.Model.Web;

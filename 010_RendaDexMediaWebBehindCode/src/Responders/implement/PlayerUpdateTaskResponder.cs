@@ -94,7 +94,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 int totalCount = 0;
                 var service =
                     ServiceManager.GetByType(typeof(PlayerUpdateTaskService)) as PlayerUpdateTaskService;
-                IList<PlayerUpdateTaskModel> playerList = service.PageFind(page, start, limit, propertyName, direction, ref totalCount);
+                IList<PlayerUpdateTaskModel> playerList = service.PageFind(page, start, limit, propertyName, direction, out totalCount);
                 rm.First = true;
                 rm.Second = playerList;
                 rm.Third = totalCount;
@@ -356,7 +356,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 int totalCount = 0;
                 var service =
                     ServiceManager.GetByType(typeof(PlayerUpdateTaskService)) as PlayerUpdateTaskService;
-                List<PlayerUpdateTaskModel> playerList = service.FindPageByPackPath(packPath, playerFilter.ToString(), start, limit, parameters, ref totalCount);
+                List<PlayerUpdateTaskModel> playerList = service.FindPageByPackPath(packPath, playerFilter.ToString(), start, limit, parameters, out totalCount);
                 rm.First = true;
                 rm.Second = playerList;
                 rm.Third = totalCount;
