@@ -274,7 +274,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             response.CacheControl = "private";
             response.ContentType = "application/octet-stream";
             response.AddHeader("Accept-Ranges", "bytes");
-            response.AddHeader("Content-Length", fi.Length.ToString());
+            response.AddHeader("Content-Length", (fi.Length - offset).ToString());
             response.AddHeader("Content-Disposition", string.Format("attachment;filename={0}", src));
 
             response.BufferOutput = true;
