@@ -16,7 +16,6 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.NetWork;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Service;
 using Xunit;
 
 namespace RendaDex.Media.Tests
@@ -168,15 +167,18 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("True", Upload("statistic"));
             }
 
-            var logs = new LogsService();
-            DateTime day = new DateTime(2012, 8, 30);
-            List<LogModel> found = null;
-            for (int i = 0; i < 90 && (found == null || found.Count == 0); i++)
+            // The import thread takes the file within its 30 s round; the log is read as a page reads it.
+            JArray found = new JArray();
+            using (var web = new WebClientSession())
             {
-                Thread.Sleep(1000);
-                found = logs.Find(new List<string> { device }, null, day, day.AddDays(1));
+                for (int i = 0; i < 90 && found.Count == 0; i++)
+                {
+                    Thread.Sleep(1000);
+                    found = JArray.Parse(web.Text("sw.aspx", "responderID", "common", "class", "LogsService", "method", "Find",
+                        "arguments", "[[\"" + device + "\"],null,\"2012-08-30T00:00:00\",\"2012-08-31T00:00:00\"]"));
+                }
             }
-            Assert.Equal("a.mp4", found.Single().Url);
+            Assert.Equal("a.mp4", (string)found.Single()["url"]);
         }
 
         private static KeyValuePair<int, string> Ask(int type, object body = null)
