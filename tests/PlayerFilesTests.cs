@@ -133,6 +133,8 @@ namespace RendaDex.Media.Tests
                 Assert.Contains(web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "getupdatepacklist")["second"], t => (string)t["packageName"] == pack);
                 JObject page = web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "findpagebypackpath", "packPath", pack, "deviceId", p.DeviceId, "limit", "10");
                 Assert.Equal(1, (int)page["third"]);
+                // The task grid sorts by the player's name.
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "read", "limit", "5", "sort", "[{\"property\":\"playerName\",\"direction\":\"ASC\"}]")["first"]);
 
                 // The player asks for its unfinished task, then reports it done.
                 string[] call = { "responderID", "common", "class", "PlayerUpdateTaskService", "method", "GetUnfinishedTaskByMac", "arguments", "[\"" + p.DeviceId + "\"]" };

@@ -90,7 +90,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<PlayerUpdateTaskModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn)
         {
-            return Query<PlayerUpdateTaskModel>(conn, "select * from `playerupdatetask`" + PageHelper.OrderBy(sort, dir, "CreateTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
+            return Query<PlayerUpdateTaskModel>(conn, WithPlayer + PageHelper.OrderBy(sort, dir, "CreateTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
         }
 
         private static int SetState(string taskID, int state, DbConnection conn)
