@@ -327,3 +327,81 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+-- LED screens (LEDModel) and their name/value settings (LEDAttributeModel).
+CREATE TABLE IF NOT EXISTS `led` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `DeviceId` varchar(64) default NULL,
+  `GroupId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `ledattribute` (
+  `Id` varchar(64) NOT NULL,
+  `LEDId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Value` text,
+  `Remark` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `LEDId` (`LEDId`)
+) DEFAULT CHARSET=utf8;
+
+-- LED programs (LEDProgramModel) and their Xml.
+CREATE TABLE IF NOT EXISTS `ledprogram` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CategoryId` varchar(64) default NULL,
+  `Json` longtext,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `ledprogramcontent` (
+  `ProgramId` varchar(64) NOT NULL,
+  `Xml` longtext,
+  PRIMARY KEY (`ProgramId`)
+) DEFAULT CHARSET=utf8;
+
+-- Sends of LED programs to screens (LEDSendModel).
+CREATE TABLE IF NOT EXISTS `led_send` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `ProgramId` varchar(64) default NULL,
+  `DeviceId` varchar(64) default NULL,
+  `Type` varchar(64) default NULL,
+  `SendState` varchar(64) default NULL,
+  `CheckState` varchar(64) default NULL,
+  `BeginTime` datetime default NULL,
+  `EndTime` datetime default NULL,
+  `SendTime` datetime default NULL,
+  `CheckTime` datetime default NULL,
+  `UncheckTime` datetime default NULL,
+  `SendUserId` varchar(64) default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  `UncheckUserId` varchar(64) default NULL,
+  `Data` longtext,
+  `Priority` int default 1,
+  `Len` int default 0,
+  `Order` int default 0,
+  `Batch` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+-- Failed sends to LED screens (LedSendErrorModel).
+CREATE TABLE IF NOT EXISTS `ledsenderror` (
+  `ID` varchar(64) NOT NULL,
+  `LedName` varchar(255) default NULL,
+  `ProgramName` varchar(255) default NULL,
+  `ErrorType` varchar(64) default NULL,
+  `ErrorContent` text,
+  `CreatedTime` datetime default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;

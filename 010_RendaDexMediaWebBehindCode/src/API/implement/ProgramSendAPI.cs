@@ -7,7 +7,6 @@ using RendaDex.Media.Web.BehindCode.Responders;
 using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Web.BehindCode.Web;
 using RendaDex.Media.Serialization;
 using System.Timers;
 using RendaDex.Media.Model.API;
@@ -31,12 +30,15 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             HttpRequest req = HttpContext.Current.Request;
             HttpResponse res = HttpContext.Current.Response;
             string action = req.Params.Get("command").ToLower();
+            rm = new ResponseModel();
+            errorMessage = null;
             switch (action)
             {
                 case "programsend":
                     programsend(req, res);
                     break; 
             }
+            res.Write(JsonHelper.SerializeObject(rm));
         }
 
         private void programsend(HttpRequest request, HttpResponse response)

@@ -4,7 +4,6 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Web;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Providers;
 using RendaDex.Media.Model.DB;
 using Newtonsoft.Json;
 using RendaDex.Media.Model.Web;
@@ -15,8 +14,6 @@ using Newtonsoft.Json.Linq;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Model.File;
 using RendaDex.Media.Web.BehindCode.Responders.implement;
-using RendaDex.Media.Shared.Web;
-using RendaDex.Media.Service.Interface;
 using LEDEngineAPI;
 using RendaDex.Media.Constant;
 
@@ -147,7 +144,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 string msg = null;
                 LEDModel led = JsonHelper.DeserializeObject<LEDModel>(strLedJson);
-                result.First = MediaServerTool.LEDTransit((int)TransitType.SendTransit, led, strTxt, out msg);
+                result.First = MediaServerTool.LEDTransit((int)TransitType.SendTransit, led, strTxt, ref msg);
                 result.Fourth = msg;
             }
             catch (Exception err)
@@ -324,14 +321,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // comparison is case-sensitive, so "Network" falls to the other branch.
                 if (communicateMode == "network")
                 {
-                    MediaServerTool.LEDTransit(transitType, led, null, out msg);
+                    MediaServerTool.LEDTransit(transitType, led, null, ref msg);
                     result.First = true;
                     //异步
                 }
                 else
                 {
                     // For other modes, the transit return value decides success.
-                    result.First = MediaServerTool.LEDTransit(transitType, led, null, out msg);
+                    result.First = MediaServerTool.LEDTransit(transitType, led, null, ref msg);
                 }
                 result.Fourth = msg;
             }
@@ -391,7 +388,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 }
                 else
                 {
-                    flag = MediaServerTool.LEDTransit((int)TransitType.AutoPower, led, null, out msg);
+                    flag = MediaServerTool.LEDTransit((int)TransitType.AutoPower, led, null, ref msg);
                 }
 
                 result.Fourth = msg;
@@ -436,7 +433,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 if (flag)
                 {
                     string message = null;
-                    result.First = MediaServerTool.LEDTransit((int)TransitType.DebugTransit, connLed, JsonHelper.SerializeObject(led, false), out message);
+                    result.First = MediaServerTool.LEDTransit((int)TransitType.DebugTransit, connLed, JsonHelper.SerializeObject(led, false), ref message);
                     result.Fourth = message;
                     result.Second = led;
                 }
@@ -482,7 +479,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         string model = led.GetAttributeValueByName("model") + "channeling";
                         string message = null;
-                        MediaServerTool.LEDTransit((int)TransitType.MediaTransit, led, JsonHelper.SerializeObject(led, false), out message);
+                        MediaServerTool.LEDTransit((int)TransitType.MediaTransit, led, JsonHelper.SerializeObject(led, false), ref message);
                         result.Fourth = message;
                     }
                 }

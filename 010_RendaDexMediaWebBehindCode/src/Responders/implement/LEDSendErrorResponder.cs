@@ -4,8 +4,6 @@ using System.Web;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Common;
-using Media.Constant;
 
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement

@@ -305,17 +305,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         void SetLedSendError(ResponseModel rm)
         {
             // Every caller sets First on all paths before this runs. When First is true, an error
-            // record is written only if Third is not "success".
+            // record is written only if Third is a send's outcome other than "success".
             if ((bool)rm.First)
             {
-                if (rm.Third.ToString() != "success")
+                if (rm.Third != null && rm.Third.ToString() != "success" && rm.Third.ToString() != "unsent")
                 {
                     LEDSendErrorService service = ServiceManager.GetByType(typeof(LEDSendErrorService)) as LEDSendErrorService;
                     var sendModel = rm.Second as LEDSendModel;
                     var sendError = new LedSendErrorModel()
                     {
-                        LedName = sendModel.LedName,
-                        ProgramName = sendModel.Name,
+                        LedName = sendModel == null ? "" : sendModel.LedName,
+                        ProgramName = sendModel == null ? "" : sendModel.Name,
                         CreatedTime = DateTime.Now
                     };
 
@@ -361,8 +361,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             }
                             break;
 
-                        // Any other state, such as "unsent", is recorded with the generic error
-                        // type and no content.
+                        // Any other state is recorded with the generic error type and no content.
                         default:
                             sendError.ErrorType = tr("error");
                             break;
@@ -377,10 +376,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var sendModel = rm.Second as LEDSendModel;
                 service.Add(new LedSendErrorModel
                 {
-                    LedName = sendModel.LedName,
-                    ProgramName = sendModel.Name,
+                    LedName = sendModel == null ? "" : sendModel.LedName,
+                    ProgramName = sendModel == null ? "" : sendModel.Name,
                     ErrorType = "x86" + tr("error"), 
-                    ErrorContent = rm.Fourth.ToString(),
+                    ErrorContent = Convert.ToString(rm.Fourth),
                     CreatedTime = DateTime.Now
                 });
             }

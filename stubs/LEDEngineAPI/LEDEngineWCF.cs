@@ -1,0 +1,155 @@
+// Stand-in for LEDEngineAPI, the client of the LED engine service that drives the LED screens
+// (no package serves it). Only the members the web calls. The engine is kept in this process: one
+// engine per address, which keeps each screen's power, time, timer power and programs and the
+// timing tasks, and answers the calls from them. No screen is driven.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using LEDEngineAPI.ServiceReference1;
+
+namespace LEDEngineAPI
+{
+    public class LEDEngineWCF : IDisposable
+    {
+        private static readonly Dictionary<string, LEDEngineClient> Engines = new Dictionary<string, LEDEngineClient>();
+
+        public LEDEngineWCF(string address)
+        {
+            if (string.IsNullOrEmpty(address)) throw new ArgumentNullException("address");
+            lock (Engines)
+            {
+                LEDEngineClient client;
+                if (!Engines.TryGetValue(address, out client)) Engines[address] = client = new LEDEngineClient();
+                Client = client;
+            }
+        }
+
+        public LEDEngineClient Client { get; private set; }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// A screen as the engine keeps it.
+    /// </summary>
+    public class LEDScreenState
+    {
+        public string DeviceId { get; set; }
+        public bool PowerOn { get; set; }
+        public DateTime? TimeSetAt { get; set; }
+        public string TimerPower { get; set; }
+        public List<string> Programs { get; } = new List<string>();
+        public int Attachments { get; set; }
+    }
+
+    public class LEDEngineClient
+    {
+        private readonly Dictionary<string, LEDScreenState> screens = new Dictionary<string, LEDScreenState>();
+        private readonly List<string> timingTasks = new List<string>();
+
+        public bool PowerOn(out string msg, string ledXml)
+        {
+            return Do(ledXml, s => s.PowerOn = true, out msg);
+        }
+
+        public bool PowerOff(out string msg, string ledXml)
+        {
+            return Do(ledXml, s => s.PowerOn = false, out msg);
+        }
+
+        public bool ResizeTime(out string msg, string ledXml)
+        {
+            return Do(ledXml, s => s.TimeSetAt = DateTime.Now, out msg);
+        }
+
+        public bool SetScreenTimerPowerOnOff(out string msg, string ledXml, string autoPowerData)
+        {
+            return Do(ledXml, s => s.TimerPower = autoPowerData, out msg);
+        }
+
+        public bool SetScreenCancelTimerPowerOnOff(out string msg, string ledXml)
+        {
+            return Do(ledXml, s => s.TimerPower = null, out msg);
+        }
+
+        public bool AddProgram(out string msg, string ledXml, string programXml, program_File_content[] attachments)
+        {
+            string program = Value(programXml, "Id");
+            if (string.IsNullOrEmpty(program))
+            {
+                msg = "program xml without Id";
+                return false;
+            }
+            return Do(ledXml, s => { s.Programs.Add(program); s.Attachments += attachments == null ? 0 : attachments.Length; }, out msg);
+        }
+
+        /// <summary>
+        /// tasks: a JSON array of {Led, Program, Time}; replaces the tasks kept.
+        /// </summary>
+        public bool SetTimingProgram(out string msg, string tasks)
+        {
+            var rows = Newtonsoft.Json.Linq.JArray.Parse(tasks);
+            lock (timingTasks)
+            {
+                timingTasks.Clear();
+                timingTasks.AddRange(rows.Select(r => r.ToString(Newtonsoft.Json.Formatting.None)));
+            }
+            msg = rows.Count + " tasks";
+            return true;
+        }
+
+        public string GetTimingTasks()
+        {
+            lock (timingTasks)
+            {
+                return "[" + string.Join(",", timingTasks) + "]";
+            }
+        }
+
+        private bool Do(string ledXml, Action<LEDScreenState> change, out string msg)
+        {
+            string deviceId = Value(ledXml, "DeviceId");
+            if (string.IsNullOrEmpty(deviceId))
+            {
+                msg = "led xml without DeviceId";
+                return false;
+            }
+            lock (screens)
+            {
+                LEDScreenState s;
+                if (!screens.TryGetValue(deviceId, out s)) screens[deviceId] = s = new LEDScreenState { DeviceId = deviceId, PowerOn = true };
+                change(s);
+            }
+            msg = "ok";
+            return true;
+        }
+
+        private static string Value(string xml, string name)
+        {
+            try
+            {
+                var e = XDocument.Parse(xml).Root.Element(name);
+                return e == null ? null : e.Value;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}
+
+namespace LEDEngineAPI.ServiceReference1
+{
+    /// <summary>
+    /// A file a program shows (e.g. a picture), sent with the program.
+    /// </summary>
+    public class program_File_content
+    {
+        public string Src { get; set; }
+        public byte[] Content { get; set; }
+    }
+}
