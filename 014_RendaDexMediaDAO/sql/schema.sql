@@ -405,3 +405,124 @@ CREATE TABLE IF NOT EXISTS `ledsenderror` (
   `CreatedTime` datetime default NULL,
   PRIMARY KEY (`ID`)
 ) DEFAULT CHARSET=utf8;
+
+-- Wifi (e-ink) boards (WifiBoardModel), their groups and program groups (WifiBoardGroup; root -1).
+CREATE TABLE IF NOT EXISTS `wifiboard` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `mode` int default NULL,
+  `name` varchar(255) default NULL,
+  `groupid` int default -1,
+  `mac` varchar(64) NOT NULL,
+  `battery` double default NULL,
+  `width` double default 0,
+  `height` double default 0,
+  `epdsize` int default 0,
+  `planes` int default NULL,
+  `sleeptime` int default NULL,
+  `version` varchar(64) default NULL,
+  `model` varchar(64) default NULL,
+  `manufacturer` varchar(255) default NULL,
+  `temperature` double default NULL,
+  `downloadstate` varchar(64) default NULL,
+  `lastreporttime` datetime default NULL,
+  PRIMARY KEY (`id`),
+  UNIQUE KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardgroup` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `name` varchar(255) default NULL,
+  `parentid` int default NULL,
+  `modifytime` datetime default NULL,
+  `modifyuser` varchar(64) default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardprogramgroup` LIKE `wifiboardgroup`;
+
+-- Board programs (WifiBoardProgram) and their content (WifiBoardProgramContent).
+CREATE TABLE IF NOT EXISTS `wifiboardprogram` (
+  `id` varchar(64) NOT NULL,
+  `name` varchar(255) default NULL,
+  `type` int default 0,
+  `modifyTime` datetime default NULL,
+  `modifyUserId` varchar(64) default NULL,
+  `remark` varchar(1024) default NULL,
+  `T1` int default 0,
+  `T2` int default 0,
+  `T3` int default 0,
+  `bak` text,
+  `categoryid` int default -1,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardprogramcontent` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `programid` varchar(64) default NULL,
+  `content` longtext,
+  `thumbnail` longblob,
+  PRIMARY KEY (`id`),
+  KEY `programid` (`programid`)
+) DEFAULT CHARSET=utf8;
+
+-- Programs waiting to go to boards (WifiBoardSend) and what went (WifiBoardSendHis).
+CREATE TABLE IF NOT EXISTS `wifiboardsend` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `cmdid` varchar(64) default NULL,
+  `mac` varchar(64) default NULL,
+  `name` varchar(255) default NULL,
+  `createtime` datetime default NULL,
+  `sendtime` datetime default NULL,
+  `programid` varchar(64) default NULL,
+  `programname` varchar(255) default NULL,
+  `synchronizecontents` int default NULL,
+  `thumbnail` longblob,
+  `refreshside` varchar(16) default NULL,
+  `pattern` int default 0,
+  PRIMARY KEY (`id`),
+  KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardsendhis` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `cmdid` varchar(64) default NULL,
+  `mac` varchar(64) default NULL,
+  `name` varchar(255) default NULL,
+  `programid` varchar(64) default NULL,
+  `programname` varchar(255) default NULL,
+  `synchronizecontents` int default NULL,
+  `snapshot` longblob,
+  `sendtime` datetime default NULL,
+  `updatetime` datetime default NULL,
+  `sender` varchar(64) default NULL,
+  `state` int default 0,
+  `refreshside` varchar(16) default NULL,
+  `remark` varchar(1024) default NULL,
+  PRIMARY KEY (`id`),
+  KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+-- Data contexts of board programs (WifiBoardDataContext), bound to boards by mac, and the
+-- comments on the columns of the views they read (wifiboardviewcomment).
+CREATE TABLE IF NOT EXISTS `wifiboarddatacontext` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `name` varchar(255) default NULL,
+  `catalog` varchar(255) default NULL,
+  `content` longtext,
+  `modifytime` datetime default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboarddatacontextbind` (
+  `mac` varchar(64) NOT NULL,
+  `datacontextid` int NOT NULL,
+  PRIMARY KEY (`mac`, `datacontextid`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardviewcomment` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `source` varchar(255) default NULL,
+  `comment` varchar(1024) default NULL,
+  `column` varchar(255) default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;

@@ -776,7 +776,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 WifiBoardService programservice = ServiceManager.GetByType(typeof(WifiBoardService)) as WifiBoardService;
-                var result = programservice.GetBoards(ref count, istart, ilimit,macs2);
+                var result = programservice.GetBoards(out count, istart, ilimit,macs2);
                 foreach (var item in result)
                 {
                     if (string.IsNullOrEmpty(item.name)) item.name = item.mac;
@@ -820,10 +820,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     WifiBoardService programservice = ServiceManager.GetByType(typeof(WifiBoardService)) as WifiBoardService;
                     IList<WifiBoardModel> result;
                     if (igroupid == WifiBoardModel.RootGroupid)
-                        result = programservice.GetBoards(ref count, istart, ilimit, null);
+                        result = programservice.GetBoards(out count, istart, ilimit, null);
                     else
                         result = programservice.GetBoardsByGroupid(igroupid, istart, ilimit,
-                                                           ref count);
+                                                           out count);
                     if (!string.IsNullOrEmpty(mac))
                     {
                         result = result.Where(w => w.mac.Contains(mac)).ToList();
@@ -1029,7 +1029,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     endtime1 = new DateTime(endtime1.Year, endtime1.Month, endtime1.Day, 23, 59, 59);
                 }
-                var result = wifiservice.GetSendHistory(name, starttime1, endtime1, istart, ilimit, ref count);
+                var result = wifiservice.GetSendHistory(name, starttime1, endtime1, istart, ilimit, out count);
 
                 return_json.First = true;//返回明确状态
                 return_json.Second = result;
@@ -1089,7 +1089,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 
                 if (!findOne)//最后的查找策略
                 {
-                    var result = programservice.SearchProgram(name, istart, ilimit, ref count);
+                    var result = programservice.SearchProgram(name, istart, ilimit, out count);
                     foreach (var item in result)
                     {
                         var wb = item;
@@ -1446,7 +1446,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                                     url = string.Format("{0}{1}{2}", url, "sendprogram?programid=", programid);
 
                                     var client = new HttpClient();
-                                    var boards = service.GetBoards(ref count, 0, 1000, sends.Select(m => m.mac).ToArray()).ToDictionary(m => m.mac);
+                                    var boards = service.GetBoards(out count, 0, 1000, sends.Select(m => m.mac).ToArray()).ToDictionary(m => m.mac);
                                     var pdu = new
                                     {
                                         ser_id = ((senttime.Ticks - date1970.Ticks) / 10000).ToString(),
