@@ -69,6 +69,13 @@ namespace RendaDex.Media.Tests
                 JToken group = Led(web, "loadalltree", "state", "all")["second"]["children"].Single(g => (string)g["id"] == groupId);
                 Assert.Equal(deviceId, (string)group["children"].Single()["deviceId"]);
 
+                // A screen found at its address gets a device id and that id as its first name.
+                var atIp = new JObject { ["DeviceId"] = "", ["Attributes"] = new JArray(new JObject { ["Name"] = "ip", ["Value"] = "10.77.0.64" }) };
+                JObject found = Led(web, "openledconn", "ledData", atIp.ToString());
+                Assert.True((bool)found["first"]);
+                Assert.NotEmpty((string)found["second"]["deviceId"]);
+                Assert.Equal((string)found["second"]["deviceId"], (string)found["second"]["name"]);
+
                 // A network screen is driven through the media server's LED transit.
                 foreach (string action in new[] { "startup", "shutdown", "adjusttime" })
                 {

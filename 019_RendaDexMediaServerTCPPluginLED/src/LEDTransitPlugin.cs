@@ -15,8 +15,8 @@ namespace RendaDex.Media.Server.TCPPlugin.LEDTransit
     /// 2001-2009, Data: the screen's LEDModel, Content: text, program xml or settings). The screens
     /// are devices not reached here: the server keeps each one's last power, time, timer power,
     /// text, program and settings, and answers 1302 with a TransitResponseModel (Remark: the
-    /// message; for 2007 OpenConnection, Data: the screen). A request it cannot carry out gets 303
-    /// with the reason in Remark.
+    /// message; for 2007 OpenConnection, which finds a screen at its ip, Data: the screen). A
+    /// request it cannot carry out gets 303 with the reason in Remark.
     /// </summary>
     public class LEDTransitPlugin : RendaDex.Media.Server.TCPPlugin.Base.TCPPluginBase
     {
@@ -50,13 +50,13 @@ namespace RendaDex.Media.Server.TCPPlugin.LEDTransit
                 request = MessageHelper.Unpack<TransitRequestModel>(data);
                 LEDModel led = request.Data == null ? null : ObjectHelper.DeserializeObject<LEDModel>(request.Data);
                 this.Output(string.Format("{0} {1} -> {2}", accept.RemoteEndPoint, request.TransitType, request.To));
-                if (string.IsNullOrEmpty(request.To))
+                // A screen being found (2007) has no device id yet.
+                if (string.IsNullOrEmpty(request.To) && request.TransitType != 2007)
                 {
                     Reply(accept, 303, request, "no led", null);
                     return;
                 }
                 string key = null, value = request.Content;
-                byte[] answer = null;
                 switch (request.TransitType)
                 {
                     case 2001: key = "settings"; break;
@@ -72,9 +72,13 @@ namespace RendaDex.Media.Server.TCPPlugin.LEDTransit
                             Reply(accept, 303, request, "led has no ip", null);
                             return;
                         }
-                        key = request.TransitType == 2007 ? "connection" : "debug";
+                        if (request.TransitType == 2007)
+                        {
+                            Reply(accept, 1302, request, "ok", request.Data);
+                            return;
+                        }
+                        key = "debug";
                         value = led.GetAttributeValueByName("ip");
-                        answer = request.TransitType == 2007 ? request.Data : null;
                         break;
                     case 2009: key = "text"; break;
                     default:
@@ -88,7 +92,7 @@ namespace RendaDex.Media.Server.TCPPlugin.LEDTransit
                     screen[key] = value;
                     this.Output(request.To + ": " + string.Join("; ", screen.Select(p => p.Key + "=" + p.Value)));
                 }
-                Reply(accept, 1302, request, "ok", answer);
+                Reply(accept, 1302, request, "ok", null);
             }
             catch (Exception ex)
             {

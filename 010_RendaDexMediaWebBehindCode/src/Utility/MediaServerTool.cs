@@ -843,12 +843,17 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             }
             finally
             {
-                if (sKet != null)
+                // The socket may be closed already, so Shutdown may throw: the empty catch absorbs it.
+                try
                 {
-                    sKet.Shutdown(SocketShutdown.Both);
-                    sKet.Close();
-                    sKet.Dispose();
+                    if (sKet != null)
+                    {
+                        sKet.Shutdown(SocketShutdown.Both);
+                        sKet.Close();
+                        sKet.Dispose();
+                    }
                 }
+                catch { }
             }
         }
         #endregion
