@@ -948,9 +948,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // Each export gets its own folder stamped down to ten-millionths of a second. An
                 // existing folder of that name is emptied and recreated.
                 string dirPath = "\\DownLoadTemp\\" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss_fffffff");
-                string dirWebPath = HttpContext.Current.Server.MapPath(dirPath); //转换相对服务器路径
+                string dirWebPath = HttpContext.Current.Server.MapPath(dirPath.Replace("\\", "/")); //转换相对服务器路径
                 string filePath = dirPath + "\\" + fileName;
-                string filePathMap = HttpContext.Current.Server.MapPath(filePath); //转换相对服务器路径
+                string filePathMap = HttpContext.Current.Server.MapPath(filePath.Replace("\\", "/")); //转换相对服务器路径
                 if (!Directory.Exists(dirWebPath))
                 {
                     Directory.CreateDirectory(dirWebPath);
@@ -1027,7 +1027,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     return;
                 }
-                string filePath = HttpContext.Current.Server.MapPath(downLoad); //转换相对服务器路径
+                string filePath = HttpContext.Current.Server.MapPath(downLoad.Replace("\\", "/")); //转换相对服务器路径
                 if (File.Exists(filePath))
                 {
                     FileInfo fi = new FileInfo(filePath);
