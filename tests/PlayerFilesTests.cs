@@ -155,7 +155,7 @@ namespace RendaDex.Media.Tests
         public void UploadedLog_IsImportedIntoThePlayerLog()
         {
             string device = "00:10:" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using (var client = new HttpClient())
+            using (var client = new System.Net.Http.HttpClient())
             {
                 string Upload(string type)
                 {
@@ -207,7 +207,7 @@ namespace RendaDex.Media.Tests
             Assert.Equal("10.77.0.2:6101/sw.aspx", address);
             // SourceUtility lists a directory through it.
             string pack = NewPack("x");
-            using (var client = new HttpClient())
+            using (var client = new System.Net.Http.HttpClient())
             {
                 string files = client.GetStringAsync("http://" + address + "?responderId=downloadFile&action=files&dir=/opt/update").Result;
                 Assert.Contains(pack, files.Split('\n'));

@@ -632,3 +632,202 @@ CREATE TABLE IF NOT EXISTS `shiftmanager` (
   PRIMARY KEY (`ID`),
   KEY `TerminalName` (`TerminalName`,`Week`)
 ) DEFAULT CHARSET=utf8;
+
+-- LED screens (LEDModel) and their name/value settings (LEDAttributeModel).
+CREATE TABLE IF NOT EXISTS `led` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `DeviceId` varchar(64) default NULL,
+  `GroupId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `ledattribute` (
+  `Id` varchar(64) NOT NULL,
+  `LEDId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Value` text,
+  `Remark` varchar(1024) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `LEDId` (`LEDId`)
+) DEFAULT CHARSET=utf8;
+
+-- LED programs (LEDProgramModel) and their Xml.
+CREATE TABLE IF NOT EXISTS `ledprogram` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  `CategoryId` varchar(64) default NULL,
+  `Json` longtext,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `ledprogramcontent` (
+  `ProgramId` varchar(64) NOT NULL,
+  `Xml` longtext,
+  PRIMARY KEY (`ProgramId`)
+) DEFAULT CHARSET=utf8;
+
+-- Sends of LED programs to screens (LEDSendModel).
+CREATE TABLE IF NOT EXISTS `led_send` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `ProgramId` varchar(64) default NULL,
+  `DeviceId` varchar(64) default NULL,
+  `Type` varchar(64) default NULL,
+  `SendState` varchar(64) default NULL,
+  `CheckState` varchar(64) default NULL,
+  `BeginTime` datetime default NULL,
+  `EndTime` datetime default NULL,
+  `SendTime` datetime default NULL,
+  `CheckTime` datetime default NULL,
+  `UncheckTime` datetime default NULL,
+  `SendUserId` varchar(64) default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  `UncheckUserId` varchar(64) default NULL,
+  `Data` longtext,
+  `Priority` int default 1,
+  `Len` int default 0,
+  `Order` int default 0,
+  `Batch` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+-- Failed sends to LED screens (LedSendErrorModel).
+CREATE TABLE IF NOT EXISTS `ledsenderror` (
+  `ID` varchar(64) NOT NULL,
+  `LedName` varchar(255) default NULL,
+  `ProgramName` varchar(255) default NULL,
+  `ErrorType` varchar(64) default NULL,
+  `ErrorContent` text,
+  `CreatedTime` datetime default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+-- Wifi (e-ink) boards (WifiBoardModel), their groups and program groups (WifiBoardGroup; root -1).
+CREATE TABLE IF NOT EXISTS `wifiboard` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `mode` int default NULL,
+  `name` varchar(255) default NULL,
+  `groupid` int default -1,
+  `mac` varchar(64) NOT NULL,
+  `battery` double default NULL,
+  `width` double default 0,
+  `height` double default 0,
+  `epdsize` int default 0,
+  `planes` int default NULL,
+  `sleeptime` int default NULL,
+  `version` varchar(64) default NULL,
+  `model` varchar(64) default NULL,
+  `manufacturer` varchar(255) default NULL,
+  `temperature` double default NULL,
+  `downloadstate` varchar(64) default NULL,
+  `lastreporttime` datetime default NULL,
+  PRIMARY KEY (`id`),
+  UNIQUE KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardgroup` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `name` varchar(255) default NULL,
+  `parentid` int default NULL,
+  `modifytime` datetime default NULL,
+  `modifyuser` varchar(64) default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardprogramgroup` LIKE `wifiboardgroup`;
+
+-- Board programs (WifiBoardProgram) and their content (WifiBoardProgramContent).
+CREATE TABLE IF NOT EXISTS `wifiboardprogram` (
+  `id` varchar(64) NOT NULL,
+  `name` varchar(255) default NULL,
+  `type` int default 0,
+  `modifyTime` datetime default NULL,
+  `modifyUserId` varchar(64) default NULL,
+  `remark` varchar(1024) default NULL,
+  `T1` int default 0,
+  `T2` int default 0,
+  `T3` int default 0,
+  `bak` text,
+  `categoryid` int default -1,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardprogramcontent` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `programid` varchar(64) default NULL,
+  `content` longtext,
+  `thumbnail` longblob,
+  PRIMARY KEY (`id`),
+  KEY `programid` (`programid`)
+) DEFAULT CHARSET=utf8;
+
+-- Programs waiting to go to boards (WifiBoardSend) and what went (WifiBoardSendHis).
+CREATE TABLE IF NOT EXISTS `wifiboardsend` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `cmdid` varchar(64) default NULL,
+  `mac` varchar(64) default NULL,
+  `name` varchar(255) default NULL,
+  `createtime` datetime default NULL,
+  `sendtime` datetime default NULL,
+  `programid` varchar(64) default NULL,
+  `programname` varchar(255) default NULL,
+  `synchronizecontents` int default NULL,
+  `thumbnail` longblob,
+  `refreshside` varchar(16) default NULL,
+  `pattern` int default 0,
+  PRIMARY KEY (`id`),
+  KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardsendhis` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `cmdid` varchar(64) default NULL,
+  `mac` varchar(64) default NULL,
+  `name` varchar(255) default NULL,
+  `programid` varchar(64) default NULL,
+  `programname` varchar(255) default NULL,
+  `synchronizecontents` int default NULL,
+  `snapshot` longblob,
+  `sendtime` datetime default NULL,
+  `updatetime` datetime default NULL,
+  `sender` varchar(64) default NULL,
+  `state` int default 0,
+  `refreshside` varchar(16) default NULL,
+  `remark` varchar(1024) default NULL,
+  PRIMARY KEY (`id`),
+  KEY `mac` (`mac`)
+) DEFAULT CHARSET=utf8;
+
+-- Data contexts of board programs (WifiBoardDataContext), bound to boards by mac, and the
+-- comments on the columns of the views they read (wifiboardviewcomment).
+CREATE TABLE IF NOT EXISTS `wifiboarddatacontext` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `name` varchar(255) default NULL,
+  `catalog` varchar(255) default NULL,
+  `content` longtext,
+  `modifytime` datetime default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboarddatacontextbind` (
+  `mac` varchar(64) NOT NULL,
+  `datacontextid` int NOT NULL,
+  PRIMARY KEY (`mac`, `datacontextid`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wifiboardviewcomment` (
+  `id` int NOT NULL AUTO_INCREMENT,
+  `source` varchar(255) default NULL,
+  `comment` varchar(1024) default NULL,
+  `column` varchar(255) default NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
