@@ -1,18 +1,24 @@
 #!/bin/bash
 # Starts the media server (015) inside the test host namespace (scripts/netns.sh) under Xvfb, in
-# the background, and waits until its TCP port answers. "stop" ends it. Needs root.
+# the background, and waits until its TCP port answers, with the video converter (stand-in,
+# stubs/VideoConverter) on the web's task folder. "stop" ends them. Needs root.
 #   bash scripts/start-mediaserver.sh        start (builds 015 first if its exe is missing)
 #   bash scripts/start-mediaserver.sh stop   stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
 BIN=015_RendaDexMediaServer/bin/Debug
 PIDFILE=$BIN/mediaserver.pid
+CONVERTER=stubs/VideoConverter/bin/Debug
 
 if [ "${1:-}" = stop ]; then
     if [ -f "$PIDFILE" ]; then
         kill -- -"$(cat "$PIDFILE")" 2>/dev/null || true
         rm -f "$PIDFILE"
         echo "Media server stopped"
+    fi
+    if [ -f "$CONVERTER/converter.pid" ]; then
+        kill -- -"$(cat "$CONVERTER/converter.pid")" 2>/dev/null || true
+        rm -f "$CONVERTER/converter.pid"
     fi
     exit 0
 fi
@@ -27,6 +33,11 @@ mkdir -p "$BIN/logs"
 ip netns exec "${RDX_NS:-rdx}" env MONO_IOMAP=all setsid xvfb-run -a -s "-screen 0 1024x768x24" \
     mono "$BIN/RendaDex.Media.Server.exe" >"$BIN/logs/console.log" 2>&1 &
 echo $! >"$PIDFILE"
+# The web writes its conversion tasks to Tasks beside its web root (MediaServerTool).
+[ -f "$CONVERTER/VideoConverter.exe" ] || dotnet build stubs/VideoConverter/VideoConverter.csproj
+ip netns exec "${RDX_NS:-rdx}" setsid mono "$CONVERTER/VideoConverter.exe" \
+    "$PWD/010_RendaDexMediaWebBehindCode/Tasks" /usr/bin/ffmpeg >"$BIN/logs/converter.log" 2>&1 &
+echo $! >"$CONVERTER/converter.pid"
 for _ in $(seq 60); do
     if ip netns exec "${RDX_NS:-rdx}" bash -c "exec 3<>/dev/tcp/$IP/$PORT" 2>/dev/null; then
         echo "Media server listening on $IP:$PORT (log: $BIN/logs/)"

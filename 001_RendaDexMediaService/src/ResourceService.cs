@@ -214,6 +214,24 @@ namespace RendaDex.Media.Service
         }
 
         /// <summary>
+        /// The paths of the resources of these ids (ids without a record are left out).
+        /// </summary>
+        public List<string> GetFilesByIds(List<long> ids)
+        {
+            using (DbConnection conn = GetConnection())
+            {
+                if (conn.State != ConnectionState.Open) conn.Open();
+                List<string> files = new List<string>();
+                foreach (long id in ids)
+                {
+                    ResourceModel model = rdao.Find(id, conn);
+                    if (model != null) files.Add(model.Path);
+                }
+                return files;
+            }
+        }
+
+        /// <summary>
         /// like path开头的folder个数
         /// </summary>
         /// <param name="likePath"></param>

@@ -327,3 +327,63 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Media library: one row per file (Path under the web root), its recycle bin and recipes.
+CREATE TABLE IF NOT EXISTS `resource` (
+  `Id` bigint NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Path` varchar(700) default NULL,
+  `Size` bigint default 0,
+  `Extension` varchar(32) default NULL,
+  `Category` varchar(32) default NULL,
+  `Hash` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `ModifyUser` varchar(255) default NULL,
+  `Duration` decimal(18,3) default 0,
+  `State` int default -1,
+  PRIMARY KEY (`Id`),
+  KEY `Path` (`Path`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `recyclebin` (
+  `Id` varchar(64) NOT NULL,
+  `RecycleType` varchar(32) default NULL,
+  `ObjIdStr` varchar(64) default NULL,
+  `ObjIdNumber` bigint default NULL,
+  `CreateTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `resourcerecipe` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `State` varchar(16) default 'empty',
+  `Type` varchar(16) default NULL,
+  `CreateTime` datetime default NULL,
+  `CreateUserId` varchar(64) default NULL,
+  `TimePartId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `ModifyUserId` varchar(64) default NULL,
+  `Remark` varchar(1000) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `Name` (`Name`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `resourcerecipeitem` (
+  `Id` varchar(64) NOT NULL,
+  `RecipeId` varchar(64) default NULL,
+  `Name` varchar(255) default NULL,
+  `Path` varchar(700) default NULL,
+  `Type` varchar(32) default NULL,
+  `Length` int default 0,
+  `Priority` int default 0,
+  `Volume` int default 0,
+  `State` varchar(16) default 'unchecked',
+  `CheckTime` datetime default NULL,
+  `CheckUserId` varchar(64) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `RecipeId` (`RecipeId`)
+) DEFAULT CHARSET=utf8;

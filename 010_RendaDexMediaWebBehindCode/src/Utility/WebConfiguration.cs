@@ -122,6 +122,22 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 }
                 return _convert2Mp4;
             }
+            set
+            {
+                _convert2Mp4 = value;
+                _flagMp4 = true;
+            }
+        }
+        /// <summary>
+        /// The ffmpeg program (appSetting FfmpegPath); by default Application\ffmpeg.exe in the web root.
+        /// </summary>
+        public static string FfmpegPath
+        {
+            get
+            {
+                string t = ConfigurationManager.AppSettings["FfmpegPath"];
+                return string.IsNullOrEmpty(t) ? AppDomain.CurrentDomain.BaseDirectory + @"Application\ffmpeg.exe" : t;
+            }
         }
         public static bool CompressPictureSize
         {
@@ -137,6 +153,11 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     _flagPic = true;
                 }
                 return _compressPictureSize;
+            }
+            set
+            {
+                _compressPictureSize = value;
+                _flagPic = true;
             }
         }
 

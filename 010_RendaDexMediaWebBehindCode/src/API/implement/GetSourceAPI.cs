@@ -163,7 +163,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             if (Directory.Exists(serverpath))
             {
                 //重命名目录
-                int p = serverpath.LastIndexOf("\\");
+                int p = serverpath.LastIndexOf(Path.DirectorySeparatorChar);
                 string gpath = serverpath.Substring(0, p);
                 try
                 {
@@ -486,7 +486,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             if (System.IO.File.Exists(serverpath))
             {
                 //重命名文件
-                int p = serverpath.LastIndexOf("\\");
+                int p = serverpath.LastIndexOf(Path.DirectorySeparatorChar);
                 string gpath = serverpath.Substring(0, p);
                 try
                 {

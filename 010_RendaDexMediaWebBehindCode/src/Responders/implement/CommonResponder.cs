@@ -55,7 +55,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             if (arguments[i] is Newtonsoft.Json.Linq.JObject || arguments[i] is Newtonsoft.Json.Linq.JArray)
                             {
                                 //如果传入的参数是json对象那么先转换成json对象
-                                MethodInfo md = typeof(JsonHelper).GetMethod("DeserializeObject", BindingFlags.Static | BindingFlags.Public);
+                                MethodInfo md = Array.Find(typeof(JsonHelper).GetMethods(BindingFlags.Static | BindingFlags.Public), m => m.Name == "DeserializeObject" && m.IsGenericMethodDefinition);
                                 md = md.MakeGenericMethod(new Type[] { p[i].ParameterType });
                                 param[i] = md.Invoke(null, new string[]{arguments[i].ToString()});
                             }

@@ -191,7 +191,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                 }
             }
-            if (result.First)
+            if (true.Equals(result.First))
             {
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
                 ProgramService.AddActionLog(new ActionLogModel
@@ -226,6 +226,25 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 result.First = false;       
             }
+            ResponseWrite(result);
+        }
+
+
+        /// <summary>
+        /// 设置资源选项 (the options GetOptions reads: convertVideoToMp4, compressPictureSize)
+        /// </summary>
+        /// <param name="request">请求对象</param>
+        /// <param name="response">响应对象</param>
+        private void SetOptions(HttpRequest request, HttpResponse response)
+        {
+            ResponseModel result = new ResponseModel();
+            bool value;
+            if (bool.TryParse(request.Params.Get("convertVideoToMp4"), out value))
+                WebConfiguration.ConvertVideoToMp4 = value;
+            if (bool.TryParse(request.Params.Get("compressPictureSize"), out value))
+                WebConfiguration.CompressPictureSize = value;
+            result.First = true;
+            result.Second = new { convertVideoToMp4 = WebConfiguration.ConvertVideoToMp4, compressPictureSize = WebConfiguration.CompressPictureSize };
             ResponseWrite(result);
         }
 
@@ -2374,7 +2393,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 process.StartInfo.ErrorDialog = false;
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = false;
-                process.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"Application\ffmpeg.exe";
+                process.StartInfo.FileName = WebConfiguration.FfmpegPath;
                 if (File.Exists(fileName))
                 {
                     process.StartInfo.Arguments = " -i \"" + fileName + "\"";

@@ -8,7 +8,6 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.File;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;
-using RendaDex.Media.Service.Constant;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Web.BehindCode.Utility;
 
@@ -665,7 +664,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 				controlProc.StartInfo.ErrorDialog = false;
 				controlProc.StartInfo.RedirectStandardError = true;//重定向输出
 				controlProc.StartInfo.CreateNoWindow = false;
-				controlProc.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "Application\\ffmpeg.exe";//ffmpeg命令程序
+				controlProc.StartInfo.FileName = WebConfiguration.FfmpegPath;//ffmpeg命令程序
 				//通过ffmpeg来获取视频信息的命令
 				fileName = request.MapPath(fileName);
 				if (!File.Exists(fileName))

@@ -42,6 +42,46 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             get { return "ResourceResponder"; }
         }
+
+        public void Process()
+        {
+            HttpRequest request = HttpContext.Current.Request;
+            HttpResponse response = HttpContext.Current.Response;
+            string action = request.Params.Get("action");
+            if (action != null)
+                action = action.Trim().ToLower();
+            InitDirectory();
+            switch (action)
+            {
+                case "listdirectory":
+                    ListDirectory(request, response);
+                    break;
+                case "getoptions":
+                    GetOptions(request, response);
+                    break;
+                case "getpage":
+                    GetPage(request, response);
+                    break;
+                case "upload":
+                    Upload(request, response);
+                    break;
+                case "deletenode":
+                    DeleteNode(request, response);
+                    break;
+                case "renamefile":
+                    RenameFile(request, response);
+                    break;
+                case "createdirectory":
+                    CreateDirectory(request, response);
+                    break;
+                case "deletedirectory":
+                    DeletDirectory(request, response);
+                    break;
+                case "renamedirectory":
+                    RenameDirectory(request, response);
+                    break;
+            }
+        }
        
         private void DeleteNode(HttpRequest request, HttpResponse response)
         {

@@ -3,7 +3,6 @@ using System.Web;
 using System.IO;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Config;
 using RendaDex.Media.Web.BehindCode.Constant;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
@@ -126,7 +125,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 p.StartInfo.ErrorDialog = false; //启动错误不显示错误框
                 p.StartInfo.RedirectStandardError = true;//由调用程序获取输出信息
                 p.StartInfo.CreateNoWindow = false;
-                p.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "Application\\ffmpeg.exe"; //获取ffmpeg.exe在服务器上的路径
+                p.StartInfo.FileName = WebConfiguration.FfmpegPath; //获取ffmpeg.exe在服务器上的路径
                 if (File.Exists(fileName))
                 {
                     p.StartInfo.Arguments = " -i \"" + fileName + "\"";//传入ffmpeg命令参数ffmpeg.exe -i videofile.mp4，视视频文件路径自定
