@@ -42,6 +42,18 @@ namespace RendaDex.Media.Tests
             try { return JObject.Parse(text); } catch (Exception) { throw new Exception(page + " " + string.Join(",", fields) + " => " + text); }
         }
 
+        /// <summary>
+        /// A multipart form post, as a browser's file upload: the files (one form field each) and
+        /// the fields.
+        /// </summary>
+        public string Upload(string page, string[] files, params string[] fields)
+        {
+            var form = new MultipartFormDataContent();
+            for (int i = 0; i + 1 < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
+            for (int i = 0; i < files.Length; i++) form.Add(new ByteArrayContent(System.IO.File.ReadAllBytes(files[i])), "file" + i, System.IO.Path.GetFileName(files[i]));
+            return client.PostAsync(Site + "/" + page, form).Result.Content.ReadAsStringAsync().Result;
+        }
+
         public bool Login(string account = AdminAccount, string password = AdminPassword)
         {
             return (bool)Json("Login.aspx", "responderID", "login", "action", "do", "account", account, "password", password, "language", "en")["first"];
