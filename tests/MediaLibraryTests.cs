@@ -138,6 +138,26 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void Upload_SavesToTheUsersUploadFolderWithTheVideosLength()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.True(web.Login());
+                string name = Unique("up") + ".flv";
+                File.Copy(Make("upload.flv"), Path.Combine(Path.GetTempPath(), name), true);
+                JObject r = JObject.Parse(web.Upload("sw.aspx", new[] { Path.Combine(Path.GetTempPath(), name) }, "responderID", "upload", "action", "upload"));
+                Assert.True((bool)r["first"]);
+                Assert.Equal(Home + "/upload/" + name, (string)r["second"]);
+                Assert.Equal(2.0, (double)r["fifth"]);
+                JObject info = Do(web, "upload", "action", "info", "path", Home + "/upload/" + name);
+                Assert.Equal(2, (int)info["second"]);
+                Assert.Equal(new FileInfo(Path.Combine(Path.GetTempPath(), name)).Length / 1000, (long)info["third"]);
+                Assert.True((bool)Do(web, Library, "action", "delete", "data", new JArray(Home + "/upload/" + name).ToString())["first"]);
+                Assert.False((bool)Do(web, "upload", "action", "info", "path", Home + "/upload/" + name)["first"]);
+            }
+        }
+
+        [Fact]
         public void Library_RefusesWhatItMustNot()
         {
             using (var web = new WebClientSession())
