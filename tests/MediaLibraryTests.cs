@@ -29,7 +29,7 @@ namespace RendaDex.Media.Tests
         /// </summary>
         private static string Make(string name)
         {
-            string file = Path.Combine(Path.GetTempPath(), name);
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Unique("media"))).FullName, name);
             string args = name.EndsWith(".flv")
                 ? "-f lavfi -i testsrc=duration=2:size=320x240:rate=10 -c:v flv1"
                 : "-f lavfi -i testsrc=size=640x480 -frames:v 1";
@@ -144,14 +144,14 @@ namespace RendaDex.Media.Tests
             {
                 Assert.True(web.Login());
                 string name = Unique("up") + ".flv";
-                File.Copy(Make("upload.flv"), Path.Combine(Path.GetTempPath(), name), true);
-                JObject r = JObject.Parse(web.Upload("sw.aspx", new[] { Path.Combine(Path.GetTempPath(), name) }, "responderID", "upload", "action", "upload"));
+                string file = Make(name);
+                JObject r = JObject.Parse(web.Upload("sw.aspx", new[] { file }, "responderID", "upload", "action", "upload"));
                 Assert.True((bool)r["first"]);
                 Assert.Equal(Home + "/upload/" + name, (string)r["second"]);
                 Assert.Equal(2.0, (double)r["fifth"]);
                 JObject info = Do(web, "upload", "action", "info", "path", Home + "/upload/" + name);
                 Assert.Equal(2, (int)info["second"]);
-                Assert.Equal(new FileInfo(Path.Combine(Path.GetTempPath(), name)).Length / 1000, (long)info["third"]);
+                Assert.Equal(new FileInfo(file).Length / 1000, (long)info["third"]);
                 Assert.True((bool)Do(web, Library, "action", "delete", "data", new JArray(Home + "/upload/" + name).ToString())["first"]);
                 Assert.False((bool)Do(web, "upload", "action", "info", "path", Home + "/upload/" + name)["first"]);
             }
