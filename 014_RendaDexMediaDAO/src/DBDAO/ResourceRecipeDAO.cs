@@ -8,16 +8,15 @@ using RendaDex.Media.Model.DB;
 namespace RendaDex.Media.DBDAO
 {
     /// <summary>
-    /// Resource recipes (table resourcerecipe): a user's playlist for one time part.
+    /// Resource recipes (table resourcerecipe): playlists of media, at most one per user
+    /// (CreateUserId) and time slot (TimePartId); the name stays as created.
     /// </summary>
     public class ResourceRecipeDAO : BaseDAO, IResourceRecipeDAO
     {
-        private static readonly string[] Columns = { "Name", "Type", "TimePartId", "CreateUserId", "CreateTime", "ModifyUserId", "ModifyTime", "Remark", "State" };
-
         public string Add(ResourceRecipeModel model, DbConnection conn)
         {
             if (string.IsNullOrEmpty(model.Id)) model.Id = NewID();
-            Insert(conn, "resourcerecipe", model, new[] { "Id" }.Concat(Columns).ToArray());
+            Insert(conn, "resourcerecipe", model, "Id", "Name", "State", "Type", "CreateTime", "CreateUserId", "TimePartId", "ModifyTime", "ModifyUserId", "Remark");
             return model.Id;
         }
 
@@ -28,7 +27,7 @@ namespace RendaDex.Media.DBDAO
 
         public List<ResourceRecipeModel> FindAll(DbConnection conn)
         {
-            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` order by `Name`");
+            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` order by `CreateTime`");
         }
 
         public ResourceRecipeModel FindById(string id, DbConnection conn)
@@ -43,12 +42,12 @@ namespace RendaDex.Media.DBDAO
 
         public List<ResourceRecipeModel> FindByTimePartId(string pid, DbConnection conn)
         {
-            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` where `TimePartId` = @pid", P("@pid", pid));
+            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` where `TimePartId` = @pid order by `CreateTime`", P("@pid", pid));
         }
 
         public List<ResourceRecipeModel> FindByUid(string uid, DbConnection conn)
         {
-            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` where `CreateUserId` = @uid", P("@uid", uid));
+            return Query<ResourceRecipeModel>(conn, "select * from `resourcerecipe` where `CreateUserId` = @uid order by `CreateTime`", P("@uid", uid));
         }
 
         public ResourceRecipeModel FindByUserAndTimePart(string uid, string pid, DbConnection conn)
@@ -56,9 +55,12 @@ namespace RendaDex.Media.DBDAO
             return QueryOne<ResourceRecipeModel>(conn, "select * from `resourcerecipe` where `CreateUserId` = @uid and `TimePartId` = @pid", P("@uid", uid), P("@pid", pid));
         }
 
+        /// <summary>
+        /// The id of the user's recipe for the time slot; the empty string when there is none.
+        /// </summary>
         public string FindIdByUidAndPartId(string createUserId, string timePartId, DbConnection conn)
         {
-            return Convert.ToString(Scalar(conn, "select `Id` from `resourcerecipe` where `CreateUserId` = @uid and `TimePartId` = @pid limit 1", P("@uid", createUserId), P("@pid", timePartId)));
+            return Strings(conn, "select `Id` from `resourcerecipe` where `CreateUserId` = @uid and `TimePartId` = @pid", P("@uid", createUserId), P("@pid", timePartId)).FirstOrDefault() ?? string.Empty;
         }
 
         public List<string> FindIdsByTimepartId(string pid, DbConnection conn)
@@ -73,22 +75,24 @@ namespace RendaDex.Media.DBDAO
 
         public DateTime FindModifyTime(string rid, DbConnection conn)
         {
-            return Convert.ToDateTime(Scalar(conn, "select `ModifyTime` from `resourcerecipe` where `Id` = @id", P("@id", rid)));
+            object value = Scalar(conn, "select `ModifyTime` from `resourcerecipe` where `Id` = @id", P("@id", rid));
+            return value is DateTime ? (DateTime)value : DateTime.MinValue;
         }
 
         public string FindState(string rid, DbConnection conn)
         {
-            return Convert.ToString(Scalar(conn, "select `State` from `resourcerecipe` where `Id` = @id", P("@id", rid)));
+            return Strings(conn, "select `State` from `resourcerecipe` where `Id` = @id", P("@id", rid)).FirstOrDefault();
         }
 
         public void Modify(ResourceRecipeModel model, DbConnection conn)
         {
-            Update(conn, "resourcerecipe", model, "Id", "Name", "Type", "ModifyUserId", "ModifyTime", "Remark", "State");
+            model.ModifyTime = DateTime.Now;
+            Update(conn, "resourcerecipe", model, "Id", "State", "Type", "Remark", "ModifyTime", "ModifyUserId");
         }
 
-        public void UpdateModifyTime(string recipeId, DateTime now, DbConnection connection)
+        public void UpdateModifyTime(string recipeId, DateTime time, DbConnection conn)
         {
-            Execute(connection, "update `resourcerecipe` set `ModifyTime` = @now where `Id` = @id", P("@now", now), P("@id", recipeId));
+            Execute(conn, "update `resourcerecipe` set `ModifyTime` = @time where `Id` = @id", P("@time", time), P("@id", recipeId));
         }
     }
 }

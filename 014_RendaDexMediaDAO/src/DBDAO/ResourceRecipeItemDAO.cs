@@ -8,38 +8,40 @@ using RendaDex.Media.Model.DB;
 namespace RendaDex.Media.DBDAO
 {
     /// <summary>
-    /// The media of a resource recipe (table resourcerecipeitem) and their check state.
+    /// Items of the resource recipes (table resourcerecipeitem): one media file each, with its
+    /// review state: checked, rejected (unchecked by the reviewer), or unchecked again when it is
+    /// edited or resubmitted.
     /// </summary>
     public class ResourceRecipeItemDAO : BaseDAO, IResourceRecipeItemDAO
     {
-        private static readonly string[] Columns = { "RecipeId", "Name", "Path", "Type", "Length", "Priority", "Volume", "State", "CheckUserId", "CheckTime", "UserName", "ResourceDate", "Size" };
+        private static readonly string[] Columns = { "Name", "Path", "Type", "Length", "Priority", "Volume" };
 
         public string Add(ResourceRecipeItemModel model, DbConnection connection)
         {
             if (string.IsNullOrEmpty(model.Id)) model.Id = NewID();
-            Insert(connection, "resourcerecipeitem", model, new[] { "Id" }.Concat(Columns).ToArray());
+            Insert(connection, "resourcerecipeitem", model, new[] { "Id", "RecipeId", "State", "CheckTime", "CheckUserId" }.Concat(Columns).ToArray());
             return model.Id;
         }
 
-        private static void SetState(List<string> ids, string state, string userId, DateTime now, DbConnection connection)
+        private static void SetState(List<string> ids, string state, string userId, DateTime time, DbConnection connection)
         {
-            var parms = new List<DbParameter> { P("@state", state), P("@userId", userId), P("@now", now) };
-            Execute(connection, "update `resourcerecipeitem` set `State` = @state, `CheckUserId` = @userId, `CheckTime` = @now where `Id` in (" + InList(ids, parms) + ")", parms.ToArray());
+            var parms = new List<DbParameter> { P("@state", state), P("@user", userId), P("@time", time) };
+            Execute(connection, "update `resourcerecipeitem` set `State` = @state, `CheckUserId` = @user, `CheckTime` = @time where `Id` in (" + InList(ids, parms) + ")", parms.ToArray());
         }
 
-        public void CheckByIDSet(List<string> itemIds, string userId, DateTime now, DbConnection connection)
+        public void CheckByIDSet(List<string> itemIds, string userId, DateTime time, DbConnection connection)
         {
-            SetState(itemIds, ResourceRecipeItemState.Checked, userId, now, connection);
+            SetState(itemIds, ResourceRecipeItemState.Checked, userId, time, connection);
         }
 
-        public void UnCheckByIDSet(List<string> itemIds, string userId, DateTime now, DbConnection connection)
+        public void UnCheckByIDSet(List<string> ids, string userId, DateTime time, DbConnection connection)
         {
-            SetState(itemIds, ResourceRecipeItemState.Rejected, userId, now, connection);
+            SetState(ids, ResourceRecipeItemState.Rejected, userId, time, connection);
         }
 
-        public void ResubmitIDSet(List<string> ids, string userId, DateTime now, DbConnection connection)
+        public void ResubmitIDSet(List<string> ids, string userId, DateTime time, DbConnection connection)
         {
-            SetState(ids, ResourceRecipeItemState.Unchecked, userId, now, connection);
+            SetState(ids, ResourceRecipeItemState.Unchecked, userId, time, connection);
         }
 
         public void Delete(string id, DbConnection connection)
@@ -59,7 +61,7 @@ namespace RendaDex.Media.DBDAO
         }
 
         /// <summary>
-        /// orderBy: the order clause the caller gives (e.g. " order by priority asc").
+        /// The items of the recipe; orderBy is the caller's clause (" order by priority asc").
         /// </summary>
         public List<ResourceRecipeItemModel> FindByRecipeId(string rid, DbConnection connection, string orderBy)
         {
@@ -68,12 +70,12 @@ namespace RendaDex.Media.DBDAO
 
         public string FindRecipeId(string id, DbConnection connection)
         {
-            return Convert.ToString(Scalar(connection, "select `RecipeId` from `resourcerecipeitem` where `Id` = @id", P("@id", id)));
+            return Strings(connection, "select `RecipeId` from `resourcerecipeitem` where `Id` = @id", P("@id", id)).FirstOrDefault();
         }
 
         public void Modify(ResourceRecipeItemModel model, DbConnection connection)
         {
-            Update(connection, "resourcerecipeitem", model, "Id", "Name", "Path", "Type", "Length", "Priority", "Volume", "ResourceDate", "Size");
+            Update(connection, "resourcerecipeitem", model, "Id", Columns);
         }
 
         public void UpdateState(string id, string state, DbConnection connection)

@@ -21,6 +21,6 @@ namespace RendaDex.Media.IDAO
         DateTime FindModifyTime(string rid, DbConnection conn);
         string FindState(string rid, DbConnection conn);
         void Modify(ResourceRecipeModel model, DbConnection conn);
-        void UpdateModifyTime(string recipeId, DateTime now, DbConnection connection);
+        void UpdateModifyTime(string recipeId, DateTime time, DbConnection conn);
     }
 }
