@@ -327,3 +327,99 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Players' interaction actions (PlayerActionModel).
+CREATE TABLE IF NOT EXISTS `playeraction` (
+  `Id` varchar(64) NOT NULL,
+  `ResponderId` varchar(255) default NULL,
+  `Action` varchar(255) default NULL,
+  `DeviceId` varchar(255) default NULL,
+  `ActionType` varchar(255) default NULL,
+  `ActionTime` varchar(64) default NULL,
+  `Content` text,
+  `Target` varchar(255) default NULL,
+  `LocationX` varchar(64) default NULL,
+  `LocationY` varchar(64) default NULL,
+  `Ip` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+-- Players' run time a day in seconds (PlayerRuntimeModel); also their online time.
+CREATE TABLE IF NOT EXISTS `playerruntime` (
+  `Id` varchar(64) NOT NULL,
+  `DeviceId` varchar(255) NOT NULL,
+  `LogDate` datetime NOT NULL,
+  `Runtime` bigint NOT NULL default 0,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`,`LogDate`)
+) DEFAULT CHARSET=utf8;
+
+-- Players' online/offline changes.
+CREATE TABLE IF NOT EXISTS `playervariation` (
+  `Id` varchar(64) NOT NULL,
+  `DeviceId` varchar(255) NOT NULL,
+  `Variation` int NOT NULL default 0,
+  `RefreshTime` datetime NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeviceId` (`DeviceId`,`RefreshTime`)
+) DEFAULT CHARSET=utf8;
+
+-- Synchronised-playback groups and their members (SycGroupModel, the sysconfig columns).
+CREATE TABLE IF NOT EXISTS `sycgroup` LIKE `sysconfig`;
+
+-- Devices' video calls: the called devices, and the calls' log.
+CREATE TABLE IF NOT EXISTS `rtccall` (
+  `SerialNo` varchar(64) NOT NULL,
+  `FromDevice` varchar(255) default NULL,
+  `FromIP` varchar(64) default NULL,
+  `CallType` int NOT NULL default 0,
+  `ToDevice` varchar(255) NOT NULL,
+  `CallTime` datetime default NULL,
+  `CallName` varchar(255) default NULL,
+  `ServiceType` varchar(255) default NULL,
+  `Received` int NOT NULL default 0,
+  `KeepTime` datetime default NULL,
+  PRIMARY KEY (`SerialNo`,`ToDevice`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `rtccalllog` (
+  `Id` varchar(64) NOT NULL,
+  `SerialNo` varchar(64) default NULL,
+  `FromDevice` varchar(255) default NULL,
+  `ToDevice` varchar(255) default NULL,
+  `CallType` int NOT NULL default 0,
+  `CallTime` datetime default NULL,
+  `DeviceId` varchar(255) default NULL,
+  `State` int NOT NULL default 0,
+  `UpdateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `SerialNo` (`SerialNo`)
+) DEFAULT CHARSET=utf8;
+
+-- Data exchange records (DataExchangeModel) and their log (DataExchangeLogModel).
+CREATE TABLE IF NOT EXISTS `dataexchange` (
+  `Id` varchar(64) NOT NULL,
+  `TargetId` varchar(255) default NULL,
+  `Type` int NOT NULL default 0,
+  `Category` int NOT NULL default 0,
+  `State` int NOT NULL default 0,
+  `InTime` datetime default NULL,
+  `OutTime` datetime default NULL,
+  `Content` longtext,
+  PRIMARY KEY (`Id`),
+  KEY `State` (`State`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `dataexchangelog` (
+  `Id` varchar(64) NOT NULL,
+  `TargetId` varchar(255) default NULL,
+  `Type` int NOT NULL default 0,
+  `Category` int NOT NULL default 0,
+  `State` int NOT NULL default 0,
+  `InTime` datetime default NULL,
+  `OutTime` datetime default NULL,
+  `Content` longtext,
+  `LogTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;

@@ -58,6 +58,8 @@ namespace RendaDex.Media.Server
 
             new TCPServer(core, form).Start(cfg.ListenPort);
             form.Output(string.Format("Listening on TCP {0}:{1}", cfg.IP, cfg.ListenPort));
+            new UDPServer(core, form).Start(cfg.ListenPort);
+            form.Output(string.Format("Listening on UDP {0}:{1} for the terminals", cfg.IP, cfg.ListenPort));
 
             new Thread(() => CheckWebService(cfg.WebServiceURL, form)) { IsBackground = true }.Start();
 

@@ -190,9 +190,8 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
         }
 
         /// <summary>
-        /// Shifts LastAccessTime and Expiration forward by the same number of seconds. For a fresh
-        /// message, a delay of 30 leaves LastAccessTime at MinValue plus 30 s, which is still long
-        /// past, so GetOne may return it again at once; Expiration still moves 30 s later.
+        /// Holds the message back from GetOne for the given seconds from now (plus GetOne's 3 s)
+        /// and moves its Expiration as many seconds later.
         /// </summary>
         public void DelayMessage(string key, int seconds)
         {
@@ -207,7 +206,7 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
 
                 if (message != null)
                 {
-                    message.LastAccessTime = message.LastAccessTime.AddSeconds(seconds);
+                    message.LastAccessTime = DateTime.Now.AddSeconds(seconds);
                     message.Expiration = message.Expiration.AddSeconds(seconds);
                 }
             }

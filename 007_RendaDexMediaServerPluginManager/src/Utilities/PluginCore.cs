@@ -12,6 +12,7 @@ using RendaDex.Media.Server.PluginManager.Memory;
 using DBServiceClient.DBClient;
 using RendaDex.Media.Model;
 using System.Web;
+using RendaDex.Media.Model.NetWork;
 
 namespace RendaDex.Media.Server.PluginManager.Utilities
 {
@@ -31,6 +32,19 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
         public ConnectionSet<IPEndPoint> UdpSet { get { return udpSet; } }
         public ConnectionSet<System.Net.Sockets.Socket> TcpSet { get { return tcpSet; } }
         public MessagePool MessagePool { get { return messagePool; } }
+
+        /// <summary>
+        /// The server's UDP socket on ListenPort, set by the server's start: the terminals' heartbeats
+        /// come in on it and the transits go out on it to them.
+        /// </summary>
+        public UdpClient Udp { get; set; }
+
+        /// <summary>
+        /// The terminals' answers (their 302 datagrams) by device id, until the transit waiting for
+        /// them takes them.
+        /// </summary>
+        public ConnectionSet<TransitResponseModel> Answers { get { return answers; } }
+        private ConnectionSet<TransitResponseModel> answers;
 
         public PlayersPool Players { get { return _playersPool; } }
 
@@ -146,6 +160,8 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
 
             tcpSet = new ConnectionSet<Socket>(ConfigurationHelper<ServerConfiguration>.Current.ScanInterval);
             messagePool = new MessagePool(ConfigurationHelper<ServerConfiguration>.Current.ScanInterval);
+            answers = new ConnectionSet<TransitResponseModel>(ConfigurationHelper<ServerConfiguration>.Current.ScanInterval);
+            new System.Threading.Thread(Dispatch) { IsBackground = true }.Start();
 
             string strUrl = string.Format(DBServiceURL, ConfigurationHelper<ServerConfiguration>.Current.WebProtocol, ConfigurationHelper<ServerConfiguration>.Current.WebIP4Server, ConfigurationHelper<ServerConfiguration>.Current.WebPort);
 
@@ -223,6 +239,58 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
             return target_IPE;
         }
 
+
+        /// <summary>
+        /// Sends the transit to its terminal as a 301 datagram frame. False when the terminal's
+        /// endpoint is unknown (it has not beaten yet, or the UDP socket is not open).
+        /// </summary>
+        public bool SendToTerminal(TransitRequestModel transit)
+        {
+            IPEndPoint endpoint = GetIPEndpoint(transit.To);
+            UdpClient udp = Udp;
+            if (endpoint == null || udp == null)
+            {
+                return false;
+            }
+            byte[] frame = MessageHelper.Pack(301, transit);
+            udp.Send(frame, frame.Length, endpoint);
+            return true;
+        }
+
+        /// <summary>
+        /// The dispatcher: takes the queued transits out of the message pool and sends each to its
+        /// terminal; one whose terminal is unknown waits in the pool for its next heartbeat.
+        /// </summary>
+        private void Dispatch()
+        {
+            while (true)
+            {
+                try
+                {
+                    MessagePool.MessageMeta message = messagePool.GetOne();
+                    TransitRequestModel transit = message == null ? null : message.Message as TransitRequestModel;
+                    if (transit == null)
+                    {
+                        if (message != null) messagePool.Fetch(message.Key);
+                        System.Threading.Thread.Sleep(500);
+                        continue;
+                    }
+                    if (SendToTerminal(transit))
+                    {
+                        messagePool.Fetch(message.Key);
+                    }
+                    else
+                    {
+                        messagePool.DelayMessage(message.Key, 10);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex);
+                    System.Threading.Thread.Sleep(500);
+                }
+            }
+        }
 
         /// <summary>
         /// Lower-cases the whole path, including the file name, and turns backslashes into slashes.

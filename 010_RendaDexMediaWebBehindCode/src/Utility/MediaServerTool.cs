@@ -249,6 +249,15 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         }
 
         /// <summary>
+        /// Sends a video call's data (or "!" and its serial number to cancel it) to the devices,
+        /// like the other asynchronous transits; 1501 is the call's transit type.
+        /// </summary>
+        public static bool AsynchronizeRtc(List<string> deviceIds, string content)
+        {
+            return TransitAsyn(1501, deviceIds, content);
+        }
+
+        /// <summary>
         /// 获取所有的在线播放终端
         /// </summary>
         public static List<string> GetOnlinePlayers()

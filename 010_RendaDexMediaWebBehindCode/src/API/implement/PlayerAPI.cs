@@ -1040,7 +1040,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             {
                 var service = ServiceManager.GetByType(typeof(PlayerService)) as PlayerService;
                 var allowModified = false;
-                var playerId = service.GetPlayerId(did, name, ref allowModified);
+                var playerId = service.GetPlayerId(did, name, out allowModified);
                 if (string.IsNullOrWhiteSpace(playerId))
                 {
                     rc.ErrorCode = "-1";

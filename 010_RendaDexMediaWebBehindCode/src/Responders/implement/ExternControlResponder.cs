@@ -5,7 +5,6 @@ using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB;
 using System.Xml.Serialization;
 using RendaDex.Media.Web.BehindCode.Utility;
-using RendaDex.Media.Service.Common.Permission;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Serialization;
 

@@ -3,23 +3,14 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Web;
 using RendaDex.Media.Model.Web;
-using RendaDex.Media.Net;
 using RendaDex.Media.Service;
-using RendaDex.Media.Web.BehindCode.Processor.Boss;
 using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Model.MainDB;
 using RendaDex.Media.NetWork;
-using LED.Models;
-using LED.Tools;
-using Media.Constant;
 using RendaDex.Media.Constant;
-using RendaDex.Media.Model.Boss;
-using RendaDex.Media.Model.Device;
 using RendaDex.Media.Model.Other;
 using RendaDex.Media.Model.SecondaryDB;
 using NLog;
-using RendaDex.Media.Model.DataBase.Service;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

@@ -8,7 +8,6 @@ using RendaDex.Media.Serialization;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Service;
 using RendaDex.Media.Web.BehindCode.Utility;
-using WIT120.HWG.Model;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {

@@ -356,7 +356,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     pagesize = Convert.ToInt32(pageStr);
 
                 int totalCount = 0;
-                IList<SycGroupModel> list = SycGroupService.FindPlayerPageByGroupId(groupId, start, pagesize, " tagkey ", "", "", ref totalCount);
+                IList<SycGroupModel> list = SycGroupService.FindPlayerPageByGroupId(groupId, start, pagesize, " tagkey ", "", "", out totalCount);
                 rrm.First = true;
                 rrm.Second = list;
                 rrm.Third = totalCount;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Web;
-using RendaDex.Media.Model.Resources;
 using Newtonsoft.Json;
 
 using RendaDex.Media.Model.Web;
@@ -18,8 +17,6 @@ using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Model;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Validating;
-using RendaDex.Media.CommonLibrary;
 
 using RendaDex.Media.Constant;
 

@@ -112,7 +112,7 @@ namespace RendaDex.Media.Web.Services
 
             try
             {
-                var result = DoSocket(deviceId, transitType);
+                rm = DoSocket(deviceId, transitType);
             }
             catch (Exception ex)
             {

@@ -1,0 +1,31 @@
+#!/bin/bash
+# Starts the stand-in terminal (stubs/Terminal) inside the test host namespace, in the background:
+# it beats to the media server by UDP and answers its transits. "stop" ends it. Needs root.
+#   bash scripts/start-terminal.sh [deviceId]        start (default id TERMINAL-01)
+#   bash scripts/start-terminal.sh [deviceId] stop   stop
+# Its log (one line per request it got) is $RDX_STATE/terminal-<deviceId>.log.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+ID=${1:-TERMINAL-01}
+STATE=${RDX_STATE:-/var/tmp/rdx}
+PIDFILE=$STATE/terminal-$ID.pid
+EXE=stubs/Terminal/bin/Debug/Terminal.exe
+
+if [ "${2:-}" = stop ]; then
+    if [ -f "$PIDFILE" ]; then
+        kill "$(cat "$PIDFILE")" 2>/dev/null || true
+        rm -f "$PIDFILE"
+        echo "Terminal $ID stopped"
+    fi
+    exit 0
+fi
+
+bash scripts/netns.sh
+mkdir -p "$STATE"
+[ -f "$EXE" ] || dotnet build stubs/Terminal/Terminal.csproj
+CFG=015_RendaDexMediaServer/App_Data/ServerConfiguration.xml
+IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
+PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
+ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" >"$STATE/terminal-$ID.log" 2>&1 &
+echo $! >"$PIDFILE"
+echo "Terminal $ID beats to $IP:$PORT (log: $STATE/terminal-$ID.log)"
