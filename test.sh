@@ -1,6 +1,6 @@
 #!/bin/bash
-# Builds every part, starts the database, the web application and the media server on the test
-# host (scripts/*.sh), runs the tests (under Mono) inside its namespace, stops the programs;
+# Builds every part, starts the database, the web application, the media server and a stand-in
+# terminal on the test host (scripts/*.sh), runs the tests (under Mono) inside its namespace, stops the programs;
 # ends with "N passed, N failed". Needs root.
 set -uo pipefail
 cd "$(dirname "$0")"
@@ -10,10 +10,12 @@ out=$(mktemp)
 rc=0
 bash scripts/start-web.sh || rc=1
 bash scripts/start-mediaserver.sh || rc=1
+bash scripts/start-terminal.sh TERMINAL-01 || rc=1
 if [ "$rc" -eq 0 ]; then
     ip netns exec "${RDX_NS:-rdx}" env MONO_IOMAP=all dotnet test RendaDexMedia.sln --no-build 2>&1 | tee "$out"
     rc=${PIPESTATUS[0]}
 fi
+bash scripts/start-terminal.sh TERMINAL-01 stop
 bash scripts/start-mediaserver.sh stop
 bash scripts/start-web.sh stop
 passed=$(grep -oE 'Passed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')

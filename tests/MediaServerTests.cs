@@ -18,7 +18,7 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class MediaServerTests
     {
-        private static readonly ServerConfiguration Cfg = LoadConfiguration();
+        internal static readonly ServerConfiguration Cfg = LoadConfiguration();
 
         private static ServerConfiguration LoadConfiguration()
         {
@@ -30,7 +30,7 @@ namespace RendaDex.Media.Tests
             return ServerConfiguration.LoadByXMLPath(Path.Combine(dir.FullName, "015_RendaDexMediaServer", "App_Data", "ServerConfiguration.xml"));
         }
 
-        private static Socket Connect()
+        internal static Socket Connect()
         {
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.ReceiveTimeout = 10000;
@@ -41,7 +41,7 @@ namespace RendaDex.Media.Tests
         /// <summary>
         /// Sends one frame and reads one reply frame: its type and its body as text.
         /// </summary>
-        private static KeyValuePair<int, string> Ask(Socket socket, byte[] frame)
+        internal static KeyValuePair<int, string> Ask(Socket socket, byte[] frame)
         {
             TCPSafeOperator.Send(socket, frame);
             int type = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(TCPSafeOperator.Receive(socket, 4), 0));
@@ -50,7 +50,7 @@ namespace RendaDex.Media.Tests
             return new KeyValuePair<int, string>(type, body);
         }
 
-        private static KeyValuePair<int, string> AskOnce(int type)
+        internal static KeyValuePair<int, string> AskOnce(int type)
         {
             using (Socket socket = Connect())
             {
@@ -68,14 +68,6 @@ namespace RendaDex.Media.Tests
             string text = JsonHelper.DeserializeObject<string>(reply.Value);
             DateTimeOffset time = DateTimeOffset.ParseExact(text, "yyyy-MM-dd HH-mm-ss [zzz].ffffff", CultureInfo.InvariantCulture);
             Assert.InRange((DateTimeOffset.Now - time).TotalSeconds, -60, 60);
-        }
-
-        [Fact]
-        public void OnlinePlayer_GetsTheOnlinePlayerList()
-        {
-            var reply = AskOnce(601);
-            Assert.Equal(602, reply.Key);
-            Assert.Empty(JsonHelper.DeserializeObject<List<string>>(reply.Value));
         }
 
         [Fact]

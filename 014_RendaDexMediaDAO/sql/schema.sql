@@ -411,15 +411,5 @@ CREATE TABLE IF NOT EXISTS `dataexchange` (
   KEY `State` (`State`)
 ) DEFAULT CHARSET=utf8;
 
-CREATE TABLE IF NOT EXISTS `dataexchangelog` (
-  `Id` varchar(64) NOT NULL,
-  `TargetId` varchar(255) default NULL,
-  `Type` int NOT NULL default 0,
-  `Category` int NOT NULL default 0,
-  `State` int NOT NULL default 0,
-  `InTime` datetime default NULL,
-  `OutTime` datetime default NULL,
-  `Content` longtext,
-  `LogTime` datetime default NULL,
-  PRIMARY KEY (`Id`)
-) DEFAULT CHARSET=utf8;
+CREATE TABLE IF NOT EXISTS `dataexchangelog` LIKE `dataexchange`;
+ALTER TABLE `dataexchangelog` ADD COLUMN IF NOT EXISTS `LogTime` datetime default NULL;

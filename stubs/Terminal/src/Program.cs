@@ -15,8 +15,8 @@ namespace RendaDex.Media.Stubs.Terminal
 {
     /// <summary>
     /// Terminal.exe deviceId serverIP[:port] — beats every 5 s, answers transits: Flag 1, Content
-    /// the volume for 501/502 (502 with a content sets it), a blank picture in Data for 101
-    /// (screenshot), empty for the others. One log line per request on standard output.
+    /// the volume for 501/502 (a content "n" or "left|right" sets it to n / left), a blank picture in Data for 101
+    /// (screenshot), "true" for 50001/50003 (gate opened/closed), empty for the others. One log line per request on standard output.
     /// </summary>
     public static class Program
     {
@@ -73,13 +73,15 @@ namespace RendaDex.Media.Stubs.Terminal
                 case 101:
                     response.Data = BlankPicture();
                     break;
+                case 501:
                 case 502:
                     int v;
-                    if (int.TryParse(request.Content, out v)) volume = v;
+                    if (int.TryParse((request.Content ?? string.Empty).Split('|')[0], out v)) volume = v;
                     response.Content = volume.ToString();
                     break;
-                case 501:
-                    response.Content = volume.ToString();
+                case 50001:
+                case 50003:
+                    response.Content = "true";
                     break;
             }
             return response;
