@@ -75,6 +75,19 @@ namespace RendaDex.Media.Service
         }
 
         /// <summary>
+        /// 队列引擎地址 (the web sets it from its setting QueueEngineURL)
+        /// </summary>
+        public static string QueueEngineURL { get; set; }
+
+        /// <summary>
+        /// A new client of the queue engine; the caller disposes it.
+        /// </summary>
+        public static Queue.Engine.API.AppEngineWCF QueueEngine
+        {
+            get { return new Queue.Engine.API.AppEngineWCF(QueueEngineURL); }
+        }
+
+        /// <summary>
         /// Only a branch server sends; elsewhere this returns before any socket is created. The
         /// parent gets this instance's runtime class name, the method name and the raw parameters.
         /// </summary>

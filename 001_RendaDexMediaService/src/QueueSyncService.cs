@@ -6,14 +6,13 @@ using System.Text;
 using System.Data.Common;
 using Dal = RendaDex.Media.DBDAO;
 using IDal = RendaDex.Media.IDAO;
-using Model = RendaDex.Media.Model.DB;
-using Search = RendaDex.Media.Model.Search;
-using DBUtility;
 using EngineHelper = Queue.Helper;
 using Engine = Queue.Engine.API;
 
 namespace RendaDex.Media.Service
 {
+    using Model = RendaDex.Media.Model.DB;
+
     public class QueueSyncService : BaseService
     {
         /// <summary>

@@ -3,8 +3,6 @@ using System.Data.Common;
 using Dal = RendaDex.Media.DBDAO;
 using IDal = RendaDex.Media.IDAO;
 using Model = RendaDex.Media.Model.DB;
-using Search = RendaDex.Media.Model.Search;
-using DBUtility;
 using EngineHelper = Queue.Helper;
 using Engine = Queue.Engine.API;
 

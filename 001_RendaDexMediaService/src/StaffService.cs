@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.Common;
 using System.Data;
-using DBUtility;
 using RendaDex.Media.IDAO;
-using Model = RendaDex.Media.Model.DB;
 using RendaDex.Media.DBDAO;
 using System.Security.Cryptography;
 using Engine = Queue.Engine.API;
@@ -13,6 +11,8 @@ using EngineHelper = Queue.Helper;
 
 namespace RendaDex.Media.Service
 {
+    using Model = RendaDex.Media.Model.DB;
+
     public class StaffService : BaseService
     {
         #region 载入对象

@@ -327,3 +327,138 @@ CREATE TABLE IF NOT EXISTS `programline` (
   PRIMARY KEY (`ID`),
   KEY `ProgramId` (`ProgramId`)
 ) DEFAULT CHARSET=utf8;
+
+-- The queue engine's own tables (its stand-in, stubs/QueueEngine): one column a property of its
+-- row type (Queue.Helper).
+CREATE TABLE IF NOT EXISTS `queueconfig` (
+  `ID` varchar(64) NOT NULL,
+  `SysName` varchar(255) default NULL,
+  `MoreInfo` text,
+  `Flag` varchar(64) default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queueprintconfig` (
+  `ID` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Content` longtext,
+  `N1` int NOT NULL default 0,
+  `T1` datetime default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queueservergroup` (
+  `ID` varchar(255) NOT NULL,
+  `GroupName` varchar(255) default NULL,
+  `ParentID` varchar(255) default NULL,
+  `Remark` varchar(1024) default NULL,
+  `ModifiedBy` varchar(64) default NULL,
+  `ModifiedTime` datetime default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queueservertype` (
+  `TypeID` varchar(64) NOT NULL,
+  `TypeName` varchar(255) default NULL,
+  `GroupID` varchar(255) default NULL,
+  `Prefix` varchar(16) default NULL,
+  `C1` varchar(255) default NULL,
+  PRIMARY KEY (`TypeID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queueuser` (
+  `UserID` varchar(64) NOT NULL,
+  `Account` varchar(64) default NULL,
+  `Password` varchar(255) default NULL,
+  `UserName` varchar(255) default NULL,
+  `Sex` varchar(16) default NULL,
+  `Job` varchar(255) default NULL,
+  `Level` int NOT NULL default 0,
+  `Photo` longblob,
+  `PhotoHash` varchar(255) default NULL,
+  `C1` varchar(255) default NULL,
+  PRIMARY KEY (`UserID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queuewin` (
+  `WinID` varchar(64) NOT NULL,
+  `WinNumber` varchar(64) default NULL,
+  `WinName` varchar(255) default NULL,
+  `CallID` varchar(255) default NULL,
+  `LEDID` varchar(255) default NULL,
+  `ShowNumID` varchar(255) default NULL,
+  `EvaluatingID` varchar(255) default NULL,
+  `DeviceId` varchar(255) default NULL,
+  PRIMARY KEY (`WinID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queuewin2servertype` (
+  `WinID` varchar(64) NOT NULL,
+  `TypeID` varchar(64) NOT NULL,
+  KEY `WinID` (`WinID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queuewin2user` (
+  `WinID` varchar(64) NOT NULL,
+  `UserID` varchar(64) NOT NULL,
+  KEY `WinID` (`WinID`)
+) DEFAULT CHARSET=utf8;
+
+-- Tickets (State waiting, calling, processing, finished, timeout, abandon) and the history
+-- record of each finished one, with its rating.
+CREATE TABLE IF NOT EXISTS `queuerecord` (
+  `ID` varchar(64) NOT NULL,
+  `Queue` varchar(64) default NULL,
+  `TypeID` varchar(64) default NULL,
+  `TypeName` varchar(255) default NULL,
+  `State` varchar(32) default NULL,
+  `CreateTime` datetime default NULL,
+  `CallTime` datetime default NULL,
+  `StartTime` datetime default NULL,
+  `FinishTime` datetime default NULL,
+  `ProcessWindowID` varchar(64) default NULL,
+  `ProcessWindowNumber` varchar(64) default NULL,
+  `UserID` varchar(64) default NULL,
+  `UserName` varchar(255) default NULL,
+  `IDCardNo` varchar(64) default NULL,
+  `CardName` varchar(255) default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `queuerecordhis` (
+  `ID` varchar(64) NOT NULL,
+  `Queue` varchar(64) default NULL,
+  `TypeID` varchar(64) default NULL,
+  `TypeName` varchar(255) default NULL,
+  `State` varchar(32) default NULL,
+  `CreateTime` datetime default NULL,
+  `CallTime` datetime default NULL,
+  `StartTime` datetime default NULL,
+  `FinishTime` datetime default NULL,
+  `ProcessWindowID` varchar(64) default NULL,
+  `ProcessWindowNumber` varchar(64) default NULL,
+  `UserID` varchar(64) default NULL,
+  `UserName` varchar(255) default NULL,
+  `IDCardNo` varchar(64) default NULL,
+  `CardName` varchar(255) default NULL,
+  `Evaluation` varchar(255) default NULL,
+  `EvaluationTime` datetime default NULL,
+  `Sorce` int NOT NULL default 0,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+-- Queue data pushed by an outside queue system for players (QueueModel).
+CREATE TABLE IF NOT EXISTS `queue` (
+  `Id` varchar(64) NOT NULL,
+  `Number` varchar(64) default NULL,
+  `Window` varchar(255) default NULL,
+  `Business` varchar(255) default NULL,
+  `CreateTime` datetime default NULL,
+  `BusinessCount` int NOT NULL default 0,
+  `AllCount` int NOT NULL default 0,
+  `IsSend` tinyint(1) NOT NULL default 0,
+  `DeivceId` varchar(255) default NULL,
+  `Code` varchar(255) default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `DeivceId` (`DeivceId`)
+) DEFAULT CHARSET=utf8;

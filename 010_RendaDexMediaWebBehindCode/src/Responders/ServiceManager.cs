@@ -2,6 +2,7 @@ using RendaDex.Media.Service;
 using System;
 using System.Collections;
 using System.Reflection;
+using RendaDex.Media.Web.BehindCode.Utility;
 
 namespace RendaDex.Media.Web.BehindCode.Responders
 {
@@ -9,6 +10,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders
     {
         static ServiceManager()
         {
+            BaseService.QueueEngineURL = WebConfiguration.QueueEngineURL;
+
             var serviceType = typeof(BaseService);
             var assembly = serviceType.Assembly;
 

@@ -10,6 +10,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
     public class WebConfiguration
     {
         private static string _address = string.Empty;
+        private static string _queueEine = string.Empty;//队列引擎WCF Uri
         private static int _port = 0;
         private static int _timeout = -1;
         private static bool _convert2Mp4 = false;
@@ -250,6 +251,21 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             get
             {
                 return "/opt/database/backup/";
+            }
+        }
+
+        /// <summary>
+        /// 队列引擎地址
+        /// </summary>
+        public static string QueueEngineURL
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_queueEine))
+                {
+                    _queueEine = ConfigurationManager.AppSettings["QueueEngineURL"];
+                }
+                return _queueEine;
             }
         }
     }

@@ -223,7 +223,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // The service fills total through the ref argument with the full match count,
                 // while list holds only the requested page.
                 List<StaffStatisticModel> list = service.FindStaff(searchCondition, startDate, endDate, businessType, staff, window,
-                                                                 start, limit, orderIndex, orderDirection, ref total);
+                                                                 start, limit, orderIndex, orderDirection, out total);
                 resultModel.First = true;
                 resultModel.Second = list;
                 // Third carries the total row count so the client grid can compute pages.
@@ -296,7 +296,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 EvaluateStatisticService service = new EvaluateStatisticService();
                 // Chart data takes the same filters as the list but no paging or sort, so every
                 // matching row is returned.
-                List<StaffStatisticModel> list = service.FindStaffChart(searchCondition, startDate, endDate, businessType, staff, window, ref total);
+                List<StaffStatisticModel> list = service.FindStaffChart(searchCondition, startDate, endDate, businessType, staff, window, out total);
                 resultModel.First = true;
                 resultModel.Second = list;
                 resultModel.Third = total;
@@ -389,7 +389,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // Detail rows share the filter, paging and fixed ticket-time sort of the staff
                 // list.
                 List<DetailSearchModel> list = service.DetailSearch(searchCondition, startDate, endDate, businessType, staff, window,
-                                                                 start, limit, orderIndex, orderDirection, ref total);
+                                                                 start, limit, orderIndex, orderDirection, out total);
                 resultModel.First = true;
                 resultModel.Second = list;
                 resultModel.Third = total;
@@ -478,7 +478,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // Business statistics use the same filters, paging and ticket-time sort as the
                 // staff list.
                 List<BusinessStatisticModel> list = service.BusinessStatistic(searchCondition, startDate, endDate, businessType, staff, window,
-                                                                 start, limit, orderIndex, orderDirection, ref total);
+                                                                 start, limit, orderIndex, orderDirection, out total);
                 resultModel.First = true;
                 resultModel.Second = list;
                 resultModel.Third = total;
@@ -545,7 +545,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 int total = 0;
                 EvaluateStatisticService service = new EvaluateStatisticService();
                 // Business chart data is unpaged; total comes back from the service by ref.
-                List<BusinessStatisticModel> list = service.FindBusinessChart(searchCondition, startDate, endDate, businessType, staff, window, ref total);
+                List<BusinessStatisticModel> list = service.FindBusinessChart(searchCondition, startDate, endDate, businessType, staff, window, out total);
                 resultModel.First = true;
                 resultModel.Second = list;
                 resultModel.Third = total;

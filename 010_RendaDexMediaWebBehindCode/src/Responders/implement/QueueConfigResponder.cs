@@ -1,13 +1,12 @@
 using RendaDex.Media.Service;
+using Queue.Helper;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {
     using System;
     using System.Collections.Generic;
     using System.Web;
-    using LogServiceProvider;
     using Model.Web;
-    using Queue.Helper;
     using Service;
     using Utility;
     using Serialization;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using RendaDex.Media.Model.Constant;
+using FileHelper = RendaDex.Media.Constant.FileHelper;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;

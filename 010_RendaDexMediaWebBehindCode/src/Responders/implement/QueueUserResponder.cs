@@ -246,7 +246,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         string savePath = Path.Combine(path, fileName);
                         file.SaveAs(savePath);
                         string thumbSavePath = Path.Combine(path, guid + ".thumb." + fex);
-                        Constant.tools.ImageHelper.GetPicThumbnail(savePath, thumbSavePath, 300, 300, 100, false);
+                        RendaDex.Media.Constant.tools.ImageHelper.GetPicThumbnail(savePath, thumbSavePath, 300, 300, 100, false);
                         // 制作预览的base64码
                         fileToviewBase64 = Convert.ToBase64String(File.ReadAllBytes(thumbSavePath));
                         isSuccess = true;
