@@ -57,7 +57,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 StaffService service = ServiceManager.GetByType(typeof(StaffService)) as StaffService;
                 StaffModel staff = service.FindByStaff(account, pwd, deviceId);
                 state.First = true;
-                state.Second = new Tuple<string, string, string, string, string, string, string, int>(
+                state.Second = Tuple.Create(
                         staff.Id, staff.Code, staff.Name, staff.GroupId, staff.Job, staff.Photo, staff.Sex,
                         staff.Star);
             }
@@ -82,7 +82,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 StaffService service = ServiceManager.GetByType(typeof(StaffService)) as StaffService;
                 StaffModel staff = service.FindByCode(account, deviceId);
                 state.First = true;
-                state.Second = new Tuple<string, string, string, string, string, string, string, int>(
+                state.Second = Tuple.Create(
                         staff.Id, staff.Code, staff.Name, staff.GroupId, staff.Job, staff.Photo, staff.Sex,
                         staff.Star);
             }
