@@ -315,6 +315,54 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void Sync_TakesTheBusinessTypesAndStaffOfTheSiteItSetsUp()
+        {
+            using (var web = Admin())
+            {
+                var c = NewCounter(web);
+                string address = WebClientSession.Site.Substring("http://".Length);
+                Ok(Sw(web, "queueconfig", "saveglobal", "authcode", "code15", "syncAddress", address));
+                var settings = Ok(Sw(web, "queuesync", "loadsyncaddress"))["second"];
+                Assert.Equal(address, (string)settings.Single(o => (string)o["sysName"] == "syncAddress")["moreInfo"]);
+
+                int types = Ok(Sw(web, "queueservertype", "findall"))["second"].Count();
+                var result = Ok(Sw(web, "queuesync", "sync", "syncAddress", address, "authcode", "code15"))["second"];
+                Assert.Equal(types, (int)result["businessTypeRows"]);
+                // Each type is made anew from the site's, which it names by its code (C1).
+                var type = Ok(Sw(web, "queueservertype", "findpage", "typeName", c.TypeName, "limit", "10"))["second"].Single();
+                Assert.NotEqual(c.TypeId, (string)type["typeID"]);
+                Assert.Equal(c.TypeId, (string)type["c1"]);
+                Assert.Equal(c.Account, (string)Ok(Sw(web, "queueuser", "findpage", "account", c.Account, "limit", "10"))["second"].Single()["c1"]);
+
+                Assert.Equal(0, (int)Ok(Sw(web, "queuesync", "sync", "syncAddress", address, "authcode", "wrong"))["second"]["staffRows"]);
+            }
+        }
+
+        [Fact]
+        public void QueueData_PushedForAHall_IsKeptForItsPlayers()
+        {
+            string code = Unique("hall");
+            var player = new PlayerModel { Name = "screen", DeviceId = Unique("screen"), CreateTime = DateTime.Now };
+            player.Attributes.Add(new PlayerAttributeModel { Name = "code", Value = code });
+            using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
+            {
+                connection.ConnectionString = DbHelper.ConnectionString;
+                new PlayerDAO().Add(player, connection);
+            }
+            using (var web = new WebClientSession())
+            {
+                string number = Unique("N");
+                var data = new JObject { ["Number"] = number, ["Window"] = "3", ["Business"] = "Deposits", ["Code"] = code, ["AllCount"] = 4 };
+                Assert.Equal("0", (string)Sw(web, "queue", "send", "data", data.ToString())["errorCode"]);
+                var kept = Sw(web, "queue", "getqueuedata")["data"].Single(q => (string)q["number"] == number);
+                Assert.Equal(player.DeviceId, (string)kept["deivceId"]);
+                Assert.Equal("screen", (string)kept["playerName"]);
+                data["Code"] = Unique("nohall");
+                Assert.Equal("627", (string)Sw(web, "queue", "send", "data", data.ToString())["errorCode"]);
+            }
+        }
+
+        [Fact]
         public void TicketForAnUnknownBusinessType_IsNoTicket()
         {
             using (var web = Admin())

@@ -189,7 +189,7 @@ namespace Queue.Engine.API
 
         public List<queuerecord> QueueRecordService_GetRecordByWinNumber(string winNumber)
         {
-            return db.Query<queuerecord>("select * from queuerecord where ProcessWindowNumber=@p0 order by CreateTime", winNumber);
+            return db.Query<queuerecord>("select * from queuerecord where ProcessWindowNumber=@p0 order by CreateTime, Queue", winNumber);
         }
 
         public List<queuerecordhis> QueueRecordHisService_GetRecordHisByWinNumber(string winNumber)
@@ -210,7 +210,7 @@ namespace Queue.Engine.API
         {
             var win = TryGetqueuewinByWinNumber(winNumber);
             if (win == null) return null;
-            var record = db.One<queuerecord>("select r.* from queuerecord r join queuewin2servertype t on t.TypeID=r.TypeID where t.WinID=@p0 and r.State='waiting' order by r.CreateTime limit 1", win.WinID);
+            var record = db.One<queuerecord>("select r.* from queuerecord r join queuewin2servertype t on t.TypeID=r.TypeID where t.WinID=@p0 and r.State='waiting' order by r.CreateTime, r.Queue limit 1", win.WinID);
             if (record == null) return null;
             var user = string.IsNullOrEmpty(account) ? null : GetqueueuserByAccount(account);
             record.State = "calling";
@@ -227,7 +227,7 @@ namespace Queue.Engine.API
         /// history record written; null when none is being served.</summary>
         public queuerecord QueueRecordService_Finish(string winNumber)
         {
-            var record = db.One<queuerecordhis>("select * from queuerecord where ProcessWindowNumber=@p0 and State in ('calling','processing') order by CallTime limit 1", winNumber);
+            var record = db.One<queuerecordhis>("select * from queuerecord where ProcessWindowNumber=@p0 and State in ('calling','processing') order by CallTime, Queue limit 1", winNumber);
             if (record == null) return null;
             record.State = "finished";
             record.FinishTime = DateTime.Now;
