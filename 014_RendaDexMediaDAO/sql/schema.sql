@@ -425,27 +425,10 @@ CREATE TABLE IF NOT EXISTS `queuerecord` (
   PRIMARY KEY (`ID`)
 ) DEFAULT CHARSET=utf8;
 
-CREATE TABLE IF NOT EXISTS `queuerecordhis` (
-  `ID` varchar(64) NOT NULL,
-  `Queue` varchar(64) default NULL,
-  `TypeID` varchar(64) default NULL,
-  `TypeName` varchar(255) default NULL,
-  `State` varchar(32) default NULL,
-  `CreateTime` datetime default NULL,
-  `CallTime` datetime default NULL,
-  `StartTime` datetime default NULL,
-  `FinishTime` datetime default NULL,
-  `ProcessWindowID` varchar(64) default NULL,
-  `ProcessWindowNumber` varchar(64) default NULL,
-  `UserID` varchar(64) default NULL,
-  `UserName` varchar(255) default NULL,
-  `IDCardNo` varchar(64) default NULL,
-  `CardName` varchar(255) default NULL,
-  `Evaluation` varchar(255) default NULL,
-  `EvaluationTime` datetime default NULL,
-  `Sorce` int NOT NULL default 0,
-  PRIMARY KEY (`ID`)
-) DEFAULT CHARSET=utf8;
+CREATE TABLE IF NOT EXISTS `queuerecordhis` LIKE `queuerecord`;
+ALTER TABLE `queuerecordhis` ADD COLUMN IF NOT EXISTS `Evaluation` varchar(255) default NULL,
+  ADD COLUMN IF NOT EXISTS `EvaluationTime` datetime default NULL,
+  ADD COLUMN IF NOT EXISTS `Sorce` int NOT NULL default 0;
 
 -- Queue data pushed by an outside queue system for players (QueueModel).
 CREATE TABLE IF NOT EXISTS `queue` (
