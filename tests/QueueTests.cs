@@ -269,6 +269,8 @@ namespace RendaDex.Media.Tests
                 var staff = Ok(Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "pw1", "deviceId", c.WinNumber + "-pad"))["second"];
                 Assert.Equal(c.UserId, (string)staff["item1"]);
                 Assert.False((bool)Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "bad")["first"]);
+                Ok(Sw(web, "EvaluateResponder", "modifypassword", "account", c.Account, "pwd", "pw1", "newPwd", "pw2", "newPwdConfirm", "pw2"));
+                Assert.Equal(c.Account, (string)Ok(Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "pw2"))["second"]["item2"]);
 
                 Ok(Sw(web, "EvaluateResponder", "evaluate", "account", c.Account, "ticket", ticket, "score", "5", "scoretext", "Satisfied", "counterno", c.WinNumber));
 

@@ -99,6 +99,10 @@ namespace RendaDex.Media.Service
                     byte[] b = new byte[model.Photo.Length];
                     b = Encoding.UTF8.GetBytes(model.Photo);
                     user.Photo = b;
+                    using (var engine = QueueEngine)
+                    {
+                        engine.SavequeueuserByUserID(user);
+                    }
 
                     return true;
                 }
