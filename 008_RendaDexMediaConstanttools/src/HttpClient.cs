@@ -3,9 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 
-namespace RendaDex.Media.NetWork
+namespace RendaDex.Media.Constant
 {
     /// <summary>
     /// The text of an HTTP answer; null when there was none.
@@ -55,7 +54,7 @@ namespace RendaDex.Media.NetWork
     {
         public static HttpWebResponse Get(string url, List<KeyValuePair<string, string>> fields)
         {
-            string query = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value ?? string.Empty)));
+            string query = string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value ?? string.Empty)));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url + (url.Contains("?") ? "&" : "?") + query);
             try
             {
