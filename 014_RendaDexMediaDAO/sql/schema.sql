@@ -859,3 +859,163 @@ CREATE TABLE IF NOT EXISTS `resourcerecipeitem` (
   PRIMARY KEY (`Id`),
   KEY `RecipeId` (`RecipeId`)
 ) DEFAULT CHARSET=utf8;
+
+-- The hospital guidance system (HWG) stand-in's data (stubs/HWG): settings, base data from the
+-- hospital's HIS, terminals bound to rooms, queues, schedules and wards.
+CREATE TABLE IF NOT EXISTS `hwg_configs` (
+  `ID` varchar(64) NOT NULL,
+  `Module` varchar(32) default NULL,
+  `InputStr` varchar(255) default NULL,
+  `ParamCode` varchar(32) default NULL,
+  `ParamName` varchar(255) default NULL,
+  `ParamValue` varchar(1000) default NULL,
+  `StopFlag` varchar(8) default '0',
+  `DepartmentID` varchar(64) default NULL,
+  `DepartmentName` varchar(255) default NULL,
+  PRIMARY KEY (`ID`),
+  KEY `ParamCode` (`ParamCode`)
+) DEFAULT CHARSET=utf8;
+
+INSERT IGNORE INTO `hwg_configs` (`ID`, `Module`, `InputStr`, `ParamCode`, `ParamName`, `ParamValue`) VALUES
+('0100001', '01', '系统参数', '0100001', '媒体服务地址', 'http://127.0.0.1:6101/Services/MediaService.asmx'),
+('0100002', '01', '系统参数', '0100002', '资源服务器地址', 'http://127.0.0.1:6101'),
+('0300001', '03', '门诊参数', '0300001', '显示全部班次(0:只显示当前班次)', '1'),
+('0400004', '04', '医技参数', '0400004', '样式H资源类型', '1'),
+('1500001', '15', '病区对讲', '1500001', '是否呼叫', '1'),
+('1500002', '15', '病区对讲', '1500002', '呼叫次数', '2');
+
+CREATE TABLE IF NOT EXISTS `hwg_hospital` (
+  `HospitalCode` varchar(64) NOT NULL,
+  `HospitalName` varchar(255) default NULL,
+  PRIMARY KEY (`HospitalCode`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_department` (
+  `DepartmentID` varchar(64) NOT NULL,
+  `DepartmentCode` varchar(64) default NULL,
+  `DepartmentName` varchar(255) default NULL,
+  `DepartmentType` varchar(8) default '1',
+  PRIMARY KEY (`DepartmentID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_employee` (
+  `EmployeeID` varchar(64) NOT NULL,
+  `EmployeeCode` varchar(64) default NULL,
+  `EmployeeName` varchar(255) default NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `RoleCode` varchar(32) default NULL,
+  `Status` varchar(32) default NULL,
+  `DoctorTitle` varchar(255) default NULL,
+  `DoctorIntroduction` text,
+  `DocType` varchar(32) default 'GeneralDoctor',
+  PRIMARY KEY (`EmployeeID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_room` (
+  `RoomID` varchar(64) NOT NULL,
+  `RoomName` varchar(255) default NULL,
+  `RoomNameEn` varchar(255) default NULL,
+  `RoomNo` varchar(32) default NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `DoctorID` varchar(64) default NULL,
+  PRIMARY KEY (`RoomID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_terminal` (
+  `TDID` varchar(64) NOT NULL,
+  `DeviceId` varchar(128) default NULL,
+  `DeviceName` varchar(255) default NULL,
+  `DeviceCode` varchar(64) default NULL,
+  `Bak1` varchar(255) default NULL,
+  PRIMARY KEY (`TDID`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_mterminal` (
+  `MterID` varchar(64) NOT NULL,
+  `DeviceId` varchar(128) default NULL,
+  `AddressID` varchar(64) default NULL,
+  `AddressName` varchar(255) default NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `DeviceCode` varchar(64) default NULL,
+  `DeviceType` varchar(64) default NULL,
+  PRIMARY KEY (`MterID`),
+  KEY `DeviceId` (`DeviceId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_queue` (
+  `ID` varchar(64) NOT NULL,
+  `QueueNo` int default 0,
+  `PrintQueueNo` varchar(64) default NULL,
+  `PatiInfoID` varchar(64) default NULL,
+  `PatiInfoName` varchar(255) default NULL,
+  `Sex` varchar(8) default NULL,
+  `StateID` int default 1,
+  `QueueType` varchar(8) default 'A',
+  `DepartmentID` varchar(64) default NULL,
+  `RoomID` varchar(64) default NULL,
+  `DoctorID` varchar(64) default NULL,
+  `RegDate` datetime default NULL,
+  `ShiftNo` varchar(8) default NULL,
+  `Priority` int default 0,
+  `RsrctypeId` varchar(32) default NULL,
+  PRIMARY KEY (`ID`),
+  UNIQUE KEY `Patient` (`PatiInfoID`, `DepartmentID`, `QueueType`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_schedule` (
+  `ID` varchar(64) NOT NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `DoctorID` varchar(64) default NULL,
+  `WeekdayNum` int default 1,
+  `WorkSessionID` varchar(8) default '1',
+  `WorkSessionName` varchar(64) default NULL,
+  `ResourceAmount` int default 0,
+  `PromptedAmount` int default 0,
+  `Status` varchar(32) default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_wardpati` (
+  `InPatientNo` varchar(64) NOT NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `PatientName` varchar(255) default NULL,
+  `Sex` varchar(8) default NULL,
+  `Age` varchar(16) default NULL,
+  `AdmissDate` datetime default NULL,
+  `BedRoomNo` varchar(32) default NULL,
+  `BedNo` varchar(32) default NULL,
+  `ChargeType` varchar(64) default NULL,
+  `TendStatus` varchar(64) default NULL,
+  `DocId` varchar(64) default NULL,
+  `NrsId` varchar(64) default NULL,
+  PRIMARY KEY (`InPatientNo`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_wardinfo` (
+  `ID` varchar(64) NOT NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `wardInfoName` varchar(255) default NULL,
+  `wardInfoValue` varchar(1000) default NULL,
+  `Sort` int default 0,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_operation` (
+  `OperationID` varchar(64) NOT NULL,
+  `DepartmentID` varchar(64) default NULL,
+  `PatiName` varchar(255) default NULL,
+  `RoomName` varchar(255) default NULL,
+  `OperTime` varchar(64) default NULL,
+  `State` varchar(64) default NULL,
+  PRIMARY KEY (`OperationID`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `hwg_queueprintconfig` (
+  `ID` varchar(64) NOT NULL,
+  `C1` varchar(255) default NULL,
+  `Content` text,
+  `N1` int default 0,
+  `T1` datetime default NULL,
+  PRIMARY KEY (`ID`)
+) DEFAULT CHARSET=utf8;

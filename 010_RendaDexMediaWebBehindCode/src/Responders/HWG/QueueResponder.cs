@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Runtime;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Serialization.Json;
 using System.Web.SessionState;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.Web;

@@ -2,7 +2,6 @@ using RendaDex.Media.Model;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Web.BehindCode;
-using RendaDex.Media.Web.BehindCode.HttpEx;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,6 @@
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.Web;
+using RendaDex.Media.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Web;

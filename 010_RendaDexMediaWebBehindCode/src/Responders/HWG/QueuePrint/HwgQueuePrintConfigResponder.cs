@@ -9,7 +9,6 @@ using RendaDex.Media.Model.Web;
 using System.Collections.Generic;
 using RendaDex.Media.Model.DB;
 using System.Web;
-using RendaDex.Media.Web.Models;
 
 
 namespace RendaDex.Media.Web.BehindCode.Responders.HWG.QueuePrint
