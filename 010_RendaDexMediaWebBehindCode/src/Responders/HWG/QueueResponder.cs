@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Runtime;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.Serialization.Json;
 using System.Web.SessionState;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.Web;
@@ -30,6 +29,8 @@ using Exchange = WIT120.HWG.Model.Exchange;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.HWG
 {
+    // The guidance system's queue row, not the queue engine's root namespace Queue.
+    using Queue = WIT120.HWG.Model.Queue;
     /// <summary>
     /// Serves the queue display actions. Each action reads DeviceId from the request and writes a
     /// single response.
