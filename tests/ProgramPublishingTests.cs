@@ -174,6 +174,34 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void CheckedSend_ReachesTheOnlineTerminal()
+        {
+            // The stand-in terminal that test.sh starts logs each command it gets (201: sync programs).
+            string log = Path.Combine(Environment.GetEnvironmentVariable("RDX_STATE") ?? "/var/tmp/rdx", "terminal-TERMINAL-01.log");
+            using (var web = Admin())
+            {
+                string programId = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
+                var send = new JObject { ["ProgramId"] = programId, ["Name"] = "Send", ["DeviceId"] = "TERMINAL-01", ["Type"] = "normal", ["Priority"] = 1,
+                    ["BeginTime"] = "2026-01-01 00:00:00", ["EndTime"] = "2027-01-01 00:00:00" };
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "programSendEx", "action", "sendmulti", "autoCheck", "false", "data", new JArray(send).ToString())["first"]);
+                string ids = new JArray(Sends(web, "TERMINAL-01").Select(r => (string)r["id"])).ToString();
+                long mark = new FileInfo(log).Length;
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "programSendEx", "action", "check", "ids", ids, "deviceIds", new JArray("TERMINAL-01").ToString())["first"]);
+                string got = "";
+                for (int i = 0; i < 50 && !got.Contains("TransitType=201"); i++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        reader.BaseStream.Seek(mark, SeekOrigin.Begin);
+                        got = reader.ReadToEnd();
+                    }
+                }
+                Assert.Contains("TransitType=201", got);
+            }
+        }
+
+        [Fact]
         public void Schedule_IsFilledAndSentToAPlayer_NotToNoPlayer()
         {
             using (var web = Admin())
