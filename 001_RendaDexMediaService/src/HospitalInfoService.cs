@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;
+using RendaDex.Media.Constant;
 using RendaDex.Media.IDAO;
 using System.Data.Common;
 

@@ -1,4 +1,3 @@
-using Media.Constant;
 using RendaDex.Media.IDAO;
 using RendaDex.Media.Model;
 using RendaDex.Media.Model.DB;

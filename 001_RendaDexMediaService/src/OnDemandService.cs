@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Common;
+using RendaDex.Media.Constant;
 using RendaDex.Media.IDAO;
 using System.Data;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;
 using System.IO;
 using RendaDex.Media.Model.NetWork;
-using Queue.Helper;
 using System.Web;
 
 namespace RendaDex.Media.Service

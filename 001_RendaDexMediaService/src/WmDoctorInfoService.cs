@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Media.Constant;
 using RendaDex.Media.IDAO;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;

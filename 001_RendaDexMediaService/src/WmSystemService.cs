@@ -1,5 +1,4 @@
 using System.Data.Common;
-using Media.Constant;
 using RendaDex.Media.IDAO;
 
 namespace RendaDex.Media.Service

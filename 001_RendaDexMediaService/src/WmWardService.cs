@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Media.Constant;
 using RendaDex.Media.IDAO;
+using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;
 
 namespace RendaDex.Media.Service
@@ -37,6 +37,66 @@ namespace RendaDex.Media.Service
                 // list filters the page.
                 return WmWardDAO.Select(sconn, start, limit, WardCode);
             }
+        }
+
+        /// <summary>
+        /// A page of the wards among WardCode (the user's ward rights).
+        /// </summary>
+        public List<WmWardModel> SelectWard(int start, int limit, List<string> WardCode)
+        {
+            return new List<WmWardModel>(Select(start, limit, WardCode));
+        }
+
+        /// <summary>
+        /// The departments of the ward, or of the user's wards when none is named.
+        /// </summary>
+        public List<WmDeptModel> SelectDeptByWard(string wardCode, UserModel user)
+        {
+            using (DbConnection sconn = GetConnection())
+            {
+                return WmWardDAO.SelectDept(Wards(wardCode, user), sconn);
+            }
+        }
+
+        /// <summary>
+        /// The departments of the user's wards.
+        /// </summary>
+        public List<WmDeptModel> SelectDept(UserModel user)
+        {
+            return SelectDeptByWard(null, user);
+        }
+
+        /// <summary>
+        /// The beds no inpatient lies in, of the ward or of the user's wards when none is named.
+        /// </summary>
+        public List<WmWardBedModel> SelectSpareBed(string wardCode, UserModel user)
+        {
+            using (DbConnection sconn = GetConnection())
+            {
+                return WmWardDAO.SelectSpareBed(Wards(wardCode, user), sconn);
+            }
+        }
+
+        /// <summary>
+        /// The wards of all the wards (system accounts), or of the wards in the user's rights.
+        /// </summary>
+        public List<WmWardModel> FindWards(string userId)
+        {
+            using (DbConnection sconn = GetConnection())
+            {
+                if (userId == null) return WmWardDAO.FindWards(null, sconn);
+                return WmWardDAO.FindWardRefs(userId, sconn).ConvertAll(r => new WmWardModel { WardCode = r.WardCode });
+            }
+        }
+
+        /// <summary>
+        /// The named ward when the user has its rights (none otherwise), else the user's wards.
+        /// </summary>
+        private static List<string> Wards(string wardCode, UserModel user)
+        {
+            List<string> rights = user == null ? new List<string>() : user.WardCodeList ?? new List<string>();
+            if (string.IsNullOrEmpty(wardCode) || wardCode == "all") return rights;
+            return rights.Contains("all") || rights.Contains(wardCode) ? new List<string> { wardCode } : new List<string>();
         }
     }
 }

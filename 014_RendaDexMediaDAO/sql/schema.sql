@@ -135,7 +135,7 @@ CREATE TABLE IF NOT EXISTS `wmdictionary` (
   `dicCode` varchar(255) NOT NULL,
   `dicValue` varchar(1024) default NULL,
   PRIMARY KEY (`Id`),
-  KEY `parentCode` (`parentCode`)
+  UNIQUE KEY `parentCode` (`parentCode`,`dicCode`)
 ) DEFAULT CHARSET=utf8;
 
 CREATE TABLE IF NOT EXISTS `player` (
@@ -421,4 +421,97 @@ CREATE TABLE IF NOT EXISTS `resourcerecipeitem` (
   `ResourceDate` varchar(64) default NULL,
   `Size` bigint NOT NULL default 0,
   PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+-- Ward media: wards, departments (joined to wards by wmwarddeptref), rooms, beds, the wards a
+-- user may manage, the devices bound to a ward's rooms and beds, and the inpatients in the beds.
+CREATE TABLE IF NOT EXISTS `wmward` (
+  `Id` varchar(64) NOT NULL,
+  `WardCode` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `WardName` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `WardCode` (`WardCode`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmdept` (
+  `Id` varchar(64) NOT NULL,
+  `DeptCode` varchar(64) NOT NULL,
+  `DeptName` varchar(255) default NULL,
+  `Type` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `DeptCode` (`DeptCode`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmwarddeptref` (
+  `Id` varchar(64) NOT NULL,
+  `WardId` varchar(64) NOT NULL,
+  `DeptId` varchar(64) NOT NULL,
+  `OrderNo` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `WardId` (`WardId`),
+  KEY `DeptId` (`DeptId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmwardroom` (
+  `Id` varchar(64) NOT NULL,
+  `RoomId` varchar(64) default NULL,
+  `WardCode` varchar(64) NOT NULL,
+  `Room` varchar(255) default NULL,
+  `Enable` varchar(8) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CallNumber` varchar(64) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `WardCode` (`WardCode`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmwardbed` (
+  `Id` varchar(64) NOT NULL,
+  `WardCode` varchar(64) NOT NULL,
+  `Bed` varchar(255) default NULL,
+  `RoomId` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `WardCode` (`WardCode`),
+  KEY `RoomId` (`RoomId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmwarduserref` (
+  `Id` varchar(64) NOT NULL,
+  `UserId` varchar(64) NOT NULL,
+  `WardCode` varchar(64) NOT NULL,
+  PRIMARY KEY (`Id`),
+  KEY `UserId` (`UserId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wminpatient` (
+  `Id` varchar(64) NOT NULL,
+  `inHospitalId` varchar(64) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `BedId` varchar(64) default NULL,
+  `InTime` datetime default NULL,
+  `OutTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `BedId` (`BedId`)
 ) DEFAULT CHARSET=utf8;

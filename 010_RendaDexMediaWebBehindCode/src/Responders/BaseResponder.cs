@@ -61,6 +61,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             HttpContext.Current.Response.Write(content);
         }
 
+        /// <summary>
+        /// 响应器是否需要验证是否登录
+        /// </summary>
+        public virtual bool CheckLoginOrNot()
+        {
+            return false;
+        }
+
         protected void ResponseWrite(object obj)
         {
             HttpRequest req = HttpContext.Current.Request;

@@ -30,6 +30,12 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         private static ServerConfiguration _serverCfg;
 
         private static string _ledEngineAddress;
+        private static string _FtpUserID = string.Empty;
+        private static string _FtpPassword = string.Empty;
+        private static string _FtpHostIP = string.Empty;
+        private static string _TargetDir = string.Empty;
+        private static string _NtpServerIP = string.Empty;
+        private static string _RecordDir = string.Empty;
 
         public static ServerConfiguration ServerCfg
         {
@@ -250,6 +256,91 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             get
             {
                 return "/opt/database/backup/";
+            }
+        }
+
+        /// <summary>
+        /// NTP 服务器地址
+        /// </summary>
+        public static string NtpServerIP
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_NtpServerIP))
+                {
+                    _NtpServerIP = ConfigurationManager.AppSettings["NtpServerIP"];
+                }
+                return _NtpServerIP;
+            }
+        }
+
+        /// <summary>
+        /// 系统安装和药房激活程序FTP  服务器账号
+        /// </summary>
+        public static string FtpUserID
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_FtpUserID))
+                {
+                    _FtpUserID = ConfigurationManager.AppSettings["FtpUserID"];
+                }
+                return _FtpUserID;
+            }
+        }
+        /// <summary>
+        /// 系统安装和药房激活程序FTP  服务器密码
+        /// </summary>
+        public static string FtpPassword
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_FtpPassword))
+                {
+                    _FtpPassword = ConfigurationManager.AppSettings["FtpPassword"];
+                }
+                return _FtpPassword;
+            }
+        }
+        /// <summary>
+        /// 系统安装和药房激活程序FTP  服务器地址
+        /// </summary>
+        public static string FtpHostIP
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_FtpHostIP))
+                {
+                    _FtpHostIP = ConfigurationManager.AppSettings["FtpHostIP"];
+                }
+                return _FtpHostIP;
+            }
+        }
+
+        /// <summary>
+        /// 系统安装和药房激活程序FTP  服务器端文件保存的位置
+        /// </summary>
+        public static string TargetDir
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_TargetDir))
+                {
+                    _TargetDir = ConfigurationManager.AppSettings["TargetDir"];
+                }
+                return _TargetDir;
+            }
+        }
+
+        public static string WmRecordDir
+        {
+            get
+            {
+                if (String.IsNullOrEmpty(_RecordDir))
+                {
+                    _RecordDir = ConfigurationManager.AppSettings["RecordDir"];
+                }
+                return _RecordDir;
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 
 namespace RendaDex.Media.Model.DB
@@ -161,5 +162,9 @@ namespace RendaDex.Media.Model.DB
             get { return expiredTime; }
             set { expiredTime = value; }
         }
+        /// <summary>
+        /// The codes of the wards the user may manage, set at login; "all" first for the whole hospital.
+        /// </summary>
+        public List<string> WardCodeList { get; set; }
     }
 }

@@ -59,5 +59,8 @@ namespace RendaDex.Media.Model.NetWork
             get { return this.id; }
             set { this.id = value; }
         }
+
+        /// <summary>The ward-media resource the converted video belongs to.</summary>
+        public string Wm { get; set; }
     }
 }

@@ -15,5 +15,33 @@ namespace RendaDex.Media.DBDAO
         {
             return Query<WmDictionaryModel>(conn, "select * from `wmdictionary` where `parentCode` = @code order by `dicCode`", P("@code", dicCode));
         }
+
+        /// <summary>
+        /// The dictionaries themselves (entries with no parent), those whose code or text holds
+        /// dicName when one is given.
+        /// </summary>
+        public List<WmDictionaryModel> GetDictionaryParent(string dicName, DbConnection conn)
+        {
+            return Query<WmDictionaryModel>(conn, "select * from `wmdictionary` where (`parentCode` is null or `parentCode` = '') and (@name is null or @name = '' or `dicCode` like concat('%', @name, '%') or `dicValue` like concat('%', @name, '%')) order by `dicCode`", P("@name", dicName));
+        }
+
+        /// <summary>
+        /// Adds the entry; one code stands once under a parent (the unique key throws "Duplicate entry").
+        /// </summary>
+        public void AddDictionary(WmDictionaryModel model, DbConnection conn)
+        {
+            Insert(conn, "wmdictionary", model, "Id", "parentCode", "dicCode", "dicValue");
+        }
+
+        public int ModifyDictionary(WmDictionaryModel model, DbConnection conn)
+        {
+            return Update(conn, "wmdictionary", model, "Id", "dicValue");
+        }
+
+        public int DeleteDictionary(List<string> ids, DbConnection conn)
+        {
+            var parms = new List<DbParameter>();
+            return Execute(conn, "delete from `wmdictionary` where `Id` in (" + InList(ids, parms) + ")", parms.ToArray());
+        }
     }
 }

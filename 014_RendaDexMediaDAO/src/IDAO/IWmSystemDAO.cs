@@ -7,5 +7,9 @@ namespace RendaDex.Media.IDAO
     public interface IWmSystemDAO
     {
         List<WmDictionaryModel> GetDictionaryByCode(string dicCode, DbConnection conn);
+        List<WmDictionaryModel> GetDictionaryParent(string dicName, DbConnection conn);
+        void AddDictionary(WmDictionaryModel model, DbConnection conn);
+        int ModifyDictionary(WmDictionaryModel model, DbConnection conn);
+        int DeleteDictionary(List<string> ids, DbConnection conn);
     }
 }

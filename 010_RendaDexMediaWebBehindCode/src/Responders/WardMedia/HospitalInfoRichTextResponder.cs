@@ -9,9 +9,7 @@ using System.Text.RegularExpressions;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;
-using RendaDex.Media.Model.DB.SC;
 using RendaDex.Media.Web.BehindCode.Utility;
-using RendaDex.Media.Model.DB.WM.Player.Text;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
 {

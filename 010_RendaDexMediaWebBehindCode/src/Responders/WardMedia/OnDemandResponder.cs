@@ -13,7 +13,6 @@ using System.Web;
 using System.Web.SessionState;
 using RendaDex.Media.Web.BehindCode.Utility;
 using RendaDex.Media.Model.NetWork;
-using Queue.Helper;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.DB;
 using System.Text.RegularExpressions;

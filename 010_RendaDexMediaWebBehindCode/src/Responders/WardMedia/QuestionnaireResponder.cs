@@ -3,20 +3,13 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Security.Authentication;
 using System.Web;
-using RendaDex.Media.CallInterface.WM;
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Model.DB.Initialization;
-using RendaDex.Media.Model.DB.SystemManage;
 using RendaDex.Media.Model.DB.WM;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;
-using RendaDex.Media.Service.WM;
 using RendaDex.Media.Serialization;
 using System.Net.NetworkInformation;
 using RendaDex.Media.Model;
-using RendaDex.Media.Web.BehindCode.Logic;
-using RendaDex.Media.Service.CentraliseManage;
-using RendaDex.Media.Service.SystemManage;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
 {

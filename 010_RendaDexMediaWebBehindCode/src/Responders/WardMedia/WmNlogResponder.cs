@@ -6,7 +6,6 @@ using RendaDex.Media.Service;
 using RendaDex.Media.Model.DB.WM;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Model.DB.SC;
 using RendaDex.Media.Web.BehindCode.Utility;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia

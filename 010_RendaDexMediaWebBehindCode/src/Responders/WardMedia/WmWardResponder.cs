@@ -1,5 +1,4 @@
 using RendaDex.Media.Model.DB;
-using RendaDex.Media.Model.DB.Basic;
 using RendaDex.Media.Model.DB.WM;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Service;

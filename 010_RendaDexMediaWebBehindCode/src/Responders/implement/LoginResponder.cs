@@ -172,6 +172,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     model.First = true;
                     user.Password = password;
+                    user.WardCodeList = WardCodes(user, SystemUserConfiguration.HasAccount(account));
                     session["USER"] = user;
 
                     actionLog.Account = user.Account;
@@ -198,6 +199,18 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             }
             String result = JsonHelper.SerializeObject(model);
             response.Write(result);
+        }
+
+        /// <summary>
+        /// The user's ward rights: every ward and "all" first for a system account, else the wards
+        /// assigned to the user.
+        /// </summary>
+        private static List<string> WardCodes(UserModel user, bool systemAccount)
+        {
+            WmWardService wardService = ServiceManager.GetByType(typeof(WmWardService)) as WmWardService;
+            List<string> codes = wardService.FindWards(systemAccount ? null : user.Id).ConvertAll(w => w.WardCode);
+            if (systemAccount) codes.Insert(0, "all");
+            return codes;
         }
 
         private void DoAutoLogin(HttpRequest request, HttpResponse response)
@@ -242,6 +255,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             if (null != user)
             {
                 model.First = true;
+                user.WardCodeList = WardCodes(user, SystemUserConfiguration.HasAccount(account));
                 session["USER"] = user;
 
                 actionLog.Account = user.Account;
