@@ -64,6 +64,18 @@ namespace RendaDex.Media.Service
         }
 
         /// <summary>
+        /// A page of the doctors of the user's wards, narrowed by each filter given (doctorType too).
+        /// pictureDir is where the screen keeps the photos; the rows carry their web paths.
+        /// </summary>
+        public IList<WmDoctorInfoModel> GetDoctor(int start, int limit, out int count, string wardCode, string doctorName, string doctorCode, string deptCode, string doctorType, string pictureDir, UserModel user)
+        {
+            using (DbConnection sconn = GetConnection())
+            {
+                return WmDoctorInfoDAO.GetDoctor(sconn, start, limit, out count, wardCode, doctorName, doctorCode, deptCode, doctorType, user);
+            }
+        }
+
+        /// <summary>
         /// 根据类型分页查询
         /// </summary>
         /// <param name="start">起始索引</param>
@@ -170,7 +182,7 @@ namespace RendaDex.Media.Service
         /// </summary>
         /// <param name="WmWardIds">ID 列表</param>
         /// <returns>删除成功与否</returns>
-        public bool deletedoctor(List<string> WmWardIds)
+        public bool DeleteDoctor(List<string> WmWardIds)
         {
             using (DbConnection sconn = GetConnection())
             {

@@ -515,3 +515,51 @@ CREATE TABLE IF NOT EXISTS `wminpatient` (
   PRIMARY KEY (`Id`),
   KEY `BedId` (`BedId`)
 ) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmdoctorinfo` (
+  `Id` varchar(64) NOT NULL,
+  `DoctorName` varchar(255) default NULL,
+  `Path` varchar(1024) default NULL,
+  `PictureName` varchar(255) default NULL,
+  `DoctorCode` varchar(64) NOT NULL,
+  `DeptCode` varchar(64) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `DoctorType` varchar(64) default NULL,
+  `DoctorTitle` varchar(255) default NULL,
+  `Sex` varchar(16) default NULL,
+  `Introduction` text,
+  `GoodAt` text,
+  `IconResourceId` varchar(64) default NULL,
+  `VideoResourceId` varchar(64) default NULL,
+  `IsDisplay` varchar(8) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Enable` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `WardCode` (`WardCode`),
+  KEY `DoctorCode` (`DoctorCode`,`DeptCode`)
+) DEFAULT CHARSET=utf8;
+
+-- Ward-media files (videos, pictures): State 1 uploaded, 2 converted; StateCode the review state.
+CREATE TABLE IF NOT EXISTS `wmresource` (
+  `RescourceId` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Path` varchar(1024) default NULL,
+  `Size` bigint default NULL,
+  `Extension` varchar(32) default NULL,
+  `Category` int default NULL,
+  `Duration` decimal(12,2) default NULL,
+  `State` int default NULL,
+  `StateDesc` varchar(255) default NULL,
+  `AccessTime` datetime default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  `StateCode` varchar(32) default NULL,
+  `LocalPath` varchar(1024) default NULL,
+  PRIMARY KEY (`RescourceId`)
+) DEFAULT CHARSET=utf8;

@@ -10,6 +10,7 @@ namespace RendaDex.Media.IDAO
     {
         string AddDoctor(WmDoctorInfoModel model, DbConnection sconn, UserModel userModel);
         bool DeleteWmDeptInfo(List<string> WmWardIds, DbConnection sconn);
+        IList<WmDoctorInfoModel> GetDoctor(DbConnection sconn, int start, int limit, out int count, string wardCode, string doctorName, string doctorCode, string deptCode, string doctorType, UserModel user);
         IList<WmDoctorInfoModel> GetAllDoctor(DbConnection sconn, int start, int limit, out int count, string wardId, string doctorName, string doctorCode, string deptID, UserModel user);
         string GetDoctorByPath(DbConnection sconn, string id);
         string GetDoctorInfoByVideoRescourceId(string id, DbConnection sconn);

@@ -137,7 +137,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 WmDoctorInfoModel model =JsonHelper.DeserializeObject<WmDoctorInfoModel>(request.Params["data"]);
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
                 WmDoctorInfoService service = new WmDoctorInfoService();
-                bool adddoctor = service.AddDoctor(model, user);
+                bool adddoctor = service.AddDoctor(model, user) != "";
                 if (adddoctor)
                 {
                     data.First = adddoctor;
@@ -209,7 +209,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 string imgPath = "/wardmedia/doctor/picture";
                 DataTable dataTable = new DataTable();
                 Dictionary<string, System.Drawing.Image> dictionary = new Dictionary<string, System.Drawing.Image>();
-                if (!ExcelFileHelper.Import(text, 8, ref dataTable, request.MapPath(imgPath), ref dictionary))
+                if (!ExcelFileHelper.Import(text, 8, out dataTable, request.MapPath(imgPath), out dictionary))
                 {
                     responseModel.First = false;
                     responseModel.Fourth= "文件数据读取错误!请检查文件是否损坏;列头名称是否重复等.";
@@ -402,7 +402,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                     }
                     else
                     {
-                       bool lll=  wmDoctorInfoService.AddDoctor(list[i], user);
+                       bool lll=  wmDoctorInfoService.AddDoctor(list[i], user) != "";
                     }
                 }
                 File.Delete(text);

@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using RendaDex.DBUtility;
+using Xunit;
+
+namespace RendaDex.Media.Tests
+{
+    /// <summary>
+    /// Ward media administration through the site: ward pickers and spare beds by the user's ward
+    /// rights, ward configuration items and the NTP address, doctors with photos and spreadsheet imports.
+    /// </summary>
+    public class WardMediaTests
+    {
+        private static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        private static void Sql(string sql, params object[] values)
+        {
+            using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
+            {
+                connection.ConnectionString = DbHelper.ConnectionString;
+                connection.Open();
+                DbHelper.ExecuteNonQuery(connection, CommandType.Text, sql, values.Select((v, i) => DbHelper.MakeInParameter("@p" + i, v)).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// A ward with one department and two beds, the first taken by an inpatient; answers
+        /// the ward's code, the department's code and the spare bed's id.
+        /// </summary>
+        private static string[] AddWard(string name)
+        {
+            string ward = Unique("W"), dept = Unique("D"), wardId = Guid.NewGuid().ToString(), deptId = Guid.NewGuid().ToString();
+            string taken = Guid.NewGuid().ToString(), spare = Guid.NewGuid().ToString();
+            Sql("insert into wmward (Id, WardCode, WardName, OrderNo) values (@p0, @p1, @p2, '1')", wardId, ward, name);
+            Sql("insert into wmdept (Id, DeptCode, DeptName, OrderNo) values (@p0, @p1, @p2, '1')", deptId, dept, name + " dept");
+            Sql("insert into wmwarddeptref (Id, WardId, DeptId) values (@p0, @p1, @p2)", Guid.NewGuid().ToString(), wardId, deptId);
+            Sql("insert into wmwardbed (Id, WardCode, Bed, OrderNo) values (@p0, @p1, 'Bed 1', '1'), (@p2, @p1, 'Bed 2', '2')", taken, ward, spare);
+            Sql("insert into wminpatient (Id, inHospitalId, WardCode, BedId, InTime) values (@p0, @p1, @p2, @p3, now())", Guid.NewGuid().ToString(), Unique("H"), ward, taken);
+            return new[] { ward, dept, spare };
+        }
+
+        private static JObject Call(WebClientSession web, string responder, string action, params string[] fields)
+        {
+            return web.Json("sw.aspx", new[] { "responderID", responder, "action", action }.Concat(fields).ToArray());
+        }
+
+        /// <summary>
+        /// A user of the site whose ward rights are the given wards.
+        /// </summary>
+        private static string AddUserWithWards(WebClientSession admin, params string[] wards)
+        {
+            JObject group = Call(admin, "group", "add", "data", new JObject { ["name"] = Unique("g"), ["parentId"] = "" }.ToString());
+            string account = Unique("u");
+            Assert.True((bool)Call(admin, "user", "create", "baseInformation", new JObject { ["account"] = account, ["name"] = account, ["password"] = "Abc123!x", ["state"] = "1" }.ToString(),
+                "groupIds", new JArray((string)group["second"]["id"]).ToString(), "roleIds", "[]")["first"]);
+            string userId = (string)((JArray)Call(admin, "user", "getpage", "start", "0", "limit", "10", "name", account)["second"]).Single()["id"];
+            foreach (string ward in wards) Sql("insert into wmwarduserref (Id, UserId, WardCode) values (@p0, @p1, @p2)", Guid.NewGuid().ToString(), userId, ward);
+            return account;
+        }
+
+        [Fact]
+        public void WardPickersAndSpareBeds_KeepToTheUsersWardRights()
+        {
+            string[] mine = AddWard("Mine"), other = AddWard("Other");
+            using (var admin = new WebClientSession())
+            using (var user = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                JArray all = (JArray)Call(admin, "WmWard", "selectbypermission", "start", "0", "limit", "100000")["second"];
+                Assert.Equal("all", (string)all[0]["wardCode"]);
+                Assert.Contains(all, w => (string)w["wardCode"] == other[0]);
+
+                Assert.True(user.Login(AddUserWithWards(admin, mine[0]), "Abc123!x"));
+                JArray wards = (JArray)Call(user, "WmWard", "selectward", "start", "0", "limit", "100")["second"];
+                Assert.Equal(new[] { mine[0] }, wards.Select(w => (string)w["wardCode"]));
+                Assert.Equal(new[] { mine[1] }, ((JArray)Call(user, "WmWard", "selectdept")["second"]).Select(d => (string)d["deptCode"]));
+                Assert.Equal(new[] { mine[1] }, ((JArray)Call(user, "WmWard", "selectdeptbyward", "wardCode", mine[0])["second"]).Select(d => (string)d["deptCode"]));
+
+                JArray beds = (JArray)Call(user, "WmWard", "selectsparebed", "wardCode", mine[0])["second"];
+                Assert.Equal(new[] { mine[2] }, beds.Select(b => (string)b["id"]));
+                Assert.Empty((JArray)Call(user, "WmWard", "selectsparebed", "wardCode", other[0])["second"]);
+                Assert.Empty((JArray)Call(user, "WmWard", "selectdeptbyward", "wardCode", other[0])["second"]);
+            }
+        }
+
+        [Fact]
+        public void WardConfigurationItems_AreAddedOncePerWard_Modified_Deleted_AndNtpAddressIsTheSetting()
+        {
+            string ward = AddWard("Config")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string item = new JObject { ["parentCode"] = ward, ["dicCode"] = "volume", ["dicValue"] = "30" }.ToString();
+                Assert.True((bool)Call(admin, "WmSystemConfigResponder", "adddictionarybyward", "data", item)["second"]);
+                JObject again = Call(admin, "WmSystemConfigResponder", "adddictionarybyward", "data", item);
+                Assert.False((bool)again["first"]);
+                Assert.Equal("已存在病区配置项", (string)again["fourth"]);
+
+                JObject added = (JObject)((JArray)Call(admin, "WmSystemConfigResponder", "getdictionarybycode", "dicCode", ward)["second"]).Single();
+                Assert.Equal("30", (string)added["dicValue"]);
+                added["dicValue"] = "45";
+                Assert.True((bool)Call(admin, "WmSystemConfigResponder", "modifydictionarybyid", "data", added.ToString())["second"]);
+                Assert.Equal("45", (string)Call(admin, "WmSystemConfigResponder", "getdictionarybycode", "dicCode", ward)["second"][0]["dicValue"]);
+                Assert.True((bool)Call(admin, "WmSystemConfigResponder", "deletedictionarybyward", "ids", new JArray((string)added["id"]).ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "WmSystemConfigResponder", "getdictionarybycode", "dicCode", ward)["second"]);
+
+                Assert.Equal("10.77.0.2", (string)Call(admin, "WmSystemConfigResponder", "ntpserverinfo")["second"]["ntp_server_ip"]);
+            }
+        }
+
+        private static byte[] Png()
+        {
+            using (var bitmap = new System.Drawing.Bitmap(4, 4))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The staff import template: its headers, then the rows; a photo anchored in a row's last column.
+        /// </summary>
+        private static byte[] Template(string[][] rows, int photoRow = -1)
+        {
+            var book = new XSSFWorkbook();
+            ISheet sheet = book.CreateSheet("人员");
+            string[] headers = { "工号", "姓名", "职称", "人员类型", "科室", "病区", "性别", "简介" };
+            IRow head = sheet.CreateRow(0);
+            for (int c = 0; c < headers.Length; c++) head.CreateCell(c).SetCellValue(headers[c]);
+            for (int r = 0; r < rows.Length; r++)
+            {
+                IRow row = sheet.CreateRow(r + 1);
+                for (int c = 0; c < rows[r].Length; c++) row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            if (photoRow > 0)
+            {
+                IDrawing drawing = sheet.CreateDrawingPatriarch();
+                IClientAnchor anchor = book.GetCreationHelper().CreateClientAnchor();
+                anchor.Col1 = 8; anchor.Row1 = photoRow; anchor.Col2 = 9; anchor.Row2 = photoRow + 1;
+                drawing.CreatePicture(anchor, book.AddPicture(Png(), PictureType.PNG));
+            }
+            using (var stream = new MemoryStream())
+            {
+                book.Write(stream);
+                return stream.ToArray();
+            }
+        }
+
+        private static JObject Import(WebClientSession web, byte[] file)
+        {
+            var content = new MultipartFormDataContent { { new ByteArrayContent(file), "file", "staff.xlsx" } };
+            return JObject.Parse(web.Send("sw.aspx?responderID=DoctorInfo&action=addlistdoctor", content).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void Doctors_AddedWithAPhoto_OncePerDepartment_AndImportedFromTheTemplate_AreListedAndDeleted()
+        {
+            string[] ward = AddWard("Doctors");
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                var photo = new MultipartFormDataContent { { new ByteArrayContent(Png()), "Image", "face.png" } };
+                JObject uploaded = JObject.Parse(admin.Send("sw.aspx?responderID=DoctorInfo&action=uploaddoctorimage", photo).Content.ReadAsStringAsync().Result);
+                string photoPath = (string)uploaded["second"];
+                Assert.StartsWith("/wardmedia/doctor/picture/", photoPath);
+                Assert.Equal(Png(), new HttpClient().GetByteArrayAsync(WebClientSession.Site + photoPath).Result);
+
+                var doctor = new JObject { ["DoctorName"] = "Dr One", ["DoctorCode"] = Unique("E"), ["DeptCode"] = ward[1], ["WardCode"] = ward[0], ["DoctorType"] = "1", ["HeadImgPath"] = photoPath };
+                Assert.True((bool)Call(admin, "DoctorInfo", "adddoctor", "data", doctor.ToString())["first"]);
+                JObject twice = Call(admin, "DoctorInfo", "adddoctor", "data", doctor.ToString());
+                Assert.False((bool)twice["first"]);
+                Assert.Equal("同一个医护人员不允许在同一个科室重复", (string)twice["fourth"]);
+
+                string imported = Unique("E");
+                JObject result = Import(admin, Template(new[] {
+                    new[] { imported, "Dr Two", "Chief", "2", ward[1], ward[0], "F", "Imported" },
+                    new[] { "", "skipped: no code" } }, photoRow: 1));
+                Assert.True((bool)result["first"], result.ToString());
+
+                JObject page = Call(admin, "DoctorInfo", "getdoctor", "start", "0", "limit", "10", "wardCode", ward[0]);
+                Assert.Equal(2, (int)page["third"]);
+                JObject first = (JObject)page["second"].Single(d => (string)d["doctorCode"] == (string)doctor["DoctorCode"]);
+                Assert.Equal(photoPath, (string)first["headImgPath"]);
+                Assert.Equal("Doctors dept", (string)first["deptName"]);
+                JObject second = (JObject)page["second"].Single(d => (string)d["doctorCode"] == imported);
+                Assert.Equal("Chief", (string)second["doctorTitle"]);
+                Assert.StartsWith("/wardmedia/doctor/picture/", (string)second["headImgPath"]);
+                Assert.NotEmpty(new HttpClient().GetByteArrayAsync(WebClientSession.Site + (string)second["headImgPath"]).Result);
+
+                Assert.True((bool)Call(admin, "DoctorInfo", "deletedoctor", "ids", new JArray(page["second"].Select(d => (string)d["id"])).ToString())["first"]);
+                Assert.Equal(0, (int)Call(admin, "DoctorInfo", "getdoctor", "start", "0", "limit", "10", "wardCode", ward[0])["third"]);
+            }
+        }
+
+        [Fact]
+        public void DoctorImport_RefusesAFileWithoutRows_AMissingColumn_AndAnUnknownWard()
+        {
+            string[] ward = AddWard("Refused");
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                JObject empty = Import(admin, Template(new string[0][]));
+                Assert.Equal("上传的文件没有人员数据，请录入数据后上传", (string)empty["fourth"]);
+
+                var book = new XSSFWorkbook();
+                book.CreateSheet("x").CreateRow(0).CreateCell(0).SetCellValue("姓名");
+                var stream = new MemoryStream();
+                book.Write(stream);
+                Assert.Equal("工号 列不存在", (string)Import(admin, stream.ToArray())["fourth"]);
+
+                JObject unknown = Import(admin, Template(new[] { new[] { Unique("E"), "Dr X", "", "1", ward[1], "NOWARD", "M", "" } }));
+                Assert.Equal("病区【NOWARD】不存在,请重新输入", (string)unknown["fourth"]);
+            }
+        }
+    }
+}
