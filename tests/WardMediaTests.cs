@@ -224,5 +224,41 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("病区【NOWARD】不存在,请重新输入", (string)unknown["fourth"]);
             }
         }
+
+        [Fact]
+        public void LiveChannels_WithCategoryAndServer_AreGroupedPerWard_OneGroupAWard()
+        {
+            string ward = AddWard("Live")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string cat = Unique("cat"), server = Unique("srv"), channel = Unique("ch");
+                Assert.True((bool)Call(admin, "LiveResponder", "addCategory", "data", new JObject { ["Name"] = cat, ["OrderNo"] = "1" }.ToString())["first"]);
+                string catId = (string)Call(admin, "LiveResponder", "getAllCategory", "start", "0", "limit", "10", "categoryName", cat)["second"][0]["id"];
+                Assert.True((bool)Call(admin, "LiveResponder", "addServerInfo", "data", new JObject { ["Name"] = server, ["Ip"] = "10.77.0.2", ["Port"] = "1935", ["Type"] = "1", ["Protocol"] = "rtmp", ["Enable"] = "1" }.ToString())["first"]);
+                string serverId = (string)Call(admin, "LiveResponder", "getAllServerInfo", "start", "0", "limit", "10", "serverName", server, "serverType", "1")["second"][0]["id"];
+                Assert.True((bool)Call(admin, "LiveResponder", "addChannelInfo", "data", new JObject { ["ChannelName"] = channel, ["ChannelCateId"] = catId, ["ServerId"] = serverId, ["Path"] = "live/" + channel, ["Enable"] = "1" }.ToString())["first"]);
+                JObject added = (JObject)Call(admin, "LiveResponder", "getAllChannelInfo", "start", "0", "limit", "10", "channelName", channel)["second"].Single();
+                Assert.Equal(cat, (string)added["channelCateName"]);
+                Assert.Equal(server, (string)added["serverName"]);
+
+                var group = new JObject { ["Name"] = Unique("grp"), ["Belong"] = "1", ["WardCode"] = ward };
+                Assert.True((bool)Call(admin, "LiveResponder", "addGroup", "data", group.ToString())["first"]);
+                JObject second = Call(admin, "LiveResponder", "addGroup", "data", group.ToString());
+                Assert.False((bool)second["first"]);
+                Assert.Equal("全院/同一病区只允许创建一个分组", (string)second["fourth"]);
+                string groupId = (string)Call(admin, "LiveResponder", "getAllGroup", "start", "0", "limit", "10", "groupName", (string)group["Name"])["second"].Single()["id"];
+
+                Assert.Contains(Call(admin, "LiveResponder", "getCanSelectedChannel", "groupId", groupId)["second"], c => (string)c["id"] == (string)added["id"]);
+                Assert.True((bool)Call(admin, "LiveResponder", "saveGroupChannelRel", "groupId", groupId, "channelIds", new JArray((string)added["id"]).ToString())["first"]);
+                Assert.Equal((string)added["id"], (string)Call(admin, "LiveResponder", "getAlreadySelectedChannel", "groupId", groupId)["second"].Single()["id"]);
+                Assert.DoesNotContain(Call(admin, "LiveResponder", "getCanSelectedChannel", "groupId", groupId)["second"], c => (string)c["id"] == (string)added["id"]);
+                Assert.Equal((string)group["Name"], (string)Call(admin, "LiveResponder", "getAllChannelInfo", "start", "0", "limit", "10", "channelName", channel)["second"][0]["groupNames"]);
+
+                Assert.True((bool)Call(admin, "LiveResponder", "deleteChannelInfo", "ids", new JArray((string)added["id"]).ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "LiveResponder", "getAlreadySelectedChannel", "groupId", groupId)["second"]);
+                Assert.True((bool)Call(admin, "LiveResponder", "deleteGroup", "ids", new JArray(groupId).ToString())["first"]);
+            }
+        }
     }
 }

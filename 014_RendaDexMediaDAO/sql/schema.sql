@@ -563,3 +563,75 @@ CREATE TABLE IF NOT EXISTS `wmresource` (
   `LocalPath` varchar(1024) default NULL,
   PRIMARY KEY (`RescourceId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Live TV: categories, stream servers, channels, and channel groups (one for the whole hospital,
+-- WardCode 'all', and one a ward) with their channels in order.
+CREATE TABLE IF NOT EXISTS `wmchannelcategory` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmchannelserver` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Ip` varchar(64) default NULL,
+  `Port` varchar(16) default NULL,
+  `PublishPath` varchar(1024) default NULL,
+  `Type` varchar(32) default NULL,
+  `Protocol` varchar(32) default NULL,
+  `Enable` varchar(8) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmchannel` (
+  `Id` varchar(64) NOT NULL,
+  `ServiceName` varchar(255) default NULL,
+  `ChannelName` varchar(255) default NULL,
+  `ChannelCateId` varchar(64) default NULL,
+  `ServerId` varchar(64) default NULL,
+  `Enable` varchar(8) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Path` varchar(1024) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmchannelgroup` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Belong` varchar(8) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `WardName` varchar(255) default NULL,
+  `IsDefault` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmchannelgroupref` (
+  `Id` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  `ChannelId` varchar(64) NOT NULL,
+  `OrderNo` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `GroupId` (`GroupId`),
+  KEY `ChannelId` (`ChannelId`)
+) DEFAULT CHARSET=utf8;

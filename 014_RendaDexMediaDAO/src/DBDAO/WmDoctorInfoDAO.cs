@@ -12,16 +12,9 @@ namespace RendaDex.Media.DBDAO
     /// videos are ward-media resources (table wmresource). Lists show the ward's and the
     /// department's names and keep to the user's wards (UserModel.WardCodeList, "all" for every ward).
     /// </summary>
-    public class WmDoctorInfoDAO : BaseDAO, IWmDoctorInfoDAO
+    public class WmDoctorInfoDAO : WmRights, IWmDoctorInfoDAO
     {
         private const string Columns = "select d.*, w.`WardName`, p.`DeptName` from `wmdoctorinfo` d left join `wmward` w on w.`WardCode` = d.`WardCode` left join `wmdept` p on p.`DeptCode` = d.`DeptCode`";
-
-        private static string WardRights(string column, UserModel user, List<DbParameter> parms)
-        {
-            List<string> codes = user == null ? null : user.WardCodeList;
-            if (codes != null && codes.Contains("all")) return "1 = 1";
-            return column + " in (" + InList(codes ?? new List<string>(), parms, "@ward") + ")";
-        }
 
         public string AddDoctor(WmDoctorInfoModel model, DbConnection sconn, UserModel userModel)
         {
@@ -140,8 +133,7 @@ namespace RendaDex.Media.DBDAO
 
         public List<WmWardModel> SelectWardByDoctor(DbConnection sconn, UserModel user)
         {
-            var parms = new List<DbParameter>();
-            return Query<WmWardModel>(sconn, "select * from `wmward` where " + WardRights("`WardCode`", user, parms) + " order by `OrderNo` + 0, `WardCode`", parms.ToArray());
+            return Wards(sconn, user);
         }
 
         /// <summary>

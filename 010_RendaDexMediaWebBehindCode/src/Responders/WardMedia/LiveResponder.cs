@@ -382,7 +382,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 ret.First = true;
                 // total is passed by ref and starts at 0, so the value sent in Third is whatever
                 // the service leaves in it.
-                ret.Second = liveService.GetAllCategory(start, limit, ref total,categoryName);
+                ret.Second = liveService.GetAllCategory(start, limit, out total,categoryName);
                 ret.Third = total;
 
             }
@@ -413,7 +413,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 var liveService = new LiveService();
                 // Fetches up to 50000 rows with no name filter so the maximum covers every
                 // category, not just one page.
-                var list = liveService.GetAllCategory(0,50000, ref total,"");
+                var list = liveService.GetAllCategory(0,50000, out total,"");
                 // The proposed next number is written into the first row of the full list rather
                 // than returned on its own, so callers read it from Second[0].OrderNo. A null
                 // OrderNo counts as 0. For example, stored values 3, null and 7 give a maximum of
