@@ -260,5 +260,50 @@ namespace RendaDex.Media.Tests
                 Assert.True((bool)Call(admin, "LiveResponder", "deleteGroup", "ids", new JArray(groupId).ToString())["first"]);
             }
         }
+
+        private static object Scalar(string sql, params object[] values)
+        {
+            using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
+            {
+                connection.ConnectionString = DbHelper.ConnectionString;
+                connection.Open();
+                return DbHelper.ExecuteScalar(connection, CommandType.Text, sql, values.Select((v, i) => DbHelper.MakeInParameter("@p" + i, v)).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ModuleGroups_TakeModulesInOrder_AndATelevisionIsBoundToOneGroup()
+        {
+            string ward = AddWard("Modules")[0];
+            string tv = Guid.NewGuid().ToString();
+            Sql("insert into player (Id, Name, DeviceId) values (@p0, @p1, @p2)", tv, Unique("tv"), Unique("dev"));
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                JObject modules = Call(admin, "ModuleResponder", "getallmoduleinfo", "start", "0", "limit", "100");
+                JObject live = (JObject)modules["second"].Single(m => (string)m["moduleCode"] == "live");
+                var photo = new MultipartFormDataContent { { new ByteArrayContent(Png()), "Image", "icon.png" } };
+                live = new JObject { ["Id"] = live["id"], ["ModuleCode"] = "live", ["ModuleName"] = live["moduleName"], ["Enable"] = 1, ["OrderNo"] = 1 };
+                live["moduleIcon"] = (string)JObject.Parse(admin.Send("sw.aspx?responderID=ModuleResponder&action=upModuleImage", photo).Content.ReadAsStringAsync().Result)["second"];
+                Assert.True((bool)Call(admin, "ModuleResponder", "modifyModuleInfo", "data", live.ToString())["first"]);
+                Assert.Equal((string)live["moduleIcon"], (string)Call(admin, "ModuleResponder", "getallmoduleinfo", "start", "0", "limit", "100")["second"].Single(m => (string)m["moduleCode"] == "live")["moduleIcon"]);
+
+                string name = Unique("mg");
+                Assert.True((bool)Call(admin, "ModuleResponder", "addModuleGroup", "data", new JObject { ["Name"] = name, ["Belong"] = "1", ["WardCode"] = ward }.ToString())["first"]);
+                JObject group = (JObject)Call(admin, "ModuleResponder", "getAllModuleGroup", "start", "0", "limit", "10", "groupName", name)["second"].Single();
+                Assert.Equal("Modules", (string)group["wardName"]);
+                Assert.Equal("0", (string)group["isDefault"]);
+                string vod = (string)modules["second"].Single(m => (string)m["moduleCode"] == "vod")["id"];
+                Assert.True((bool)Call(admin, "ModuleResponder", "saveGroupModuleRel", "groupId", (string)group["id"], "ModuleIds", new JArray(vod, (string)live["Id"]).ToString())["first"]);
+                Assert.Equal(new[] { "vod", "live" }, Call(admin, "ModuleResponder", "getModuleAlreadySelectedChannel", "groupId", (string)group["id"])["second"].Select(m => (string)m["moduleCode"]));
+                Assert.DoesNotContain(Call(admin, "ModuleResponder", "getModuleCanSelectedChannel", "groupId", (string)group["id"])["second"], m => (string)m["moduleCode"] == "vod");
+
+                Assert.True((bool)Call(admin, "ModuleResponder", "saveModuleGroupTelevisionRel", "groupId", (string)group["id"], "televisionIds", new JArray(tv).ToString())["first"]);
+                Assert.True((bool)Call(admin, "ModuleResponder", "addModuleGroup", "data", new JObject { ["Name"] = name + "b", ["Belong"] = "1", ["WardCode"] = ward }.ToString())["first"]);
+                string other = (string)Call(admin, "ModuleResponder", "getAllModuleGroup", "start", "0", "limit", "10", "groupName", name + "b")["second"].Single()["id"];
+                Assert.True((bool)Call(admin, "ModuleResponder", "saveModuleGroupTelevisionRel", "groupId", other, "televisionIds", new JArray(tv).ToString())["first"]);
+                Assert.Equal(other, (string)Scalar("select GroupId from wmtvmodulegrouptv where TelevisionId = @p0", tv));
+            }
+        }
     }
 }

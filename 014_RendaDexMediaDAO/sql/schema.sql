@@ -635,3 +635,64 @@ CREATE TABLE IF NOT EXISTS `wmchannelgroupref` (
   KEY `GroupId` (`GroupId`),
   KEY `ChannelId` (`ChannelId`)
 ) DEFAULT CHARSET=utf8;
+
+-- The bedside terminal's modules (a fixed list: the screens a terminal opens), module groups
+-- with their modules in order, and the television (player) each group is bound to.
+CREATE TABLE IF NOT EXISTS `wmtvmodule` (
+  `Id` varchar(64) NOT NULL,
+  `ModuleCode` varchar(64) NOT NULL,
+  `ModuleName` varchar(255) default NULL,
+  `ModuleValue` varchar(1024) default NULL,
+  `ModuleIcon` varchar(1024) default NULL,
+  `Enable` int default 1,
+  `OrderNo` int default 0,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `ModuleCode` (`ModuleCode`)
+) DEFAULT CHARSET=utf8;
+
+INSERT IGNORE INTO `wmtvmodule` (`Id`, `ModuleCode`, `ModuleName`, `Enable`, `OrderNo`) VALUES
+  ('wmtvmodule-live', 'live', '电视直播', 1, 1),
+  ('wmtvmodule-vod', 'vod', '视频点播', 1, 2),
+  ('wmtvmodule-hospital', 'hospital', '医院信息', 1, 3),
+  ('wmtvmodule-doctor', 'doctor', '医护介绍', 1, 4),
+  ('wmtvmodule-questionnaire', 'questionnaire', '满意度调查', 1, 5);
+
+CREATE TABLE IF NOT EXISTS `wmtvmodulegroup` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `IsDefault` varchar(8) default NULL,
+  `OrderNo` int default 0,
+  `Belong` varchar(8) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `WardName` varchar(255) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmtvmodulegroupref` (
+  `Id` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  `ModuleId` varchar(64) NOT NULL,
+  `OrderNo` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `GroupId` (`GroupId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmtvmodulegrouptv` (
+  `Id` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  `TelevisionId` varchar(64) NOT NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `TelevisionId` (`TelevisionId`)
+) DEFAULT CHARSET=utf8;
