@@ -305,5 +305,58 @@ namespace RendaDex.Media.Tests
                 Assert.Equal(other, (string)Scalar("select GroupId from wmtvmodulegrouptv where TelevisionId = @p0", tv));
             }
         }
+
+        [Fact]
+        public void Questionnaire_IsPublishedOnlyOnceReviewed_AndCountsTheWardsAnswers()
+        {
+            string ward = AddWard("Survey")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string name = Unique("q");
+                var data = new JObject
+                {
+                    ["name"] = name, ["startWord"] = "Hello", ["endWord"] = "Thanks",
+                    ["questionaireQuestions"] = new JArray(new JObject
+                    {
+                        ["question"] = "Food?", ["optionType"] = 1,
+                        ["questionOptions"] = new JArray(new JObject { ["questionOption"] = "Good" }, new JObject { ["questionOption"] = "Bad" })
+                    })
+                };
+                Assert.True((bool)Call(admin, "QuestionnaireResponder", "addquestionaireinfo", "data", data.ToString())["second"]);
+                JObject listed = (JObject)Call(admin, "QuestionnaireResponder", "getallwmquestionaireinfo", "start", "0", "limit", "10", "questionaireName", name, "checkState", "0", "state", "0")["second"].Single();
+                string id = (string)listed["id"];
+
+                Assert.Equal("当前问卷未审核，请审核后发布", (string)Call(admin, "QuestionnaireResponder", "publishquestionaireinfostate", "questionaireinfoId", id, "state", "2")["fourth"]);
+                Call(admin, "QuestionnaireResponder", "checkstatequestionaireinf", "questionaireinfoId", id, "checkState", "2", "checkWord", "ok");
+                Assert.Equal("true", (string)Call(admin, "QuestionnaireResponder", "publishquestionaireinfostate", "questionaireinfoId", id, "state", "2")["fourth"]);
+                Assert.Equal(2, (int)Call(admin, "QuestionnaireResponder", "getallwmquestionaireinfo", "start", "0", "limit", "10", "questionaireName", name, "checkState", "2", "state", "2")["second"][0]["state"]);
+
+                JObject info = (JObject)Call(admin, "QuestionnaireResponder", "getquestionaireinfo", "questionaireinfoId", id)["second"];
+                JToken question = info["questionaireQuestions"][0];
+                string good = (string)question["questionOptions"][0]["id"], bad = (string)question["questionOptions"][1]["id"];
+                string inWard = Guid.NewGuid().ToString(), elsewhere = Guid.NewGuid().ToString();
+                Sql("insert into wmtvwardref (Id, PlayerId, WardCode) values (@p0, @p1, @p2)", Guid.NewGuid().ToString(), inWard, ward);
+                foreach (var answer in new[] { new[] { good, inWard }, new[] { good, inWard }, new[] { bad, inWard }, new[] { bad, elsewhere } })
+                    Sql("insert into wmquestionaireanswer (Id, QuestionId, OptionId, PlayerId, CreateTime) values (@p0, @p1, @p2, @p3, now())", Guid.NewGuid().ToString(), (string)question["questionId"], answer[0], answer[1]);
+
+                string today = DateTime.Now.ToString("yyyy-MM-dd");
+                JToken stats = Call(admin, "QuestionnaireResponder", "statisticsquestionaireinfo", "questionaireinfoId", id, "starttime", today, "endtime", today, "wardcode", ward)["second"]["questionaireQuestions"][0];
+                Assert.Equal(new[] { 2, 1 }, stats["questionOptions"].Select(o => (int)o["number"]));
+                Assert.Equal(3, (int)stats["countNumber"]);
+                Assert.Equal(4, (int)Call(admin, "QuestionnaireResponder", "statisticsquestionaireinfo", "questionaireinfoId", id, "starttime", today, "endtime", today, "wardcode", "all")["second"]["questionaireQuestions"][0]["countNumber"]);
+
+                info["name"] = name + " v2";
+                info.Remove("questionaireQuestions");
+                info["questionaireQuestions"] = new JArray(new JObject { ["questionId"] = question["questionId"], ["question"] = "Meals?", ["optionType"] = 1, ["questionOptions"] = question["questionOptions"] });
+                Assert.True((bool)Call(admin, "QuestionnaireResponder", "updatequestionaireinfo", "data", info.ToString())["second"]);
+                JObject edited = (JObject)Call(admin, "QuestionnaireResponder", "getallwmquestionaireinfo", "start", "0", "limit", "10", "questionaireName", name, "checkState", "0", "state", "0")["second"].Single();
+                Assert.Equal(1, (int)edited["checkState"]);
+                Assert.Equal(1L, Convert.ToInt64(Scalar("select count(1) from wmquestionairelog where QuestionaireId = @p0 and FromContent = 'Food?' and ToContent = 'Meals?'", id)));
+
+                Assert.True((bool)Call(admin, "QuestionnaireResponder", "updatequestionaireinfostate", "ids", new JArray(id).ToString())["second"]);
+                Assert.Empty((JArray)Call(admin, "QuestionnaireResponder", "getallwmquestionaireinfo", "start", "0", "limit", "10", "questionaireName", name, "checkState", "0", "state", "0")["second"]);
+            }
+        }
     }
 }

@@ -696,3 +696,91 @@ CREATE TABLE IF NOT EXISTS `wmtvmodulegrouptv` (
   PRIMARY KEY (`Id`),
   UNIQUE KEY `TelevisionId` (`TelevisionId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Patient questionnaires: state 1 not published, 2 published, 3 deleted; check_state 1 not
+-- reviewed, 2 passed. Questions and options in order, the options terminals chose, and the log.
+CREATE TABLE IF NOT EXISTS `wmquestionaire` (
+  `questionaireId` varchar(64) NOT NULL,
+  `name` varchar(255) default NULL,
+  `startWord` text,
+  `endWord` text,
+  `version` int default 1,
+  `state` int default 1,
+  `check_state` int default 1,
+  `CheckWord` varchar(1024) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Count` int default 0,
+  `LastPublishTime` varchar(32) default NULL,
+  `LastPublishName` varchar(255) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyName` varchar(255) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`questionaireId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmquestion` (
+  `questionId` varchar(64) NOT NULL,
+  `questionaireId` varchar(64) NOT NULL,
+  `question` text,
+  `optionType` int default NULL,
+  `OrderNo` int default NULL,
+  PRIMARY KEY (`questionId`),
+  KEY `questionaireId` (`questionaireId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmquestionoption` (
+  `Id` varchar(64) NOT NULL,
+  `questionId` varchar(64) NOT NULL,
+  `questionOption` text,
+  `OrderNo` int default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `questionId` (`questionId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmquestionaireanswer` (
+  `Id` varchar(64) NOT NULL,
+  `QuestionId` varchar(64) NOT NULL,
+  `OptionId` varchar(64) default NULL,
+  `PlayerId` varchar(64) default NULL,
+  `Batch` varchar(64) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `QuestionId` (`QuestionId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmquestionairelog` (
+  `Id` varchar(64) NOT NULL,
+  `QuestionaireId` varchar(64) NOT NULL,
+  `QuestionId` varchar(64) default NULL,
+  `OptionId` varchar(64) default NULL,
+  `FromContent` text,
+  `ToContent` text,
+  `Type` varchar(32) default NULL,
+  `Version` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `QuestionaireId` (`QuestionaireId`)
+) DEFAULT CHARSET=utf8;
+
+-- The terminals (players) bound to a ward, its room and bed.
+CREATE TABLE IF NOT EXISTS `wmtvwardref` (
+  `Id` varchar(64) NOT NULL,
+  `PlayerId` varchar(64) NOT NULL,
+  `WardCode` varchar(64) NOT NULL,
+  `RoomId` varchar(64) default NULL,
+  `BedId` varchar(64) default NULL,
+  `CallNumber` varchar(64) default NULL,
+  `Enable` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `PlayerId` (`PlayerId`),
+  KEY `WardCode` (`WardCode`)
+) DEFAULT CHARSET=utf8;
