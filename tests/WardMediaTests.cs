@@ -358,5 +358,43 @@ namespace RendaDex.Media.Tests
                 Assert.Empty((JArray)Call(admin, "QuestionnaireResponder", "getallwmquestionaireinfo", "start", "0", "limit", "10", "questionaireName", name, "checkState", "0", "state", "0")["second"]);
             }
         }
+
+        [Fact]
+        public void Inpatient_IsAdmittedToASpareBed_MovedToAnother_AndDischarged()
+        {
+            string[] ward = AddWard("Inpatients");
+            string thirdBed = Guid.NewGuid().ToString(), tv = Guid.NewGuid().ToString(), device = Unique("dev");
+            Sql("insert into wmwardbed (Id, WardCode, Bed, OrderNo) values (@p0, @p1, 'Bed 3', '3')", thirdBed, ward[0]);
+            Sql("insert into player (Id, Name, DeviceId) values (@p0, @p1, @p2)", tv, Unique("tv"), device);
+            Sql("insert into wmtvwardref (Id, PlayerId, WardCode, BedId) values (@p0, @p1, @p2, @p3)", Guid.NewGuid().ToString(), tv, ward[0], thirdBed);
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string number = Unique("H");
+                var patient = new JObject { ["inHospitalId"] = number, ["patientName"] = "Li Lei", ["sex"] = "M", ["deptCode"] = ward[1], ["bedId"] = ward[2] };
+                Assert.True((bool)Call(admin, "WmInpatientResponder", "addinpatientinfo", "data", patient.ToString())["first"]);
+                patient["inHospitalId"] = Unique("H");
+                Assert.False((bool)Call(admin, "WmInpatientResponder", "addinpatientinfo", "data", patient.ToString())["first"]);
+                Assert.DoesNotContain(Call(admin, "WmWard", "selectsparebed", "wardCode", ward[0])["second"], b => (string)b["id"] == ward[2]);
+
+                JObject admitted = (JObject)Call(admin, "WmInpatientResponder", "getinpatientsby", "inHospitalId", number)["second"]["inpatients"].Single();
+                Assert.Equal("Bed 2", (string)admitted["bed"]);
+                Assert.Equal("Inpatients dept", (string)admitted["deptName"]);
+
+                Assert.True((bool)Call(admin, "WmInpatientResponder", "switchwardbed", "data", new JObject { ["id"] = admitted["id"], ["bedId"] = thirdBed }.ToString())["first"]);
+                Assert.Equal("Bed 3", (string)Call(admin, "WmInpatientResponder", "getinpatientsby", "DeviceId", device)["second"]["inpatients"].Single()["bed"]);
+                JObject page = Call(admin, "WmInpatientResponder", "getbedmacs", "wardCode", ward[0], "start", "0", "limit", "10");
+                Assert.Equal(3, (int)page["third"]);
+                JToken card = page["second"].Single(b => (string)b["bedId"] == thirdBed);
+                Assert.Equal(device, (string)card["deviceId"]);
+                Assert.Equal(number, (string)card["inpatient"]["inHospitalId"]);
+                Assert.Contains(Call(admin, "WmWard", "selectsparebed", "wardCode", ward[0])["second"], b => (string)b["id"] == ward[2]);
+
+                Assert.True((bool)Call(admin, "WmInpatientResponder", "outhospital", "data", new JObject { ["id"] = admitted["id"] }.ToString())["first"]);
+                Assert.False((bool)Call(admin, "WmInpatientResponder", "outhospital", "data", new JObject { ["id"] = admitted["id"] }.ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "WmInpatientResponder", "getinpatientsby", "inHospitalId", number)["second"]["inpatients"]);
+                Assert.Null(Call(admin, "WmInpatientResponder", "getbedmacs", "wardCode", ward[0], "start", "0", "limit", "10")["second"].Single(b => (string)b["bedId"] == thirdBed)["inpatient"]);
+            }
+        }
     }
 }
