@@ -396,5 +396,30 @@ namespace RendaDex.Media.Tests
                 Assert.Null(Call(admin, "WmInpatientResponder", "getbedmacs", "wardCode", ward[0], "start", "0", "limit", "10")["second"].Single(b => (string)b["bedId"] == thirdBed)["inpatient"]);
             }
         }
+
+        [Fact]
+        public void UserCards_NameADoctor_OneCardANumber()
+        {
+            string[] ward = AddWard("Cards");
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string doctorName = Unique("Dr ");
+                Assert.True((bool)Call(admin, "DoctorInfo", "adddoctor", "data", new JObject { ["DoctorName"] = doctorName, ["DoctorCode"] = Unique("E"), ["DeptCode"] = ward[1], ["WardCode"] = ward[0], ["DoctorType"] = "1" }.ToString())["first"]);
+                string doctorId = (string)Call(admin, "UserCard", "getalldoctor", "param", doctorName)["second"].Single()["id"];
+
+                var card = new JObject { ["cardNo"] = Unique("C"), ["doctorId"] = doctorId };
+                Assert.True((bool)Call(admin, "UserCard", "addusercard", "data", card.ToString())["first"]);
+                JObject twice = Call(admin, "UserCard", "addusercard", "data", card.ToString());
+                Assert.False((bool)twice["first"]);
+                Assert.Equal("当前卡号已存在，卡号变更请选择修改！", (string)twice["success"]);
+
+                JObject listed = (JObject)Call(admin, "UserCard", "getallusercard", "param", doctorName)["second"].Single();
+                Assert.Equal("Cards", (string)listed["wardName"]);
+                listed["cardNo"] = Unique("C");
+                Assert.True((bool)Call(admin, "UserCard", "updateusercard", "data", listed.ToString())["first"]);
+                Assert.Equal((string)listed["cardNo"], (string)Call(admin, "UserCard", "getallusercard", "param", doctorName)["second"].Single()["cardNo"]);
+            }
+        }
     }
 }

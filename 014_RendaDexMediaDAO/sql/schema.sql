@@ -790,3 +790,17 @@ CREATE TABLE IF NOT EXISTS `wmtvwardref` (
   KEY `PlayerId` (`PlayerId`),
   KEY `WardCode` (`WardCode`)
 ) DEFAULT CHARSET=utf8;
+
+-- Staff cards, each naming a doctor (staff member); one number a card.
+CREATE TABLE IF NOT EXISTS `wmusercard` (
+  `Id` varchar(64) NOT NULL,
+  `cardNo` varchar(64) NOT NULL,
+  `doctorId` varchar(64) default NULL,
+  `remark` varchar(1024) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `cardNo` (`cardNo`)
+) DEFAULT CHARSET=utf8;
