@@ -2,6 +2,7 @@
 # Starts the web application on the test host (namespace rdx): MariaDB (scripts/db.sh), then
 # fastcgi-mono-server4 on 127.0.0.1:9000 and nginx on port 6101 (10.77.0.2 and 127.0.0.1), all
 # inside the namespace, with MONO_IOMAP=all. Build first (dotnet build RendaDexMedia.sln).
+# The FTP server of the web's Ftp settings (scripts/ftp.sh) starts and stops with it.
 # "scripts/start-web.sh stop" stops the web (not the database). Logs: $RDX_STATE (/var/tmp/rdx).
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -13,11 +14,13 @@ stop() {
     # setsid made the FastCGI server the leader of its own process group: end the whole group.
     [ -f "$STATE/fastcgi.pid" ] && kill -- -"$(cat "$STATE/fastcgi.pid")" 2>/dev/null || true
     rm -f "$STATE/nginx.pid" "$STATE/fastcgi.pid"
+    bash "$ROOT/scripts/ftp.sh" stop
     sleep 1
 }
 if [ "${1:-}" = "stop" ]; then stop; exit 0; fi
 stop
 bash "$ROOT/scripts/db.sh"
+bash "$ROOT/scripts/ftp.sh"
 mkdir -p "$STATE/nginx"
 cat > "$STATE/nginx.conf" <<CONF
 worker_processes 1;

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
@@ -419,6 +420,67 @@ namespace RendaDex.Media.Tests
                 listed["cardNo"] = Unique("C");
                 Assert.True((bool)Call(admin, "UserCard", "updateusercard", "data", listed.ToString())["first"]);
                 Assert.Equal((string)listed["cardNo"], (string)Call(admin, "UserCard", "getallusercard", "param", doctorName)["second"].Single()["cardNo"]);
+            }
+        }
+
+        private static FtpWebRequest Ftp(string url, string method)
+        {
+            var request = (FtpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.Credentials = new NetworkCredential("rendadex", "rendadex");
+            return request;
+        }
+
+        [Fact]
+        public void VodFilm_WithACategoryInAGroup_AndItsVideoUploadedToTheFtpServer_IsListedReviewedAndDeleted()
+        {
+            string ward = AddWard("Vod")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string cate = Unique("cate");
+                Assert.True((bool)Call(admin, "OnDemandResponder", "addCategoryInfo", "data", new JObject { ["Name"] = cate, ["WardCode"] = ward, ["Belong"] = "1", ["OrderNo"] = "1" }.ToString())["first"]);
+                string cateId = (string)Call(admin, "OnDemandResponder", "getAllCategoryInfo", "start", "0", "limit", "10", "categoryName", cate)["second"].Single()["id"];
+                string group = Unique("vg");
+                Assert.True((bool)Call(admin, "OnDemandResponder", "addGroupInfo", "data", new JObject { ["Name"] = group, ["WardCode"] = ward, ["Belong"] = "1" }.ToString())["first"]);
+                string groupId = (string)Call(admin, "OnDemandResponder", "getAllGroupInfo", "start", "0", "limit", "10", "groupName", group)["second"].Single()["id"];
+                Assert.Contains(Call(admin, "OnDemandResponder", "getCanSelectedOnDemand", "groupId", groupId)["second"], c => (string)c["id"] == cateId);
+                Assert.True((bool)Call(admin, "OnDemandResponder", "saveGroupOnDemandRel", "groupId", groupId, "channelIds", new JArray(cateId).ToString())["first"]);
+                Assert.Equal(cateId, (string)Call(admin, "OnDemandResponder", "getAlreadySelectedOnDemand", "groupId", groupId)["second"].Single()["id"]);
+
+                byte[] video = Enumerable.Range(0, 4096).Select(i => (byte)i).ToArray();
+                var upload = new MultipartFormDataContent { { new ByteArrayContent(video), "Video", "film.mp4" } };
+                JObject uploaded = JObject.Parse(admin.Send("sw.aspx?responderID=OnDemandResponder&action=upFTPVideoInfo", upload).Content.ReadAsStringAsync().Result);
+                string ftpUrl = (string)uploaded["second"], resourceId = (string)uploaded["fifth"];
+                Assert.StartsWith("ftp://10.77.0.2/wardmedia/video/", ftpUrl);
+                FtpWebRequest put = Ftp(ftpUrl, WebRequestMethods.Ftp.UploadFile);
+                using (Stream stream = put.GetRequestStream()) stream.Write(video, 0, video.Length);
+                using (put.GetResponse()) { }
+
+                string film = Unique("film");
+                var data = new JObject { ["Name"] = film, ["CategoryId"] = cateId, ["FilmResourceId"] = resourceId, ["Director"] = "D", ["OrderNo"] = "1" };
+                Assert.True((bool)Call(admin, "OnDemandResponder", "addWmFilmInfo", "data", data.ToString())["first"]);
+                Assert.Equal("该类别已经存在相同名字的电影", (string)Call(admin, "OnDemandResponder", "addWmFilmInfo", "data", data.ToString())["fourth"]);
+                JObject listed = (JObject)Call(admin, "OnDemandResponder", "getAllVideoInfo", "start", "0", "limit", "10", "videoName", film)["second"].Single();
+                Assert.Equal(cate, (string)listed["categoryName"]);
+                Assert.Equal("1", (string)listed["checkState"]);
+                Assert.Equal("0", (string)listed["state"]);
+                Assert.Equal(2, (int)Call(admin, "OnDemandResponder", "getVideoState", "id", resourceId)["second"]["stateCode"]);
+
+                Assert.True((bool)Call(admin, "OnDemandResponder", "checkVideoInfo", "ids", new JArray((string)listed["id"]).ToString(), "checkState", "2", "checkWord", "ok")["second"]);
+                Assert.Equal("2", (string)Call(admin, "OnDemandResponder", "getAllVideoInfo", "start", "0", "limit", "10", "videoName", film)["second"][0]["checkState"]);
+
+                string folder = ftpUrl.Substring(0, ftpUrl.LastIndexOf('/') + 1), file = ftpUrl.Substring(folder.Length);
+                Func<string[]> listing = () =>
+                {
+                    using (var list = (FtpWebResponse)Ftp(folder, WebRequestMethods.Ftp.ListDirectory).GetResponse())
+                    using (var reader = new StreamReader(list.GetResponseStream()))
+                        return reader.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(Path.GetFileName).ToArray();
+                };
+                Assert.Contains(file, listing());
+                Assert.True((bool)Call(admin, "OnDemandResponder", "deleteVideoInfo", "ids", new JArray((string)listed["id"]).ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "OnDemandResponder", "getAllVideoInfo", "start", "0", "limit", "10", "videoName", film)["second"]);
+                Assert.DoesNotContain(file, listing());
             }
         }
     }

@@ -804,3 +804,82 @@ CREATE TABLE IF NOT EXISTS `wmusercard` (
   PRIMARY KEY (`Id`),
   UNIQUE KEY `cardNo` (`cardNo`)
 ) DEFAULT CHARSET=utf8;
+
+-- Video on demand: categories (hospital-wide, Belong '0' and WardCode 'all', or a ward's),
+-- groups with their categories in order, films (one name a category) and their videos.
+CREATE TABLE IF NOT EXISTS `wmvodcate` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Belong` varchar(8) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Enable` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmvodgroup` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Belong` varchar(8) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `IsDefault` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmvodgroupref` (
+  `Id` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  `VodCateId` varchar(64) NOT NULL,
+  `OrderNo` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `GroupId` (`GroupId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmfilm` (
+  `Id` varchar(64) NOT NULL,
+  `VodCateId` varchar(64) default NULL,
+  `FilmName` varchar(255) default NULL,
+  `IconRescourceId` varchar(64) default NULL,
+  `FilmRescourceId` varchar(64) default NULL,
+  `Location` varchar(255) default NULL,
+  `Star` varchar(255) default NULL,
+  `Director` varchar(255) default NULL,
+  `Year` varchar(16) default NULL,
+  `Introduction` text,
+  `Enable` varchar(8) default NULL,
+  `PlayCount` varchar(16) default NULL,
+  `PlayTime` datetime default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CheckState` varchar(8) default NULL,
+  `CheckWord` varchar(1024) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  UNIQUE KEY `VodCateFilm` (`VodCateId`,`FilmName`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmfilmvideoref` (
+  `Id` varchar(64) NOT NULL,
+  `FilmId` varchar(64) NOT NULL,
+  `FilmResourceId` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `FilmId` (`FilmId`)
+) DEFAULT CHARSET=utf8;

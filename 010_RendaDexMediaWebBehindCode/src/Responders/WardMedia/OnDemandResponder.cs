@@ -791,7 +791,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 DataTable dt = new DataTable();
 
                 Dictionary<string, Image> images = new Dictionary<string, Image>();
-                if (!ExcelFileHelper.Import(filePath, 7, ref dt, directory, ref images))//导入文件到数据表
+                if (!ExcelFileHelper.Import(filePath, 7, out dt, directory, out images))//导入文件到数据表
                 {
                     responseResult.First = false;
                     responseResult.Fourth = "文件数据读取错误!请检查文件是否损坏;列头名称是否重复等.";
