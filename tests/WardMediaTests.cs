@@ -483,5 +483,82 @@ namespace RendaDex.Media.Tests
                 Assert.DoesNotContain(file, listing());
             }
         }
+
+        private static JObject Upload(WebClientSession web, string responder, string action, string field, string name, byte[] file)
+        {
+            var content = new MultipartFormDataContent { { new ByteArrayContent(file), field, name } };
+            return JObject.Parse(web.Send("sw.aspx?responderID=" + responder + "&action=" + action, content).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void HospitalInfo_CategoryTreeItemsWithAPicture_AndAGroupOfCategories()
+        {
+            string ward = AddWard("Info")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string top = Unique("cat");
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "addCategory", "data", new JObject { ["Name"] = top, ["ParentId"] = "", ["Belong"] = "1", ["WardCode"] = ward, ["OrderNo"] = "1" }.ToString())["first"]);
+                string topId = (string)Call(admin, "HospitalInfoResponder", "GetHospitalAllCategoryInfo", "start", "0", "limit", "10", "hospitalInfoName", top)["second"].Single()["id"];
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "addCategory", "data", new JObject { ["Name"] = top + "-sub", ["ParentId"] = topId, ["Belong"] = "1", ["WardCode"] = ward }.ToString())["first"]);
+                JToken node = Call(admin, "HospitalInfoResponder", "loadHospitalInfoCategory")["second"]["children"].Single(c => (string)c["id"] == topId);
+                Assert.Equal(top + "-sub", (string)node["children"].Single()["name"]);
+
+                JObject picture = Upload(admin, "HospitalInfoResponder", "uploadImageInfo", "Image", "hall.png", Png());
+                Assert.Equal(Png(), new HttpClient().GetByteArrayAsync(WebClientSession.Site + (string)picture["second"]).Result);
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "addHospitalInfo", "data", new JObject { ["Name"] = "Hall", ["CategoryId"] = topId, ["ResourceId"] = picture["fifth"], ["OrderNo"] = "1" }.ToString())["first"]);
+                JObject item = (JObject)Call(admin, "HospitalInfoResponder", "getAllHospitalInfo", "start", "0", "limit", "10", "groupid", topId)["second"].Single();
+                Assert.Equal((string)picture["second"], (string)item["path"]);
+                Assert.Equal(top, (string)item["categoryName"]);
+
+                string group = Unique("hg");
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "addGroupInfo", "data", new JObject { ["Name"] = group, ["WardCode"] = ward, ["Belong"] = "1", ["IsDefault"] = "0" }.ToString())["first"]);
+                string groupId = (string)Call(admin, "HospitalInfoResponder", "getAllGroupInfo", "start", "0", "limit", "10", "groupName", group)["second"].Single()["id"];
+                Assert.Contains(Call(admin, "HospitalInfoResponder", "getCanSelectedHospitalInfo", "groupId", groupId)["second"], c => (string)c["id"] == topId);
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "saveGroupHospitalInfoRel", "groupId", groupId, "cateIds", new JArray(topId).ToString())["first"]);
+                Assert.Equal(topId, (string)Call(admin, "HospitalInfoResponder", "getAlreadySelectedHospitalInfo", "groupId", groupId)["second"].Single()["id"]);
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "uodategroupinfoisdefaul", "Id", groupId)["first"]);
+                Assert.Equal("1", (string)Call(admin, "HospitalInfoResponder", "getAllGroupInfo", "start", "0", "limit", "10", "groupName", group)["second"][0]["isDefault"]);
+
+                Assert.True((bool)Call(admin, "HospitalInfoResponder", "deleteCategory", "ids", new JArray(topId).ToString())["first"]);
+                Assert.Equal(0, (int)Call(admin, "HospitalInfoResponder", "getAllHospitalInfo", "start", "0", "limit", "10", "groupid", topId)["third"]);
+                Assert.Empty((JArray)Call(admin, "HospitalInfoResponder", "getAlreadySelectedHospitalInfo", "groupId", groupId)["second"]);
+            }
+        }
+
+        [Fact]
+        public void RichTextItem_WithAnUploadedPicture_AndAVideoSentToTheFtpServer()
+        {
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                JObject picture = Upload(admin, "HospitalInfoRichTextResponder", "uploadRichTextImageInfo", "Image", "ward.png", Png());
+                Assert.StartsWith("/wardmedia/RichTextImg/", (string)picture["second"]);
+                Assert.Equal(Png(), new HttpClient().GetByteArrayAsync(WebClientSession.Site + (string)picture["second"]).Result);
+                JObject video = Upload(admin, "HospitalInfoRichTextResponder", "upFTPVideoInfo", "Video", "tour.mp4", new byte[] { 1, 2, 3 });
+                string ftpUrl = (string)video["second"];
+                FtpWebRequest put = Ftp(ftpUrl, WebRequestMethods.Ftp.UploadFile);
+                using (Stream stream = put.GetRequestStream()) stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                using (put.GetResponse()) { }
+                using (var list = (FtpWebResponse)Ftp(ftpUrl.Substring(0, ftpUrl.LastIndexOf('/') + 1), WebRequestMethods.Ftp.ListDirectory).GetResponse())
+                    Assert.Contains(Path.GetFileName(ftpUrl), new StreamReader(list.GetResponseStream()).ReadToEnd());
+                Assert.Equal("不支持该格式视频", (string)Upload(admin, "HospitalInfoRichTextResponder", "upFTPVideoInfo", "Video", "tour.txt", new byte[] { 1 })["fourth"]);
+
+                string name = Unique("rt");
+                string html = "<p><img src=\"" + (string)picture["second"] + "\"/><video src=\"" + ftpUrl + "\"/></p>";
+                Assert.True((bool)Call(admin, "HospitalInfoRichTextResponder", "addHospitalInfoRichText", "data", new JObject { ["Name"] = name, ["Content"] = html }.ToString())["first"]);
+                JObject added = (JObject)Call(admin, "HospitalInfoRichTextResponder", "getAllHospitalInfoRichText", "richName", JsonString(name))["second"].Single();
+                Assert.Equal(html, (string)added["content"]);
+                Assert.True((bool)Call(admin, "HospitalInfoRichTextResponder", "modifyHospitalInfoRichText", "data", new JObject { ["Id"] = added["id"], ["Name"] = name, ["Content"] = "<p/>" }.ToString())["first"]);
+                Assert.Equal("<p/>", (string)Call(admin, "HospitalInfoRichTextResponder", "getAllHospitalInfoRichText", "richName", JsonString(name))["second"][0]["content"]);
+                Assert.True((bool)Call(admin, "HospitalInfoRichTextResponder", "deleteHospitalInfoRichTextlst", "ids", new JArray((string)added["id"]).ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "HospitalInfoRichTextResponder", "getAllHospitalInfoRichText", "richName", JsonString(name))["second"]);
+            }
+        }
+
+        private static string JsonString(string value)
+        {
+            return new JValue(value).ToString(Newtonsoft.Json.Formatting.None);
+        }
     }
 }

@@ -883,3 +883,76 @@ CREATE TABLE IF NOT EXISTS `wmfilmvideoref` (
   PRIMARY KEY (`Id`),
   KEY `FilmId` (`FilmId`)
 ) DEFAULT CHARSET=utf8;
+
+-- Hospital information: categories (a tree by ParentId, '' at the top), their items (a file of
+-- wmresource each), and groups holding categories in order.
+CREATE TABLE IF NOT EXISTS `wmhospitalinfocate` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `ParentId` varchar(64) NOT NULL default '',
+  `Belong` varchar(8) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Category` varchar(32) default NULL,
+  `Enable` varchar(8) default NULL,
+  `Isparent` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `ParentId` (`ParentId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmhospitalinfo` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `CategoryId` varchar(64) default NULL,
+  `ResourceId` varchar(64) default NULL,
+  `Remark` text,
+  `OrderNo` varchar(32) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `CategoryId` (`CategoryId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmhospitalinfogroup` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `IsDefault` varchar(8) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `WardCode` varchar(64) default NULL,
+  `Belong` varchar(8) default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyId` varchar(64) default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmhospitalinfogroupref` (
+  `Id` varchar(64) NOT NULL,
+  `GroupId` varchar(64) NOT NULL,
+  `CategoryId` varchar(64) NOT NULL,
+  `OrderNo` int default NULL,
+  `CreateId` varchar(64) default NULL,
+  `CreateTime` datetime default NULL,
+  PRIMARY KEY (`Id`),
+  KEY `GroupId` (`GroupId`),
+  KEY `CategoryId` (`CategoryId`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmhospitalinforichtext` (
+  `Id` varchar(64) NOT NULL,
+  `Name` varchar(255) default NULL,
+  `Content` mediumtext,
+  `CategoryId` varchar(64) default NULL,
+  `OrderNo` varchar(32) default NULL,
+  `Enable` varchar(8) default NULL,
+  `CreateTime` datetime default NULL,
+  `ModifyTime` datetime default NULL,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
