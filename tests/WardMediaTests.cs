@@ -560,5 +560,32 @@ namespace RendaDex.Media.Tests
         {
             return new JValue(value).ToString(Newtonsoft.Json.Formatting.None);
         }
+
+        [Fact]
+        public void CallLog_ListsTheWardsCallsOfTheDays_AndItsRecordingIsDownloadedFromTheRecordDirOnly()
+        {
+            string ward = AddWard("Calls")[0];
+            string caller = Guid.NewGuid().ToString(), device = Unique("dev"), serial = Unique("s"), record = Unique("rec") + ".wav";
+            Sql("insert into player (Id, Name, DeviceId) values (@p0, 'Bed tv', @p1)", caller, device);
+            Sql("insert into wmtvwardref (Id, PlayerId, WardCode) values (@p0, @p1, @p2)", Guid.NewGuid().ToString(), caller, ward);
+            Sql("insert into rtccalllog (SerialNo, FromDevice, ToDevice, CallType, CallTime, State, RecordFile) values (@p0, @p1, 'nurse', 1, now(), 2, @p2), (@p3, @p1, 'nurse', 1, now() - interval 3 day, 2, null)",
+                serial, device, "/" + record, Unique("s"));
+            Directory.CreateDirectory("/opt/wmrecord");
+            File.WriteAllBytes(Path.Combine("/opt/wmrecord", record), new byte[] { 7, 8, 9 });
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string today = DateTime.Now.ToString("yyyy-MM-dd");
+                JObject page = Call(admin, "CallLogResponder", "getcalllog", "start", "0", "limit", "10", "wardCode", ward, "callType", "1", "startDate1", today, "startDate2", today);
+                JObject call = (JObject)page["second"].Single();
+                Assert.Equal(serial, (string)call["serialNo"]);
+                Assert.Equal("Bed tv", (string)call["fromName"]);
+                Assert.Equal("Calls", (string)call["wardName"]);
+
+                Assert.True((bool)Call(admin, "CallLogResponder", "recordfileexist", "path", (string)call["recordFile"])["first"]);
+                Assert.Equal(new byte[] { 7, 8, 9 }, admin.Send("sw.aspx", "responderID", "CallLogResponder", "action", "downloadrecordfile", "path", (string)call["recordFile"]).Content.ReadAsByteArrayAsync().Result);
+                Assert.False((bool)Call(admin, "CallLogResponder", "recordfileexist", "path", "../../etc/passwd")["first"]);
+            }
+        }
     }
 }

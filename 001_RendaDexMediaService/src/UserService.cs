@@ -460,6 +460,16 @@ namespace RendaDex.Media.Service
             }
         }
 
+        /// <summary>
+        /// The permissions of the user with the account, through the user's roles (none for an
+        /// unknown account).
+        /// </summary>
+        public List<string> FindPermissionByAccount(string account)
+        {
+            UserModel user = FindByLoginId(account);
+            return user == null ? new List<string>() : FindPermission(user.Id);
+        }
+
         public UserModel FindByLoginId(string loginId)
         {
             using (DbConnection connection = GetConnection())

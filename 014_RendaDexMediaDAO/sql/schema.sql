@@ -956,3 +956,20 @@ CREATE TABLE IF NOT EXISTS `wmhospitalinforichtext` (
   `ModifyTime` datetime default NULL,
   PRIMARY KEY (`Id`)
 ) DEFAULT CHARSET=utf8;
+
+-- The terminals' calls (RtcCallModel's fields): State the call's progress, RecordFile the path
+-- of its recording under the web's RecordDir.
+CREATE TABLE IF NOT EXISTS `rtccalllog` (
+  `SerialNo` varchar(64) NOT NULL,
+  `FromDevice` varchar(255) default NULL,
+  `FromIP` varchar(64) default NULL,
+  `CallType` int default NULL,
+  `ToDevice` varchar(255) default NULL,
+  `CallTime` datetime default NULL,
+  `CallName` varchar(255) default NULL,
+  `ServiceType` varchar(64) default NULL,
+  `State` int default 0,
+  `RecordFile` varchar(1024) default NULL,
+  PRIMARY KEY (`SerialNo`),
+  KEY `CallTime` (`CallTime`)
+) DEFAULT CHARSET=utf8;
