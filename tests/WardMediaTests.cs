@@ -587,5 +587,19 @@ namespace RendaDex.Media.Tests
                 Assert.False((bool)Call(admin, "CallLogResponder", "recordfileexist", "path", "../../etc/passwd")["first"]);
             }
         }
+
+        [Fact]
+        public void NlogRecords_AreListedNewestFirst_ByState()
+        {
+            string message = Unique("m");
+            Sql("insert into wmnlog (Logged, Level, Logger, Message, State) values (now(), 'Error', 'wm', @p0, 0), (now(), 'Warn', 'wm', @p1, 0), (now(), 'Error', 'wm', @p2, 1)", message + "a", message + "b", message + "c");
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                JArray unread = (JArray)Call(admin, "WmNlogResponder", "getwmnlog", "state", "0")["second"];
+                Assert.Equal(new[] { message + "b", message + "a" }, unread.Select(r => (string)r["message"]).Where(m => m.StartsWith(message)));
+                Assert.Equal(3, ((JArray)Call(admin, "WmNlogResponder", "getwmnlog", "state", "")["second"]).Count(r => ((string)r["message"]).StartsWith(message)));
+            }
+        }
     }
 }

@@ -973,3 +973,15 @@ CREATE TABLE IF NOT EXISTS `rtccalllog` (
   PRIMARY KEY (`SerialNo`),
   KEY `CallTime` (`CallTime`)
 ) DEFAULT CHARSET=utf8;
+
+-- The ward-media log records, in NLog's database-target layout, with their state.
+CREATE TABLE IF NOT EXISTS `wmnlog` (
+  `Id` bigint NOT NULL AUTO_INCREMENT,
+  `Logged` datetime default NULL,
+  `Level` varchar(16) default NULL,
+  `Logger` varchar(255) default NULL,
+  `Message` text,
+  `Exception` text,
+  `State` int default 0,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
