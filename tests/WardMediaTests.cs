@@ -601,5 +601,74 @@ namespace RendaDex.Media.Tests
                 Assert.Equal(3, ((JArray)Call(admin, "WmNlogResponder", "getwmnlog", "state", "")["second"]).Count(r => ((string)r["message"]).StartsWith(message)));
             }
         }
+
+        private static byte[] WardTemplate(params string[][] rows)
+        {
+            var book = new XSSFWorkbook();
+            ISheet sheet = book.CreateSheet("病区");
+            string[] headers = { "病区编号", "病区名称", "病区类型" };
+            IRow head = sheet.CreateRow(0);
+            for (int c = 0; c < headers.Length; c++) head.CreateCell(c).SetCellValue(headers[c]);
+            for (int r = 0; r < rows.Length; r++)
+            {
+                IRow row = sheet.CreateRow(r + 1);
+                for (int c = 0; c < rows[r].Length; c++) row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            using (var stream = new MemoryStream())
+            {
+                book.Write(stream);
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void Wards_DepartmentsRoomsBedsAndHosts_AreMade_ATerminalIsBoundToABed_AndWardsImportedFromTheTemplate()
+        {
+            string tv = Guid.NewGuid().ToString(), host = Guid.NewGuid().ToString(), ward = Unique("W"), dept = Unique("D");
+            Sql("insert into player (Id, Name, DeviceId) values (@p0, @p1, @p2), (@p3, @p4, @p5)", tv, Unique("tv"), Unique("dev"), host, Unique("host"), Unique("dev"));
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmwardinfo", "data", new JObject { ["WardCode"] = ward, ["WardName"] = "Area " + ward, ["OrderNo"] = "1" }.ToString())["first"]);
+                string wardId = (string)Call(admin, "WmAreaResponder", "getallwmwardinfo", "start", "0", "limit", "10", "areaName", "Area " + ward)["second"].Single()["id"];
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmdeptinfo", "data", new JObject { ["DeptCode"] = dept, ["DeptName"] = "Dept " + dept }.ToString())["first"]);
+                string deptId = (string)Call(admin, "WmAreaResponder", "getallwmdeptinfo", "start", "0", "limit", "10", "deptName", "Dept " + dept)["second"].Single()["id"];
+                Assert.True((bool)Call(admin, "WmAreaResponder", "savewmwardrel", "wmWardId", wardId, "wmDeptIds", new JArray(deptId).ToString())["first"]);
+                Assert.Equal(deptId, (string)Call(admin, "WmAreaResponder", "getalreadyselecteddept", "wardCodeId", wardId)["second"].Single()["id"]);
+                Assert.Equal("Dept " + dept, (string)Call(admin, "WmAreaResponder", "getallwmwardinfo", "start", "0", "limit", "10", "areaName", "Area " + ward)["second"][0]["deptName"]);
+
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmwardroominfo", "data", new JObject { ["WardCode"] = ward, ["Room"] = "305" }.ToString())["first"]);
+                JObject twice = Call(admin, "WmAreaResponder", "addwmwardroominfo", "data", new JObject { ["WardCode"] = ward, ["Room"] = "305" }.ToString());
+                Assert.Equal("同一个病区房号不允许重复", (string)twice["fourth"]);
+                JObject room = (JObject)Call(admin, "WmAreaResponder", "getallwmwardroominfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single();
+                Assert.Equal("305", (string)room["orderNo"]);
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmwardbedinfo", "data", new JObject { ["WardCode"] = ward, ["Bed"] = "305-1", ["OrderNo"] = "1" }.ToString())["first"]);
+                string bedId = (string)Call(admin, "WmAreaResponder", "getallwmwardbedinfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single()["id"];
+                Assert.True((bool)Call(admin, "WmAreaResponder", "modifywmwardroombedref", "wardCode", ward, "bedIds", new JArray(bedId).ToString(), "data", new JObject { ["Id"] = room["id"] }.ToString())["first"]);
+                Assert.Equal("305", (string)Call(admin, "WmAreaResponder", "getallwmwardbedinfo", "start", "0", "limit", "10", "wardCode", ward)["second"][0]["roomName"]);
+
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmplayerwardbedrefinfo", "deviceId", tv, "wardCode", ward, "bedId", bedId)["first"]);
+                JObject bound = (JObject)Call(admin, "WmAreaResponder", "getallwmplayerwardrefinfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single();
+                Assert.Equal(tv, (string)bound["playerId"]);
+                Assert.Equal("305-1", (string)bound["bedName"]);
+                Assert.Equal("305", (string)bound["room"]);
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmplayerwardhostrefinfo", "deviceId", tv, "wardCode", ward, "hostDeviceId", host)["first"]);
+                Assert.Equal(host, (string)Call(admin, "WmAreaResponder", "getallwmwardhostinfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single()["playerId"]);
+                Assert.True((bool)Call(admin, "WmAreaResponder", "delwmplayerwardref", "deviceIds", new JArray(tv).ToString())["first"]);
+                Assert.Empty((JArray)Call(admin, "WmAreaResponder", "getallwmplayerwardrefinfo", "start", "0", "limit", "10", "wardCode", ward)["second"]);
+
+                Assert.True((bool)Call(admin, "WmAreaResponder", "addwmmonitor", "data", new JObject { ["WardCode"] = ward, ["MonitorName"] = "Cam 1", ["Address"] = "rtsp://10.77.0.2/cam1" }.ToString())["second"]);
+                Assert.Equal("Area " + ward, (string)Call(admin, "WmAreaResponder", "getallwmmonitorinfo", "wardCode", ward)["second"].Single()["wardName"]);
+
+                string imported = Unique("W");
+                var upload = new MultipartFormDataContent { { new ByteArrayContent(WardTemplate(new[] { imported, "Imported " + imported, "1" })), "file", "wards.xlsx" } };
+                Assert.True((bool)JObject.Parse(admin.Send("sw.aspx?responderID=WmAreaResponder&action=addlistward", upload).Content.ReadAsStringAsync().Result)["success"]);
+                Assert.Equal(imported, (string)Call(admin, "WmAreaResponder", "getallwmwardinfo", "start", "0", "limit", "10", "areaName", "Imported " + imported)["second"].Single()["wardCode"]);
+                upload = new MultipartFormDataContent { { new ByteArrayContent(WardTemplate(new[] { imported, "Again", "1" })), "file", "wards.xlsx" } };
+                Assert.Equal("病区编号【" + imported + "】重复", (string)JObject.Parse(admin.Send("sw.aspx?responderID=WmAreaResponder&action=addlistward", upload).Content.ReadAsStringAsync().Result)["fourth"]);
+                upload = new MultipartFormDataContent { { new ByteArrayContent(WardTemplate()), "file", "wards.xlsx" } };
+                Assert.Equal("上传的文件没有病区数据，请录入数据后上传", (string)JObject.Parse(admin.Send("sw.aspx?responderID=WmAreaResponder&action=addlistward", upload).Content.ReadAsStringAsync().Result)["fourth"]);
+            }
+        }
     }
 }

@@ -408,7 +408,7 @@ namespace RendaDex.Media.Service
         /// <param name="limit">每页行数</param>
         /// <param name="count">总数</param>
         /// <returns>病区参数关联信息列表</returns>
-        public List<WmTvWardRefModel> GetAllWmTvWardRefInfo(int start, int limit, out int count, List<string> codeList, bool isAdmin, string wardcode, string groupId, List<string> groupIdList, string TvName, UserModel usermodel)
+        public List<WmTvWardRefModel> GetAllWmPlayerWardRefInfo(int start, int limit, out int count, List<string> codeList, bool isAdmin, string wardcode, string groupId, List<string> groupIdList, string TvName, UserModel usermodel)
         {
             count = 0;
             using (DbConnection connection = GetConnection())
@@ -771,7 +771,7 @@ namespace RendaDex.Media.Service
         /// <param name="deviceIds">设备ID列表</param>
         /// <param name="userId">操作人</param>
         /// <returns>删除播放器关联信息是否成功</returns>
-        public bool DelWmTvWardRef(List<string> deviceIds, string userId)
+        public bool DelWmPlayerWardRef(List<string> deviceIds, string userId)
         {
             using (DbConnection connection = GetConnection())
             {
@@ -798,6 +798,89 @@ namespace RendaDex.Media.Service
             }
         }
 
+                /// <summary>
+        /// Adds the room with no beds.
+        /// </summary>
+        public bool AddWmWardRoomInfo(WmWardRoomModel model, UserModel user)
+        {
+            return AddWmWardRoomInfo(model, null, user.Account);
+        }
+
+        /// <summary>
+        /// Writes the room, its beds left as they are.
+        /// </summary>
+        public bool ModifyWmWardRoomInfo(WmWardRoomModel model, UserModel user)
+        {
+            using (DbConnection connection = GetConnection())
+            {
+                connection.Open();
+                return DAO.ModifyWmWardRoomInfo(model, user.Account, connection);
+            }
+        }
+
+        /// <summary>
+        /// The room's beds become bedIds.
+        /// </summary>
+        public bool ModifyWmWardRoomBedRef(string wardCode, WmWardRoomModel model, List<string> bedIds, UserModel user)
+        {
+            using (DbConnection connection = GetConnection())
+            {
+                connection.Open();
+                using (DbTransaction tran = connection.BeginTransaction(IsolationLevel.RepeatableRead))
+                {
+                    DAO.ModifyWmWardBedByRoomId(model.Id, connection);
+                    DAO.ModifyWmWardBedByBedId(model.Id, bedIds, connection);
+                    tran.Commit();
+                    return true;
+                }
+            }
+        }
+
+        public bool ModifyWmWardBedInfo(WmWardBedModel model, UserModel user)
+        {
+            return ModifyWmWardBedInfo(model, user.Account);
+        }
+
+        /// <summary>
+        /// Binds the terminal to the bed (and its room) of the ward, in place of its binding.
+        /// </summary>
+        public bool AddWmPlayerWardBedRefInfo(string deviceId, string wardCode, string bedId, UserModel user)
+        {
+            return AddWmWardBedRefInfo(deviceId, wardCode, new List<string> { bedId }, new List<string> { bedId }, user.Account, null, null, "1");
+        }
+
+        /// <summary>
+        /// Binds the terminal to the room of the ward, in place of its binding.
+        /// </summary>
+        public bool AddWmPlayerWardRoomRefInfo(string deviceId, string wardCode, string roomId, UserModel user)
+        {
+            return AddWmWardBedRefInfo(deviceId, wardCode, null, null, user.Account, roomId, null, "1");
+        }
+
+        /// <summary>
+        /// Makes hostDeviceId the host terminal the terminal calls in the ward.
+        /// </summary>
+        public bool AddWmPlayerWardHostRefInfo(string deviceId, string wardCode, string hostDeviceId, UserModel user)
+        {
+            using (DbConnection connection = GetConnection())
+            {
+                connection.Open();
+                using (DbTransaction tran = connection.BeginTransaction(IsolationLevel.RepeatableRead))
+                {
+                    if (!DAO.SetWmTvWardHost(deviceId, wardCode, hostDeviceId, user.Account, connection)) return false;
+                    tran.Commit();
+                    return true;
+                }
+            }
+        }
+
+        public List<WmTvWardRefModel> GetAllWmWardHostInfo(int start, int limit, out int count, string wardCode)
+        {
+            using (DbConnection connection = GetConnection())
+            {
+                return DAO.GetAllWmWardHostInfo(start, limit, out count, wardCode, connection);
+            }
+        }
         #endregion
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Media.Constant;
 using RendaDex.Media.IDAO;
 using RendaDex.Media.Model.DB.WM;
 

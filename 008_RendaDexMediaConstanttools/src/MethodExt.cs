@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace RendaDex.Media.Constant
@@ -26,6 +27,14 @@ namespace RendaDex.Media.Constant
             textBox.Lines = lines.ToArray();
             textBox.SelectionStart = textBox.TextLength;
             textBox.ScrollToCaret();
+        }
+
+        /// <summary>
+        /// True when the text is a whole number of digits (e.g. a room number "305").
+        /// </summary>
+        public static bool isNumber(string text)
+        {
+            return !string.IsNullOrEmpty(text) && text.All(char.IsDigit);
         }
     }
 }

@@ -773,13 +773,14 @@ CREATE TABLE IF NOT EXISTS `wmquestionairelog` (
   KEY `QuestionaireId` (`QuestionaireId`)
 ) DEFAULT CHARSET=utf8;
 
--- The terminals (players) bound to a ward, its room and bed.
+-- The terminals (players) bound to a ward, its room and bed, and the host terminal each calls.
 CREATE TABLE IF NOT EXISTS `wmtvwardref` (
   `Id` varchar(64) NOT NULL,
   `PlayerId` varchar(64) NOT NULL,
   `WardCode` varchar(64) NOT NULL,
   `RoomId` varchar(64) default NULL,
   `BedId` varchar(64) default NULL,
+  `HostId` varchar(64) default NULL,
   `CallNumber` varchar(64) default NULL,
   `Enable` varchar(8) default NULL,
   `CreateId` varchar(64) default NULL,
@@ -983,5 +984,14 @@ CREATE TABLE IF NOT EXISTS `wmnlog` (
   `Message` text,
   `Exception` text,
   `State` int default 0,
+  PRIMARY KEY (`Id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `wmavcmonitor` (
+  `Id` varchar(64) NOT NULL,
+  `WardCode` varchar(64) default NULL,
+  `MonitorName` varchar(255) default NULL,
+  `Address` varchar(1024) default NULL,
+  `OrderNo` varchar(32) default NULL,
   PRIMARY KEY (`Id`)
 ) DEFAULT CHARSET=utf8;

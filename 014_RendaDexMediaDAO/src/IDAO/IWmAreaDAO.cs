@@ -16,6 +16,8 @@ namespace RendaDex.Media.IDAO
         bool AddWmWardInfo(WmWardModel model, string userId, DbConnection connection);
         bool AddWmWardRel(int i, string p1, string WmWardId, string userId, DbConnection connection);
         string AddWmWardRoomInfo(WmWardRoomModel model, string userId, DbConnection connection);
+        bool SetWmTvWardHost(string deviceId, string wardCode, string hostId, string userId, DbConnection connection);
+        List<WmTvWardRefModel> GetAllWmWardHostInfo(int start, int limit, out int count, string wardCode, DbConnection connection);
         bool DelWmTvWardRef(List<string> deviceIds, DbConnection connection);
         bool DeleteWmDeptInfo(List<string> WmWardIds, DbConnection connection);
         bool DeleteWmDeptRel(string WmDeptId, DbConnection connection);

@@ -267,7 +267,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 deptName = !string.IsNullOrEmpty(deptName) && !string.IsNullOrWhiteSpace(deptName) ? deptName : "";
                 var serv = ServiceManager.GetByType(typeof (WmAreaService)) as WmAreaService;
                 re.First = true;
-                re.Second = serv.GetAllWmDeptInfo(start, limit, ref lenth, deptName);
+                re.Second = serv.GetAllWmDeptInfo(start, limit, out lenth, deptName);
                 re.Third = lenth;
             }
             catch (Exception e) {
@@ -291,7 +291,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 UserModel userModel = HttpContext.Current.Session["USER"] as UserModel;
                 var serv = ServiceManager.GetByType(typeof (WmAreaService)) as WmAreaService;
                 re.First = true;
-                re.Second = serv.GetAllWmWardRoomInfo(start, limit, ref lenth, wardCode);
+                re.Second = serv.GetAllWmWardRoomInfo(start, limit, out lenth, "", wardCode);
                 re.Third = lenth;
 
                 Console.WriteLine("length = " + lenth);
@@ -318,7 +318,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 UserModel userModel = HttpContext.Current.Session["USER"] as UserModel;
                 var serv = ServiceManager.GetByType(typeof(WmAreaService)) as WmAreaService;
                 re.First = true;
-                re.Second = serv.GetAllWmWardHostInfo(start, limit, ref lenth, wardCode);
+                re.Second = serv.GetAllWmWardHostInfo(start, limit, out lenth, wardCode);
                 re.Third = lenth;
 
                 Console.WriteLine("length = " + lenth);
@@ -344,7 +344,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 UserModel userModel = HttpContext.Current.Session["USER"] as UserModel;
                 var serv = ServiceManager.GetByType(typeof (WmAreaService)) as WmAreaService;
                 re.First = true;
-                re.Second = serv.GetAllWmWardBedInfo(start, limit, ref lenth, wardCode);
+                re.Second = serv.GetAllWmWardBedInfo(start, limit, out lenth, wardCode);
                 re.Third = lenth;
                 Console.WriteLine("个体数：" + lenth);
             }
@@ -403,7 +403,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 playerName = string.IsNullOrWhiteSpace(playerName) ? "" : playerName;
                 var serv = ServiceManager.GetByType(typeof(WmAreaService)) as WmAreaService;
                 re.First = true;
-                re.Second = serv.GetAllWmPlayerWardRefInfo(start, limit, ref lenth, code ,isAdmin, wardCode, groupId, groupids,playerName, userModel);
+                re.Second = serv.GetAllWmPlayerWardRefInfo(start, limit, out lenth, code ,isAdmin, wardCode, groupId, groupids,playerName, userModel);
                 re.Third = lenth;
             }
             catch (Exception e) {
@@ -572,7 +572,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 var imgdic = new Dictionary<string, Image>();
                 // The import fills both the table and the image dictionary. On failure the reply
                 // carries a fixed message instead of the exception text.
-                if (!ExcelFileHelper.Import(fname, 3, ref tb, request.MapPath(imgurl), ref imgdic)) {
+                if (!ExcelFileHelper.Import(fname, 3, out tb, request.MapPath(imgurl), out imgdic)) {
                     re.First = false;
                     re.Fourth = "文件数据读取错误!请检查文件是否损坏;列头名称是否重复等.";
                     File.Delete(fname);
@@ -1025,7 +1025,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 var imgurl = "/wardmedia/picture";
                 var tb = new DataTable();
                 var imgdic = new Dictionary<string, Image>();
-                if (!ExcelFileHelper.Import(fname, 3, ref tb, request.MapPath(imgurl), ref imgdic)) {
+                if (!ExcelFileHelper.Import(fname, 3, out tb, request.MapPath(imgurl), out imgdic)) {
                     re.First = false;
                     re.Fourth = "文件数据读取错误!请检查文件是否损坏;列头名称是否重复等.";
                     File.Delete(fname);
