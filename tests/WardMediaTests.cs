@@ -206,13 +206,14 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
-        public void DoctorImport_RefusesAFileWithoutRows_AMissingColumn_AndAnUnknownWard()
+        public void DoctorImport_RefusesTheEmptyTemplate_AMissingColumn_AndAnUnknownWard()
         {
             string[] ward = AddWard("Refused");
             using (var admin = new WebClientSession())
             {
                 Assert.True(admin.Login());
-                JObject empty = Import(admin, Template(new string[0][]));
+                string template = (string)Call(admin, "DoctorInfo", "downloadpersonnelimporttemplate")["second"];
+                JObject empty = Import(admin, new HttpClient().GetByteArrayAsync(WebClientSession.Site + Uri.EscapeUriString(template)).Result);
                 Assert.Equal("上传的文件没有人员数据，请录入数据后上传", (string)empty["fourth"]);
 
                 var book = new XSSFWorkbook();
