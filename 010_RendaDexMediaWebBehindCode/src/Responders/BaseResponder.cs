@@ -61,6 +61,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             HttpContext.Current.Response.Write(content);
         }
 
+        /// <summary>
+        /// 响应器是否需要验证是否登录
+        /// </summary>
+        public virtual bool CheckLoginOrNot()
+        {
+            return false;
+        }
+
         protected void ResponseWrite(object obj)
         {
             HttpRequest req = HttpContext.Current.Request;
@@ -358,14 +366,5 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             return hasPermissioin;
         }
  
-    
-        /// <summary>
-        /// 响应器是否需要验证是否登录
-        /// </summary>
-        /// <returns></returns>
-        public virtual bool CheckLoginOrNot()
-        {
-            return false;
-        }
     }
 }
