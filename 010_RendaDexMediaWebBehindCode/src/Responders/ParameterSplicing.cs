@@ -7,10 +7,8 @@ using Newtonsoft.Json;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using WIT120.HWG.Server.CallInterface;
-using WIT120.HWG.Server.Common.MsgCode;
 using WIT120.HWG.Server.BLL;
 using WIT120.HWG.Server.Common;
-using WIT120.HWG.Server.Common.Other;
 using Evaluate.Service;
 using System.Runtime.Serialization.Json;
 
