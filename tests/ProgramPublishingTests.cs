@@ -178,6 +178,8 @@ namespace RendaDex.Media.Tests
         {
             // The stand-in terminal that test.sh starts logs each command it gets (201: sync programs).
             string log = Path.Combine(Environment.GetEnvironmentVariable("RDX_STATE") ?? "/var/tmp/rdx", "terminal-TERMINAL-01.log");
+            // The terminal's player row, which DeviceControlTests puts in the database (it may run later).
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DeviceControlTests).TypeHandle);
             using (var web = Admin())
             {
                 string programId = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
