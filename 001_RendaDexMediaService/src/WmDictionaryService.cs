@@ -65,5 +65,16 @@ namespace RendaDex.Media.Service
                 return systemDAO.DeleteDictionary(ids, conn) > 0;
             }
         }
+    
+        /// <summary>
+        /// The configuration items of the terminal's wards.
+        /// </summary>
+        public List<WmDictionaryModel> GetDictionaryByPlayer(string deviceId)
+        {
+            using (DbConnection conn = GetConnection())
+            {
+                return systemDAO.GetDictionaryByPlayer(deviceId, conn);
+            }
+        }
     }
 }

@@ -58,7 +58,7 @@ namespace RendaDex.Media.Service
         /// <param name="curPage">当前页</param>
         /// <param name="pageSize">每页行数</param>
         /// <returns>医生列表</returns>
-        public InterfaceDoctorInfos GetDoctorList(string deptId, string DeviceId, string curPage, string pageSize, string Adress, int WebPort)
+        public InterfaceDoctorInfos GetDoctorList(string deptId, string DeviceId, string curPage, string pageSize, string Adress, int WebPort, string path)
         {
             // curPage and pageSize arrive as strings and are passed on unparsed, so any conversion
             // or range check happens in the DAO. Adress and WebPort are forwarded as received.
@@ -66,7 +66,7 @@ namespace RendaDex.Media.Service
             {
                 if (connection.State != ConnectionState.Open)
                     connection.Open();
-                return WmPlayerDoctorDAO.GetDoctorList(deptId, DeviceId, curPage, pageSize, Adress, WebPort, connection);
+                return WmPlayerDoctorDAO.GetDoctorList(deptId, DeviceId, curPage, pageSize, Adress, WebPort, path, connection);
             }
         }
 
@@ -80,7 +80,7 @@ namespace RendaDex.Media.Service
         ///  <param name="deptId">科室Id</param>
         /// <param name="DeviceId">终端Id</param>
         /// <returns>医生详情</returns>
-        public InterfaceDoctor GetDoctor(string doctorCode, string deptId, string wardId, string DeviceId, string Adress, int WebPort)
+        public InterfaceDoctor GetDoctor(string doctorCode, string deptId, string wardId, string DeviceId, string Adress, int WebPort, string path)
         {
             using (DbConnection connection = GetConnection())
             {
@@ -88,7 +88,7 @@ namespace RendaDex.Media.Service
                     connection.Open();
                 // The signature takes deptId before wardId, unlike the order of the parameter
                 // docs, and the DAO call keeps the signature's order.
-                return WmPlayerDoctorDAO.GetDoctor(doctorCode, deptId, wardId, DeviceId, Adress, WebPort, connection);
+                return WmPlayerDoctorDAO.GetDoctor(doctorCode, deptId, wardId, DeviceId, Adress, WebPort, path, connection);
             }
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using System.Data;
 using System.Data.Common;
-using RendaDex.Media.DBUtility;
 using RendaDex.Media.DBDAO;
 using RendaDex.Media.IDAO;
 

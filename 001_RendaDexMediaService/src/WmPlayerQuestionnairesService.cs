@@ -158,6 +158,14 @@ namespace RendaDex.Media.Service
         }
 
 
+        /// <summary>
+        /// Writes the answers (the option chosen for each question) as setInterfaceAnswer does.
+        /// </summary>
+        public bool setInterfaceAnswer2(List<AnswerModel> answerList, string deviceId)
+        {
+            return setInterfaceAnswer(answerList.Select(a => a.OptionId).ToList(), deviceId);
+        }
+
         #endregion
     }
 }

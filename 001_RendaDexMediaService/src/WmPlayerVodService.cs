@@ -2,7 +2,6 @@ using System;
 
 using System.Data;
 using System.Data.Common;
-using RendaDex.Media.DBUtility;
 
 using RendaDex.Media.IDAO;
 

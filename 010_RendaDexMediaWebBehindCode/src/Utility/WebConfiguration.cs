@@ -12,6 +12,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         private static string _address = string.Empty;
         private static string _queueEine = string.Empty;//队列引擎WCF Uri
         private static int _port = 0;
+        private static int _Webport = 0;
         private static int _timeout = -1;
         private static bool _convert2Mp4 = false;
         private static bool _flagMp4 = false;
@@ -95,6 +96,20 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     _port = ServerCfg.ListenPort;
                 }
                 return _port;
+            }
+        }
+        /// <summary>
+        /// The web server's port (ServerConfiguration's WebPort): terminals fetch files from it.
+        /// </summary>
+        public static int WebPort
+        {
+            get
+            {
+                if (_Webport == 0)
+                {
+                    _Webport = ServerCfg.WebPort;
+                }
+                return _Webport;
             }
         }
         public static int Timeout

@@ -171,7 +171,7 @@ namespace RendaDex.Media.DBDAO
 
         public void updateQuestionaireAnswerCount(string p0, DbConnection connection)
         {
-            Execute(connection, "update `wmquestionaire` set `Count` = `Count` + 1 where `questionaireId` = @id", P("@id", p0));
+            Execute(connection, "update `wmquestionaire` set `Count` = `Count` + 1 where `questionaireId` = @id or `questionaireId` = (select k.`questionaireId` from `wmquestionoption` o join `wmquestion` k on k.`questionId` = o.`questionId` where o.`Id` = @id)", P("@id", p0));
         }
     }
 }

@@ -32,5 +32,14 @@ namespace RendaDex.Media.DBDAO
             var parms = new List<DbParameter>();
             return Execute(sconn, "delete from `wmavcmonitor` where `Id` in (" + InList(Ids, parms) + ")", parms.ToArray()) > 0;
         }
-    }
+    
+        /// <summary>
+        /// The monitors of the wards the terminal is bound to.
+        /// </summary>
+        public List<WmMonitorModel> GetMonitorsByDeviceId(string deviceId, DbConnection sconn)
+        {
+            return Query<WmMonitorModel>(sconn, "select m.*, w.`WardName` from `wmavcmonitor` m left join `wmward` w on w.`WardCode` = m.`WardCode` where m.`WardCode` in "
+                + "(select t.`WardCode` from `wmtvwardref` t join `player` p on p.`Id` = t.`PlayerId` where p.`DeviceId` = @device) order by m.`OrderNo`, m.`MonitorName`", P("@device", deviceId));
+        }
+}
 }

@@ -100,5 +100,17 @@ namespace RendaDex.Media.DBDAO
             foreach (BedMac bed in beds) bed.inpatient = patients.FirstOrDefault(p => p.bedId == bed.bedId);
             return beds;
         }
-    }
+    
+        /// <summary>
+        /// A page of the rooms of the terminal's wards, each with the terminal bound to the room.
+        /// </summary>
+        public List<RendaDex.Media.Model.DB.WM.Player.avc.room.RoomMac> GetRoomMacs(string deviceId, int start, int limit, out int totalCount, DbConnection conn)
+        {
+            const string from = " from `wmwardroom` r left join `wmward` w on w.`WardCode` = r.`WardCode` where r.`WardCode` in (select t.`WardCode` from `wmtvwardref` t join `player` p on p.`Id` = t.`PlayerId` where p.`DeviceId` = @device)";
+            totalCount = Count(conn, "select count(1)" + from, P("@device", deviceId));
+            return Query<RendaDex.Media.Model.DB.WM.Player.avc.room.RoomMac>(conn, "select r.`WardCode` as wardCode, w.`WardName` as wardName, r.`Id` as roomId, r.`Room` as room, r.`CallNumber` as callNumber, "
+                + "(select p.`DeviceId` from `wmtvwardref` t join `player` p on p.`Id` = t.`PlayerId` where t.`RoomId` = r.`Id` and ifnull(t.`BedId`, '') = '' limit 1) as deviceId"
+                + from + " order by r.`OrderNo` + 0, r.`Room` limit @start, @limit", P("@device", deviceId), P("@start", start), P("@limit", limit));
+        }
+}
 }

@@ -43,5 +43,13 @@ namespace RendaDex.Media.DBDAO
             var parms = new List<DbParameter>();
             return Execute(conn, "delete from `wmdictionary` where `Id` in (" + InList(ids, parms) + ")", parms.ToArray());
         }
-    }
+    
+        /// <summary>
+        /// The configuration items of the wards the terminal is bound to (entries under a ward's code).
+        /// </summary>
+        public List<WmDictionaryModel> GetDictionaryByPlayer(string deviceId, DbConnection conn)
+        {
+            return Query<WmDictionaryModel>(conn, "select d.* from `wmdictionary` d where d.`parentCode` in (select t.`WardCode` from `wmtvwardref` t join `player` p on p.`Id` = t.`PlayerId` where p.`DeviceId` = @device) order by d.`dicCode`", P("@device", deviceId));
+        }
+}
 }

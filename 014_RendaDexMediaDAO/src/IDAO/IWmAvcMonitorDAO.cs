@@ -12,5 +12,6 @@ namespace RendaDex.Media.IDAO
         List<WmAvcMonitorModel> GetAllWmAvcMonitorInfo(string MonitorName, string WardCode, DbConnection sconn);
         bool ModifyWmAvcMonitor(WmAvcMonitorModel model, DbConnection sconn);
         bool RemoveWmAvcMonitor(List<string> Ids, DbConnection sconn);
+        List<WmMonitorModel> GetMonitorsByDeviceId(string deviceId, DbConnection sconn);
     }
 }

@@ -9,5 +9,8 @@ namespace RendaDex.Media.IDAO
     public interface IWmCallLogDAO
     {
         IList<WmRtcCallLogModel> GetCallLog(int start, int limit, out int count, string wardCode, string callType, DateTime from, DateTime to, UserModel user, DbConnection conn);
+        List<RendaDex.Media.Model.DB.WM.Player.PlayerInfo> GetDevicesToCall(string deviceId, string code, DbConnection conn);
+        void AddCallLog(RendaDex.Media.Model.DB.WM.Player.CallServerLog log, DbConnection conn);
+        void AddRecordFile(UploadRecordFileModel model, DbConnection conn);
     }
 }

@@ -14,5 +14,6 @@ namespace RendaDex.Media.IDAO
         bool OutHospital(string id, DbConnection conn);
         List<Inpatient> GetInpatientsBy(string deviceId, string inHospitalId, string wardCode, string room, string bed, DbConnection conn);
         List<BedMac> GetBedMacs(string wardCode, string deptCode, string nurseLevelId, string inHospitalId, string patientName, int start, int limit, out int totalCount, DbConnection conn);
+        List<RendaDex.Media.Model.DB.WM.Player.avc.room.RoomMac> GetRoomMacs(string deviceId, int start, int limit, out int totalCount, DbConnection conn);
     }
 }

@@ -11,5 +11,6 @@ namespace RendaDex.Media.IDAO
         void AddDictionary(WmDictionaryModel model, DbConnection conn);
         int ModifyDictionary(WmDictionaryModel model, DbConnection conn);
         int DeleteDictionary(List<string> ids, DbConnection conn);
+        List<WmDictionaryModel> GetDictionaryByPlayer(string deviceId, DbConnection conn);
     }
 }
