@@ -20,12 +20,12 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class WardMediaTests
     {
-        private static string Unique(string prefix)
+        internal static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
-        private static void Sql(string sql, params object[] values)
+        internal static void Sql(string sql, params object[] values)
         {
             using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
             {
@@ -39,7 +39,7 @@ namespace RendaDex.Media.Tests
         /// A ward with one department and two beds, the first taken by an inpatient; answers
         /// the ward's code, the department's code and the spare bed's id.
         /// </summary>
-        private static string[] AddWard(string name)
+        internal static string[] AddWard(string name)
         {
             string ward = Unique("W"), dept = Unique("D"), wardId = Guid.NewGuid().ToString(), deptId = Guid.NewGuid().ToString();
             string taken = Guid.NewGuid().ToString(), spare = Guid.NewGuid().ToString();
@@ -51,7 +51,7 @@ namespace RendaDex.Media.Tests
             return new[] { ward, dept, spare };
         }
 
-        private static JObject Call(WebClientSession web, string responder, string action, params string[] fields)
+        internal static JObject Call(WebClientSession web, string responder, string action, params string[] fields)
         {
             return web.Json("sw.aspx", new[] { "responderID", responder, "action", action }.Concat(fields).ToArray());
         }
@@ -263,7 +263,7 @@ namespace RendaDex.Media.Tests
             }
         }
 
-        private static object Scalar(string sql, params object[] values)
+        internal static object Scalar(string sql, params object[] values)
         {
             using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
             {

@@ -66,7 +66,7 @@ namespace RendaDex.Media.Service
             {
                 if (connection.State != ConnectionState.Open)
                     connection.Open();
-                return WmPlayerDoctorDAO.GetDoctorList(deptId, DeviceId, curPage, pageSize, Adress, WebPort, path, connection);
+                return WmPlayerDoctorDAO.GetDoctorList(deptId, DeviceId, curPage, pageSize, Adress, WebPort, connection);
             }
         }
 
@@ -88,7 +88,7 @@ namespace RendaDex.Media.Service
                     connection.Open();
                 // The signature takes deptId before wardId, unlike the order of the parameter
                 // docs, and the DAO call keeps the signature's order.
-                return WmPlayerDoctorDAO.GetDoctor(doctorCode, deptId, wardId, DeviceId, Adress, WebPort, path, connection);
+                return WmPlayerDoctorDAO.GetDoctor(doctorCode, deptId, wardId, DeviceId, Adress, WebPort, connection);
             }
         }
 

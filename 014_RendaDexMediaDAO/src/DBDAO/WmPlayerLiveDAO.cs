@@ -12,7 +12,7 @@ namespace RendaDex.Media.DBDAO
     /// </summary>
     public class WmPlayerLiveDAO : WmPlayerDAO, IWmPlayerLiveDAO
     {
-        private const string Select = "select c.`Id` as ChannelId, c.`ChannelName`, concat(ifnull(s.`Protocol`, 'http'), '://', s.`Ip`, ':', s.`Port`, '/', trim(both '/' from concat(ifnull(s.`PublishPath`, ''), '/', ifnull(c.`Path`, '')))) as ChannelUrl, "
+        private const string Select = "select c.`Id` as ChannelId, c.`ChannelName`, concat(ifnull(s.`Protocol`, 'http'), '://', s.`Ip`, ':', s.`Port`, '/', concat_ws('/', nullif(trim(both '/' from s.`PublishPath`), ''), nullif(trim(both '/' from c.`Path`), ''))) as ChannelUrl, "
             + "ifnull(r.`OrderNo`, 0) as ChannelOrder, k.`Name` as CateName, ifnull(k.`OrderNo` + 0, 0) as CateOrder from `wmchannel` c join `wmchannelgroupref` r on r.`ChannelId` = c.`Id` "
             + "left join `wmchannelserver` s on s.`Id` = c.`ServerId` left join `wmchannelcategory` k on k.`Id` = c.`ChannelCateId` where ifnull(c.`Enable`, '1') <> '0' and r.`GroupId` = (select g.`Id` from `wmchannelgroup` g "
             + "where g.`WardCode` in " + DeviceWards + " or g.`IsDefault` = '1' order by g.`WardCode` in " + DeviceWards + " desc limit 1)";

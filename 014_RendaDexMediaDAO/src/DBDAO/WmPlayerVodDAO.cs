@@ -9,12 +9,12 @@ namespace RendaDex.Media.DBDAO
 {
     /// <summary>
     /// Video on demand for a terminal: the categories of its ward's group (else the default group),
-    /// their films (wmfilm) with icons and videos (wmfilmvideoref, files of wmresource), play counts.
+    /// their reviewed films (wmfilm, CheckState 2) with icons and videos (wmfilmvideoref, files of wmresource), play counts.
     /// </summary>
     public class WmPlayerVodDAO : WmPlayerDAO, IWmPlayerVodDAO
     {
         private const string Select = "select f.`Id` as FilmId, f.`VodCateId`, f.`FilmName`, i.`Path` as Icon, c.`Name` as VodCateName, f.`Star`, f.`Director`, f.`Year`, f.`Introduction`, ifnull(f.`PlayCount`, '0') as PlayCount "
-            + "from `wmfilm` f left join `wmvodcate` c on c.`Id` = f.`VodCateId` left join `wmresource` i on i.`RescourceId` = f.`IconRescourceId` where ifnull(f.`Enable`, '1') <> '0'";
+            + "from `wmfilm` f left join `wmvodcate` c on c.`Id` = f.`VodCateId` left join `wmresource` i on i.`RescourceId` = f.`IconRescourceId` where ifnull(f.`Enable`, '1') <> '0' and f.`CheckState` = '2'";
 
         public Film GetFilmInfo(string FilmId, string DeviceId, DbConnection conn)
         {
@@ -31,7 +31,7 @@ namespace RendaDex.Media.DBDAO
         {
             int page = Number(curPage, 1), size = Number(pageSize, 10);
             InterfaceFilms result = new InterfaceFilms { CurPage = page, PageSize = size };
-            result.Total = Count(conn, "select count(1) from `wmfilm` f where ifnull(f.`Enable`, '1') <> '0' and f.`VodCateId` = @cate", P("@cate", VodCateId));
+            result.Total = Count(conn, "select count(1) from `wmfilm` f where ifnull(f.`Enable`, '1') <> '0' and f.`CheckState` = '2' and f.`VodCateId` = @cate", P("@cate", VodCateId));
             result.FilmList = Query<Film>(conn, Select + " and f.`VodCateId` = @cate order by f.`OrderNo` + 0, f.`FilmName` limit @start, @limit", P("@cate", VodCateId), P("@start", (page - 1) * size), P("@limit", size));
             result.FilmList.ForEach(f => f.Icon = Url(Adress, WebPort, f.Icon));
             return result;

@@ -8,8 +8,8 @@ namespace RendaDex.Media.IDAO
     public interface IWmPlayerDoctorDAO
     {
         InterfaceDepts GetDeptList(string DeviceId, DbConnection connection);
-        InterfaceDoctorInfos GetDoctorList(string deptId, string DeviceId, string curPage, string pageSize, string Adress, int WebPort, string path, DbConnection connection);
-        InterfaceDoctor GetDoctor(string doctorCode, string deptId, string wardId, string DeviceId, string Adress, int WebPort, string path, DbConnection connection);
+        InterfaceDoctorInfos GetDoctorList(string deptId, string DeviceId, string curPage, string pageSize, string Adress, int WebPort, DbConnection connection);
+        InterfaceDoctor GetDoctor(string doctorCode, string deptId, string wardId, string DeviceId, string Adress, int WebPort, DbConnection connection);
     }
 
     public interface IWmPlayerHospitalDAO
