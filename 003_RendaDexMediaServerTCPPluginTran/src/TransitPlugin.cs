@@ -51,7 +51,8 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
                     return;
                 }
 
-                PluginCore.Answers.RemoveByKey(item.To);
+                string key = item.To + "|" + item.TransitType;
+                PluginCore.Answers.RemoveByKey(key);
                 if (!PluginCore.SendToTerminal(item))
                 {
                     Output(string.Format("TransitType={0} to={1}: offline", item.TransitType, item.To));
@@ -65,10 +66,10 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
                 long waited = 0;
                 while (watch.Elapsed.TotalSeconds < seconds)
                 {
-                    TransitResponseModel answer = PluginCore.Answers.GetByKey(item.To);
+                    TransitResponseModel answer = PluginCore.Answers.GetByKey(key);
                     if (answer != null)
                     {
-                        PluginCore.Answers.RemoveByKey(item.To);
+                        PluginCore.Answers.RemoveByKey(key);
                         TCPSafeOperator.Send(accept, MessageHelper.Pack(302, answer));
                         Output(string.Format("TransitType={0} to={1}: answered, Flag={2}", item.TransitType, item.To, answer.Flag));
                         return;
