@@ -36,7 +36,8 @@ echo $! >"$PIDFILE"
 # The web writes its conversion tasks to Tasks beside its web root (MediaServerTool).
 [ -f "$CONVERTER/VideoConverter.exe" ] || dotnet build stubs/VideoConverter/VideoConverter.csproj
 ip netns exec "${RDX_NS:-rdx}" setsid mono "$CONVERTER/VideoConverter.exe" \
-    "$PWD/010_RendaDexMediaWebBehindCode/Tasks" /usr/bin/ffmpeg >"$BIN/logs/converter.log" 2>&1 &
+    "$PWD/010_RendaDexMediaWebBehindCode/Tasks" /usr/bin/ffmpeg \
+    "http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx" >"$BIN/logs/converter.log" 2>&1 &
 echo $! >"$CONVERTER/converter.pid"
 for _ in $(seq 60); do
     if ip netns exec "${RDX_NS:-rdx}" bash -c "exec 3<>/dev/tcp/$IP/$PORT" 2>/dev/null; then

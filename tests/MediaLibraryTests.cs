@@ -85,6 +85,11 @@ namespace RendaDex.Media.Tests
                 for (int i = 0; i < 60 && video == null; i++, Thread.Sleep(500))
                     video = Grid(web, folder).FirstOrDefault(g => (string)g["name"] == "clip.flv");
                 Assert.NotNull(video);
+                // The converter marks the video's row converted through DBService.asmx: then the tree lists it.
+                bool listed = false;
+                for (int i = 0; i < 60 && !listed; i++, Thread.Sleep(500))
+                    listed = Tree(web, folder).Any(n => (string)n["text"] == "clip.flv");
+                Assert.True(listed);
                 Assert.Equal("00:00:02", (string)video["duration"]);
                 Assert.Equal("320x240", (string)video["resolution"]);
                 byte[] thumb = web.Send("sw.aspx", "responderID", Library, "action", "download", "fileName", folder + "/clip.flv.preview.jpg").Content.ReadAsByteArrayAsync().Result;

@@ -113,7 +113,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// 转发消息请求（异步）
         /// </summary>
         /// <returns>请求结果</returns>
-        public static bool TransitAsyn(int transitType, List<string> deviceIds, string content)
+        public static bool TransitAsyn(int transitType, List<string> deviceIds, string content = null)
         {
             // An empty list counts as success and opens no connection.
             if (deviceIds.Count == 0) return true;

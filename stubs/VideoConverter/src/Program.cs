@@ -3,13 +3,15 @@
 // MediaServerTool.MakeConvertTask asks of it: each task file <Tasks>/VideoConvert/*.tk holds a
 // VideoConvertModel; the video is made at the target path (the Jpg preview's name less
 // ".preview.jpg"), with the preview files the task names (Mp4, Flv, Jpg: first frame), by
-// Debian's ffmpeg. Then the source is deleted if the task says so, and the task file.
-//   mono VideoConverter.exe <Tasks folder> [ffmpeg]
+// Debian's ffmpeg. Then the source is deleted if the task says so, and the task file; given the
+// web's DBService.asmx, the video's resource row is then marked converted (State 1) through it.
+//   mono VideoConverter.exe <Tasks folder> [ffmpeg] [DBService.asmx URL]
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using RendaDex.Media.Constant;
+using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.NetWork;
 
 namespace VideoConverter
@@ -17,11 +19,13 @@ namespace VideoConverter
     public static class Program
     {
         private static string ffmpeg;
+        private static DBService db;
 
         public static void Main(string[] args)
         {
             string folder = Path.Combine(args[0], "VideoConvert");
             ffmpeg = args.Length > 1 ? args[1] : "/usr/bin/ffmpeg";
+            if (args.Length > 2) db = new DBService { Url = args[2] };
             Directory.CreateDirectory(folder);
             Console.WriteLine("Watching " + folder);
             while (true)
@@ -48,9 +52,10 @@ namespace VideoConverter
         {
             Console.WriteLine("Converting " + model.SourceFile);
             const string jpgSuffix = ".preview.jpg";
+            string target = null;
             if (!string.IsNullOrEmpty(model.Jpg) && model.Jpg.EndsWith(jpgSuffix))
             {
-                string target = model.Jpg.Substring(0, model.Jpg.Length - jpgSuffix.Length);
+                target = model.Jpg.Substring(0, model.Jpg.Length - jpgSuffix.Length);
                 if (string.Equals(Path.GetExtension(target), Path.GetExtension(model.SourceFile), StringComparison.OrdinalIgnoreCase))
                     File.Copy(model.SourceFile, target, true);
                 else
@@ -60,6 +65,12 @@ namespace VideoConverter
             if (!string.IsNullOrEmpty(model.Flv)) Run(model.SourceFile, "", model.Flv);
             if (!string.IsNullOrEmpty(model.Jpg)) Run(model.SourceFile, "-frames:v 1 ", model.Jpg);
             if (model.DeleteSource) File.Delete(model.SourceFile);
+            ResourceModel resource = db == null || target == null ? null : db.GetResouce(target);
+            if (resource != null)
+            {
+                resource.State = 1;
+                db.SaveResource(resource);
+            }
         }
 
         private static void Run(string source, string options, string output)

@@ -9,14 +9,12 @@ using System.Web;
 using System.Web.Services;
 using RendaDex.Media.Constant;
 using  RendaDex.Media.Model.NetWork;
-using RendaDex.Media.Model.Net;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Serialization;
 using NLog;
 using Newtonsoft.Json;
 using Timer = System.Threading.Timer;
 using System.Configuration;
-using JsonContractExt = RendaDex.Media.Serialization.JsonContractExt;
 using RendaDex.Media.NetWork;
 using RendaDex.Media.CommonLibrary;
 using System.Net.Sockets;
@@ -1431,7 +1429,7 @@ namespace RendaDex.Media.Web.Services
         private static List<CurrentWeatherModel> m_currentWeatherList = new List<CurrentWeatherModel>();
         private static DateTime m_currentWeatherList_expiretime = DateTime.Now;
         [WebMethod]
-        private List<CurrentWeatherModel> GetCurrentWeatherList()
+        public List<CurrentWeatherModel> GetCurrentWeatherList()
         {
             nlog.Debug("WebService.GetCurrentWeatherList1");
             if (m_currentWeatherList.Count == 0 || m_currentWeatherList_expiretime < DateTime.Now)
@@ -1521,7 +1519,7 @@ namespace RendaDex.Media.Web.Services
         private static List<WeatherModel> m_weatherList = new List<WeatherModel>();
         private static DateTime m_weatherList_expiretime = DateTime.Now;
         [WebMethod]
-        private List<WeatherModel> GetWeatherList()
+        public List<WeatherModel> GetWeatherList()
         {
             nlog.Debug("WebService.GetWeatherList1");
             if (m_weatherList.Count == 0 || m_weatherList_expiretime < DateTime.Now)
@@ -1795,7 +1793,7 @@ namespace RendaDex.Media.Web.Services
             nlog.Debug("WebService.ny_UploadLoadOnlineX86Count");
             
             PlayerService ser = ServiceManager.GetByType(typeof(PlayerService)) as PlayerService;
-            return ser.GetPlayerCountByStateAndPlatform((int)eState.online, "x86");
+            return ser.GetPlayerCountByStateAndPlatform((int)PlayerState.Online, "x86");
         }
 
         /// <summary>
@@ -1807,7 +1805,7 @@ namespace RendaDex.Media.Web.Services
         {
             nlog.Debug("WebService.ny_UploadLoadOnlineAndroidCount");
             PlayerService ser = ServiceManager.GetByType(typeof(PlayerService)) as PlayerService;
-            return ser.GetPlayerCountByStateAndPlatform((int)eState.online, "android");
+            return ser.GetPlayerCountByStateAndPlatform((int)PlayerState.Online, "android");
         }
 
 
