@@ -66,7 +66,7 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
                 while (watch.Elapsed.TotalSeconds < seconds)
                 {
                     TransitResponseModel answer = PluginCore.Answers.GetByKey(item.To);
-                    if (answer != null)
+                    if (answer != null && answer.TransitType == item.TransitType)
                     {
                         PluginCore.Answers.RemoveByKey(item.To);
                         TCPSafeOperator.Send(accept, MessageHelper.Pack(302, answer));
