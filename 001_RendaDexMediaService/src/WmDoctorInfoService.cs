@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Media.Constant;
 using RendaDex.Media.IDAO;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.DB.WM;
@@ -61,6 +60,18 @@ namespace RendaDex.Media.Service
                 // The DAO sets count. The filters and the user are passed through unchanged, so
                 // the DAO decides what empty or null filters mean.
                 return WmDoctorInfoDAO.GetAllDoctor(sconn, start, limit, out count, wardId, doctorName, doctorCode, deptID, user);
+            }
+        }
+
+        /// <summary>
+        /// A page of the doctors of the user's wards, narrowed by each filter given (doctorType too).
+        /// pictureDir is where the screen keeps the photos; the rows carry their web paths.
+        /// </summary>
+        public IList<WmDoctorInfoModel> GetDoctor(int start, int limit, out int count, string wardCode, string doctorName, string doctorCode, string deptCode, string doctorType, string pictureDir, UserModel user)
+        {
+            using (DbConnection sconn = GetConnection())
+            {
+                return WmDoctorInfoDAO.GetDoctor(sconn, start, limit, out count, wardCode, doctorName, doctorCode, deptCode, doctorType, user);
             }
         }
 
@@ -171,7 +182,7 @@ namespace RendaDex.Media.Service
         /// </summary>
         /// <param name="WmWardIds">ID 列表</param>
         /// <returns>删除成功与否</returns>
-        public bool deletedoctor(List<string> WmWardIds)
+        public bool DeleteDoctor(List<string> WmWardIds)
         {
             using (DbConnection sconn = GetConnection())
             {
