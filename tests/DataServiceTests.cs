@@ -171,6 +171,19 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void WardMediaResource_TakesTheConvertersStateAndInfo_AndTheFtpServerIsTold()
+        {
+            string id = Unique("wr-");
+            Sql("insert into `wmresource` (`RescourceId`,`Name`,`State`) values (@id,'film.mp4',5)", "@id", id);
+            Assert.Equal("true", Service("UpdateWmResourceByStateAndStateCode", "state", "3", "stateCode", "4", "FilmRescourceid", id).Value);
+            Assert.Equal("3/4", (string)Sql("select concat(`State`,'/',`StateCode`) from `wmresource` where `RescourceId` = @id", "@id", id));
+            Assert.Equal("true", Service("UpdateWmResourceInfo", "RescourceId", id, "name", "film.mp4", "path", "/wardmedia/video/film.mp4",
+                "length", "123", "extension", "mp4", "category", "1", "duration", "2.5").Value);
+            Assert.Equal("/wardmedia/video/film.mp4 123 0 1", (string)Sql("select concat_ws(' ',`Path`,`Size`,`State`,`StateDesc`) from `wmresource` where `RescourceId` = @id", "@id", id));
+            Assert.Equal("/wardmedia/video", Service("GetFtpServerInfo").Elements().Single(e => e.Name.LocalName == "TargetDir").Value);
+        }
+
+        [Fact]
         public void SetPlayerState_WithAMalformedValue_IsAServerFault_AndChangesNothing()
         {
             string device = Unique("BAD-");

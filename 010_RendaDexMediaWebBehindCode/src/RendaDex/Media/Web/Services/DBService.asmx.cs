@@ -10,6 +10,7 @@ using System.Web.Services;
 using RendaDex.Media.Constant;
 using  RendaDex.Media.Model.NetWork;
 using RendaDex.Media.Model.DB;
+using RendaDex.Media.Model.DB.WM;
 using RendaDex.Media.Serialization;
 using NLog;
 using Newtonsoft.Json;
@@ -418,6 +419,93 @@ namespace RendaDex.Media.Web.Services
                 nlog.Error(ex);
             }
             return ret;
+        }
+
+        /// <summary>
+        /// 更新媒体服务器上的资源信息
+        /// </summary>
+        /// <param name="RescourceId">资源ID,不能为null,修改资源状态依赖此字段</param>
+        /// <param name="name">资源名称</param>
+        /// <param name="path">资源路径</param>
+        /// <param name="length">资源大小</param>
+        /// <param name="extension">扩展名</param>
+        /// <param name="category">资源类型1=视频 2=文字</param>
+        /// <param name="duration">视频时长</param>
+        /// <returns>是否更新成功</returns>
+        [WebMethod]
+        public bool UpdateWmResourceInfo(String RescourceId, String name, string path, Int64 length, string extension, int category, decimal duration)
+        {
+            nlog.Debug("WebService.AddVideoInfo");
+            bool result = false;
+            try
+            {
+                WmResourceModel Resource = new WmResourceModel();
+                Resource.RescourceId = RescourceId;
+                Resource.Name = name;
+                Resource.Path = path;
+                Resource.Size = length;
+                Resource.Extension = extension;
+                Resource.Category = category;
+                Resource.Duration = duration;
+                Resource.State = (int)TransferStateEnum.File_NotUploaded;
+                Resource.StateDesc = "1";
+                var service = (OnDemandService)ServiceManager.GetByType(typeof(OnDemandService));
+                result = service.UpdateWmResourceInfo(Resource);
+
+            }
+            catch (Exception ex)
+            {
+                nlog.Error(ex);
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// 通过状态码和状态描述来修改资源表的状态码和状态描述
+        /// </summary>
+        /// <param name="state">状态码</param>
+        /// <param name="stateCode">状态描述</param>
+        /// <param name="FilmRescourceid">资源ID，修改资源依赖此字段</param>
+        [WebMethod]
+        public bool UpdateWmResourceByStateAndStateCode(String state, String stateCode, String FilmRescourceid)
+        {
+            nlog.Debug("WebService.UpdateWmResourceByStateAndStateCode");
+            bool result = false;
+            try
+            {
+                var service = (OnDemandService)ServiceManager.GetByType(typeof(OnDemandService));
+                result = service.UpdateWmResourceByStateAndStateCode(state, stateCode, FilmRescourceid);
+
+            }
+            catch (Exception ex)
+            {
+                nlog.Error(ex);
+            }
+
+            return result;
+          
+        }
+        /// <summary>
+        /// 获取FTP服务器的模型Model
+        /// </summary>
+        /// <returns>FtpServerModel</returns>
+        [WebMethod]
+        public FtpServerModel GetFtpServerInfo()
+        {
+            nlog.Debug("WebService.GetFtpServerInfo");
+            FtpServerModel ftpServer = null;
+            try
+            {
+                var service = (OnDemandService)ServiceManager.GetByType(typeof(OnDemandService));
+                ftpServer = service.GetFtpSeverInfo(WebConfiguration.FtpHostIP, WebConfiguration.FtpUserID, WebConfiguration.FtpPassword, "/wardmedia/video");
+            }
+            catch (Exception ex)
+            {
+                nlog.Error(ex);
+            }
+            return ftpServer;
+
         }
 
         [WebMethod]
