@@ -51,7 +51,7 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
                     return;
                 }
 
-                PluginCore.Answers.RemoveByKey(item.To);
+                PluginCore.Answers.RemoveByKey(item.To + "/" + item.TransitType);
                 if (!PluginCore.SendToTerminal(item))
                 {
                     Output(string.Format("TransitType={0} to={1}: offline", item.TransitType, item.To));
@@ -65,10 +65,10 @@ namespace RendaDex.Media.Server.TCPPlugin.TransitAsyn
                 long waited = 0;
                 while (watch.Elapsed.TotalSeconds < seconds)
                 {
-                    TransitResponseModel answer = PluginCore.Answers.GetByKey(item.To);
-                    if (answer != null && answer.TransitType == item.TransitType)
+                    TransitResponseModel answer = PluginCore.Answers.GetByKey(item.To + "/" + item.TransitType);
+                    if (answer != null)
                     {
-                        PluginCore.Answers.RemoveByKey(item.To);
+                        PluginCore.Answers.RemoveByKey(item.To + "/" + item.TransitType);
                         TCPSafeOperator.Send(accept, MessageHelper.Pack(302, answer));
                         Output(string.Format("TransitType={0} to={1}: answered, Flag={2}", item.TransitType, item.To, answer.Flag));
                         return;

@@ -11,7 +11,7 @@ namespace RendaDex.Media.Server
     /// <summary>
     /// The terminals' side, on UDP at the same port as TCP. A datagram that is a frame of type 302
     /// is a terminal's answer to a transit (kept in PluginCore.Answers by its To, the terminal's
-    /// device id); any other datagram is a heartbeat whose text is the terminal's device id.
+    /// device id, and its TransitType); any other datagram is a heartbeat whose text is the terminal's device id.
     /// </summary>
     public class UDPServer
     {
@@ -49,7 +49,7 @@ namespace RendaDex.Media.Server
                         TransitResponseModel answer = MessageHelper.Unpack<TransitResponseModel>(data, 8, data.Length - 8);
                         if (answer != null && !string.IsNullOrEmpty(answer.To))
                         {
-                            core.Answers.Add(answer.To, answer, EndpointSeconds);
+                            core.Answers.Add(answer.To + "/" + answer.TransitType, answer, EndpointSeconds);
                         }
                         continue;
                     }

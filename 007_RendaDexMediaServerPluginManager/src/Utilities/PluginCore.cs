@@ -40,8 +40,8 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
         public UdpClient Udp { get; set; }
 
         /// <summary>
-        /// The terminals' answers (their 302 datagrams) by device id, until the transit waiting for
-        /// them takes them.
+        /// The terminals' answers (their 302 datagrams) by device id and transit type
+        /// ("deviceId/type"), until the transit waiting for them takes them.
         /// </summary>
         public ConnectionSet<TransitResponseModel> Answers { get { return answers; } }
         private ConnectionSet<TransitResponseModel> answers;
