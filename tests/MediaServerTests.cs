@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using RendaDex.Media.Constant;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.NetWork;
 using RendaDex.Media.Serialization;

@@ -1,5 +1,6 @@
 using System;
 using RendaDex.Media.NetWork;
+using RendaDex.Media.Constant;
 using System.Net.Sockets;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Localization;

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using RendaDex.Media.NetWork;
+using RendaDex.Media.Constant;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Server.PluginManager.Categories;
 using RendaDex.Media.Server.PluginManager.Utilities;

@@ -10,6 +10,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
     using System.Net.Sockets;
     using System.Reflection;
     using System.Web;
+    using RendaDex.Media.Constant;
     using System.Web.Caching;
     using RendaDex.Media.Model;
     using RendaDex.Media.Model.API;
