@@ -136,6 +136,24 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void LedTimingTask_RunsAtItsTime_AndIsListedInTheTimingHistory()
+        {
+            using (var web = Admin())
+            {
+                string programId = AddProgram(web, Unique("timed "));
+                string deviceId = (string)AddScreen(web, "yangbang", "network", "10.77.0.63")["deviceId"];
+                var task = new JObject { ["Led"] = deviceId, ["Program"] = programId, ["Time"] = DateTime.Now.AddSeconds(2).ToString("yyyy-MM-dd HH:mm:ss") };
+                Assert.True((bool)Led(web, "settimingprogram", "table", new JArray(task).ToString())["first"]);
+                JToken ran = null;
+                for (int i = 0; i < 30 && ran == null; i++, System.Threading.Thread.Sleep(500))
+                    ran = Led(web, "gettiminghis")["second"].FirstOrDefault(h => (string)h["programId"] == programId);
+                Assert.NotNull(ran);
+                Assert.Equal(deviceId, (string)ran["deviceId"]);
+                Assert.Equal("success", (string)ran["sendState"]);
+            }
+        }
+
+        [Fact]
         public void FailedLedSend_IsListedInTheSendErrorLog()
         {
             using (var web = Admin())

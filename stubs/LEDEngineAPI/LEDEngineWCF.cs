@@ -1,10 +1,16 @@
 // Stand-in for LEDEngineAPI, the client of the LED engine service that drives the LED screens
 // (no package serves it). Only the members the web calls. The engine is kept in this process: one
 // engine per address, which keeps each screen's power, time, timer power and programs and the
-// timing tasks, and answers the calls from them. No screen is driven.
+// timing tasks, and answers the calls from them. No screen is driven. Each timing task runs at
+// its time: its program goes onto its screen's state, and the send is recorded through the web's
+// DBService.asmx (LEDSend, type "timing") at the host's appSetting LEDEngineDBService.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
+using System.Threading;
+using System.Web.Services;
+using System.Web.Services.Protocols;
 using System.Xml.Linq;
 using LEDEngineAPI.ServiceReference1;
 
@@ -49,6 +55,7 @@ namespace LEDEngineAPI
     {
         private readonly Dictionary<string, LEDScreenState> screens = new Dictionary<string, LEDScreenState>();
         private readonly List<string> timingTasks = new List<string>();
+        private readonly List<Timer> timers = new List<Timer>();
 
         public bool PowerOn(out string msg, string ledXml)
         {
@@ -96,6 +103,13 @@ namespace LEDEngineAPI
             {
                 timingTasks.Clear();
                 timingTasks.AddRange(rows.Select(r => r.ToString(Newtonsoft.Json.Formatting.None)));
+                timers.ForEach(t => t.Dispose());
+                timers.Clear();
+                foreach (var row in rows)
+                {
+                    TimeSpan due = (DateTime)row["Time"] - DateTime.Now;
+                    timers.Add(new Timer(_ => RunTimingTask(row), null, due < TimeSpan.Zero ? TimeSpan.Zero : due, Timeout.InfiniteTimeSpan));
+                }
             }
             msg = rows.Count + " tasks";
             return true;
@@ -106,6 +120,22 @@ namespace LEDEngineAPI
             lock (timingTasks)
             {
                 return "[" + string.Join(",", timingTasks) + "]";
+            }
+        }
+
+        private void RunTimingTask(Newtonsoft.Json.Linq.JToken task)
+        {
+            try
+            {
+                string msg, led = (string)task["Led"], program = (string)task["Program"];
+                bool done = AddProgram(out msg, led, program, null);
+                string url = ConfigurationManager.AppSettings["LEDEngineDBService"];
+                if (!string.IsNullOrEmpty(url))
+                    new DBService { Url = url }.LEDSend(Value(program, "Id"), Value(led, "DeviceId"), Value(program, "Name"), "timing", "checked", (DateTime)task["Time"], DateTime.Now, done ? "success" : msg);
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("LED timing task: " + ex.Message);
             }
         }
 
@@ -138,6 +168,21 @@ namespace LEDEngineAPI
             {
                 return null;
             }
+        }
+    }
+
+    /// <summary>
+    /// The engine's SOAP client of the web's DBService.asmx: the send record of a task that ran.
+    /// </summary>
+    [WebServiceBinding(Name = "DBServiceSoap", Namespace = "http://www.mediaservice.example")]
+    public class DBService : SoapHttpClientProtocol
+    {
+        private const string Ns = "http://www.mediaservice.example";
+
+        [SoapDocumentMethod(Ns + "/LEDSend", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public bool LEDSend(string programId, string deviceId, string name, string type, string checkState, DateTime beginTime, DateTime sendtime, string sendState)
+        {
+            return (bool)Invoke("LEDSend", new object[] { programId, deviceId, name, type, checkState, beginTime, sendtime, sendState })[0];
         }
     }
 }
