@@ -1,7 +1,8 @@
 #!/bin/bash
 # Starts the media server (015) inside the test host namespace (scripts/netns.sh) under Xvfb, in
 # the background, and waits until its TCP port answers, with the video converter (stand-in,
-# stubs/VideoConverter) on the web's task folder. "stop" ends them. Needs root.
+# stubs/VideoConverter) on the web's task folder and the weather source (stand-in,
+# stubs/WeatherSource, at the WeatherSourceURL of ServerConfiguration.xml). "stop" ends them. Needs root.
 #   bash scripts/start-mediaserver.sh        start (builds 015 first if its exe is missing)
 #   bash scripts/start-mediaserver.sh stop   stop
 set -euo pipefail
@@ -9,6 +10,7 @@ cd "$(dirname "$0")/.."
 BIN=015_RendaDexMediaServer/bin/Debug
 PIDFILE=$BIN/mediaserver.pid
 CONVERTER=stubs/VideoConverter/bin/Debug
+WEATHER=stubs/WeatherSource/bin/Debug
 
 if [ "${1:-}" = stop ]; then
     if [ -f "$PIDFILE" ]; then
@@ -16,10 +18,10 @@ if [ "${1:-}" = stop ]; then
         rm -f "$PIDFILE"
         echo "Media server stopped"
     fi
-    if [ -f "$CONVERTER/converter.pid" ]; then
-        kill -- -"$(cat "$CONVERTER/converter.pid")" 2>/dev/null || true
-        rm -f "$CONVERTER/converter.pid"
-    fi
+    for pid in "$CONVERTER/converter.pid" "$WEATHER/weather.pid"; do
+        [ -f "$pid" ] && kill -- -"$(cat "$pid")" 2>/dev/null || true
+        rm -f "$pid"
+    done
     exit 0
 fi
 
@@ -39,6 +41,10 @@ ip netns exec "${RDX_NS:-rdx}" setsid mono "$CONVERTER/VideoConverter.exe" \
     "$PWD/010_RendaDexMediaWebBehindCode/Tasks" /usr/bin/ffmpeg \
     "http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx" >"$BIN/logs/converter.log" 2>&1 &
 echo $! >"$CONVERTER/converter.pid"
+[ -f "$WEATHER/WeatherSource.exe" ] || dotnet build stubs/WeatherSource/WeatherSource.csproj
+ip netns exec "${RDX_NS:-rdx}" setsid mono "$WEATHER/WeatherSource.exe" stubs/WeatherSource/weather.json \
+    "$(sed -n 's:.*<WeatherSourceURL>\(.*\)</WeatherSourceURL>.*:\1:p' "$CFG")" >"$BIN/logs/weather.log" 2>&1 &
+echo $! >"$WEATHER/weather.pid"
 for _ in $(seq 60); do
     if ip netns exec "${RDX_NS:-rdx}" bash -c "exec 3<>/dev/tcp/$IP/$PORT" 2>/dev/null; then
         echo "Media server listening on $IP:$PORT (log: $BIN/logs/)"

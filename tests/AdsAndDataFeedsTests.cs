@@ -166,6 +166,30 @@ namespace RendaDex.Media.Tests
             }
         }
 
+        /// <summary>
+        /// A collected city's weather, as the weather source stand-in holds it for its code
+        /// (stubs/WeatherSource/weather.json), is listed after the area screen's collect.
+        /// </summary>
+        [Fact]
+        public void CollectedCity_HasItsWeatherListed_AfterCollect()
+        {
+            using (var web = Admin())
+            {
+                string province = Unique("prov"), city = Unique("city");
+                var area = new JObject { ["name"] = province, ["level"] = 1, ["children"] = new JArray(new JObject { ["name"] = city, ["url"] = "101010100", ["level"] = 2 }) };
+                Assert.True((bool)Sw(web, "area", "add", "data", area.ToString())["fifth"]);
+                string cityId = (string)Sw(web, "area", "loadtree")["second"]["children"].Single(c => (string)c["name"] == province)["children"].Single()["id"];
+                Assert.True((bool)Sw(web, "area", "savecollectstate", "checkedIds", new JArray(cityId).ToString())["first"]);
+                Assert.True((bool)Sw(web, "area", "collect")["first"]);
+                JToken current = null;
+                for (int i = 0; i < 20 && current == null; i++, System.Threading.Thread.Sleep(500))
+                    current = Sw(web, "currentWeather", "loadall")["second"].FirstOrDefault(w => (string)w["cityId"] == "101010100");
+                Assert.NotNull(current);
+                Assert.Equal("5", (string)current["temperature"]);
+                Assert.Contains(Sw(web, "weather", "loadall")["second"], w => (string)w["cityId"] == "101010100" && (string)w["dayWeather"] == "sunny");
+            }
+        }
+
         [Fact]
         public void CurrentWeatherAndForecast_AreAddedAndListed()
         {

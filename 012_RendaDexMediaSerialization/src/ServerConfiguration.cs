@@ -233,6 +233,10 @@ namespace RendaDex.Media.Serialization
             get; set;
 #endif
         }
+        /// <summary>
+        /// The weather source the collect plug-in (1201) asks, an area's city code appended.
+        /// </summary>
+        public string WeatherSourceURL { get; set; }
         #endregion
 
 

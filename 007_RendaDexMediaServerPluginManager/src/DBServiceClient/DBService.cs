@@ -7,6 +7,7 @@ using System.Threading;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
+using RendaDex.Media.Model.SecondaryDB;
 
 namespace DBServiceClient.DBClient
 {
@@ -138,6 +139,30 @@ namespace DBServiceClient.DBClient
         public void ClearExpiredMessages()
         {
             this.Invoke("ClearExpiredMessages", new object[0]);
+        }
+
+        [SoapDocumentMethod(Ns + "/FindAreaList", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public AreaModel[] FindAreaList()
+        {
+            return (AreaModel[])this.Invoke("FindAreaList", new object[0])[0];
+        }
+
+        [SoapDocumentMethod(Ns + "/FindCurrentWeatherByCityId", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public CurrentWeatherModel FindCurrentWeatherByCityId(string cityId)
+        {
+            return (CurrentWeatherModel)this.Invoke("FindCurrentWeatherByCityId", new object[] { cityId })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "/SaveWeather", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public bool SaveWeather(CurrentWeatherModel[] CurrentWeatherList)
+        {
+            return (bool)this.Invoke("SaveWeather", new object[] { CurrentWeatherList })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "/SaveWeatherList", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public bool SaveWeatherList(WeatherModel[] WeatherList)
+        {
+            return (bool)this.Invoke("SaveWeatherList", new object[] { WeatherList })[0];
         }
     }
 
