@@ -485,6 +485,37 @@ namespace RendaDex.Media.Tests
             }
         }
 
+        [Fact]
+        public void VodFilms_UploadedToACategory_GetTheirDurationAndTheirVideoOnTheFtpServer()
+        {
+            string ward = AddWard("Films")[0];
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string cate = Unique("cate"), film = Unique("film"), source = Path.Combine(Path.GetTempPath(), film + ".mp4");
+                Assert.True((bool)Call(admin, "OnDemandResponder", "addCategoryInfo", "data", new JObject { ["Name"] = cate, ["WardCode"] = ward, ["Belong"] = "1", ["OrderNo"] = "1" }.ToString())["first"]);
+                string cateId = (string)Call(admin, "OnDemandResponder", "getAllCategoryInfo", "start", "0", "limit", "10", "categoryName", cate)["second"].Single()["id"];
+                using (var ffmpeg = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/ffmpeg", "-y -loglevel error -f lavfi -i testsrc=duration=2:size=160x120:rate=10 \"" + source + "\"") { UseShellExecute = false }))
+                    ffmpeg.WaitForExit();
+                var upload = new MultipartFormDataContent { { new ByteArrayContent(File.ReadAllBytes(source)), "Video", film + ".mp4" } };
+                File.Delete(source);
+                Assert.True((bool)JObject.Parse(admin.Send("sw.aspx?responderID=OnDemandResponder&action=upFTPVideoInfos&CategoryId=" + cateId, upload).Content.ReadAsStringAsync().Result)["first"]);
+
+                // The media server's converter converts it, puts it on the FTP server and reports it.
+                JToken listed = null;
+                for (int i = 0; i < 40 && (listed == null || (string)listed["state"] != "2"); i++, System.Threading.Thread.Sleep(500))
+                    listed = Call(admin, "OnDemandResponder", "getAllVideoInfo", "start", "0", "limit", "10", "videoName", film)["second"].Single();
+                Assert.Equal("2", (string)listed["state"]);
+                Assert.Equal("00:00:02", (string)listed["duration"]);
+                using (WebResponse got = Ftp("ftp://10.77.0.2" + (string)listed["path"], WebRequestMethods.Ftp.DownloadFile).GetResponse())
+                using (var mp4 = new MemoryStream())
+                {
+                    got.GetResponseStream().CopyTo(mp4);
+                    Assert.Equal("ftyp", System.Text.Encoding.ASCII.GetString(mp4.ToArray(), 4, 4));
+                }
+            }
+        }
+
         private static JObject Upload(WebClientSession web, string responder, string action, string field, string name, byte[] file)
         {
             var content = new MultipartFormDataContent { { new ByteArrayContent(file), field, name } };

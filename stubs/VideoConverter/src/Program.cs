@@ -5,13 +5,19 @@
 // ".preview.jpg"), with the preview files the task names (Mp4, Flv, Jpg: first frame), by
 // Debian's ffmpeg. Then the source is deleted if the task says so, and the task file; given the
 // web's DBService.asmx, the video's resource row is then marked converted (State 1) through it.
+// A ward-media film's task (Wm, its wmresource id) has its video made as mp4 (named as its Jpg),
+// put on the FTP server that DBService GetFtpServerInfo names, and its size and duration (Debian's
+// ffprobe) and state (2 converted, StateCode 0) reported through DBService.
 //   mono VideoConverter.exe <Tasks folder> [ffmpeg] [DBService.asmx URL]
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Threading;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.DB;
+using RendaDex.Media.Model.DB.WM;
 using RendaDex.Media.Model.NetWork;
 
 namespace VideoConverter
@@ -64,6 +70,7 @@ namespace VideoConverter
             if (!string.IsNullOrEmpty(model.Mp4) && !File.Exists(model.Mp4)) Run(model.SourceFile, "", model.Mp4);
             if (!string.IsNullOrEmpty(model.Flv)) Run(model.SourceFile, "", model.Flv);
             if (!string.IsNullOrEmpty(model.Jpg)) Run(model.SourceFile, "-frames:v 1 ", model.Jpg);
+            if (!string.IsNullOrEmpty(model.Wm) && db != null) PutWmVideo(model);
             if (model.DeleteSource) File.Delete(model.SourceFile);
             ResourceModel resource = db == null || target == null ? null : db.GetResouce(target);
             if (resource != null)
@@ -71,6 +78,28 @@ namespace VideoConverter
                 resource.State = 1;
                 db.SaveResource(resource);
             }
+        }
+
+        private static void PutWmVideo(VideoConvertModel model)
+        {
+            string name = Path.GetFileNameWithoutExtension(model.Jpg) + ".mp4";
+            string mp4 = Path.Combine(Path.GetTempPath(), name);
+            Run(model.SourceFile, "", mp4);
+            decimal duration;
+            using (Process probe = Process.Start(new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(ffmpeg), "ffprobe"), "-v error -show_entries format=duration -of csv=p=0 \"" + mp4 + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                duration = decimal.Parse(probe.StandardOutput.ReadToEnd().Trim(), CultureInfo.InvariantCulture);
+            byte[] video = File.ReadAllBytes(mp4);
+            File.Delete(mp4);
+            FtpServerModel ftp = db.GetFtpServerInfo();
+            string path = ftp.TargetDir.TrimEnd('/') + "/" + name;
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create("ftp://" + ftp.FtpHostIP + path);
+            request.Method = WebRequestMethods.Ftp.UploadFile;
+            request.Credentials = new NetworkCredential(ftp.FtpUserID, ftp.FtpPassword);
+            using (Stream stream = request.GetRequestStream()) stream.Write(video, 0, video.Length);
+            using (request.GetResponse()) { }
+            db.UpdateWmResourceInfo(model.Wm, name, path, video.Length, ".mp4", 1, duration);
+            db.UpdateWmResourceByStateAndStateCode("2", "0", model.Wm);
+            Console.WriteLine("Put " + path + " on ftp://" + ftp.FtpHostIP + ", " + duration + " s");
         }
 
         private static void Run(string source, string options, string output)
