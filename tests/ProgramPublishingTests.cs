@@ -174,6 +174,22 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void ThirtySecondProgram_IsSentForAnHour()
+        {
+            using (var web = Admin())
+            {
+                var picture = new JObject { ["id"] = Unique("e"), ["type"] = "picture", ["items"] = new JArray(new JObject { ["len"] = "30", ["src"] = "/a.jpg" }) };
+                var json = new JObject { ["type"] = "container", ["layout"] = "absolute", ["elements"] = new JArray(picture) };
+                JObject program = CreateProgram(web, Unique("prog"), json.ToString());
+                Assert.Equal("30", (string)program["bak9"]);
+                var send = new JObject { ["ProgramId"] = program["id"], ["Name"] = "Send", ["DeviceId"] = AddPlayer(), ["Type"] = "normal", ["Priority"] = 1,
+                    ["BeginTime"] = "2026-06-01 08:00:00", ["EndTime"] = "2026-06-01 09:00:00" };
+                JObject sent = web.Json("sw.aspx", "responderID", "programSendEx", "action", "sendmulti", "autoCheck", "false", "data", new JArray(send).ToString());
+                Assert.True((bool)sent["first"], sent.ToString());
+            }
+        }
+
+        [Fact]
         public void CheckedSend_ReachesTheOnlineTerminal()
         {
             // The stand-in terminal that test.sh starts logs each command it gets (201: sync programs).

@@ -105,7 +105,7 @@ CREATE TABLE IF NOT EXISTS `sysconfig` (
   `Value` text,
   `Name` varchar(255) default NULL,
   `State` varchar(64) default NULL,
-  `Remark` varchar(1024) default NULL,
+  `Remark` text,
   `CreateTime` datetime default NULL,
   `ModifyTime` datetime default NULL,
   `CreateUserId` varchar(64) default NULL,
