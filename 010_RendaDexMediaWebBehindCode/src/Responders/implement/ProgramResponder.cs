@@ -2162,15 +2162,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 //1.更新引用的节目id，与节目同步的bug
                 //（主)节目i----》  （内部）节目j   序列化顺序为 j,i
-                //导入时因为为j并未导入，新的引用id为空。但使用sort,状态主--》内部，排序即可.因为相同的状态之间彼此是没有引用关系的。
+                //导入时因为为j并未导入，新的引用id为空。
+                // Sorted so that the inner programs come first and the main one (state n) last;
+                // programs of the same state do not link each other.
                 programModels.Sort((lhs, rhs) =>
                 {
                     string beforeState = lhs.State;
                     string afterState = rhs.State;
 
                     if (beforeState == afterState) return 0;
-                    if (beforeState == "n") return -1;
-                    return 1;
+                    if (beforeState == "n") return 1;
+                    return -1;
                 });
 
                 List<KeyValuePair<string, string>> dic = new List<KeyValuePair<string, string>>();
@@ -2192,8 +2194,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     v.CreateUserId = curUser.Id;
                     v.ModifyUserId = curUser.Id;
 
+                    string oldId = v.Id;
                     string newId = ProService.Add(v);
-                    dic.Add(new KeyValuePair<string, string>(v.Id, newId));
+                    dic.Add(new KeyValuePair<string, string>(oldId, newId));
                     newNProgramId = newId;
 
                 }
