@@ -16,6 +16,7 @@ namespace RendaDex.Media.DBDAO
     {
         internal static readonly string[] Columns = { "Name", "State", "Bak0", "Bak1", "Bak2", "Bak3", "Bak4", "Bak5", "Bak6", "Bak7", "Bak8", "Bak9",
             "Remark", "CreateTime", "ModifyTime", "CreateUserId", "ModifyUserId", "CategoryId", "Json" };
+        private const string Select = "select p.*, c.`Name` as `CategoryName` from `program` p left join `category` c on c.`Id` = p.`CategoryId`";
 
         public string Add(ProgramModel model, DbConnection conn)
         {
@@ -57,7 +58,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> FindByState(string state, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) order by `Name`", P("@state", state ?? string.Empty));
+            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) order by p.`Name`", P("@state", state ?? string.Empty));
         }
 
         public IList<ProgramModel> FindByStateUserId(string state, string userId, DbConnection conn)
@@ -71,7 +72,7 @@ namespace RendaDex.Media.DBDAO
         public IList<ProgramModel> FindByStateUserId(string state, List<string> userIds, DbConnection conn)
         {
             var parms = new List<DbParameter> { P("@state", state ?? string.Empty) };
-            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) and `CreateUserId` in (" + InList(userIds, parms) + ") order by `Name`", parms.ToArray());
+            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) and p.`CreateUserId` in (" + InList(userIds, parms) + ") order by p.`Name`", parms.ToArray());
         }
 
         public string GetProgramLockById(string id, DbConnection conn)
