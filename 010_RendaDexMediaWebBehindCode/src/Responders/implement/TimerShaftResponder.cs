@@ -97,7 +97,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
         private void Add(HttpRequest request, HttpResponse response)
         {
-
+            Model.Web.ResponseModel responseModel = new Model.Web.ResponseModel();
+            Model.DB.ProgramLineModel programLineModel = Serialization.JsonHelper.DeserializeObject<Model.DB.ProgramLineModel>(request["data"]);
+            Service.TimeLineService timelineService = ServiceManager.GetByType(typeof(Service.TimeLineService)) as Service.TimeLineService;
+            programLineModel.ID = timelineService.AddProgramLine(programLineModel);
+            responseModel.First = !string.IsNullOrWhiteSpace(programLineModel.ID);
+            responseModel.Second = programLineModel;
+            ResponseWrite(responseModel);
         }
 
         /// <summary>
@@ -343,6 +349,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             if (modelList != null)
             {
                 responseModel.First = true;
+                responseModel.Second = modelList;
             }
             ResponseWrite(responseModel);
         }
@@ -612,7 +619,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             Model.Web.ResponseModel responseModel = new Model.Web.ResponseModel();
             responseModel.First = false;
             Service.TimeLineService timerShaftService = ServiceManager.GetByType(typeof(Service.TimeLineService)) as Service.TimeLineService;
-            string id = "";
+            string id = request["id"];
             List<Model.DB.TimeLineModel> timelineLineList = timerShaftService.LoadTimeLineByProgramLine(id, true);
             responseModel.First = true;
             responseModel.Second = timelineLineList;
@@ -626,6 +633,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         /// <param name="response">视图response</param>
         private void LoadTimePart(HttpRequest request, HttpResponse response)
         {
+            Model.Web.ResponseModel responseModel = new Model.Web.ResponseModel();
+            Service.TimeLineService timelineService = ServiceManager.GetByType(typeof(Service.TimeLineService)) as Service.TimeLineService;
+            responseModel.First = true;
+            responseModel.Second = timelineService.LoadAllTimePartByLine(request["id"]);
+            ResponseWrite(responseModel);
         }
 
         /// <summary>
@@ -639,7 +651,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             responseModel.First = false;
             Model.DB.UserModel user = HttpContext.Current.Session["USER"] as Model.DB.UserModel;
             Service.TimerShaftService timerShaftService = ServiceManager.GetByType(typeof(Service.TimerShaftService)) as Service.TimerShaftService;
-            Models.TimeSlotUserModel timeSlotUserModel = new Models.TimeSlotUserModel();
+            Models.TimeSlotUserModel timeSlotUserModel = Serialization.JsonHelper.DeserializeObject<Models.TimeSlotUserModel>(request["data"]);
             bool actionResult = timerShaftService.ModifyAssociatedUsersById(timeSlotUserModel);
             responseModel.First = actionResult;
             if (actionResult)
