@@ -744,7 +744,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 transitRequest.Content = content;
                 transitRequest.Data = ObjectHelper.SerializeObject(ledModel);
                 // Remark carries the physical path of the site root.
-                transitRequest.Remark = HttpContext.Current.Request.MapPath("/");
+                transitRequest.Remark = System.Web.Hosting.HostingEnvironment.MapPath("/");
                 byte[] sendData = MessageHelper.Pack(1301, transitRequest);
 
                 sKet.Connect(rEndPoint);
@@ -1043,7 +1043,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             }
             public static DirectoryPackageTaskModel FindById(string id)
             {
-                return null;
+                return ListTask("").Find(t => t.Id == id);
             }
         }
         #endregion

@@ -77,6 +77,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                             threadDraw = new System.Threading.Thread(sendMuti );
                             threadDraw.IsBackground = true;
                             threadDraw.Start(apiModel);
+                            rm.First = "success";
                            
                         }
 
@@ -115,9 +116,8 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                                      "<element id=\"" + Guid.NewGuid() + "\" type=\"singletext\" left=\"12\" top=\"5\" width=\"10\" height=\"5\" len=\"3600\" layout=\"absolute\" bold=\"false\" italic=\"false\" underline=\"false\" strikeout=\"false\" fontSize=\"12\" fontName=\"宋体\" content=\"" + apiModel.Datas + "\"" +
                                       " movedirection=\"showDirect\" speed=\"0\" />" +
                                       "</element>";
-                    string isSuccess = SendToLED(ledModel, xmlProgram, ref errorMessage);
-                    this.rm.First = isSuccess;
-                    this.rm.Second = errorMessage;
+                    string error = null;
+                    SendToLED(ledModel, xmlProgram, ref error);
                 }
                 else
                 {
