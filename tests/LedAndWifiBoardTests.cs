@@ -170,6 +170,8 @@ namespace RendaDex.Media.Tests
                     JObject r = web.Json("API.aspx", "apiID", "programsend", "accessToken", (string)token["token"], "command", "programsend", "programSendData", data);
                     Assert.Equal("success", (string)r["first"]);
                     Assert.Equal("ok", (string)r["second"]);
+                    data = new JObject { ["DeviceId"] = deviceId, ["Datas"] = "Gate 3,Gate 4", ["DisplayMode"] = 1, ["DisplayRow"] = 2 }.ToString();
+                    Assert.Equal("success", (string)web.Json("API.aspx", "apiID", "programsend", "accessToken", (string)token["token"], "command", "programsend", "programSendData", data)["first"]);
                     Assert.Equal("504", (string)web.Json("API.aspx", "apiID", "programsend", "accessToken", "nothing", "command", "programsend", "programSendData", data)["errorCode"]);
                 }
                 finally

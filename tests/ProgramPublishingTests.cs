@@ -40,9 +40,9 @@ namespace RendaDex.Media.Tests
             }.ToString();
         }
 
-        private static JObject CreateProgram(WebClientSession web, string name, string json)
+        private static JObject CreateProgram(WebClientSession web, string name, string json, string state = "n")
         {
-            JObject r = web.Json("sw.aspx", "responderID", "program", "action", "create", "data", new JObject { ["Name"] = name, ["State"] = "n", ["Json"] = json }.ToString());
+            JObject r = web.Json("sw.aspx", "responderID", "program", "action", "create", "data", new JObject { ["Name"] = name, ["State"] = state, ["Json"] = json }.ToString());
             Assert.True((bool)r["first"], r.ToString());
             return (JObject)r["second"];
         }
@@ -102,6 +102,8 @@ namespace RendaDex.Media.Tests
                     var templates = (JArray)web.Json("sw.aspx", "responderID", "template", "action", "read")["second"];
                     JObject json = (JObject)templates.Single(t => (string)t["name"] == template)["json"];
 
+                    string innerId = (string)CreateProgram(web, Unique("inner"), ProgramJson("text"), "l")["id"];
+                    ((JArray)json["elements"]).Add(new JObject { ["id"] = Unique("e"), ["type"] = "linked", ["programId"] = innerId });
                     string name = Unique("prog");
                     JObject program = CreateProgram(web, name, json.ToString());
                     string id = (string)program["id"];
@@ -119,10 +121,9 @@ namespace RendaDex.Media.Tests
 
                     var zip = new MemoryStream();
                     using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-                    using (var writer = new StreamWriter(archive.CreateEntry("programs/" + Path.GetFileName(programFile)).Open()))
-                    {
-                        writer.Write(File.ReadAllText(programFile));
-                    }
+                        foreach (string file in Directory.GetFiles(Path.GetDirectoryName(programFile)))
+                            using (var writer = new StreamWriter(archive.CreateEntry("programs/" + Path.GetFileName(file)).Open()))
+                                writer.Write(File.ReadAllText(file));
                     var form = new MultipartFormDataContent();
                     form.Add(new ByteArrayContent(zip.ToArray()), "file", export + ".zip");
                     JObject imported = JObject.Parse(web.Send("sw.aspx?responderID=program&action=importprogram", form).Content.ReadAsStringAsync().Result);
@@ -130,6 +131,9 @@ namespace RendaDex.Media.Tests
                     string importedId = (string)imported["second"]["id"];
                     Assert.NotEqual(id, importedId);
                     Assert.StartsWith(name.Substring(0, 10) + ".", (string)imported["second"]["name"]);
+                    // The imported program links the imported copy of its inner program.
+                    var inners = (JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystate", "state", "l")["second"];
+                    Assert.Contains(inners, p => (string)p["id"] != innerId && ((string)imported["second"]["xml"]).Contains("programId=\"" + (string)p["id"]));
 
                     var listed = (JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystate", "state", "n")["second"];
                     Assert.Contains(listed, p => (string)p["id"] == id);
@@ -282,6 +286,16 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("Name " + account, (string)grid["userName"]);
                 Assert.Equal("Morning", (string)grid["timePartName"]);
                 Assert.Equal("empty", (string)grid["state"]);
+                Assert.Equal(timeLineId, (string)web.Json("sw.aspx", "responderID", "timershaft", "action", "loadTimeLineModel", "id", lineId)["second"].Single()["id"]);
+                Assert.Equal(partId, (string)web.Json("sw.aspx", "responderID", "timershaft", "action", "loadTimePartModel", "id", timeLineId)["second"].Single()["id"]);
+                JToken slot = web.Json("sw.aspx", "responderID", "timershaft", "action", "findAssociatedUsersByTimeSlotId", "timePartId", partId)["second"].Single();
+                Assert.Equal(userId, (string)slot["userId"]);
+                var moved = new JObject { ["Id"] = slot["id"], ["UserId"] = userId, ["Order"] = 7 };
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "modifyAssociatedUsersById", "data", moved.ToString())["first"]);
+                Assert.Equal(7, (int)web.Json("sw.aspx", "responderID", "timershaft", "action", "findAssociatedUsersByTimeSlotId", "timePartId", partId)["second"].Single()["order"]);
+                string other = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "add", "data", new JObject { ["ProgramId"] = other, ["Weeks"] = "2", ["BeginTime"] = "2026-06-01", ["EndTime"] = "2026-06-07" }.ToString())["first"]);
+                Assert.Equal("2", (string)LineOf(web, other)["weeks"]);
 
                 // One send a planned day (Monday 1 and Wednesday 3 June) to the line's player.
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "sendToPlayer", "programId", programId, "timePartIds", new JArray(partId).ToString())["first"]);
@@ -296,13 +310,18 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
-        public void PackagingTasks_AreListed()
+        public void PackagingTask_IsListedAndFoundById()
         {
             using (var web = Admin())
             {
+                string programId = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
+                string export = Unique("exp");
+                web.Json("sw.aspx", "responderID", "task", "action", "packageprogram", "id", programId, "name", export,
+                    "beginTime", "2026-01-01 00:00:00", "endTime", "2026-01-02 00:00:00");
                 JObject tasks = web.Json("sw.aspx", "responderID", "task", "action", "list");
                 Assert.True((bool)tasks["first"]);
-                Assert.IsType<JArray>(tasks["second"]);
+                string id = (string)((JArray)tasks["second"]).First(t => (string)t["name"] == export)["id"];
+                Assert.Equal(export, (string)web.Json("sw.aspx", "responderID", "task", "action", "findbyid", "id", id)["second"]["name"]);
             }
         }
 
@@ -340,10 +359,13 @@ namespace RendaDex.Media.Tests
                 try
                 {
                     string programId = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
+                    string category = Unique("cat");
+                    string categoryId = (string)web.Json("sw.aspx", "responderID", "category", "action", "add", "data", new JObject { ["Name"] = category, ["Type"] = "program" }.ToString())["second"]["id"];
+                    web.Send("sw.aspx", "responderID", "program", "action", "updatecategoryid", "Id", programId, "CategoryId", categoryId);
                     var api = new WebClientSession();
                     JObject list = api.Json("API.aspx", "apiID", "program", "accessToken", (string)token["token"], "command", "getprogram");
                     Assert.Equal("0", (string)list["errorCode"]);
-                    Assert.Contains((JArray)list["data"], p => (string)p["id"] == programId);
+                    Assert.Equal(category, (string)((JArray)list["data"]).Single(p => (string)p["id"] == programId)["categoryName"]);
 
                     string deviceId = AddPlayer();
                     var send = new JObject { ["ProgramId"] = programId, ["DeviceId"] = deviceId, ["Name"] = "Api send", ["BeginTime"] = "2026-06-01 08:00:00", ["EndTime"] = "2026-06-01 09:00:00" };
