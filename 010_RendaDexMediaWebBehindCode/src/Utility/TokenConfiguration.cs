@@ -18,7 +18,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
 
         // 这个一个读写锁，用于保证不会读到不正确的历史数据
         // 问题的基本原因是由于Token存储的实现使用了回写的方式，在操作的时候并不操作文件本身
-        // 但是回写的时候因为是异步进行的（或者稍稍慢一点）导致不可避免的读取时数据不正确的情况
+        // The file dependency's notice comes late, so each write-back drops the cached enabled tokens.
         static readonly object readWriteLock = new object();
 
         static TokenConfiguration()
@@ -118,6 +118,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     node.Attributes["remark"].Value = model.Remark;
                     node.Attributes["enable"].Value = model.Enable.ToString().ToLower();
                     xml.Save(xmlFile);
+                    httpCache.Remove(catheKey);
                     return true;
                 }
                 catch
@@ -150,6 +151,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                         }
                     }
                     xml.Save(xmlFile);
+                    httpCache.Remove(catheKey);
                     return true;
                 }
                 catch
@@ -190,6 +192,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     newNode.InnerText = Encrypt.EncryptDES(model.Token);
                     node.AppendChild(newNode);
                     xml.Save(xmlFile);
+                    httpCache.Remove(catheKey);
                     return true;
 
                 }
