@@ -29,6 +29,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             ResponseWrite(rm);
         }
 
+        /// <summary>
+        /// ffmpeg -i 输出中最后一个 Video: 行的分辨率 WxH（无则为空）
+        /// </summary>
+        protected static string VideoResolution(string output)
+        {
+            int index = output.LastIndexOf("Video: ");
+            return index == -1 ? "" : Regex.Match(output.Substring(index), @"^[^\n]*?, (\d+x\d+)").Groups[1].Value;
+        }
+
         protected void ResponseWrite(ResponseModel rm)
         {
             HttpRequest req = HttpContext.Current.Request;

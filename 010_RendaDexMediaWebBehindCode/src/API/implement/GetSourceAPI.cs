@@ -191,7 +191,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                         {
                             if (fps[fps.Length - 1].ToLower().Equals(fd[fps.Length - 1].ToLower()))
                             {
-                                fd[fps.Length - 1] = strname.ToLower();
+                                fd[fps.Length - 1] = strname;
                             }
                         }
                         model.Path = string.Join("/", fd);

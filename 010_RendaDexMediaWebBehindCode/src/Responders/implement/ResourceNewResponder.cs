@@ -396,7 +396,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 isUpdateFolder = true;
             }
-            string[] allowTypesArray = allowTypes.Split(',', '|');
+            string[] allowTypesArray = (allowTypes ?? "").Split(',', '|');
 
             string rootPath = HttpContext.Current.Server.MapPath("/");
             string dirPath = HttpContext.Current.Server.MapPath(directory);
@@ -1905,7 +1905,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                     if (reName[reName.Length - 1].ToLower().Equals(path[reName.Length - 1].ToLower()))
                     {
-                        path[reName.Length - 1] = newName.ToLower();
+                        path[reName.Length - 1] = newName;
                     }
                     item.Path = string.Join("/", path);
                 }
@@ -1933,7 +1933,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             }
                             if (reName[reName.Length - 1].ToLower().Equals(path[reName.Length - 1].ToLower()))
                             {
-                                path[reName.Length - 1] = newName.ToLower();
+                                path[reName.Length - 1] = newName;
                             }
                             task.PackageName = string.Join("/", path);
                         }
@@ -2017,7 +2017,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                     else if (Directory.Exists(sourcePath))
                     {                      
-                        string destPathName = destPath + "\\" + sourcePath.Substring(sourcePath.LastIndexOf('\\'));
+                        string destPathName = Path.Combine(destPath, Path.GetFileName(sourcePath));
                         destPathName = GeneratePathName(destPathName, "-copy");
                         CopyDirectory(sourcePath,destPathName );
                     }                   
@@ -2101,7 +2101,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             DirectoryInfo dir = new DirectoryInfo(sourcePath);
             DirectoryInfo destDir = new DirectoryInfo(destPath);
-            if (destDir.FullName.StartsWith(dir.FullName, StringComparison.CurrentCultureIgnoreCase))
+            if ((destDir.FullName + Path.DirectorySeparatorChar).StartsWith(dir.FullName + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
             {
                 throw new InvalidOperationException(tr("cannotmoveparentdirectory"));
             }
@@ -2201,7 +2201,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             }
             else if (Directory.Exists(sourcePath))
             {
-                string curPath = destPath + sourcePath.Substring(sourcePath.LastIndexOf('\\'));
+                string curPath = Path.Combine(destPath, Path.GetFileName(sourcePath));
                 Directory.CreateDirectory(curPath);
                 //遍历文件夹
                 var floders = Directory.GetDirectories(sourcePath, "*", SearchOption.TopDirectoryOnly);
@@ -2403,26 +2403,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     string output = reader.ReadToEnd();   //从流中读取字
                     if (!string.IsNullOrEmpty(output))
                     {
-                        int index = output.LastIndexOf("Video: ");
-                        string match = "";
-                        if (index != -1)
-                        {
-                            string videoInfo = output.Substring(index + "Video: ".Length, 35);
-                            string[] rs = videoInfo.Split(',');
-                            string rr = rs[2].Replace(" ", "");
-                            for (int m = 0; m < rr.Length; m++)
-                            {
-                                var resultCheck = new Regex("[0-9x]").IsMatch(rr[m].ToString());
-                                if (resultCheck)
-                                {
-                                    match = match + rr[m];
-                                }
-                                else
-                                {
-                                    break;
-                                }
-                            }
-                        }
+                        string match = VideoResolution(output);
                         output = output.Substring(output.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
                         time = output;
                         if (!string.IsNullOrEmpty(match))

@@ -61,6 +61,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 					this.UncheckItem(request, response);
 					break;
 				case "resubmititem":
+					this.UncheckItem(request, response, true);
 					break;
 				case "myrecipe":
 					this.FindMyRecipeByPid(request, response);
@@ -154,6 +155,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 					ServiceManager.GetByType(typeof(ResourceRecipeService)) as ResourceRecipeService;
 
 				recipeModel.CreateUserId = userModel.Id;
+				recipeModel.CreateTime = recipeModel.ModifyTime = DateTime.Now;
 				string recordId = recipeService.Add(recipeModel);
 
 				if (string.IsNullOrEmpty(recordId))
@@ -579,7 +581,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 			ResponseWrite(result);
 		}
 
-		private void UncheckItem(HttpRequest request, HttpResponse response)
+		private void UncheckItem(HttpRequest request, HttpResponse response, bool resubmit = false)
 		{
 			string data = request.Params.Get("data");
 			var result = new ResponseModel();
@@ -591,7 +593,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 					ServiceManager.GetByType(typeof(ResourceRecipeItemService)) as ResourceRecipeItemService;
 				var userModel = HttpContext.Current.Session["USER"] as UserModel;
 
-				var flag = recipeItemService.UnCheck(idList, userModel.Id);
+				var flag = resubmit ? recipeItemService.Resubmit(idList, userModel.Id) : recipeItemService.UnCheck(idList, userModel.Id);
 				result.First = flag;
 				if (flag)
 				{
@@ -605,7 +607,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
 					recipeItemService.AddActionLog(new ActionLogModel
 					{
-						Actions = Translate("Uncheck") + Translate("Resource Recipe Item") + ": " + itemNames.ToString(),
+						Actions = Translate(resubmit ? "ReSubmit" : "Uncheck") + Translate("Resource Recipe Item") + ": " + itemNames.ToString(),
 						Ip = ClientTool.GetIpAddress(),
 						Time = DateTime.Now,
 						Type = "resourcerecipelog",
@@ -679,26 +681,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 				runResult = errorOutput.ReadToEnd();
 				if (!string.IsNullOrEmpty(runResult))
 				{
-					int index = runResult.LastIndexOf("Video: ");
-					string videoType = "";
-					if (index != -1)
-					{
-						string tp = runResult.Substring(index + "Video: ".Length, 35);
-						string[] tpArray = tp.Split(',');
-						string resolution = tpArray[2].Replace(" ", "");
-						for (int i = 0; i < resolution.Length; i++)
-						{
-							bool match = new System.Text.RegularExpressions.Regex("[0-9x]").IsMatch(resolution[i].ToString());
-							if (match)
-							{
-								videoType = videoType + resolution[i];
-							}
-							else
-							{
-								break;
-							}
-						}
-					}
+					string videoType = VideoResolution(runResult);
 
 					result = runResult.Substring(runResult.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 

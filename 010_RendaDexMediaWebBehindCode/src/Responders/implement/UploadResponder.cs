@@ -135,28 +135,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     output = sr.ReadToEnd();
                     if (!string.IsNullOrEmpty(output))
                     {
-	                    int start = output.LastIndexOf("Video: ");
-	                    string strHeight="";
-                        #region 正则表达式获得分辨率
-	                    if (start != -1)
-	                    {
-	                        string tempvideoinformation = output.Substring(start + "Video: ".Length, 35);//获取字符Video之后35个字符,但并不是每个视频都是前35个字符就包含了我们要的信息，根据情况调整
-	                        string[] infomation = tempvideoinformation.Split(',');//以','分割取得对应的Video长、宽之类的信息
-	                        string widthAndHeight = infomation[2].Replace(" ", "");//infomation[2]为分辨率信息
-	                        for (int i = 0; i < widthAndHeight.Length; i++)
-	                        {
-	                            bool isNumber = new Regex("[0-9x]").IsMatch(widthAndHeight[i].ToString());//用正则表达式判断是否是数字及是否是小写的字母x
-	                            if (isNumber)
-	                            {
-	                                strHeight += widthAndHeight[i];
-	                            }
-	                            else
-	                            {
-	                                break;
-	                            }
-	                        }
-	                    }
-                        #endregion
+	                    string strHeight = VideoResolution(output);
 	                    //video信息
 	                    output = output.Substring(output.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 	                    if (string.IsNullOrEmpty(strHeight))
