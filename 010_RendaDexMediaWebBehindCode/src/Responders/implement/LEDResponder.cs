@@ -589,8 +589,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         }
 
         /// <summary>
-        /// Nothing is stored here. The posted table comes back with one more row (Led, Program,
-        /// Time), and the client keeps the list until it is sent through settimingprogram. An empty
+        /// Nothing is stored here. The posted table comes back with one more row (led, program,
+        /// time), and the client keeps the list until it is sent through settimingprogram. An empty
         /// or missing table starts a new list.
         /// </summary>
         private void AddTimingProgram(HttpRequest request, HttpResponse response)
@@ -651,11 +651,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     var jsonArray = JArray.Parse(tableData);
                     foreach (var item in jsonArray)
                     {
-                        // Each row's Led and Program ids are replaced by the XML of the stored
-                        // records, so the engine gets full objects. The result is still JSON text,
-                        // despite the variable name.
-                        item["Led"] = XmlHelper.GetOuterXml(serv.FindByDeviceId(item["Led"].ToString()));
-                        item["Program"] = XmlHelper.GetOuterXml(ledprgServ.FindById(item["Program"].ToString()));
+                        // Each row's led and program ids (as addtimingtask hands them out) are replaced
+                        // by the XML of the stored records, so the engine gets full objects. The
+                        // result is still JSON text, despite the variable name.
+                        item["led"] = XmlHelper.GetOuterXml(serv.FindByDeviceId(item["led"].ToString()));
+                        item["program"] = XmlHelper.GetOuterXml(ledprgServ.FindById(item["program"].ToString()));
                     }
                     xml = jsonArray.ToString();
                 }

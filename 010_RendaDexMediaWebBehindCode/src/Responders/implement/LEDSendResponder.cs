@@ -242,6 +242,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     LEDService ledService = ServiceManager.GetByType(typeof(LEDService)) as LEDService;
                     LEDModel led = ledService.FindByDeviceId(sendModel.DeviceId);
+                    sendModel.LedName = led.Name;
 
                     //统一审核操作中每一条审核记录都对应一条终端日志
                     //添加终端操作日志
