@@ -142,7 +142,8 @@ namespace RendaDex.Media.Tests
             {
                 string programId = AddProgram(web, Unique("program "));
                 // A screen on a serial channel is reached only while online; this one never was.
-                string deviceId = (string)AddScreen(web, "shizhan_vs", "channeling")["deviceId"];
+                JObject screen = AddScreen(web, "shizhan_vs", "channeling");
+                string deviceId = (string)screen["deviceId"];
                 string sendName = Unique("send ");
                 var send = new JObject { ["Name"] = sendName, ["ProgramId"] = programId, ["DeviceId"] = deviceId, ["Type"] = "normal" };
                 JObject r = web.Json("sw.aspx", "responderID", "ledProgramSend", "action", "sendsingle", "autoCheck", "true", "data", send.ToString());
@@ -150,8 +151,21 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("offline", (string)SendOf(web, sendName)["sendState"]);
 
                 var errors = web.Json("sw.aspx", "responderID", "LEDSendErrorResponder", "action", "loadbydate", "data", DateTime.Now.ToString("yyyy-MM-dd"))["second"];
-                Assert.Contains(errors, e => (string)e["programName"] == sendName);
+                Assert.Contains(errors, e => (string)e["programName"] == sendName && (string)e["ledName"] == (string)screen["name"]);
                 Assert.Contains(web.Json("sw.aspx", "responderID", "LEDSendErrorResponder", "action", "loadall")["second"], e => (string)e["programName"] == sendName);
+            }
+        }
+
+        [Fact]
+        public void TimingTask_AddedToTheTable_IsSetOnTheEngine()
+        {
+            using (var web = Admin())
+            {
+                string programId = AddProgram(web, Unique("program "));
+                string deviceId = (string)AddScreen(web, "yangbang", "network")["deviceId"];
+                JObject table = Led(web, "addtimingtask", "led", deviceId, "program", programId, "time", DateTime.Now.AddHours(1).ToString("s"));
+                Assert.True((bool)Led(web, "settimingprogram", "table", table["second"].ToString())["first"]);
+                Assert.Contains(deviceId, Led(web, "gettimingtask")["second"].ToString());
             }
         }
 

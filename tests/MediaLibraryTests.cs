@@ -25,13 +25,14 @@ namespace RendaDex.Media.Tests
         }
 
         /// <summary>
-        /// A file made by ffmpeg from its test source: a 640x480 picture or a 2 s 320x240 video.
+        /// A file made by ffmpeg from its test source: a 640x480 picture or a 2 s 320x240 video
+        /// (.flv, or H.264 .mp4).
         /// </summary>
         private static string Make(string name)
         {
             string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Unique("media"))).FullName, name);
-            string args = name.EndsWith(".flv")
-                ? "-f lavfi -i testsrc=duration=2:size=320x240:rate=10 -c:v flv1"
+            string video = "-f lavfi -i testsrc=duration=2:size=320x240:rate=10 -c:v ";
+            string args = name.EndsWith(".flv") ? video + "flv1" : name.EndsWith(".mp4") ? video + "libx264"
                 : "-f lavfi -i testsrc=size=640x480 -frames:v 1";
             using (Process p = Process.Start(new ProcessStartInfo("/usr/bin/ffmpeg", "-y -loglevel error " + args + " \"" + file + "\"") { UseShellExecute = false }))
             {
@@ -48,7 +49,7 @@ namespace RendaDex.Media.Tests
 
         private static JArray Tree(WebClientSession web, string directory)
         {
-            JObject r = Do(web, Library, "action", "listdirectory", "directory", directory, "listFile", "true", "allowtypes", "all");
+            JObject r = Do(web, Library, "action", "listdirectory", "directory", directory, "listFile", "true");
             Assert.True((bool)r["first"]);
             return (JArray)r["second"];
         }
@@ -143,12 +144,36 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void Library_CopiesZipsAndRenamesAFolderOfH264Video()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.True(web.Login());
+                string folder = MakeFolder(web);
+                Assert.True((bool)Do(web, Library, "action", "createdirectory", "remotePath", folder, "newName", "Clips")["first"]);
+                Assert.Equal("true", web.Upload("sw.aspx", new[] { Make("cam.mp4") }, "responderID", Library, "action", "upload", "remotePath", folder + "/Clips"));
+                // Once converted, the H.264 video is listed; copied beside itself, with its size.
+                bool listed = false;
+                for (int i = 0; i < 60 && !listed; i++, Thread.Sleep(500))
+                    listed = Grid(web, folder + "/Clips").Any(g => (string)g["name"] == "cam.mp4");
+                Assert.True(listed);
+                Assert.True((bool)Do(web, Library, "action", "copy", "sourcePaths", new JArray(folder + "/Clips").ToString(), "destPath", folder)["first"]);
+                Assert.Equal("320x240", (string)Grid(web, folder + "/Clips-copy").Single()["resolution"]);
+                Assert.True((bool)Do(web, Library, "action", "generatedownloadfile", "data", new JArray(folder + "/Clips").ToString())["first"]);
+                // A renamed folder keeps its case in the stored paths.
+                Assert.True((bool)Do(web, Library, "action", "renamedirectory", "remotePath", folder + "/Clips-copy", "oldName", "Clips-copy", "newName", "MyClips")["first"]);
+                Assert.Contains(folder + "/MyClips/cam.mp4", web.Text("sw.aspx", "responderID", "common", "class", "ResourceService", "method", "FindByFolderName", "arguments", new JArray(folder + "/MyClips").ToString()));
+                Do(web, Library, "action", "deletedirectory", "remotePath", Home, "oldName", folder.Substring(Home.Length + 1));
+            }
+        }
+
+        [Fact]
         public void Upload_SavesToTheUsersUploadFolderWithTheVideosLength()
         {
             using (var web = new WebClientSession())
             {
                 Assert.True(web.Login());
-                string name = Unique("up") + ".flv";
+                string name = Unique("up") + ".mp4";
                 string file = Make(name);
                 JObject r = JObject.Parse(web.Upload("sw.aspx", new[] { file }, "responderID", "upload", "action", "upload"));
                 Assert.True((bool)r["first"]);
@@ -206,6 +231,9 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("checked", (string)stored()["state"]);
                 Assert.True((bool)Do(web, "resourcerecipe", "action", "uncheckitem", "data", new JArray(itemId).ToString())["first"]);
                 Assert.Equal("rejected", (string)stored()["state"]);
+                Assert.True((bool)Do(web, "resourcerecipe", "action", "resubmititem", "data", new JArray(itemId).ToString())["first"]);
+                Assert.Equal("unchecked", (string)stored()["state"]);
+                Assert.True((long)((JArray)Do(web, "resourcerecipe", "action", "findall")["second"]).Single(r => (string)r["id"] == recipeId)["createTime"][0] > 0);
                 Assert.Equal(itemId, (string)((JArray)Do(web, "resourcerecipe", "action", "myitemsbypid", "pid", part)["second"]).Single()["id"]);
                 // Checking nothing fails and changes nothing.
                 Assert.False((bool)Do(web, "resourcerecipe", "action", "checkitem", "data", "[]")["first"]);
