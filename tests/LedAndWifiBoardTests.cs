@@ -142,8 +142,8 @@ namespace RendaDex.Media.Tests
             {
                 string programId = AddProgram(web, Unique("timed "));
                 string deviceId = (string)AddScreen(web, "yangbang", "network", "10.77.0.63")["deviceId"];
-                var task = new JObject { ["Led"] = deviceId, ["Program"] = programId, ["Time"] = DateTime.Now.AddSeconds(2).ToString("yyyy-MM-dd HH:mm:ss") };
-                Assert.True((bool)Led(web, "settimingprogram", "table", new JArray(task).ToString())["first"]);
+                JObject table = Led(web, "addtimingtask", "led", deviceId, "program", programId, "time", DateTime.Now.AddSeconds(2).ToString("yyyy-MM-dd HH:mm:ss"));
+                Assert.True((bool)Led(web, "settimingprogram", "table", table["second"].ToString())["first"]);
                 JToken ran = null;
                 for (int i = 0; i < 30 && ran == null; i++, System.Threading.Thread.Sleep(500))
                     ran = Led(web, "gettiminghis")["second"].FirstOrDefault(h => (string)h["programId"] == programId);
@@ -171,19 +171,6 @@ namespace RendaDex.Media.Tests
                 var errors = web.Json("sw.aspx", "responderID", "LEDSendErrorResponder", "action", "loadbydate", "data", DateTime.Now.ToString("yyyy-MM-dd"))["second"];
                 Assert.Contains(errors, e => (string)e["programName"] == sendName && (string)e["ledName"] == (string)screen["name"]);
                 Assert.Contains(web.Json("sw.aspx", "responderID", "LEDSendErrorResponder", "action", "loadall")["second"], e => (string)e["programName"] == sendName);
-            }
-        }
-
-        [Fact]
-        public void TimingTask_AddedToTheTable_IsSetOnTheEngine()
-        {
-            using (var web = Admin())
-            {
-                string programId = AddProgram(web, Unique("program "));
-                string deviceId = (string)AddScreen(web, "yangbang", "network")["deviceId"];
-                JObject table = Led(web, "addtimingtask", "led", deviceId, "program", programId, "time", DateTime.Now.AddHours(1).ToString("s"));
-                Assert.True((bool)Led(web, "settimingprogram", "table", table["second"].ToString())["first"]);
-                Assert.Contains(deviceId, Led(web, "gettimingtask")["second"].ToString());
             }
         }
 
