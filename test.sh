@@ -9,6 +9,10 @@ dotnet build RendaDexMedia.sln || exit 1
 out=$(mktemp)
 rc=0
 bash scripts/start-web.sh || rc=1
+# The media server's statistics task (App_Data/StatisticConfiguration.xml) every 20 s in the run.
+STATCFG=015_RendaDexMediaServer/bin/Debug/App_Data/StatisticConfiguration.xml
+mkdir -p "$(dirname "$STATCFG")"
+echo '<Configuration><StatisticUrl>responderId=statistics&amp;action=statisticdb</StatisticUrl><Interval>20</Interval><Enable>true</Enable></Configuration>' >"$STATCFG"
 bash scripts/start-mediaserver.sh || rc=1
 bash scripts/start-terminal.sh TERMINAL-01 || rc=1
 if [ "$rc" -eq 0 ]; then
@@ -17,6 +21,7 @@ if [ "$rc" -eq 0 ]; then
 fi
 bash scripts/start-terminal.sh TERMINAL-01 stop
 bash scripts/start-mediaserver.sh stop
+rm -f "$STATCFG"
 bash scripts/start-web.sh stop
 passed=$(grep -oE 'Passed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')
 failed=$(grep -oE 'Failed: +[0-9]+' "$out" | grep -oE '[0-9]+' | awk '{s+=$1} END {print s+0}')

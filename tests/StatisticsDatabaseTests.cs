@@ -182,6 +182,17 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void YesterdaysPlays_AreSummedByTheMediaServersStatisticTask_WithinItsInterval()
+        {
+            // test.sh gives the media server's StatisticConfiguration an Interval of 20 s.
+            string device = Unique("auto-");
+            string played = DateTime.Today.AddDays(-1).AddHours(10).ToString("yyyy-MM-dd HH:mm:ss");
+            Assert.True(new LogsService().UploadStatistic(device, new List<string> { played + "\t\tvideo\t\tprog1\t\ta.mp4\t\t12" }));
+            for (int i = 0; i < 30 && Convert.ToInt64(Sql("select count(1) from `statistics_hour` where `DeviceId` = @p0", device)) == 0; i++) System.Threading.Thread.Sleep(1000);
+            Assert.Equal(12L, Convert.ToInt64(Sql("select `Len` from `statistics_hour` where `DeviceId` = @p0", device)));
+        }
+
+        [Fact]
         public void Statistics_OfPlays_Runtime_Online_Actions_AndSends_WithExports()
         {
             string device = Unique("stat-"), account = Unique("acc");

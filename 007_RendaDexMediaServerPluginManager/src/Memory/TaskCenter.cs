@@ -68,6 +68,14 @@ namespace RendaDex.Media.Server.PluginManager.Memory
                 _tasks.Add(logtask.Name, logtask);
                 logtask.Start(core);
             }
+            if (StatisticConfiguration.Current.Enable)
+            {
+                var stattask = new StatisticTask();
+                stattask.Name = "Statistic";
+                stattask.TaskId = Guid.NewGuid().ToString();
+                _tasks.Add(stattask.Name, stattask);
+                stattask.Start(core);
+            }
         }
         #region Implementation of IObservable<IMediaTask>
 
@@ -85,6 +93,32 @@ namespace RendaDex.Media.Server.PluginManager.Memory
             {
                 item.Stop();
             }
+        }
+    }
+    /// <summary>
+    /// Asks the web to sum the players' statistics (sw.aspx?StatisticUrl) every Interval seconds.
+    /// </summary>
+    public class StatisticTask : IMediaTask
+    {
+        public string TaskId { get; set; }
+        public string Name { get; set; }
+        private NLog.Logger nlog = NLog.LogManager.GetCurrentClassLogger();
+        private Timer StatisticTimer;
+
+        public void Start(PluginCore core)
+        {
+            int interval = StatisticConfiguration.Current.Interval * 1000;
+            string url = core.Server.WebURL + "?" + StatisticConfiguration.Current.StatisticUrl;
+            StatisticTimer = new Timer(o =>
+            {
+                try { nlog.Info("Statistic: " + new HttpClient().Get(url).ResponseText); }
+                catch (Exception ex) { nlog.Error(ex); }
+            }, null, interval, interval);
+        }
+
+        public void Stop()
+        {
+            if (StatisticTimer != null) StatisticTimer.Dispose();
         }
     }
     public class LogTask : IMediaTask
