@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts the stand-in terminal (stubs/Terminal) inside the test host namespace, in the background:
-# it beats to the media server by UDP and answers its transits. "stop" ends it. Needs root.
+# it registers through the web's DBService.asmx, beats to the media server by UDP and answers its transits. "stop" ends it. Needs root.
 #   bash scripts/start-terminal.sh [deviceId]        start (default id TERMINAL-01)
 #   bash scripts/start-terminal.sh [deviceId] stop   stop
 # Its log (one line per request it got) is $RDX_STATE/terminal-<deviceId>.log.
@@ -26,6 +26,8 @@ mkdir -p "$STATE"
 CFG=015_RendaDexMediaServer/App_Data/ServerConfiguration.xml
 IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
-ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" >"$STATE/terminal-$ID.log" 2>&1 &
+WEB="http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx"
+ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" "$WEB" >"$STATE/terminal-$ID.log" 2>&1 &
 echo $! >"$PIDFILE"
+for _ in $(seq 30); do grep -q "regist" "$STATE/terminal-$ID.log" && break; sleep 1; done
 echo "Terminal $ID beats to $IP:$PORT (log: $STATE/terminal-$ID.log)"

@@ -21,7 +21,7 @@ namespace RendaDex.Media.Tests
     /// <summary>
     /// Device control: the web's commands through the media server to the stand-in terminal that
     /// test.sh starts (scripts/start-terminal.sh, device id TERMINAL-01), whose log tells what it got.
-    /// The terminal's player row and group are put in the database as its registration would.
+    /// The terminal registers its player row when it starts; its group is put in the database.
     /// </summary>
     public class DeviceControlTests
     {
@@ -35,7 +35,6 @@ namespace RendaDex.Media.Tests
             {
                 cn.ConnectionString = DbHelper.ConnectionString;
                 cn.Open();
-                DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert into `player` (`Id`,`Name`,`DeviceId`,`CreateTime`,`State`) values ('terminal-01','Terminal 01',@device,now(),1) on duplicate key update `Name` = 'Terminal 01', `State` = 1", DbHelper.MakeInParameter("@device", Device));
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `group` (`Id`,`Name`,`Code`,`ParentId`) values ('terminal-01-group','Terminals',@code,'')", DbHelper.MakeInParameter("@code", GroupCode));
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `groupplayerref` select 'terminal-01-ref', `Id`, 'terminal-01-group' from `player` where `DeviceId` = @device", DbHelper.MakeInParameter("@device", Device));
             }
@@ -206,6 +205,13 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void Terminal_RegisteredItsPlayerRowWhenItStarted()
+        {
+            Assert.Contains("registered: True", LoggedSince(0));
+            Assert.Contains(Device, ((JArray)Service("GetAllPlayers")["second"]).Select(p => (string)p["deviceId"]));
+        }
+
+        [Fact]
         public void Realtime_ShowsThePlayersLastHardwareInfo()
         {
             Assert.True(new LogsService().UploadModel(Device, "hardwareinfo", new List<string> { "{\"cpu\":\"17%\",\"memory\":\"2048\"}" }));
@@ -213,7 +219,7 @@ namespace RendaDex.Media.Tests
             {
                 JObject r = web.Json("sw.aspx", "responderID", "realtime", "action", "findinfo", "data", new JArray(Device, Unique("nobody")).ToString(), "startDate", "2000-01-01", "endDate", "2100-01-01");
                 JToken info = ((JArray)r["second"]).Single();
-                Assert.Equal("Terminal 01", (string)info["name"]);
+                Assert.EndsWith(" " + Device, (string)info["name"]);
                 Assert.Equal("17%", (string)info["cpu"]);
             }
         }
@@ -279,7 +285,7 @@ namespace RendaDex.Media.Tests
                     JToken player = api(new[] { "command", "getplayertree" })["data"]["children"].Single(g => (string)g["id"] == "terminal-01-group")["children"].Single();
                     Assert.Equal(Device, (string)player["deviceId"]);
                     Assert.True((bool)player["isOnline"]);
-                    Assert.Equal("Terminal 01", (string)api(new[] { "command", "getterminalinfo", "terminalId", Device })["data"]["name"]);
+                    Assert.EndsWith(" " + Device, (string)api(new[] { "command", "getterminalinfo", "terminalId", Device })["data"]["name"]);
 
                     int mark = Mark();
                     Assert.Equal("33", (string)api(new[] { "command", "setvolume", "deviceId", Device, "left", "33", "right", "30" })["data"]);

@@ -1,5 +1,6 @@
 // Stand-in for a player terminal (a device, not part of this project): it beats to the media
-// server by UDP with its device id and answers each 301 transit datagram with a 302
+// server by UDP with its device id (having registered itself through the web's DBService.asmx
+// when it starts) and answers each 301 transit datagram with a 302
 // TransitResponseModel, logging each request it got.
 using System;
 using System.Drawing;
@@ -8,13 +9,14 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.Serialization;
 
 namespace RendaDex.Media.Stubs.Terminal
 {
     /// <summary>
-    /// Terminal.exe deviceId serverIP[:port] — beats every 5 s, answers transits: Flag 1, Content
+    /// Terminal.exe deviceId serverIP[:port] DBService.asmx-URL — registers, beats every 5 s, answers transits: Flag 1, Content
     /// the volume for 501/502 (a content "n" or "left|right" sets it to n / left), a blank picture in Data for 101
     /// (screenshot), "true" for 50001/50003 (gate opened/closed), empty for the others. One log line per request on standard output.
     /// </summary>
@@ -24,15 +26,17 @@ namespace RendaDex.Media.Stubs.Terminal
 
         public static int Main(string[] args)
         {
-            if (args.Length < 2)
+            if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: Terminal.exe deviceId serverIP[:port]");
+                Console.Error.WriteLine("usage: Terminal.exe deviceId serverIP[:port] DBService.asmx-URL");
                 return 2;
             }
             string deviceId = args[0];
             string[] address = args[1].Split(':');
             IPEndPoint server = new IPEndPoint(IPAddress.Parse(address[0]), address.Length > 1 ? int.Parse(address[1]) : 6100);
 
+            try { Log("registered: {0}", new DBService { Url = args[2] }.Register(new PlayerModel { DeviceId = deviceId })); }
+            catch (Exception ex) { Log("register failed: {0}", ex.Message); }
             UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
             Log("terminal {0} beats to {1} from port {2}", deviceId, server, ((IPEndPoint)udp.Client.LocalEndPoint).Port);
             new Thread(() =>
