@@ -182,7 +182,9 @@ namespace RendaDex.Media.Tests
         [Fact]
         public void WifiBoard_GroupAndBoardAdded_ProgramSentToIt_AndPreviewed()
         {
-            using (new WifiBoardHost())
+            // A board is registered as its server (the stand-in) reports it, into the root group.
+            string mac = "AA:BB:" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            using (new WifiBoardHost(WifiBoardHost.DefaultPrefix, WebClientSession.Site + "/sw.aspx", mac))
             using (var web = Admin())
             {
                 Func<string, string[], JObject> wifi = (action, fields) => web.Json("sw.aspx", new[] { "responderID", "wifiboard", "action", action }.Concat(fields).ToArray());
@@ -190,9 +192,7 @@ namespace RendaDex.Media.Tests
                 int groupId = (int)wifi("addgroup", new[] { "data", new JObject { ["name"] = Unique("ward ") }.ToString() })["second"];
                 Assert.Contains(wifi("getgroups", new string[0])["second"]["children"], g => (int)g["id"] == groupId);
 
-                // A board is registered as it reports itself, into the root group.
-                string mac = "AA:BB:" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
-                Assert.Equal(1, new WifiBoardService().ReportOrInsert(new WifiBoardModel { mac = mac, name = "board", epdsize = 29, mode = 1 }));
+                Assert.Equal(29, (int)wifi("getwifiboard", new[] { "mac", mac })["second"].Single()["epdsize"]);
                 Assert.Equal(1, (int)wifi("moveboards", new[] { "macs", new JArray(mac).ToString(), "groupid", groupId.ToString() })["third"]);
                 Assert.True((bool)wifi("savewifiboard", new[] { "data", new JObject { ["name"] = "Bed 12", ["mac"] = mac }.ToString() })["first"]);
                 JToken board = wifi("getwifiboardbygroup", new[] { "groupid", groupId.ToString() })["second"].Single();
@@ -207,6 +207,7 @@ namespace RendaDex.Media.Tests
                 var target = new JArray(new JObject { ["mac"] = mac, ["name"] = "Bed 12", ["face"] = "A" });
                 JObject sent = wifi("sendprogram", new[] { "data", new JObject { ["programid"] = programId, ["programname"] = programName, ["target"] = target }.ToString() });
                 Assert.True((bool)sent["first"]);
+                Assert.Equal(programName, (string)wifi("gethistory", new[] { "name", mac })["second"].Single()["programname"]);
 
                 var preview = web.Send("sw.aspx", "responderID", "wifiboard", "action", "preview", "id", programId, "mac", mac, "content", "Patient A");
                 Assert.Equal("image/png", preview.Content.Headers.ContentType.MediaType);

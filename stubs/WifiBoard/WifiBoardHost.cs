@@ -2,13 +2,18 @@
 // at <WebProtocol>://<appSetting wifiboardhost>:34445/inkscreen/ (the boards are devices, not
 // here): "hello" answers that it runs, "sendprogram" (POST {ser_id, extend:[{mac, side, size,
 // mode, name, programid}]}) keeps the program each board is to show, "preview" (GET id, mac,
-// content, modelid) draws the content on a blank board picture (PNG). Run it on the web's host:
-//     mono WifiBoard.exe [prefix]      (default http://127.0.0.1:34445/inkscreen/)
+// content, modelid) draws the content on a blank board picture (PNG). Given the web's sw.aspx and
+// its boards' macs, it reports the boards when it starts and each program a board then shows, as
+// the boards' server does, through the web's common responder (WifiBoardService ReportOrInsert,
+// MoveToSendHis). Run it on the web's host:
+//     mono WifiBoard.exe [prefix [sw.aspx URL mac...]]      (default http://127.0.0.1:34445/inkscreen/)
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -22,16 +27,20 @@ namespace WifiBoard
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, string> programs = new Dictionary<string, string>();
 
-        public WifiBoardHost(string prefix = DefaultPrefix)
+        private readonly string web;
+
+        public WifiBoardHost(string prefix = DefaultPrefix, string web = null, params string[] macs)
         {
+            this.web = web;
             listener.Prefixes.Add(prefix);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
+            foreach (string mac in macs) Tell("ReportOrInsert", new JObject { ["mac"] = mac, ["epdsize"] = 29, ["mode"] = 1 });
         }
 
         public static void Main(string[] args)
         {
-            using (new WifiBoardHost(args.Length > 0 ? args[0] : DefaultPrefix))
+            using (new WifiBoardHost(args.Length > 0 ? args[0] : DefaultPrefix, args.Length > 1 ? args[1] : null, args.Skip(2).ToArray()))
             {
                 Console.WriteLine("wifi board stand-in listening; Ctrl+C ends it");
                 Thread.Sleep(Timeout.Infinite);
@@ -68,6 +77,7 @@ namespace WifiBoard
                     {
                         foreach (JToken board in boards) programs[(string)board["mac"]] = (string)board["programid"] ?? request.QueryString["programid"];
                     }
+                    foreach (JToken board in boards) Tell("MoveToSendHis", (string)board["mac"], null, 1);
                     Text(context, new JObject { ["ser_id"] = pdu["ser_id"], ["accepted"] = boards.Count });
                     break;
                 case "preview":
@@ -77,6 +87,20 @@ namespace WifiBoard
                     Write(context.Response, 404, "text/plain", Encoding.UTF8.GetBytes("unknown " + action));
                     break;
             }
+        }
+
+        /// <summary>
+        /// Calls the web's WifiBoardService method through its common responder.
+        /// </summary>
+        private void Tell(string method, params object[] arguments)
+        {
+            if (web == null) return;
+            try
+            {
+                using (var client = new WebClient())
+                    client.UploadValues(web, new NameValueCollection { { "responderID", "common" }, { "class", "WifiBoardService" }, { "method", method }, { "arguments", JArray.FromObject(arguments).ToString() } });
+            }
+            catch (WebException ex) { Console.WriteLine("{0} failed: {1}", method, ex.Message); }
         }
 
         private static byte[] Draw(string content)

@@ -61,7 +61,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             }
                             else
                             {
-                                param[i] = arguments[i];
+                                param[i] = arguments[i] is IConvertible ? Convert.ChangeType(arguments[i], p[i].ParameterType) : arguments[i];
                             }
                         }
                         object result = mi.Invoke(service, param);
