@@ -603,6 +603,18 @@ namespace RendaDex.Media.Tests
             }
         }
 
+        [Fact]
+        public void ARespondersError_IsLoggedToWmnlog_AndListed()
+        {
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                long mark = ((JArray)Call(admin, "WmNlogResponder", "getwmnlog", "state", "")["second"]).Select(r => (long)r["id"]).DefaultIfEmpty(0).Max();
+                Assert.False((bool)Call(admin, "CallLogResponder", "getcalllog", "start", "0", "limit", "10", "startDate1", "no day", "startDate2", "2026-01-01")["first"]);
+                Assert.Contains((JArray)Call(admin, "WmNlogResponder", "getwmnlog", "state", "0")["second"], r => (long)r["id"] > mark && (string)r["level"] == "Error" && ((string)r["exception"]).Contains("WmCallLogResponder.GetCallLog"));
+            }
+        }
+
         private static byte[] WardTemplate(params string[][] rows)
         {
             var book = new XSSFWorkbook();
