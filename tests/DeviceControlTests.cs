@@ -309,5 +309,31 @@ namespace RendaDex.Media.Tests
             Assert.False((bool)unknown["first"]);
             Assert.NotNull(unknown["fourth"]);
         }
+
+        [Fact]
+        public void MediaService_SendsFaceSyncQueueAndReservedProgramToTheTerminal_AndCallsToTheLedEngine()
+        {
+            Func<string, string[], XElement> send = (method, fields) => XDocument.Parse(new WebClientSession().Text("Services/MediaService.asmx/" + method, fields)).Root;
+            Func<XElement, string, string> field = (r, name) => r.Elements().Single(e => e.Name.LocalName == name).Value;
+            int mark = Mark();
+            Assert.Equal("true", field(send("SendSyschFace", new[] { "deviceId", Device, "action", "add", "data", "face-7" }), "First"));
+            Assert.Equal("true", field(send("SendExchangeQueueType_V8", new[] { "deviceId", Device, "viewtype", "1", "VersionCode", "7", "iscall", "1", "CallTimes", "3", "data", "A001", "subType", "12" }), "First"));
+            Assert.Equal("true", field(send("SwitchReservedProgram", new[] { "deviceId", Device, "programName", "reserved-1", "open", "1", "force", "0" }), "First"));
+            string got = System.Text.RegularExpressions.Regex.Replace(LoggedSince(mark), @"\s+", "");
+            Assert.Contains("TransitType=30014Content={\"action\":\"add\",\"data\":\"face-7\"}", got);
+            Assert.Contains("TransitType=30013Content={\"type\":1,\"subType\":12,\"versionCode\":7,\"callTimes\":3,\"isCall\":1,\"content\":\"A001\"}", got);
+            Assert.Contains("TransitType=30015Content={\"open\":1,\"force\":0,\"programName\":\"reserved-1\"}", got);
+
+            string led = Unique("LED-");
+            var web = Admin();
+            Assert.True((bool)web.Json("sw.aspx", "responderID", "LEDResponder", "action", "add", "data", new JObject { ["Name"] = led, ["DeviceId"] = led, ["Attributes"] = new JArray() }.ToString())["first"]);
+            var json = new JObject { ["deviceId"] = led, ["ledengine"] = "127.0.0.1", ["callcontent"] = "A001 room 3",
+                ["areas"] = new JArray(new JObject { ["name"] = "R3_Calling", ["content"] = "A001" }, new JObject { ["name"] = "P_WaitList", ["content"] = "A2,A3,A4,A5" }) };
+            XElement shown = XElement.Parse(field(send("SendSpecialToLED", new[] { "json", json.ToString() }), "Fourth"));
+            Assert.Equal(led, (string)shown.Attribute("DeviceId"));
+            Assert.Equal("A001 room 3", (string)shown.Element("Call"));
+            Assert.Equal("A001", (string)shown.Elements("Area").Single(a => (string)a.Attribute("name") == "R3_Calling"));
+            Assert.Equal("A2\u3000\u3000\u3000A3\u3000\u3000\u3000A4\u3000\u3000\u3000\nA5\u3000\u3000\u3000", (string)shown.Elements("Area").Single(a => (string)a.Attribute("name") == "P_WaitList"));
+        }
     }
 }

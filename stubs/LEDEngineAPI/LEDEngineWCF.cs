@@ -1,7 +1,7 @@
 // Stand-in for LEDEngineAPI, the client of the LED engine service that drives the LED screens
 // (no package serves it). Only the members the web calls. The engine is kept in this process: one
 // engine per address, which keeps each screen's power, time, timer power and programs and the
-// timing tasks, and answers the calls from them. No screen is driven.
+// timing tasks and the dynamic areas (e.g. calls) shown, and answers the calls from them. No screen is driven.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +43,8 @@ namespace LEDEngineAPI
         public string TimerPower { get; set; }
         public List<string> Programs { get; } = new List<string>();
         public int Attachments { get; set; }
+        public Dictionary<string, string> Areas { get; } = new Dictionary<string, string>();
+        public string CallContent { get; set; }
     }
 
     public class LEDEngineClient
@@ -84,6 +86,25 @@ namespace LEDEngineAPI
                 return false;
             }
             return Do(ledXml, s => { s.Programs.Add(program); s.Attachments += attachments == null ? 0 : attachments.Length; }, out msg);
+        }
+
+        /// <summary>
+        /// Shows the areas of areasJson ({areas: [{name, content}]}) and the call content on the
+        /// screen; outXml: the screen's dynamic areas as shown now.
+        /// </summary>
+        public bool SendDynamic(ref string outXml, string ledXml, string areasJson, string callContent)
+        {
+            var areas = (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.Linq.JObject.Parse(areasJson)["areas"];
+            string shown = null, msg;
+            bool done = Do(ledXml, s =>
+            {
+                foreach (var a in areas) s.Areas[(string)a["name"]] = (string)a["content"];
+                s.CallContent = callContent;
+                shown = new XElement("Dynamic", new XAttribute("DeviceId", s.DeviceId), new XElement("Call", s.CallContent),
+                    s.Areas.Select(a => new XElement("Area", new XAttribute("name", a.Key), a.Value))).ToString(SaveOptions.DisableFormatting);
+            }, out msg);
+            outXml = done ? shown : msg;
+            return done;
         }
 
         /// <summary>

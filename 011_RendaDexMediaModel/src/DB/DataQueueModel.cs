@@ -20,6 +20,16 @@ namespace RendaDex.Media.Model.DB
         public int subType { get; set; }
 
         /// <summary>
+        /// 队列版本号
+        /// </summary>
+        public int VersionCode { get; set; }
+
+        /// <summary>
+        /// 上次呼叫时间
+        /// </summary>
+        public int CallTimes { get; set; }
+
+        /// <summary>
         /// 是否呼叫
         /// </summary>
         public int IsCall { get; set; }

@@ -14,6 +14,7 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using NLog;
 using Newtonsoft.Json;
+using LEDEngineAPI;
 using Newtonsoft.Json.Linq;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model;
@@ -703,6 +704,108 @@ namespace RendaDex.Media.Web.Services
         }
 
         /// <summary>
+        /// 发送人脸同步指令
+        /// </summary>
+        /// <param name="deviceId"></param>
+        /// <param name="action">操作</param>
+        /// <param name="data">指令</param>
+        /// <returns></returns>
+        [WebMethod(Description = "发送人脸同步指令。<br/>返回结果ReponseModel，RM.First=True表示交换成功。")]
+        [SoapHeader("Header")]
+        public ResponseModel SendSyschFace(string deviceId, string action, string data)
+        {
+            var response = new ResponseModel();
+            response.First = false;
+            if (!ValidateUser())
+            {
+                response.Third = MSG_FORBID;
+            }
+            else
+            {
+                try
+                {
+                    var syschModel = new DataSyschModel()
+                    {
+                        Action = action,
+                        Data = data
+                    };
+
+                    response = DoSocket(deviceId, CommandType.Syschface, JsonHelper.SerializeObject(syschModel));
+                }
+                catch (Exception ex)
+                {
+                    response.Fourth = ex.Message;
+                }
+
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// 交换叫号队列数据
+        /// </summary>
+        /// <param name="deviceId"></param>
+        /// <param name="viewType">1：诊室，2：药房，3：检验，4：检查</param>
+        /// <param name="VersionCode">队列版本号</param>
+        /// <param name="iscall">1：正在呼叫</param>
+        /// <param name="CallTimes">上次呼叫时间（已不起作用）</param>
+        /// <param name="data">队列数据数据</param>
+        /// <param name="subType">检查：LED机房号;/* 诊室：LED诊室号;检验：LED窗口号*/，检验诊室叫号要带这个参数</param>
+        /// <returns></returns>
+        [WebMethod(Description = "诊室，药房，检验，检查叫号。<br/>返回结果ReponseModel，RM.First=True表示交换成功。")]
+        [SoapHeader("Header")]
+        public ResponseModel SendExchangeQueueType_V8(string deviceId, int viewtype, int VersionCode, int iscall, int CallTimes, string data, string subType)
+        {
+            WIT120.HWG.Server.Common.Log.Debug("SendExchangeQueueType_V8(1):LEDRoomNo:" + subType);
+            var response = new ResponseModel();
+            response.First = false;
+            if (!ValidateUser())
+            {
+                response.Third = MSG_FORBID;
+            }
+            else
+            {
+
+                var queuemodel = new DataQueueModel()
+                {
+                    Type = viewtype,
+                    VersionCode = VersionCode,
+                    IsCall = iscall,
+                    CallTimes = CallTimes,
+                    Content = data
+                };
+                if (string.IsNullOrEmpty(subType))
+                {
+                    queuemodel.subType = (int)ExchangeType.Queue;
+                }
+                else
+                {
+                    int subtypeint = 0;
+                    if (!Int32.TryParse(subType, out subtypeint) || subtypeint <= 0)//解析
+                        queuemodel.subType = (int)ExchangeType.Queue;
+                    else
+                        queuemodel.subType = subtypeint;
+                }
+                WIT120.HWG.Server.Common.Log.Debug("SendExchangeQueueType_V8(2):LEDRoomNo:" + queuemodel.subType.ToString());
+                try
+                {
+                    var jsondata = JsonHelper.SerializeObject(queuemodel);
+                    response.First = true;
+                    response = DoSocket(deviceId, CommandType.sendExchangeData, jsondata);
+
+                }
+                catch (Exception ex)
+                {
+                    WIT120.HWG.Server.Common.Log.Debug("SendExchangeQueueType_V8 Error:" + ex.Message);
+                    response.Fourth = ex.Message;
+                }
+
+            }
+            return response;
+        }
+
+
+        /// <summary>
         /// 交换标签数据
         /// </summary>
         /// <param name="deviceId">目标设备id</param>
@@ -981,6 +1084,141 @@ namespace RendaDex.Media.Web.Services
 
             return JsonHelper.SerializeObject(rm);
         }
+
+        /// <summary>
+        /// 把药房通屏节目内容更新到指定的LED
+        /// </summary>
+        /// <param name="json"></param>
+        /// <returns></returns>
+        [WebMethod(Description = "把药房通屏节目内容更新到指定的LED", EnableSession = true)]
+        [HttpMethod(typeof(XmlReturnReader), typeof(HtmlFormParameterWriter))]
+        [SoapHeader("Header")]
+        public ResponseModel SendSpecialToLED(string json)
+        {
+            var presponse = new ResponseModel();
+            presponse.First = true;
+            try
+            {
+                var jobj = JObject.Parse(json);
+
+                // 对叫号区域插入空格进行排版
+                var jareas = jobj["areas"] as JArray;
+
+                string areaName, areaContent;
+                StringBuilder areaSb;
+
+                foreach (var jarea in jareas)
+                {
+                    areaName = jarea["name"].ToString();
+                    if (string.IsNullOrEmpty(areaName)) continue;
+
+                    areaContent = jarea["content"].ToString();
+                    areaSb = new StringBuilder();
+
+                    // 诊室叫号区域
+                    if (areaName.EndsWith("Calling"))
+                    {
+                        areaSb.Append(areaContent); // 呼叫区域不插入空格
+                    }
+
+                    // 药房排队区域，每个号码补齐全角空格，每三个换行
+                    else if (areaName.EndsWith("_WaitList"))
+                    {
+                        var waitList = areaContent.Split(new[] { ',', '，', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        for (var j = 0; j < waitList.Length; j++)
+                        {
+                            var number = waitList[j];
+                            areaSb.Append(number);
+                            for (var k = 0; k < 4 - number.Length; k++)
+                            {
+                                areaSb.Append('　');
+                            }
+                            areaSb.Append('　');
+                            if (j > 1 && (j + 1) % 3 == 0) areaSb.Append('\n');
+                        }
+                    }
+
+                    jarea["content"] = areaSb.ToString();
+                }
+
+                var str = jobj.ToString();
+                var serviceLED = ServiceManager.GetByType(typeof(LEDService)) as LEDService;
+                var ledmodel = serviceLED.FindByDeviceId(jobj["deviceId"].ToString());
+                nlog.Debug(string.Format("  SendSpecialToLED: {0}", str));
+
+                string outOuterXml = null;
+                using (var wslclient = new LEDEngineWCF(string.Format("net.tcp://{0}:30091/LEDEngine", jobj["ledengine"].ToString())))
+                {
+                    //SendDynamic 参数意义：返回值，控制器实体对象，区域实体对象，呼叫内容（诊室呼叫等）
+                    var result = wslclient.Client.SendDynamic(ref outOuterXml, XmlHelper.GetOuterXml(ledmodel), str, jobj["callcontent"].ToString());
+                    presponse.First = result;
+                    presponse.Fourth = outOuterXml;
+                }
+            }
+            catch (Exception ex)
+            {
+                presponse.First = false;
+                presponse.Third = ex.StackTrace;
+                presponse.Fourth = ex.Message;
+
+                nlog.Error(ex);
+            }
+
+            return presponse;
+        }
+
+        /// <summary>
+        /// 打开/关闭终端播放最新的预留节目
+        /// </summary>
+        /// <param name="deviceId"></param> 设备标识
+        /// <param name="programName"></param> 节目名称,允许为空值，默认最新的预留节目
+        /// <param name="open"></param>	开启预留节目或关闭预留节目，1为开启，0为关闭
+        /// <param name="force"></param> 是否强制执行，0，为非强制，1为强制，如诊室屏存在多个医生，则如果其他医生未退出，若非强制，即使调用该接口，诊室节目不切换，若强制，则进行强行切换
+        /// <returns>ReponseModel，RM.First=True表示交换成功。</returns>
+        [WebMethod(Description = "功能说明: 打开/关闭终端播放最新的预留节目<br/>参数说明：<br/>deviceId: 设备标识<br/>programName: 节目名称,允许为空值，默认最新的预留节目<br/>open: 开启预留节目或关闭预留节目，1为开启，0为关闭<br/>force: 是否强制执行，0，为非强制，1为强制，如诊室屏存在多个医生，则如果其他医生未退出，若非强制，即使调用该接口，诊室节目不切换，若强制，则进行强行切换<br/>返回结果说明：<br/>ReponseModel，RM.First=True表示交换成功。")]
+        [SoapHeader("Header")]
+        public ResponseModel SwitchReservedProgram(string deviceId, string programName, int open, int force)
+        {
+            var response = new ResponseModel();
+            response.First = false;
+            response.Second = string.Empty;
+            response.Third = string.Empty;
+            string progName = string.Empty;
+            if (!ValidateUser())
+            {
+                response.Third = MSG_FORBID;
+            }
+            else
+            {
+                try
+                {
+                    if (string.IsNullOrEmpty(deviceId))
+                    {
+                        response.Third = string.Format("参数deviceId不能为空！", deviceId);
+                        return response;
+                    }
+                    if ((open != 0 && open != 1) || (force != 0 && force != 1))
+                    {
+                        response.Third = string.Format("参数open或者force取值只能取0或者1！", deviceId);
+                        return response;
+                    }
+                    response.First = true;
+                    var parameterModel = new SwitchReserveProgramPara()
+                    {
+                        open = open,
+                        force = force,
+                        programName = programName
+                    };
+                    response = DoSocket(deviceId, CommandType.SwitchReserveProgram, JsonHelper.SerializeObject(parameterModel));
+                }
+                catch (Exception ex)
+                {
+                    response.Third = ex.Message;
+                }
+            }
+
+            return response;
+        }
         #endregion
 
         #region private
@@ -1197,7 +1435,7 @@ namespace RendaDex.Media.Web.Services
                         case 30011: rm.First = rm.Second = resultModel.Flag == 1; break;
                         case 30012: rm.First = rm.Second = resultModel.Flag == 1; break;
                         case 30013: rm.First = rm.Second = resultModel.Flag == 1; break;
-                        case 30014: break;
+                        case 30014: rm.First = rm.Second = resultModel.Flag == 1; break;
                         case 30015: break;
                         case 30016: break;
                         case 30017: break;

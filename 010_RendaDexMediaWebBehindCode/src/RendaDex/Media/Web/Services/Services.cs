@@ -56,6 +56,33 @@ namespace RendaDex.Media.Web.Services
         public string programName { get; set; }
     }
     /// <summary>
+    /// 人脸同步指令
+    /// </summary>
+    public class DataSyschModel
+    {
+        public string Action { get; set; }
+        public string Data { get; set; }
+    }
+    /// <summary>
+    /// 发往终端的指令 (transit codes of the exchange family; 30014/30015 are codes of our own)
+    /// </summary>
+    public static class CommandType
+    {
+        public const int StartExchange = 30012;
+        public const int sendExchangeData = 30013;
+        public const int Syschface = 30014;
+        public const int SwitchReserveProgram = 30015;
+    }
+    /// <summary>
+    /// 交换类型 (DataExchangeModel.Type: 0 标签, 1 表格; DataQueueModel.subType 缺省 Queue)
+    /// </summary>
+    public enum ExchangeType
+    {
+        Label = 0,
+        Table = 1,
+        Queue = 2
+    }
+    /// <summary>
     /// SOAP 安全验证头
     /// </summary>
     public class SecurityHeader : SoapHeader
