@@ -100,21 +100,23 @@ namespace RendaDex.Media.Tests
                 Assert.True((bool)Do(web, Library, "action", "renamefile", "remotePath", folder, "oldName", "pic.png", "newName", "renamed.png")["first"]);
                 JToken picture = Tree(web, folder).Single(n => (string)n["text"] == "renamed.png");
 
-                // To the recycle bin (the service's Add, through the common responder), back, again, and deleted for good.
-                JArray entry = new JArray(new JObject { ["RecycleType"] = "picture", ["ObjIdStr"] = "", ["ObjIdNumber"] = long.Parse((string)picture["resourceID"]), ["CreateTime"] = DateTime.Now, ["CreateUserId"] = "sysadmin" });
+                // Deleted, it goes to the recycle bin and leaves the lists; undo brings it back; deleted again, and for good from the bin.
                 string filter = "rb.ObjIdNumber = " + (string)picture["resourceID"];
                 Func<JArray> bin = () => (JArray)Do(web, "recyclebin", "action", "read", "start", "0", "limit", "10", "filter", filter)["second"];
-                Assert.Equal("true", web.Text("sw.aspx", "responderID", "common", "class", "RecycleBinService", "method", "Add", "arguments", "[" + entry + "]"));
+                Func<int> shown = () => Tree(web, folder).Count(n => (string)n["text"] == "renamed.png") + Grid(web, folder).Count(g => (string)g["name"] == "renamed.png");
+                string delete = new JArray(folder + "/renamed.png").ToString();
+                Assert.True((bool)Do(web, Library, "action", "delete", "data", delete)["first"]);
                 JToken recycled = bin().Single();
                 Assert.Equal("renamed", (string)recycled["name"]);
+                Assert.Equal(0, shown());
                 Assert.True((bool)Do(web, "recyclebin", "action", "undo", "data", new JArray((string)recycled["id"]).ToString())["first"]);
                 Assert.Empty(bin());
-                Assert.Contains(Tree(web, folder), n => (string)n["text"] == "renamed.png");
+                Assert.Equal(2, shown());
 
-                web.Text("sw.aspx", "responderID", "common", "class", "RecycleBinService", "method", "Add", "arguments", "[" + entry + "]");
+                Assert.True((bool)Do(web, Library, "action", "delete", "data", delete)["first"]);
                 Assert.True((bool)Do(web, "recyclebin", "action", "delete", "data", new JArray((string)bin().Single()["id"]).ToString())["first"]);
                 Assert.Empty(bin());
-                Assert.DoesNotContain(Grid(web, folder), g => (string)g["name"] == "renamed.png");
+                Assert.Equal(0, shown());
 
                 Assert.True((bool)Do(web, Library, "action", "delete", "data", new JArray(folder + "/clip.flv").ToString())["first"]);
                 Assert.DoesNotContain(Grid(web, folder), g => (string)g["name"] == "clip.flv");

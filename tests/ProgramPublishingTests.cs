@@ -142,6 +142,24 @@ namespace RendaDex.Media.Tests
             }
         }
 
+        [Fact]
+        public void DeletedProgram_GoesToTheRecycleBin_LeavesTheLists_AndComesBackWithUndo()
+        {
+            using (var web = Admin())
+            {
+                string id = (string)CreateProgram(web, Unique("bin"), ProgramJson("text"))["id"];
+                Func<bool> listed = () => ((JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystate", "state", "n")["second"]).Any(p => (string)p["id"] == id)
+                    && ((JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystateuserid", "state", "n")["second"]).Any(p => (string)p["id"] == id);
+                Assert.True(listed());
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "program", "action", "destory", "data", new JArray(id).ToString())["first"]);
+                JToken recycled = ((JArray)web.Json("sw.aspx", "responderID", "recyclebin", "action", "read", "start", "0", "limit", "10", "filter", "rb.ObjIdStr = '" + id + "'")["second"]).Single();
+                Assert.Equal("program", (string)recycled["recycleType"]);
+                Assert.False(listed());
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "recyclebin", "action", "undo", "data", new JArray((string)recycled["id"]).ToString())["first"]);
+                Assert.True(listed());
+            }
+        }
+
         private static string RepoRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);

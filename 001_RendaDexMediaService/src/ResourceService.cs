@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.IDAO;
@@ -228,6 +229,18 @@ namespace RendaDex.Media.Service
                     if (model != null) files.Add(model.Path);
                 }
                 return files;
+            }
+        }
+
+        /// <summary>
+        /// 回收站中目录下的资源：ids为true时其id，否则其路径（小写）
+        /// </summary>
+        public List<string> GetRecycleBinFiles(string directory, bool ids)
+        {
+            using (DbConnection conn = GetConnection())
+            {
+                if (conn.State != ConnectionState.Open) conn.Open();
+                return rdao.FindRecycled(directory, conn).Select(r => ids ? r.Id.ToString() : r.Path.ToLower()).ToList();
             }
         }
 

@@ -17,6 +17,11 @@ namespace RendaDex.Media.DBDAO
         internal static readonly string[] Columns = { "Name", "State", "Bak0", "Bak1", "Bak2", "Bak3", "Bak4", "Bak5", "Bak6", "Bak7", "Bak8", "Bak9",
             "Remark", "CreateTime", "ModifyTime", "CreateUserId", "ModifyUserId", "CategoryId", "Json" };
 
+        /// <summary>
+        /// The lists leave out the programs the recycle bin holds.
+        /// </summary>
+        private const string NotRecycled = " `Id` not in (select `ObjIdStr` from `recyclebin` where `RecycleType` = 'program')";
+
         public string Add(ProgramModel model, DbConnection conn)
         {
             model.Id = NewID();
@@ -57,7 +62,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> FindByState(string state, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) order by `Name`", P("@state", state ?? string.Empty));
+            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) and" + NotRecycled + " order by `Name`", P("@state", state ?? string.Empty));
         }
 
         public IList<ProgramModel> FindByStateUserId(string state, string userId, DbConnection conn)
@@ -71,7 +76,7 @@ namespace RendaDex.Media.DBDAO
         public IList<ProgramModel> FindByStateUserId(string state, List<string> userIds, DbConnection conn)
         {
             var parms = new List<DbParameter> { P("@state", state ?? string.Empty) };
-            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) and `CreateUserId` in (" + InList(userIds, parms) + ") order by `Name`", parms.ToArray());
+            return Query<ProgramModel>(conn, "select * from `program` where (@state = '' or `State` = @state) and" + NotRecycled + " and `CreateUserId` in (" + InList(userIds, parms) + ") order by `Name`", parms.ToArray());
         }
 
         public string GetProgramLockById(string id, DbConnection conn)
@@ -117,7 +122,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, "select * from `program`" + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
+            return Query<ProgramModel>(conn, "select * from `program` where" + NotRecycled + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
         }
 
         public void UpdateCategoryId(string id, string categoryId, DbConnection conn)

@@ -50,6 +50,14 @@ namespace RendaDex.Media.DBDAO
             return Query<ResourceModel>(conn, "select * from `resource` where `Path` like concat(@folder, '/%') order by `Path`", P("@folder", folderName));
         }
 
+        /// <summary>
+        /// The resources under the folder that the recycle bin holds.
+        /// </summary>
+        public List<ResourceModel> FindRecycled(string folderName, DbConnection conn)
+        {
+            return Query<ResourceModel>(conn, "select r.* from `resource` r join `recyclebin` rb on rb.`ObjIdNumber` = r.`Id` where r.`Path` like concat(@folder, '/%')", P("@folder", folderName));
+        }
+
         public int GetCount(string likePath, DbConnection conn)
         {
             return Count(conn, "select count(1) from `resource` where `Path` like concat(@path, '%')", P("@path", likePath));

@@ -13,6 +13,7 @@ namespace RendaDex.Media.IDAO
         ResourceModel Find(string path, DbConnection conn);
         List<ResourceModel> FindAll(DbConnection conn);
         List<ResourceModel> FindAllByfolderPath(string folderName, DbConnection conn);
+        List<ResourceModel> FindRecycled(string folderName, DbConnection conn);
         int GetCount(string likePath, DbConnection conn);
         int Insert(ResourceModel model, DbConnection conn);
         int Update(ResourceModel model, DbConnection conn);

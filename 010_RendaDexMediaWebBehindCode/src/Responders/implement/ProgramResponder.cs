@@ -50,6 +50,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 return ServiceManager.GetByType(typeof(TimeLineService)) as TimeLineService;
             }
         }
+        public RecycleBinService RecycleBinService
+        {
+            get { return ServiceManager.GetByType(typeof(RecycleBinService)) as RecycleBinService; }
+        }
+
         /// <summary>
         /// 投播
         /// </summary>
@@ -791,15 +796,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 }
                 names.Remove(names.Length - 1, 1);
 
-                bool flag = ProService.DeleteByIDSet(idSet);
+                // 先将节目保存到回收站，在回收站彻底删除
+                UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+                List<RecycleBinModel> recycled = new List<RecycleBinModel>();
+                foreach (var v in idSet)
+                {
+                    recycled.Add(new RecycleBinModel { RecycleType = "program", ObjIdStr = v, CreateTime = DateTime.Now, CreateUserId = user.Id });
+                }
+                bool flag = RecycleBinService.Add(recycled);
                 if (flag)
                 {
-                    TimeLineService timeHelper = ServiceManager.GetByType(typeof(TimeLineService)) as TimeLineService;
-                    timeHelper.DeleteByPrograms(idSet);
-
                     resM.First = true;
-
-                    UserModel user = HttpContext.Current.Session["USER"] as UserModel;
 
                     ProService.AddActionLog(
                            new ActionLogModel

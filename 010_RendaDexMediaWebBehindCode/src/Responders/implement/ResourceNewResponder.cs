@@ -58,6 +58,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             get { return ServiceManager.GetByType(typeof(PlayerUpdateTaskService)) as PlayerUpdateTaskService; }
         }
 
+        /// <summary>
+        /// 获得回收站Service
+        /// </summary>
+        private RecycleBinService RecycleBinService
+        {
+            get { return ServiceManager.GetByType(typeof(RecycleBinService)) as RecycleBinService; }
+        }
+
         #endregion
 
         /// <summary>
@@ -141,13 +149,19 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             string data = request.Params.Get("data");
             List<string> fileNames = JsonHelper.DeserializeObject<List<string>>(data);
             ResponseModel result = new ResponseModel();
-            List<long> ids = new List<long>();
+            UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+            List<RecycleBinModel> recycled = new List<RecycleBinModel>();
             ResourceModel resource;
             string path;
             foreach (string fileName in fileNames)
             {
                 resource = ResourceService.Find(fileName);
-                if (resource != null) ids.Add(resource.Id);
+                // 资源删除只写入回收站（在回收站彻底删除）；没有资源记录的文件直接删除
+                if (resource != null)
+                {
+                    recycled.Add(new RecycleBinModel { RecycleType = resource.Category, ObjIdStr = string.Empty, ObjIdNumber = resource.Id, CreateTime = DateTime.Now, CreateUserId = user.Id });
+                    continue;
+                }
                 path = HttpContext.Current.Server.MapPath(fileName);
                 if (File.Exists(path) && SecurityTool.CheckSecurityPath(path))
                 {
@@ -191,9 +205,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                 }
             }
+            if (recycled.Count > 0)
+                result.First = RecycleBinService.Add(recycled);
             if (true.Equals(result.First))
             {
-                UserModel user = HttpContext.Current.Session["USER"] as UserModel;
                 ProgramService.AddActionLog(new ActionLogModel
                     {
                         Actions =  string.Format("{0}:\"{1}\"", Translate("Delete"), string.Join("\",\"", fileNames.ToArray())),
@@ -203,7 +218,6 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         Account = user.Account,
                         UserName = user.Name
                     });
-               ResourceService.Delete(ids);
             }
             ResponseWrite(result);
         }
@@ -320,7 +334,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         Directory.CreateDirectory(mypath);
 
                     bool listFile = request.Params.Get("listFile").ToLower() == "true";
-                    result.Second = GetChildren(directoryName, listFile, allowTypes);
+                    List<string> recycledIds = ResourceService.GetRecycleBinFiles(directoryName, true);
+                    result.Second = GetChildren(directoryName, listFile, allowTypes).Where(i => !recycledIds.Contains(i.resourceID)).ToList();
                 }
             }
             ResponseWrite(result);
@@ -692,6 +707,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
 
             string path = request.Params.Get("path");
+            string visualPath = path;
             string fileName = request.Params.Get("fileName");
 
 
@@ -756,7 +772,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     int total = 0;
                     try
                     {
-                        result.Second = GetDirectoryAndFile(path, fileName);
+                        List<string> recycledFiles = ResourceService.GetRecycleBinFiles(visualPath, false);
+                        result.Second = GetDirectoryAndFile(path, fileName).Where(i => !recycledFiles.Contains(i.Path.ToLower())).ToList();
                         result.First = true;
                         result.Third = total;
                     }
