@@ -160,7 +160,7 @@ namespace RendaDex.Media.Tests
             }
         }
 
-        private static string RepoRoot()
+        internal static string RepoRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "010_RendaDexMediaWebBehindCode"))) dir = dir.Parent;

@@ -83,6 +83,38 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void ModuleClosedByRole_IsMissingFromTheNextLogin()
+        {
+            string file = System.IO.Path.Combine(ProgramPublishingTests.RepoRoot(), "010_RendaDexMediaWebBehindCode/web/xml/module/modules.xml");
+            byte[] kept = System.IO.File.ReadAllBytes(file);
+            Func<JObject> swu = () =>
+            {
+                using (var admin = new WebClientSession())
+                {
+                    Assert.True(admin.Login());
+                    return JObject.Parse(admin.Text("sw.aspx", "responderID", "login", "action", "swu").Substring("window.SWU=".Length).TrimEnd(';'));
+                }
+            };
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                try
+                {
+                    Assert.True((bool)admin.Json("sw.aspx", "responderID", "role", "action", "openorclosemodules", "modules", "[\"usermanage\",\"log\"]")["first"]);
+                    JObject closed = swu();
+                    Assert.Equal(new[] { "Log", "UserManage" }, closed["modules"].Select(m => (string)m).OrderBy(m => m));
+                    Assert.DoesNotContain(closed["userAllShortcuts"], s => (string)s["module"] == "GroupManagement");
+                }
+                finally
+                {
+                    Assert.True((bool)admin.Json("sw.aspx", "responderID", "role", "action", "openorclosemodules", "modules", "[\"usermanage\",\"GroupManagement\",\"log\"]")["first"]);
+                    System.IO.File.WriteAllBytes(file, kept);
+                }
+                Assert.Contains("GroupManagement", swu()["modules"].Select(m => (string)m));
+            }
+        }
+
+        [Fact]
         public void GroupTree_ChildIsAddedRenamedAndRemoved()
         {
             using (var admin = new WebClientSession())

@@ -18,6 +18,14 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         }
 
         /// <summary>
+        /// 模块已关闭（enable="0"，由启用模块写入）
+        /// </summary>
+        private static bool Closed(XmlNode node)
+        {
+            return node.Attributes["enable"] != null && "0".Equals(node.Attributes["enable"].Value);
+        }
+
+        /// <summary>
         /// 返回当前系统中所有模块信息
         /// </summary>
         /// <returns></returns>
@@ -28,6 +36,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             XmlNodeList nodes = xml.SelectNodes("/modules/module");
             foreach (XmlNode node in nodes)
             {
+                if (Closed(node)) continue;
                 modules.Add(node.Attributes["class"].Value);
             }
             return modules.ToArray();
@@ -45,6 +54,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             ShortcutItem item;
             foreach (XmlNode node in nodes)
             {
+                if (Closed(node)) continue;
                 item = new ShortcutItem();
                 item.Name = node.Attributes["displayName"].Value;
                 item.IconCls = node.Attributes["iconClass"].Value;
@@ -109,6 +119,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             XmlNode dnode;
             foreach (XmlNode node in nodes)
             {
+                if (Closed(node)) continue;
                 flag = false;
                 foreach (XmlNode pnode in node.ChildNodes)
                 {
@@ -157,6 +168,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             XmlNode dnode;
             foreach (XmlNode node in nodes)
             {
+                if (Closed(node)) continue;
                 flag = false;
                 foreach (XmlNode pnode in node.ChildNodes)
                 {
