@@ -18,6 +18,11 @@ namespace RendaDex.Media.DBDAO
             "Remark", "CreateTime", "ModifyTime", "CreateUserId", "ModifyUserId", "CategoryId", "Json" };
         private const string Select = "select p.*, c.`Name` as `CategoryName` from `program` p left join `category` c on c.`Id` = p.`CategoryId`";
 
+        /// <summary>
+        /// The lists leave out the programs the recycle bin holds.
+        /// </summary>
+        private const string NotRecycled = " p.`Id` not in (select `ObjIdStr` from `recyclebin` where `RecycleType` = 'program')";
+
         public string Add(ProgramModel model, DbConnection conn)
         {
             model.Id = NewID();
@@ -58,7 +63,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> FindByState(string state, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) order by p.`Name`", P("@state", state ?? string.Empty));
+            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) and" + NotRecycled + " order by p.`Name`", P("@state", state ?? string.Empty));
         }
 
         public IList<ProgramModel> FindByStateUserId(string state, string userId, DbConnection conn)
@@ -72,7 +77,7 @@ namespace RendaDex.Media.DBDAO
         public IList<ProgramModel> FindByStateUserId(string state, List<string> userIds, DbConnection conn)
         {
             var parms = new List<DbParameter> { P("@state", state ?? string.Empty) };
-            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) and p.`CreateUserId` in (" + InList(userIds, parms) + ") order by p.`Name`", parms.ToArray());
+            return Query<ProgramModel>(conn, Select + " where (@state = '' or p.`State` = @state) and" + NotRecycled + " and p.`CreateUserId` in (" + InList(userIds, parms) + ") order by p.`Name`", parms.ToArray());
         }
 
         public string GetProgramLockById(string id, DbConnection conn)
@@ -118,7 +123,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, "select * from `program`" + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
+            return Query<ProgramModel>(conn, "select * from `program` p where" + NotRecycled + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
         }
 
         public void UpdateCategoryId(string id, string categoryId, DbConnection conn)
