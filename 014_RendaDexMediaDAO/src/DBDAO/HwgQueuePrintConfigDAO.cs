@@ -10,7 +10,7 @@ namespace RendaDex.Media.DBDAO
     /// </summary>
     public class HwgQueuePrintConfigDAO : BaseDAO, IHwgQueuePrintConfigDAO
     {
-        private static readonly string[] Columns = { "C1", "Content", "N1", "T1" };
+        private static readonly string[] Columns = { "C1", "Content", "T1" };
 
         /// <summary>All templates without their layout.</summary>
         public List<Queueprintconfig> FindAllSimple(DbConnection conn)

@@ -241,6 +241,7 @@ namespace RendaDex.Media.DBDAO
 
         public bool AddWmWardBedInfo(WmWardBedModel model, string userId, DbConnection connection)
         {
+            if (Count(connection, "select count(1) from `wmwardbed` where `WardCode` = @ward and `Bed` = @bed", P("@ward", model.WardCode), P("@bed", model.Bed)) > 0) return false;
             model.Id = NewID();
             model.CreateId = model.ModifyId = userId;
             model.CreateTime = model.ModifyTime = DateTime.Now;

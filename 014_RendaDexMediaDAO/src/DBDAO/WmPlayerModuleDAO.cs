@@ -13,7 +13,7 @@ namespace RendaDex.Media.DBDAO
         public InterfaceModules GetModuleList(string DeviceId, string Adress, int WebPort, DbConnection connection)
         {
             object group = Scalar(connection, "select g.`Id` from `wmtvmodulegroup` g left join `wmtvmodulegrouptv` v on v.`GroupId` = g.`Id` left join `player` p on p.`Id` = v.`TelevisionId` "
-                + "where p.`DeviceId` = @device or g.`WardCode` in " + DeviceWards + " or g.`IsDefault` = '1' order by p.`DeviceId` = @device desc, g.`WardCode` in " + DeviceWards + " desc limit 1", P("@device", DeviceId));
+                + "where p.`DeviceId` = @device or g.`WardCode` in " + DeviceWards + " or g.`IsDefault` = '1' order by p.`DeviceId` <=> @device desc, g.`WardCode` in " + DeviceWards + " desc limit 1", P("@device", DeviceId));
             InterfaceModules result = new InterfaceModules();
             result.ModuleList = group == null || group is System.DBNull
                 ? Query<Module>(connection, "select m.* from `wmtvmodule` m where m.`Enable` = 1 order by m.`OrderNo`")

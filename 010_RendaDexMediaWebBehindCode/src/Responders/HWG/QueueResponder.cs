@@ -51,8 +51,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
         #region QueueResponder方法
         #region Process
 		/// <summary>
-		/// This overload reads the current HttpContext and has no "styleJ" case. Only the overload
-		/// taking a request and response serves styleJ. An unknown or missing action writes
+		/// This overload reads the current HttpContext. An unknown or missing action writes
 		/// nothing.
 		/// </summary>
 		public void Process()
@@ -74,6 +73,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                         break;
                     case "styleF":
                         LoadStyleF(request, response);
+                        break;
+                    case "styleJ":
+                        LoadStyleJ(request, response);
                         break;
                     case "OverNumber":
                         LoadOverNumber(request, response);

@@ -147,6 +147,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         break;
                     case "linked":
                         FindLinkedProgramName(jobject);
+                        BuildLinkedProgramBackground(jobject, background);
                         break;
                     case "real-label":
                         BuildRealLabelBackground(jobject, background);

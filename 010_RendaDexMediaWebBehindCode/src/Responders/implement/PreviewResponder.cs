@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Web;
 
 using RendaDex.Media.Model.DB;
@@ -38,6 +40,16 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             string text = request.Params.Get("text");
             int width = (int)double.Parse(request.Params.Get("width"));
             int height = (int)double.Parse(request.Params.Get("height"));
+            using (Bitmap image = new Bitmap(width, height))
+            using (Graphics graphics = Graphics.FromImage(image))
+            using (Font font = new Font("宋体", height / 2f, FontStyle.Regular, GraphicsUnit.Pixel))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                graphics.DrawString(text, font, Brushes.Black, new RectangleF(0, 0, width, height));
+                image.Save(stream, ImageFormat.Png);
+                response.ContentType = "image/png";
+                response.OutputStream.Write(stream.ToArray(), 0, (int)stream.Length);
+            }
         }
     }
 }

@@ -43,13 +43,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG.HWGBLL
                     GetDepartmentList(request, response);
                     break;
                 case "InsertEmployeeList":
-                    InsertEmployeeList(request, response);
+                    ResponseWrite(InsertEmployeeList(request, response));
                     break;
                 case "UpdateEmployeeList":
-                    UpdateEmployeeList(request, response);
+                    ResponseWrite(UpdateEmployeeList(request, response));
                     break;
                 case "DeleteEmployeeList":
-                    DeleteEmployeeList(request, response);
+                    ResponseWrite(DeleteEmployeeList(request, response));
                     break;
                 case "ImportDoctorIntroduction":
                     ImportDoctorIntroduction(request, response);

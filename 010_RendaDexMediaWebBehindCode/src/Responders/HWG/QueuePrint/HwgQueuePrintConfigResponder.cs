@@ -124,9 +124,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG.QueuePrint
                 var service = ServiceManager.GetByType(typeof(HwgQueuePrintConfigService)) as HwgQueuePrintConfigService;
                 var res = service.FindAllSimple();
 
-                // Names (C1) must be unique across all templates, so a save whose C1 matches any
-                // existing record is refused, including a resave of the same record.
-                if (res != null && res.Where(a => a.C1 == model.C1).ToList().Count() > 0)
+                // Names (C1) must be unique across all templates: a save whose C1 matches another
+                // record is refused.
+                if (res != null && res.Where(a => a.C1 == model.C1 && a.ID != model.ID).ToList().Count() > 0)
                 {
                     rm.First = false;
                     rm.Fourth = "不允许有重名的模板名称！";

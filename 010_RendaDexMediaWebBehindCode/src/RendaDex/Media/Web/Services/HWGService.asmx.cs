@@ -111,7 +111,7 @@ namespace RendaDex.Media.Web.Services
         [System.Web.Services.WebMethod]
         public byte[] DownloadFile(string doctorID)
         {
-            string imgUrl = "http://203.0.113.40:8108/opt/resources/picture/" + doctorID + ".jpg";
+            string imgUrl = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["HwgPictureFolder"]) + "/" + doctorID + ".jpg";
             FileStream source = null;
             if (File.Exists(imgUrl))
             {

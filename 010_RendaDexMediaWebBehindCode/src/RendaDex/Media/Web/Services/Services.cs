@@ -81,6 +81,7 @@ namespace RendaDex.Media.Web.Services
         /// </summary>
         /// <param name="xmlDepartment">接口参数</param>
         /// <returns>响应结果（详细参见注释）</returns>
+        [WebMethod(Description = "同步医院接口")]
         public string Hospital(string xmlDepartment)
         {
             nlog.Info("进入第三方his医院院区接口的调用：" + xmlDepartment);
