@@ -162,12 +162,14 @@ namespace RendaDex.Media.Tests
             var employees = new JArray(new JObject { ["EmployeeID"] = code, ["EmployeeCode"] = code, ["EmployeeName"] = "Doctor " + code, ["DepartmentID"] = dept });
             using (var web = new WebClientSession())
             {
-                web.Text("sw.aspx", "responderID", "Employee", "action", "InsertEmployeeList", "EmployeeList", employees.ToString());
+                Assert.Equal("true", web.Text("sw.aspx", "responderID", "Employee", "action", "InsertEmployeeList", "EmployeeList", employees.ToString()));
+                employees[0]["EmployeeName"] = "Doctor B " + code;
+                Assert.Equal("true", web.Text("sw.aspx", "responderID", "Employee", "action", "UpdateEmployeeList", "EmployeeList", employees.ToString()));
                 JArray all = JArray.Parse(web.Text("sw.aspx", "responderID", "Employee", "action", "GetAllEmployee"));
-                Assert.Equal("Doctor " + code, (string)all.Single(e => (string)e["employeeID"] == code)["employeeName"]);
+                Assert.Equal("Doctor B " + code, (string)all.Single(e => (string)e["employeeID"] == code)["employeeName"]);
                 Assert.Contains(JArray.Parse(web.Text("sw.aspx", "responderID", "Employee", "action", "GetDepartmentList")), d => (string)d["value"] == dept);
 
-                web.Text("sw.aspx", "responderID", "Employee", "action", "DeleteEmployeeList", "EmployeeList", employees.ToString());
+                Assert.Equal("true", web.Text("sw.aspx", "responderID", "Employee", "action", "DeleteEmployeeList", "EmployeeList", employees.ToString()));
                 Assert.DoesNotContain(JArray.Parse(web.Text("sw.aspx", "responderID", "Employee", "action", "GetAllEmployee")), e => (string)e["employeeID"] == code);
             }
         }
@@ -211,6 +213,8 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("A001", web.Text("sw.aspx", "responderID", "QueueHelp", "action", "OverNumber", "DeviceId", device));
             }
             Assert.Equal(new[] { "Name " + p1 }, Names(Screen("QueueHelp", "OverNumberExt", "DeviceId", device)["passPatients"]));
+            Sql("update `hwg_queue` set `Sex` = '女' where `PatiInfoID` = @p0", p3);
+            Assert.Equal(new[] { "Name " + p3 }, Names(Screen("QueueHelp", "styleJ", "DeviceId", device)["patientList"], "patiName"));
         }
 
         [Fact]
@@ -320,6 +324,9 @@ namespace RendaDex.Media.Tests
             JToken[] all = Screen("hwgqueuemonitoring", "findallsimple")["second"].ToArray();
             Assert.Equal(1, (int)all.Single(t => (string)t["id"] == id)["n1"]);
             Assert.All(all.Where(t => (string)t["id"] != id), t => Assert.Equal(0, (int)t["n1"]));
+            Assert.True((bool)Screen("hwgqueuemonitoring", "save", "data", new JObject { ["ID"] = id, ["C1"] = name, ["Content"] = layout.ToString() }.ToString())["first"]);
+            Assert.True((bool)Screen("hwgqueuemonitoring", "save", "data", new JObject { ["ID"] = id, ["C1"] = name + "b", ["Content"] = layout.ToString() }.ToString())["first"]);
+            Assert.Equal(1, (int)Screen("hwgqueuemonitoring", "findallsimple")["second"].Single(t => (string)t["id"] == id)["n1"]);
 
             Assert.True((bool)Screen("hwgqueuemonitoring", "delete", "ids", new JArray(id).ToString())["first"]);
             Assert.DoesNotContain(Screen("hwgqueuemonitoring", "findallsimple")["second"], t => (string)t["id"] == id);
@@ -368,6 +375,7 @@ namespace RendaDex.Media.Tests
             Assert.Equal(1, (int)Hwg("BaseService", "Operation_xml", "Operation_xml", "<ops><op code=\"" + Unique("O") + "\" departmentCode=\"" + dept + "\" patiName=\"Op\" roomName=\"OR1\" operTime=\"09:00\" state=\"ready\"/></ops>")["data"]);
             Assert.Equal(1, (int)Hwg("BaseService", "Operation_json", "Operation_json", new JArray(new JObject { ["code"] = Unique("O"), ["departmentCode"] = dept, ["patiName"] = "Op2" }).ToString())["data"]);
             Assert.Equal("Renamed", (string)Sql("select `DepartmentName` from `hwg_department` where `DepartmentID` = @p0", dept));
+            Assert.Equal("00", (string)Hwg("ThirdBaseService", "Hospital", "xmlDepartment", "<h><Hospital code=\"" + Unique("H") + "\" name=\"Main\"/></h>")["code"]);
 
             // A patient registered by the HIS waits once checked in (by WeChat, or at a face terminal).
             Hwg("ThirdBaseService", "GetMedicalTechnologyQueue", "callJsonStr", new JArray(
@@ -409,6 +417,22 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("01", (string)reply["code"]);
                 Assert.Equal("no patient waiting", (string)reply["message"]);
             }
+        }
+
+        [Fact]
+        public void DoctorsPicture_UploadedBySoap_IsDownloaded()
+        {
+            string doctor = Unique("E");
+            byte[] picture = Encoding.ASCII.GetBytes("picture of " + doctor);
+            string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><UploadFile xmlns=\"http://tempuri.org/\"><fs>"
+                + Convert.ToBase64String(picture) + "</fs><folderName></folderName><uploadFolder>/opt/resources/picture/</uploadFolder><fileKey>" + doctor + ".jpg</fileKey><fileValue></fileValue></UploadFile></soap:Body></soap:Envelope>";
+            var content = new StringContent(envelope, Encoding.UTF8, "text/xml");
+            content.Headers.Add("SOAPAction", "\"http://tempuri.org/UploadFile\"");
+            using (var web = new WebClientSession())
+            {
+                Assert.Contains("<UploadFileResult>true</UploadFileResult>", web.Post("Services/HWGService.asmx", content));
+            }
+            Assert.Equal(picture, Convert.FromBase64String(Service("HWGService", "DownloadFile", "doctorID", doctor)));
         }
 
         [Fact]

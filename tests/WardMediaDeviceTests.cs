@@ -137,6 +137,14 @@ namespace RendaDex.Media.Tests
             Sql("insert into wmtvmodulegroupref (Id, GroupId, ModuleId, OrderNo) values (@p0, @p1, 'wmtvmodule-vod', 1), (@p2, @p1, 'wmtvmodule-live', 2)", Guid.NewGuid().ToString(), group, Guid.NewGuid().ToString());
             Sql("insert into wmtvmodulegrouptv (Id, GroupId, TelevisionId) select @p0, @p1, Id from player where DeviceId = @p2", Guid.NewGuid().ToString(), group, t[2]);
             Assert.Equal(new[] { "vod", "live" }, Device("WardMediaModule", "getModuleList", "DeviceId", t[2])["second"]["moduleList"].Select(m => (string)m["moduleCode"]));
+
+            // The ward's other terminal, with no group of its own, gets the ward's group before a default group bound to another device.
+            string ward = Guid.NewGuid().ToString();
+            Sql("update wmtvmodulegroup set IsDefault = '1' where Id = @p0", group);
+            Sql("insert into wmtvmodulegroup (Id, Name, IsDefault, WardCode) values (@p0, @p1, '0', @p2)", ward, Unique("mg"), t[0]);
+            Sql("insert into wmtvmodulegroupref (Id, GroupId, ModuleId, OrderNo) values (@p0, @p1, 'wmtvmodule-live', 1)", Guid.NewGuid().ToString(), ward);
+            Assert.Equal(new[] { "live" }, Device("WardMediaModule", "getModuleList", "DeviceId", t[3])["second"]["moduleList"].Select(m => (string)m["moduleCode"]));
+            Sql("update wmtvmodulegroup set IsDefault = '0' where Id = @p0", group);
         }
 
         [Fact]

@@ -644,6 +644,7 @@ namespace RendaDex.Media.Tests
                 JObject room = (JObject)Call(admin, "WmAreaResponder", "getallwmwardroominfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single();
                 Assert.Equal("305", (string)room["orderNo"]);
                 Assert.True((bool)Call(admin, "WmAreaResponder", "addwmwardbedinfo", "data", new JObject { ["WardCode"] = ward, ["Bed"] = "305-1", ["OrderNo"] = "1" }.ToString())["first"]);
+                Assert.Equal("同一个病区床号不允许重复", (string)Call(admin, "WmAreaResponder", "addwmwardbedinfo", "data", new JObject { ["WardCode"] = ward, ["Bed"] = "305-1" }.ToString())["fourth"]);
                 string bedId = (string)Call(admin, "WmAreaResponder", "getallwmwardbedinfo", "start", "0", "limit", "10", "wardCode", ward)["second"].Single()["id"];
                 Assert.True((bool)Call(admin, "WmAreaResponder", "modifywmwardroombedref", "wardCode", ward, "bedIds", new JArray(bedId).ToString(), "data", new JObject { ["Id"] = room["id"] }.ToString())["first"]);
                 Assert.Equal("305", (string)Call(admin, "WmAreaResponder", "getallwmwardbedinfo", "start", "0", "limit", "10", "wardCode", ward)["second"][0]["roomName"]);

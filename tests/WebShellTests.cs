@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.Linq;
+using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -68,6 +70,57 @@ namespace RendaDex.Media.Tests
 
                 string paths = web.Text("sw.aspx", "responderID", "path", "action", "getall");
                 Assert.Contains("resources", paths);
+            }
+        }
+
+        /// <summary>A picture the shell draws (a PNG), asked for as the logged-in admin.</summary>
+        private static Bitmap Picture(params string[] fields)
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.True(web.Login());
+                if (fields[1] == "elementBackground") fields = new[] { "responderID", "cachedPicture", "id", (string)web.Json("sw.aspx", fields)["second"] };
+                HttpResponseMessage answer = web.Send("sw.aspx", fields);
+                Assert.Equal("image/png", answer.Content.Headers.ContentType.MediaType);
+                return new Bitmap(answer.Content.ReadAsStreamAsync().Result);
+            }
+        }
+
+        private static bool Drawn(Bitmap bitmap)
+        {
+            return Enumerable.Range(0, bitmap.Width).Any(x => Enumerable.Range(0, bitmap.Height).Any(y => bitmap.GetPixel(x, y).A > 0));
+        }
+
+        [Fact]
+        public void TextPreview_IsAPictureOfTheSizeAsked_WithTheTextDrawn()
+        {
+            using (Bitmap preview = Picture("responderID", "preview", "action", "text", "text", "Hello", "width", "200", "height", "50"))
+            {
+                Assert.Equal(new Size(200, 50), preview.Size);
+                Assert.True(Drawn(preview));
+            }
+        }
+
+        [Fact]
+        public void TitleImages_OfTheModulesAndTheLoginPage_AreDrawn()
+        {
+            using (Bitmap module = Picture("responderID", "titleImage", "name", "module"))
+            using (Bitmap login = Picture("responderID", "titleImage", "name", "login"))
+            {
+                Assert.Equal(new Size(1200, 38), module.Size);
+                Assert.Equal(new Size(1200, 125), login.Size);
+            }
+        }
+
+        [Fact]
+        public void LinkedElementBackground_ShowsItsProgram()
+        {
+            string program = Guid.NewGuid().ToString();
+            WardMediaTests.Sql("insert into program (Id, Name, State) values (@p0, 'Linked program', 'n')", program);
+            using (Bitmap background = Picture("responderID", "elementBackground", "type", "linked", "width", "300", "height", "200", "data", new JObject { ["programId"] = program }.ToString()))
+            {
+                Assert.Equal(new Size(300, 200), background.Size);
+                Assert.True(Drawn(background));
             }
         }
     }
