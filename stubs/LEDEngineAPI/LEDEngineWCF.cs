@@ -116,7 +116,7 @@ namespace LEDEngineAPI
         }
 
         /// <summary>
-        /// tasks: a JSON array of {Led, Program, Time}; replaces the tasks kept.
+        /// tasks: a JSON array of {Led, Program, Time} (any case); replaces the tasks kept.
         /// </summary>
         public bool SetTimingProgram(out string msg, string tasks)
         {
@@ -129,7 +129,7 @@ namespace LEDEngineAPI
                 timers.Clear();
                 foreach (var row in rows)
                 {
-                    TimeSpan due = (DateTime)row["Time"] - DateTime.Now;
+                    TimeSpan due = (DateTime)Field(row, "Time") - DateTime.Now;
                     timers.Add(new Timer(_ => RunTimingTask(row), null, due < TimeSpan.Zero ? TimeSpan.Zero : due, Timeout.InfiniteTimeSpan));
                 }
             }
@@ -145,15 +145,20 @@ namespace LEDEngineAPI
             }
         }
 
+        private static Newtonsoft.Json.Linq.JToken Field(Newtonsoft.Json.Linq.JToken row, string name)
+        {
+            return ((Newtonsoft.Json.Linq.JObject)row).GetValue(name, StringComparison.OrdinalIgnoreCase);
+        }
+
         private void RunTimingTask(Newtonsoft.Json.Linq.JToken task)
         {
             try
             {
-                string msg, led = (string)task["Led"], program = (string)task["Program"];
+                string msg, led = (string)Field(task, "Led"), program = (string)Field(task, "Program");
                 bool done = AddProgram(out msg, led, program, null);
                 string url = ConfigurationManager.AppSettings["LEDEngineDBService"];
                 if (!string.IsNullOrEmpty(url))
-                    new DBService { Url = url }.LEDSend(Value(program, "Id"), Value(led, "DeviceId"), Value(program, "Name"), "timing", "checked", (DateTime)task["Time"], DateTime.Now, done ? "success" : msg);
+                    new DBService { Url = url }.LEDSend(Value(program, "Id"), Value(led, "DeviceId"), Value(program, "Name"), "timing", "checked", (DateTime)Field(task, "Time"), DateTime.Now, done ? "success" : msg);
             }
             catch (Exception ex)
             {
