@@ -26,6 +26,7 @@ mkdir -p "$STATE"
 CFG=015_RendaDexMediaServer/App_Data/ServerConfiguration.xml
 IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
-ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" >"$STATE/terminal-$ID.log" 2>&1 &
+WOL=$(sed -n 's:.*<WakeOnLanPort>\(.*\)</WakeOnLanPort>.*:\1:p' "$CFG")
+ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" $WOL >"$STATE/terminal-$ID.log" 2>&1 &
 echo $! >"$PIDFILE"
 echo "Terminal $ID beats to $IP:$PORT (log: $STATE/terminal-$ID.log)"

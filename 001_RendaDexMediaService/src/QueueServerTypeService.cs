@@ -141,8 +141,8 @@ namespace RendaDex.Media.Service
 
 
         /// <summary>
-        /// Returns true only when a type is found for the name and the model's TypeName is empty or
-        /// differs from the found type's TypeName. In every other case it returns false.
+        /// Returns true only when a type is found for the name and the model's TypeID is empty or
+        /// differs from the found type's TypeID. In every other case it returns false.
         /// </summary>
         public bool ExistTypeName(queueservertype model)
         {
@@ -152,7 +152,7 @@ namespace RendaDex.Media.Service
                 queueservertype type = queueEngine.TryGetqueueservertypeByTypeName(model.TypeName);
                 if (type != null)
                 {
-                    if (string.IsNullOrEmpty(model.TypeName) || type.TypeName != model.TypeName)
+                    if (string.IsNullOrEmpty(model.TypeID) || type.TypeID != model.TypeID)
                     {
                         return true;
                     }

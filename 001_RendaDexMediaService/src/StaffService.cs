@@ -101,6 +101,9 @@ namespace RendaDex.Media.Service
                     user.Photo = b;
                     using (var engine = QueueEngine)
                     {
+                        EngineHelper.queueuser old = engine.TryGetqueueuserByUserID(user.UserID);
+                        user.PhotoHash = old.PhotoHash;
+                        user.C1 = old.C1;
                         engine.SavequeueuserByUserID(user);
                     }
 

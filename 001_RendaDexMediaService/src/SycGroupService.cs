@@ -67,6 +67,7 @@ namespace RendaDex.Media.Service
                     {
                         for (int i = 0; i < models.Count; i++)
                         {
+                            models[i].Name = groupId;
                             sycGroupDAO.SaveSycGroup(models[i], conn);
                         }
 

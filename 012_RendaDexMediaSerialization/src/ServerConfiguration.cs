@@ -235,6 +235,11 @@ namespace RendaDex.Media.Serialization
         }
         #endregion
 
+        /// <summary>
+        /// The UDP port that the Wake-on-LAN packets (1401) go to.
+        /// </summary>
+        public int WakeOnLanPort { get; set; }
+
 
         [XmlIgnore]
         public string WebIP4Server
@@ -319,6 +324,7 @@ namespace RendaDex.Media.Serialization
             this.InternalIP = string.Empty;
             this.InternalPort = 0;
             #endregion
+            this.WakeOnLanPort = 9;
         }
 
         /// <summary>

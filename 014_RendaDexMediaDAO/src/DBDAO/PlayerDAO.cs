@@ -410,7 +410,7 @@ namespace RendaDex.Media.DBDAO
             string[] v = values.Split('$');
             SetState(new List<Tuple<string, uint, sbyte, DateTime>> { Tuple.Create(v[0], uint.Parse(v[1]), sbyte.Parse(v[2]),
                 DateTime.ParseExact(v[3], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)) }, connection);
-            return true;
+            return Count(connection, "select count(1) from `player` where `DeviceId` = @deviceId", P("@deviceId", v[0])) > 0;
         }
 
         public void SetVariation(List<string> deviceIds, int variation, DbConnection connection)

@@ -1,6 +1,6 @@
 // Stand-in for a player terminal (a device, not part of this project): it beats to the media
 // server by UDP with its device id and answers each 301 transit datagram with a 302
-// TransitResponseModel, logging each request it got.
+// TransitResponseModel, logging each request it got and each Wake-on-LAN packet it gets.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -14,9 +14,10 @@ using RendaDex.Media.Serialization;
 namespace RendaDex.Media.Stubs.Terminal
 {
     /// <summary>
-    /// Terminal.exe deviceId serverIP[:port] — beats every 5 s, answers transits: Flag 1, Content
+    /// Terminal.exe deviceId serverIP[:port] [wakeOnLanPort] — beats every 5 s, answers transits: Flag 1, Content
     /// the volume for 501/502 (a content "n" or "left|right" sets it to n / left), a blank picture in Data for 101
-    /// (screenshot), "true" for 50001/50003 (gate opened/closed), empty for the others. One log line per request on standard output.
+    /// (screenshot), "true" for 50001/50003 (gate opened/closed), empty for the others. One log line per request on standard output,
+    /// and one per datagram on the Wake-on-LAN port (default 9): "wake MAC=.. bytes=..".
     /// </summary>
     public static class Program
     {
@@ -43,6 +44,16 @@ namespace RendaDex.Media.Stubs.Terminal
                     try { udp.Send(beat, beat.Length, server); }
                     catch (SocketException ex) { Log("beat failed: {0}", ex.Message); }
                     Thread.Sleep(5000);
+                }
+            }) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                UdpClient wake = new UdpClient(new IPEndPoint(IPAddress.Any, args.Length > 2 ? int.Parse(args[2]) : 9));
+                while (true)
+                {
+                    IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] packet = wake.Receive(ref sender);
+                    Log("wake MAC={0} bytes={1} from {2}", packet.Length < 12 ? "" : BitConverter.ToString(packet, 6, 6), packet.Length, sender);
                 }
             }) { IsBackground = true }.Start();
 

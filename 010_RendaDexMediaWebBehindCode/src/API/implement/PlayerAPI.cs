@@ -362,7 +362,10 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             if (SystemUserConfiguration.HasAccount(account))
             {
                 validated = SystemUserConfiguration.Validate(account, password);
-                validated.Name = this.Translate(validated.Name);
+                if (null != validated)
+                {
+                    validated.Name = this.Translate(validated.Name);
+                }
             }
             else
             {

@@ -314,6 +314,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 allError.Append("<br/>");
                 allError.Append(winError.ToString());
                 allError.Append("<br/>");
+                allError.Append(printError.ToString());
+                allError.Append("<br/>");
 
                 rm.First = true;
                 rm.Second = allError.ToString();

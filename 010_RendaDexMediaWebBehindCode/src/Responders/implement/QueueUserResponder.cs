@@ -145,7 +145,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 QueueUserService service = ServiceManager.GetByType(typeof(QueueUserService)) as QueueUserService;
                 var result = service.GetByUserID(userid);
-                result.C1 = Encoding.UTF8.GetString(result.Photo);
+                result.C1 = Encoding.UTF8.GetString(result.Photo ?? new byte[0]);
                 result.Photo = new byte[0];
                 resultData.First = true;
                 resultData.Second = result;
@@ -200,7 +200,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 else
                 {
                     var oldObj = service.GetByUserID(obj.UserID);
-                    if (Encoding.UTF8.GetString(oldObj.Photo) != photostr)
+                    if (Encoding.UTF8.GetString(oldObj.Photo ?? new byte[0]) != photostr)
                     {
                         obj.PhotoHash = DateTime.Now.ToString("yyyyMMddhhmmssff");
                     }

@@ -650,6 +650,7 @@ namespace RendaDex.Media.Web.Services
         }
 
         [WebMethod]
+        [System.Web.Services.Protocols.SoapHeader("Header")]
         public string GetDownloadInfoByDeviceId(string deviceId)
         {
             nlog.Debug("WebService.GetDownloadInfoByDeviceId");

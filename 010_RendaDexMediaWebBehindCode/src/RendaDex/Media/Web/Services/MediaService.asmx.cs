@@ -952,7 +952,6 @@ namespace RendaDex.Media.Web.Services
 
                 var service = ServiceManager.GetByType(typeof(SycGroupService)) as SycGroupService;
                 var result = service.FindSyncMedicalPlayersByDeviceId(deviceId);
-                var players = new List<object>();
                 if (result == null)
                 {
                     rm.First = false;
@@ -971,7 +970,6 @@ namespace RendaDex.Media.Web.Services
                             continue;
                         }
                     }
-                    rm.Second = players;
                 }
             }
             catch (Exception ex)
