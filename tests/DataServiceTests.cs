@@ -193,6 +193,22 @@ namespace RendaDex.Media.Tests
             Assert.Equal(0, Convert.ToInt32(Sql("select `State` from `player` where `DeviceId` = @d", "@d", device)));
             Assert.Equal("true", Service("SetPlayerState", "values", device + "$1$1$2026-01-01 00:00:00").Value);
             Assert.Equal(1, Convert.ToInt32(Sql("select `State` from `player` where `DeviceId` = @d", "@d", device)));
+            Assert.Equal("false", Service("SetPlayerState", "values", Unique("NONE-") + "$1$1$2026-01-01 00:00:00").Value);
+        }
+
+        [Fact]
+        public void GetDownloadInfoByDeviceId_ReadsThePlayersSecurityHeader_AndAsksTheTerminal()
+        {
+            const string ns = "http://www.mediaservice.example";
+            int mark = TerminalLog().Length;
+            var envelope = new XDocument(new XElement(XName.Get("Envelope", "http://schemas.xmlsoap.org/soap/envelope/"),
+                new XElement(XName.Get("Header", "http://schemas.xmlsoap.org/soap/envelope/"), new XElement(XName.Get("SecurityHeader", ns))),
+                new XElement(XName.Get("Body", "http://schemas.xmlsoap.org/soap/envelope/"), new XElement(XName.Get("GetDownloadInfoByDeviceId", ns), new XElement(XName.Get("deviceId", ns), Device)))));
+            var content = new System.Net.Http.StringContent(envelope.ToString(), System.Text.Encoding.UTF8, "text/xml");
+            content.Headers.Add("SOAPAction", "\"" + ns + "/GetDownloadInfoByDeviceId\"");
+            string answer = XDocument.Parse(new WebClientSession().Post("Services/DBService.asmx", content)).Descendants(XName.Get("GetDownloadInfoByDeviceIdResult", ns)).Single().Value;
+            Assert.Contains("\"first\": true", answer);
+            Assert.Contains("TransitType=212", TerminalLog().Substring(mark));
         }
     }
 }

@@ -38,6 +38,7 @@ namespace RendaDex.Media.Tests
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert into `player` (`Id`,`Name`,`DeviceId`,`CreateTime`,`State`) values ('terminal-01','Terminal 01',@device,now(),1) on duplicate key update `Name` = 'Terminal 01', `State` = 1", DbHelper.MakeInParameter("@device", Device));
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `group` (`Id`,`Name`,`Code`,`ParentId`) values ('terminal-01-group','Terminals',@code,'')", DbHelper.MakeInParameter("@code", GroupCode));
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `groupplayerref` select 'terminal-01-ref', `Id`, 'terminal-01-group' from `player` where `DeviceId` = @device", DbHelper.MakeInParameter("@device", Device));
+                DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `playerattribute` values ('terminal-01-mac','terminal-01','MAC','00:11:22:AA:BB:CC',null),('terminal-01-ip','terminal-01','player_local_ip','10.77.0.2',null)");
             }
         }
 
@@ -192,7 +193,7 @@ namespace RendaDex.Media.Tests
                 Assert.False((bool)web.Json("sw.aspx", "responderID", "sycgroup", "action", "addsycgroup", "groupName", name)["first"]);
                 string group = (string)((JArray)web.Json("sw.aspx", "responderID", "sycgroup", "action", "findallsycgroup")["second"]).Single(g => (string)g["name"] == name)["tagKey"];
                 string a = Unique("a-"), b = Unique("b-");
-                var members = new JArray(new JObject { ["name"] = group, ["value"] = a }, new JObject { ["name"] = group, ["value"] = b });
+                var members = new JArray(new JObject { ["value"] = a }, new JObject { ["value"] = b });
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "sycgroup", "action", "addsycgroupdetail", "groupId", group, "data", members.ToString())["first"]);
                 Assert.False((bool)web.Json("sw.aspx", "responderID", "sycgroup", "action", "addsycgroupdetail", "groupId", group, "data", new JArray(members[0]).ToString())["first"]);
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "sycgroup", "action", "setmaster", "groupId", group, "deviceId", b)["first"]);
@@ -201,6 +202,7 @@ namespace RendaDex.Media.Tests
                 var states = ((JArray)web.Json("sw.aspx", "responderID", "sycgroup", "action", "findplayersbydeviceId", "deviceId", b)["second"])
                     .ToDictionary(m => (string)m["deviceId"], m => (string)m["state"]);
                 Assert.Equal(new Dictionary<string, string> { { a, "m" }, { b, "b" } }, states);
+                Assert.Equal(a, (string)Service("FindSyncMedicalPlayersByDeviceId", "deviceId", b)["second"]);
                 Assert.Equal(2, (int)web.Json("sw.aspx", "responderID", "sycgroup", "action", "findplayerpagebygroupid", "groupId", group, "start", "0", "limit", "10")["third"]);
             }
         }
@@ -264,7 +266,7 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
-        public void PlayerApi_GivesTheTreeAndTerminalInfo_AndSetsTheVolume_WithAToken()
+        public void PlayerApi_GivesTheTreeAndTerminalInfo_AndSetsTheVolume_AndWakesTheTerminal_WithAToken()
         {
             using (var web = Admin())
             {
@@ -285,6 +287,9 @@ namespace RendaDex.Media.Tests
                     Assert.Equal("33", (string)api(new[] { "command", "setvolume", "deviceId", Device, "left", "33", "right", "30" })["data"]);
                     Assert.Equal("33", (string)api(new[] { "command", "getvolume", "deviceId", Device })["data"]);
                     Assert.Contains("TransitType=501 Content=33|30", LoggedSince(mark));
+                    Assert.Equal("error in account or password", (string)api(new[] { "command", "getuserterminaltree", "account", "admin", "password", "wrong" })["errorMsg"]);
+                    Assert.Equal("0", (string)api(new[] { "command", "startup", "terminalId", Device })["errorCode"]);
+                    Assert.Contains("wake MAC=00-11-22-AA-BB-CC bytes=102", LoggedSince(mark));
                 }
                 finally
                 {

@@ -113,6 +113,8 @@ namespace RendaDex.Media.Tests
             {
                 var c = NewCounter(web);
                 Assert.Equal(c.TypeId, (string)Ok(Sw(web, "queueservertype", "getbywinid", "winID", c.WinId))["second"].Single()["typeID"]);
+                Assert.Equal("TypeName is exist", (string)Sw(web, "queueservertype", "save", "data", new JObject { ["TypeName"] = c.TypeName }.ToString())["fourth"]);
+                Ok(Sw(web, "queueservertype", "save", "data", new JObject { ["TypeID"] = c.TypeId, ["TypeName"] = c.TypeName, ["Prefix"] = c.Prefix }.ToString()));
                 Assert.Equal(c.Account, (string)Ok(Sw(web, "queueuser", "getbywinid", "winID", c.WinId))["second"].Single()["account"]);
                 Assert.Equal(c.WinNumber, (string)Ok(Sw(web, "queuewin", "getwinbydeviceid", "deviceId", c.WinNumber + "-pad"))["second"].Single()["winNumber"]);
 
@@ -224,6 +226,7 @@ namespace RendaDex.Media.Tests
                 string all = (string)Ok(Sw(web, "queuedebug", "checkall"))["second"];
                 Assert.Contains("以下窗口没有绑定业务", all);
                 Assert.Contains(lone, all);
+                Assert.Contains("打印配置", all);
 
                 string test = (string)Ok(Sw(web, "queuedebug", "checktaketicket", "typeid", c.TypeId, "time", "2026-01-05 09:00:00"))["second"];
                 Assert.Contains("所取号码为: " + c.Prefix + "001", test);
@@ -269,7 +272,9 @@ namespace RendaDex.Media.Tests
                 var staff = Ok(Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "pw1", "deviceId", c.WinNumber + "-pad"))["second"];
                 Assert.Equal(c.UserId, (string)staff["item1"]);
                 Assert.False((bool)Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "bad")["first"]);
+                string hash = (string)Ok(Sw(web, "queueuser", "getbyuserid", "userid", c.UserId))["second"]["photoHash"];
                 Ok(Sw(web, "EvaluateResponder", "modifypassword", "account", c.Account, "pwd", "pw1", "newPwd", "pw2", "newPwdConfirm", "pw2"));
+                Assert.Equal(hash, (string)Ok(Sw(web, "queueuser", "getbyuserid", "userid", c.UserId))["second"]["photoHash"]);
                 Assert.Equal(c.Account, (string)Ok(Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "pw2"))["second"]["item2"]);
 
                 Ok(Sw(web, "EvaluateResponder", "evaluate", "account", c.Account, "ticket", ticket, "score", "5", "scoretext", "Satisfied", "counterno", c.WinNumber));
@@ -334,7 +339,9 @@ namespace RendaDex.Media.Tests
                 var type = Ok(Sw(web, "queueservertype", "findpage", "typeName", c.TypeName, "limit", "10"))["second"].Single();
                 Assert.NotEqual(c.TypeId, (string)type["typeID"]);
                 Assert.Equal(c.TypeId, (string)type["c1"]);
-                Assert.Equal(c.Account, (string)Ok(Sw(web, "queueuser", "findpage", "account", c.Account, "limit", "10"))["second"].Single()["c1"]);
+                var staff = Ok(Sw(web, "queueuser", "findpage", "account", c.Account, "limit", "10"))["second"].Single();
+                Assert.Equal(c.Account, (string)staff["c1"]);
+                Ok(Sw(web, "queueuser", "getbyuserid", "userid", (string)staff["userID"]));
 
                 Assert.Equal(0, (int)Ok(Sw(web, "queuesync", "sync", "syncAddress", address, "authcode", "wrong"))["second"]["staffRows"]);
             }
