@@ -27,7 +27,8 @@ CFG=015_RendaDexMediaServer/App_Data/ServerConfiguration.xml
 IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
 WEB="http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx"
-ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" "$WEB" >"$STATE/terminal-$ID.log" 2>&1 &
+WOL=$(sed -n 's:.*<WakeOnLanPort>\(.*\)</WakeOnLanPort>.*:\1:p' "$CFG")
+ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" "$WEB" $WOL >"$STATE/terminal-$ID.log" 2>&1 &
 echo $! >"$PIDFILE"
 for _ in $(seq 30); do grep -q "regist" "$STATE/terminal-$ID.log" && break; sleep 1; done
 echo "Terminal $ID beats to $IP:$PORT (log: $STATE/terminal-$ID.log)"

@@ -239,6 +239,11 @@ namespace RendaDex.Media.Serialization
         public string WeatherSourceURL { get; set; }
         #endregion
 
+        /// <summary>
+        /// The UDP port that the Wake-on-LAN packets (1401) go to.
+        /// </summary>
+        public int WakeOnLanPort { get; set; }
+
 
         [XmlIgnore]
         public string WebIP4Server
@@ -323,6 +328,7 @@ namespace RendaDex.Media.Serialization
             this.InternalIP = string.Empty;
             this.InternalPort = 0;
             #endregion
+            this.WakeOnLanPort = 9;
         }
 
         /// <summary>

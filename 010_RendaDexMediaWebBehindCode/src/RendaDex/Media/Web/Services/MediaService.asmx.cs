@@ -1055,7 +1055,6 @@ namespace RendaDex.Media.Web.Services
 
                 var service = ServiceManager.GetByType(typeof(SycGroupService)) as SycGroupService;
                 var result = service.FindSyncMedicalPlayersByDeviceId(deviceId);
-                var players = new List<object>();
                 if (result == null)
                 {
                     rm.First = false;
@@ -1074,7 +1073,6 @@ namespace RendaDex.Media.Web.Services
                             continue;
                         }
                     }
-                    rm.Second = players;
                 }
             }
             catch (Exception ex)
