@@ -37,7 +37,7 @@ namespace RendaDex.Media.Tests
                 cn.Open();
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `group` (`Id`,`Name`,`Code`,`ParentId`) values ('terminal-01-group','Terminals',@code,'')", DbHelper.MakeInParameter("@code", GroupCode));
                 DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `groupplayerref` select 'terminal-01-ref', `Id`, 'terminal-01-group' from `player` where `DeviceId` = @device", DbHelper.MakeInParameter("@device", Device));
-                DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `playerattribute` values ('terminal-01-mac','terminal-01','MAC','00:11:22:AA:BB:CC',null),('terminal-01-ip','terminal-01','player_local_ip','10.77.0.2',null)");
+                DbHelper.ExecuteNonQuery(cn, CommandType.Text, "insert ignore into `playerattribute` select concat(`Id`, a.n), `Id`, a.n, a.v, null from `player`, (select 'MAC' n, '00:11:22:AA:BB:CC' v union all select 'player_local_ip', '10.77.0.2') a where `DeviceId` = @device", DbHelper.MakeInParameter("@device", Device));
             }
         }
 
