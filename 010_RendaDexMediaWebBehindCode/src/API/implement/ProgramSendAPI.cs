@@ -56,7 +56,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                    if (apiModel.DisplayRow <= 1)
                         {
                             string xmlProgram = "<element id=\"" + Guid.NewGuid() + "\" type=\"container\" layout=\"absolute\" width=\"32\" height=\"16\" zoomRate=\"3\">" +
-                                             "<element id=\"" + Guid.NewGuid() + "\" type=\"singletext\" left=\"12\" top=\"5\" width=\"10\" height=\"5\" len=\"3600\" layout=\"absolute\" bold=\"false\" italic=\"false\" underline=\"false\" strikeout=\"false\" fontSize=\"12\" fontName=\"宋体\" content=\"" + apiModel.Datas + "\"" +
+                                             "<element id=\"" + Guid.NewGuid() + "\" type=\"singletext\" left=\"12\" top=\"5\" width=\"10\" height=\"5\" len=\"3600\" layout=\"absolute\" bold=\"false\" italic=\"false\" underline=\"false\" strikeout=\"false\" fontSize=\"12\" fontName=\"宋体\" content=\"" + System.Security.SecurityElement.Escape(apiModel.Datas) + "\"" +
                                               " movedirection=\"showDirect\" speed=\"0\" />" +
                                               "</element>";
                             string isSuccess=SendToLED(ledModel, xmlProgram, ref errorMessage);
@@ -112,7 +112,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                     displayStr += strArr[i].ToString() + "&lt;/br&gt;";
 
                     string xmlProgram = "<element id=\"" + Guid.NewGuid() + "\" type=\"container\" layout=\"absolute\" width=\"32\" height=\"16\" zoomRate=\"3\">" +
-                                     "<element id=\"" + Guid.NewGuid() + "\" type=\"singletext\" left=\"12\" top=\"5\" width=\"10\" height=\"5\" len=\"3600\" layout=\"absolute\" bold=\"false\" italic=\"false\" underline=\"false\" strikeout=\"false\" fontSize=\"12\" fontName=\"宋体\" content=\"" + apiModel.Datas + "\"" +
+                                     "<element id=\"" + Guid.NewGuid() + "\" type=\"singletext\" left=\"12\" top=\"5\" width=\"10\" height=\"5\" len=\"3600\" layout=\"absolute\" bold=\"false\" italic=\"false\" underline=\"false\" strikeout=\"false\" fontSize=\"12\" fontName=\"宋体\" content=\"" + System.Security.SecurityElement.Escape(apiModel.Datas) + "\"" +
                                       " movedirection=\"showDirect\" speed=\"0\" />" +
                                       "</element>";
                     string isSuccess = SendToLED(ledModel, xmlProgram, ref errorMessage);

@@ -43,6 +43,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         private void ResponseCachedFile(HttpRequest request, HttpResponse response, string path)
         {
             string fileName = request.MapPath(path);
+            if (string.IsNullOrEmpty(path) || !string.Equals(System.IO.Path.GetExtension(fileName), ".css", System.StringComparison.OrdinalIgnoreCase))
+            {
+                response.StatusCode = 404;
+                return;
+            }
             ServerTool.ProcessCachedFile(fileName, request, response, "text/css");
         }
     }

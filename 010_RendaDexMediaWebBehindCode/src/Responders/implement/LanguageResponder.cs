@@ -11,6 +11,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {
     public class LanguageResponder : BaseResponder, IResponder
     {
+        private static readonly System.Text.RegularExpressions.Regex CallbackNamePattern = new System.Text.RegularExpressions.Regex(@"^[A-Za-z_$][\w$]*(\.[A-Za-z_$][\w$]*)*$");
+
         public string ID
         {
             get
@@ -85,6 +87,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             string jsoncallback = request.Params.Get("callback");
             if (!string.IsNullOrEmpty(jsoncallback))
             {
+                if (!CallbackNamePattern.IsMatch(jsoncallback))
+                {
+                    response.StatusCode = 400;
+                    return;
+                }
                 resultJson = jsoncallback + "(" + resultJson + ")";
             }
 

@@ -109,7 +109,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 string businessTypes = request.Params.Get("businessTypes");
 
                 var programService = ServiceManager.GetByType(typeof(ProgramService)) as ProgramService;
-                var result = programService.FindActionLog(businessTypes, keyword, beginDate, endDate, "");
+                UserModel user = System.Web.HttpContext.Current.Session["USER"] as UserModel;
+                var result = user == null ? new List<ActionLogModel>() : programService.FindActionLog(businessTypes, keyword, beginDate, endDate, SystemUserConfiguration.HasAccount(user.Account) ? "" : user.Name);
 
                 string fileName = "/opt/temp/export/log/" + Guid.NewGuid().ToString("D") + "/";
                 fileName += tr("Action Log") + beginDate.ToString("yyyy-MM-dd").Replace("/", "-") + " ~ " + endDate.ToString("yyyy-MM-dd").Replace("/", "-") + ".csv";

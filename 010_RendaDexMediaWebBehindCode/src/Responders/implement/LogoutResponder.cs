@@ -28,7 +28,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 tourl = request.Params["backurl"].ToString();
             }
-            if (string.IsNullOrEmpty(tourl))
+            if (string.IsNullOrEmpty(tourl) || !IsLocalUrl(request, tourl))
             {
                 response.Redirect("/");
             }
@@ -39,5 +39,40 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         }
 
         #endregion
+
+        /// <summary>
+        /// Rejects control and whitespace characters first, since browsers may strip them and turn
+        /// a harmless-looking value into another target.
+        /// </summary>
+        private static bool IsLocalUrl(HttpRequest request, string url)
+        {
+            foreach (char c in url)
+            {
+                if (char.IsControl(c) || char.IsWhiteSpace(c)) { return false; }
+            }
+            if (url.StartsWith("~/"))
+            {
+                return true;
+            }
+            if (url.StartsWith("/"))
+            {
+                // "//host" and "/\host" are read by browsers as scheme-relative, leaving the site;
+                // a lone "/" is the root.
+                return url.Length == 1 || (url[1] != '/' && url[1] != '\\');
+            }
+            if (url.StartsWith("\\"))
+            {
+                return false;
+            }
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                // Absolute URLs pass only for http or https on the host of the current request,
+                // compared case-insensitively.
+                return (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+                    && string.Equals(uri.Host, request.Url.Host, StringComparison.OrdinalIgnoreCase);
+            }
+            return Uri.TryCreate(url, UriKind.Relative, out uri);
+        }
     }
 }

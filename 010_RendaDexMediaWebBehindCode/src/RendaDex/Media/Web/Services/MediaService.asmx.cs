@@ -67,7 +67,7 @@ namespace RendaDex.Media.Web.Services
                 var ip = HttpContext.Current.Request.UserHostAddress;
                 if (ip.IndexOf("127.0.0.1", StringComparison.CurrentCultureIgnoreCase) >= 0 ||
                     ip.IndexOf("localhost", StringComparison.CurrentCultureIgnoreCase) >= 0 ||
-                    ip.IndexOf("::1", StringComparison.CurrentCultureIgnoreCase) >= 0)
+                    string.Equals(ip, "::1", StringComparison.CurrentCultureIgnoreCase))
                         return true;
 
                 if (Header != null)
