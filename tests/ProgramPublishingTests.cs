@@ -314,6 +314,54 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void ElementBackground_DrawsATicketButtonsPicture_AndATextsName()
+        {
+            using (var web = Admin())
+            {
+                string file = Path.Combine(Path.GetTempPath(), Unique("red") + ".png");
+                using (var red = new Bitmap(40, 40))
+                {
+                    using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+                    red.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                string src = (string)JObject.Parse(web.Upload("sw.aspx", new[] { file }, "responderID", "upload", "action", "upload"))["second"];
+                Func<string, JObject, Bitmap> draw = (type, data) =>
+                {
+                    JObject made = web.Json("sw.aspx", "responderID", "elementBackground", "type", type, "width", "200", "height", "100", "data", data.ToString());
+                    Assert.True((bool)made["first"]);
+                    return new Bitmap(web.Send("sw.aspx", "responderID", "cachedPicture", "id", (string)made["second"]).Content.ReadAsStreamAsync().Result);
+                };
+                using (Bitmap button = draw("taketicketbutton", new JObject { ["items"] = new JArray(new JObject { ["src"] = src }) }))
+                {
+                    Assert.Equal(Color.Red.ToArgb(), button.GetPixel(150, 80).ToArgb());
+                }
+                var item = new JObject { ["content"] = "Named", ["font"] = "DejaVu Sans", ["bold"] = "false", ["italic"] = "false", ["underline"] = "false",
+                    ["strikeout"] = "false", ["transparent"] = "false", ["fontsize"] = "30", ["forecolor"] = "16711680", ["backcolor"] = "255" };
+                using (Bitmap text = draw("text", new JObject { ["name"] = "Named", ["items"] = new JArray(item) }))
+                {
+                    Assert.Contains(Enumerable.Range(0, 200).SelectMany(x => Enumerable.Range(0, 100).Select(y => text.GetPixel(x, y).ToArgb())), c => c == Color.Blue.ToArgb());
+                }
+            }
+        }
+
+        [Fact]
+        public void ProgramSendRead_FiltersByPriorityAndDeviceIds()
+        {
+            using (var web = Admin())
+            {
+                string programId = (string)CreateProgram(web, Unique("prog"), ProgramJson("text"))["id"];
+                string[] devices = { AddPlayer(), AddPlayer(), AddPlayer() };
+                var sends = new JArray(devices.Select((d, i) => new JObject { ["ProgramId"] = programId, ["Name"] = "Send", ["DeviceId"] = d, ["Type"] = "normal", ["Priority"] = i + 1,
+                    ["BeginTime"] = "2026-01-01 00:00:00", ["EndTime"] = "2027-01-01 00:00:00" }));
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "programSendEx", "action", "sendmulti", "autoCheck", "false", "data", sends.ToString())["first"]);
+                Func<JArray, JArray> read = filter => (JArray)web.Json("sw.aspx", "responderID", "programSendEx", "action", "read", "filter", filter.ToString())["second"];
+                var twoDevices = new JObject { ["property"] = "deviceids", ["value"] = new JArray(devices[0], devices[1]).ToString() };
+                Assert.Equal(devices.Take(2).OrderBy(d => d), read(new JArray(twoDevices)).Select(s => (string)s["deviceId"]).OrderBy(d => d));
+                Assert.Equal(new[] { devices[1] }, read(new JArray(twoDevices, new JObject { ["property"] = "priority", ["value"] = "2" })).Select(s => (string)s["deviceId"]));
+            }
+        }
+
+        [Fact]
         public void ProgramAPI_ListsAndPublishes_WithAToken()
         {
             using (var web = Admin())

@@ -64,10 +64,28 @@ namespace RendaDex.Media.Tests
             JObject group = Call(admin, "group", "add", "data", new JObject { ["name"] = Unique("g"), ["parentId"] = "" }.ToString());
             string account = Unique("u");
             Assert.True((bool)Call(admin, "user", "create", "baseInformation", new JObject { ["account"] = account, ["name"] = account, ["password"] = "Abc123!x", ["state"] = "1" }.ToString(),
-                "groupIds", new JArray((string)group["second"]["id"]).ToString(), "roleIds", "[]")["first"]);
-            string userId = (string)((JArray)Call(admin, "user", "getpage", "start", "0", "limit", "10", "name", account)["second"]).Single()["id"];
-            foreach (string ward in wards) Sql("insert into wmwarduserref (Id, UserId, WardCode) values (@p0, @p1, @p2)", Guid.NewGuid().ToString(), userId, ward);
+                "groupIds", new JArray((string)group["second"]["id"]).ToString(), "roleIds", "[]", "wardCodes", new JArray(wards).ToString())["first"]);
             return account;
+        }
+
+        [Fact]
+        public void UserCreatedWithTwoWards_SeesJustThoseWards_AndGetWardNamesThem()
+        {
+            string[] first = AddWard("First"), second = AddWard("Second");
+            AddWard("Third");
+            using (var admin = new WebClientSession())
+            using (var user = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string account = AddUserWithWards(admin, first[0], second[0]);
+                Assert.True(user.Login(account, "Abc123!x"));
+                JArray wards = (JArray)Call(user, "WmWard", "selectward", "start", "0", "limit", "100")["second"];
+                Assert.Equal(new[] { first[0], second[0] }.OrderBy(w => w), wards.Select(w => (string)w["wardCode"]).OrderBy(w => w));
+
+                string userId = (string)((JArray)Call(admin, "user", "getpage", "start", "0", "limit", "10", "name", account)["second"]).Single()["id"];
+                JArray named = (JArray)Call(admin, "user", "getward", "userId", userId)["second"];
+                Assert.Equal(new[] { "First", "Second" }, named.Select(w => (string)w["wardName"]).OrderBy(n => n));
+            }
         }
 
         [Fact]

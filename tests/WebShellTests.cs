@@ -70,5 +70,23 @@ namespace RendaDex.Media.Tests
                 Assert.Contains("resources", paths);
             }
         }
+
+        [Fact]
+        public void CustomName_AnswersItsScript()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.StartsWith("window.SWCN={", web.Text("sw.aspx", "responderID", "login", "action", "customname"));
+            }
+        }
+
+        [Fact]
+        public void Css_RefusesAFileThatIsNotCss()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, web.Send("sw.aspx", "responderID", "css", "path", "/Web.config").StatusCode);
+            }
+        }
     }
 }

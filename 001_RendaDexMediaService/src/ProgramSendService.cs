@@ -381,7 +381,7 @@ namespace RendaDex.Media.Service
         /// <param name="direction">方向</param>
         /// <param name="filter">过滤器</param>
         /// <returns>下发模型列表</returns>
-        public IList<ProgramSendModel> Find(string sort, string direction, string filter)
+        public IList<ProgramSendModel> Find(string sort, string direction, string filter, params DbParameter[] parms)
         {
             using (DbConnection connection = GetConnection())
             {
@@ -390,7 +390,7 @@ namespace RendaDex.Media.Service
                     connection.Open();
                 }
 
-                return programSendDAO.Find(sort, direction, filter, connection);
+                return programSendDAO.Find(sort, direction, filter, connection, parms);
             }
         }
         

@@ -49,7 +49,7 @@ namespace RendaDex.Media.Service
             }
         }
 
-        public string Add(UserModel userModel, List<string> groupIds, List<string> roleIds)
+        public string Add(UserModel userModel, List<string> groupIds, List<string> roleIds, List<string> wardCodes = null)
         {
             using (DbConnection connection = GetConnection())
             {
@@ -77,6 +77,11 @@ namespace RendaDex.Media.Service
                     {
                         //persist user and role relationship
                         userDAO.AllocateRoleToUser(id, roleIds, connection);
+                    }
+
+                    if (wardCodes != null)
+                    {
+                        userDAO.AllocateWardToUser(id, wardCodes, connection);
                     }
 
                     tran.Commit();
@@ -163,7 +168,7 @@ namespace RendaDex.Media.Service
             }
         }
 
-        public bool Modify(UserModel userModel, List<string> groupIds, List<string> roleIds)
+        public bool Modify(UserModel userModel, List<string> groupIds, List<string> roleIds, List<string> wardCodes = null)
         {
             using (DbConnection connection = GetConnection())
             {
@@ -201,6 +206,12 @@ namespace RendaDex.Media.Service
                     else
                     {
                         userDAO.DeleteRoleFromUser(userModel.Id, connection);
+                    }
+
+                    // Wards are replaced only when a list is given.
+                    if (wardCodes != null)
+                    {
+                        userDAO.AllocateWardToUser(userModel.Id, wardCodes, connection);
                     }
 
                     // The user row is updated after the links in the same transaction, so a

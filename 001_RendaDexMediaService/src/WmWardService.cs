@@ -85,7 +85,7 @@ namespace RendaDex.Media.Service
             using (DbConnection sconn = GetConnection())
             {
                 if (userId == null) return WmWardDAO.FindWards(null, sconn);
-                return WmWardDAO.FindWardRefs(userId, sconn).ConvertAll(r => new WmWardModel { WardCode = r.WardCode });
+                return WmWardDAO.FindWards(WmWardDAO.FindWardRefs(userId, sconn).ConvertAll(r => r.WardCode), sconn);
             }
         }
 

@@ -93,9 +93,9 @@ namespace RendaDex.Media.DBDAO
             return Execute(connection, "delete from `programsend` where `Id` in (" + InList(idSet, parms) + ")", parms.ToArray());
         }
 
-        public IList<ProgramSendModel> Find(string sort, string direction, string filter, DbConnection connection)
+        public IList<ProgramSendModel> Find(string sort, string direction, string filter, DbConnection connection, params DbParameter[] parms)
         {
-            return Query<ProgramSendModel>(connection, Select + Where(filter) + PageHelper.OrderBy(sort, direction, "SendTime"));
+            return Query<ProgramSendModel>(connection, Select + Where(filter) + PageHelper.OrderBy(sort, direction, "SendTime"), parms);
         }
 
         public IList<ProgramSendModel> FindByBatch(List<string> batchSet, DbConnection connection)

@@ -33,6 +33,19 @@ namespace RendaDex.Media.DBDAO
             }
         }
 
+        /// <summary>
+        /// The user's wards (wmwarduserref) become the wards named.
+        /// </summary>
+        public void AllocateWardToUser(string userId, List<string> wardCodes, DbConnection connection)
+        {
+            Execute(connection, "delete from `wmwarduserref` where `UserId` = @userId", P("@userId", userId));
+            foreach (string wardCode in wardCodes)
+            {
+                Execute(connection, "insert into `wmwarduserref` (`Id`,`UserId`,`WardCode`) values (@id,@userId,@wardCode)",
+                    P("@id", NewID()), P("@userId", userId), P("@wardCode", wardCode));
+            }
+        }
+
         public void AllocateRoleToUser(string id, List<string> roleIds, DbConnection connection)
         {
             foreach (string roleId in roleIds)

@@ -16,7 +16,7 @@ namespace RendaDex.Media.IDAO
         bool DeleteByDeviceId(string deviceId, DbConnection connection);
         int DeleteByIDSet(List<string> idSet, DbConnection connection);
         void DismissByIDSet(List<string> idSet, string userID, DateTime now, DbConnection connection);
-        IList<ProgramSendModel> Find(string sort, string direction, string filter, DbConnection connection);
+        IList<ProgramSendModel> Find(string sort, string direction, string filter, DbConnection connection, params DbParameter[] parms);
         IList<ProgramSendModel> FindByBatch(List<string> batchSet, DbConnection connection);
         List<ProgramSendModel> FindByBatchAndProgram(string batch, string programId, DbConnection connection);
         List<ProgramSendModel> FindByDateAndDeviceId(DateTime beginTime, DateTime endTime, string deviceId, DbConnection connection);

@@ -8,6 +8,7 @@ namespace RendaDex.Media.IDAO
     {
         string Add(UserModel userModel, DbConnection connection);
         void AllocateGroupToUser(string userId, List<string> groupIds, DbConnection connection);
+        void AllocateWardToUser(string userId, List<string> wardCodes, DbConnection connection);
         void AllocateRoleToUser(string id, List<string> roleIds, DbConnection connection);
         void DeleteById(string id, DbConnection connection);
         void DeleteById(IList<string> ids, DbConnection connection);

@@ -67,7 +67,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     type == "currentmediationcontainer" ||
                     type == "customizationmeetinglist" ||
                     type == "informationitemcontainer" ||
-                    type == "bandcontainer")
+                    type == "bandcontainer" ||
+                    type == "windowscreeninfo" ||
+                    type == "throughscreenwindow" ||
+                    (!string.IsNullOrWhiteSpace(type) && type.EndsWith("container")))
                 {
                     return null;
                 }
@@ -122,6 +125,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     case "informationitemcontainer":
                     case "shiftinfo":
                     case "weixin":
+                    case "throughscreenwindow":
+                    case "windowscreeninfo":
                         BuildContainerBackground(jobject, background);
                         break;
                     case "picture":
@@ -131,6 +136,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     case "runapk":
                     case "summary":
                     case "inkscreenpicture":
+                    case "buttonevent":
+                    case "taketicketbutton":
+                    case "taketicketgroupbutton":
                         BuildPictureBackground(type, jobject, background);
                         break;
                     case "video":
@@ -154,10 +162,20 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     case "real-table":
                         BuildRealTableBackground(jobject, background);
                         break;
+                    default:
+                        if (!string.IsNullOrWhiteSpace(type) && type.EndsWith("container"))
+                        {
+                            BuildContainerBackground(jobject, background);
+                        }
+                        break;
                 }
                 if (this.IsDrawName(type))
                 {
                     DrawName(jobject, background);
+                }
+                if (string.Compare("throughscreenitem", type, true) == 0)
+                {
+                    DrawThroughScreenItem(jobject, background);
                 }
 
                 if (null != watermark)
@@ -177,7 +195,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
         private bool IsDrawName(string type)
         {
-            if (string.Compare("marquee", type, true) == 0 ||
+            if (string.Compare("text", type, true) == 0 ||
+                string.Compare("marquee", type, true) == 0 ||
                 string.Compare("title", type, true) == 0)
             {
                 return true;
@@ -543,6 +562,89 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                             new Rectangle(0, 0, image.Width, image.Height),
                             GraphicsUnit.Pixel);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void DrawThroughScreenItem(JObject jobject, Bitmap bitmap)
+        {
+            try
+            {
+                int lineheight = bitmap.Width / 4 > bitmap.Height / 4 ? bitmap.Height / 4 : bitmap.Width / 4;
+                string text = jobject["propertyData"].ToString();
+                if (jobject["propertyData"] == null)
+                { return; }
+                JObject jobj = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(text);
+                JToken items = jobj["free"];
+                if (jobj["free"] == null)
+                { return; }
+                JArray jlines = jobj["free"]["lines"] as JArray;//穿屏的项
+                if (jobj["free"] == null || jlines.Count < 1)
+                { return; }
+                float oldy = 0;
+                float maxHeight = 0;
+                float oldx = 0;
+                foreach (JToken jitem in jlines)
+                {
+                    string fontName = ((JValue)jitem["fontName"]).ToString();
+                    string fontStyle = ((JValue)jitem["fontStyle"]).ToString();
+                    int fontSize = Convert.ToInt32(((JValue)jitem["fontSize"]).ToString());
+                    string fontColor = ((JValue)jitem["fontColor"]).ToString();
+                    string content = ((JValue)jitem["text"]).ToString();
+                    string hasLineBreak = ((JValue)jitem["hasLineBreak"]).ToString();
+                    int fontPlainStyle = 0;
+                    if (fontStyle.ToLower() == "bold")
+                    {
+                        fontPlainStyle |= 1;
+                    }
+                    else if (fontStyle.ToLower() == "italic")
+                    {
+                        fontPlainStyle |= 2;
+                    }
+                    else if (fontStyle.ToLower() == "underline")
+                    {
+                        fontPlainStyle |= 4;
+                    }
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        Font font = null;
+                        SizeF size = new SizeF();
+                        for (int i = fontSize; i > 1; i--)
+                        {
+                            font = new Font(fontName, i, (FontStyle)fontPlainStyle, GraphicsUnit.Pixel);
+                            size = graphics.MeasureString(content, font, bitmap.Width);
+                            if (size.Height + lineheight < bitmap.Height)
+                            {
+                                break;
+                            }
+                            font.Dispose();
+                        }
+                        Color bgColor = Color.FromArgb(0, Color.Gray.R, Color.Gray.G, Color.Gray.B);
+                        Brush backgroundBrush = new SolidBrush(bgColor);
+                        Color c = ColorTranslator.FromHtml(fontColor);
+                        Color fColor = Color.FromArgb(c.A, c.R, c.G, c.B);
+                        Brush forecolorBrush = new SolidBrush(fColor);
+                        //bg 背景色随字体高度
+                        graphics.FillRectangle(backgroundBrush, oldx, oldy, size.Width, size.Height);
+                        graphics.DrawString(content, font, forecolorBrush, new RectangleF(oldx, oldy, bitmap.Width, bitmap.Height));
+                        SizeF frameSize = graphics.MeasureString(content, font);
+                        font.Dispose();
+                        graphics.Dispose();
+
+                        maxHeight = Math.Max(maxHeight, frameSize.Height);
+                        if (hasLineBreak.ToLower() == "true")
+                        {
+                            oldx = 0;
+                            oldy += (maxHeight - 5); //偏移
+                        }
+                        else
+                        {
+                            oldx += (frameSize.Width - 5);//偏移
+                        }
                     }
                 }
             }

@@ -83,6 +83,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 case "checkpassword":
                     CheckPassword(request, response);
                     break;
+                case "customname":
+                    CustomName(request, response);
+                    break;
                 default:
                     break;
             }
@@ -769,6 +772,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         private int GetFailTimes(string account)
         {
             return 5;
+        }
+
+        private void CustomName(HttpRequest request, HttpResponse response)
+        {
+            string jsonString = Localization.GetCustomNameScript();
+            response.Write(jsonString);
         }
 
         #endregion

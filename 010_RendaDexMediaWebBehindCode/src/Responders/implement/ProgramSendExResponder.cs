@@ -210,6 +210,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             string filter = request.Params.Get("filter");
             List<String> conditions = new List<string>();
+            List<System.Data.Common.DbParameter> parms = new List<System.Data.Common.DbParameter>();
             if (!string.IsNullOrEmpty(filter))
             {
                 JArray filterObject = JsonHelper.DeserializeObject<dynamic>(filter) as JArray;
@@ -260,6 +261,23 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         case "deviceid":
                             conditions.Add("p.deviceId='" + value + "'");
                             break;
+                        case "priority":
+                            conditions.Add("ps.Priority=@priority");
+                            parms.Add(RendaDex.DBUtility.DbHelper.MakeInParameter("@priority", value));
+                            break;
+                        case "deviceids":
+                            List<string> deviceIds = JsonHelper.DeserializeObject<List<string>>(filter1["value"].ToString());
+                            if (deviceIds != null && deviceIds.Count > 0)
+                            {
+                                List<string> names = new List<string>();
+                                for (int i = 0; i < deviceIds.Count; i++)
+                                {
+                                    names.Add("@deviceId" + i);
+                                    parms.Add(RendaDex.DBUtility.DbHelper.MakeInParameter(names[i], deviceIds[i]));
+                                }
+                                conditions.Add("p.deviceId in (" + string.Join(",", names) + ")");
+                            }
+                            break;
                         case "type":
                             conditions.Add("type='" + value + "'");
                             break;
@@ -277,7 +295,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 ProgramSendService programSendService = ServiceManager.GetByType(typeof(ProgramSendService)) as ProgramSendService;
                 IList<ProgramSendModel> programSendModels =
-                    programSendService.Find(sortName, sortOrder, filterString);
+                    programSendService.Find(sortName, sortOrder, filterString, parms.ToArray());
 
                 responseObject.First = true;
 

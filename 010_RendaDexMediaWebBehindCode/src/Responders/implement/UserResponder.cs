@@ -102,7 +102,29 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     if (CheckPermission(CommonPermission, true))
                         UserCombo(request, response);
                     break;
+                case "getward":
+                    if (CheckPermission("usermanage_QueryUser", true))
+                        GetWard(request, response);
+                    break;
             }
+        }
+
+        private void GetWard(HttpRequest request, HttpResponse response)
+        {
+            var responseModel = new ResponseModel();
+            try
+            {
+                var service = ServiceManager.GetByType(typeof(WmWardService)) as WmWardService;
+                responseModel.Second = service.FindWards(request.Params.Get("userId") ?? "");
+                responseModel.First = true;
+            }
+            catch (Exception ex)
+            {
+                nlog.Error(ex);
+                responseModel.First = false;
+                responseModel.Fourth = ex.Message;
+            }
+            ResponseWrite(responseModel);
         }
 
         private void Read(HttpRequest request, HttpResponse response)
@@ -161,6 +183,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             data = request.Params.Get("roleIds");
             if (!string.IsNullOrEmpty(data))
                 roleIds = JsonHelper.DeserializeObject<List<string>>(data);
+            List<string> wardCodes = null;
+            data = request.Params.Get("wardCodes");
+            if (!string.IsNullOrEmpty(data))
+                wardCodes = JsonHelper.DeserializeObject<List<string>>(data);
             try
             {
                 model.CreateTime = DateTime.Now;
@@ -169,7 +195,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 model.ModifyTime = DateTime.Now;
                 model.ModifyUserId = user.Id;
                 var service = ServiceManager.GetByType(typeof (UserService)) as UserService;
-                var result = !string.IsNullOrEmpty(service.Add(model, grpIds, roleIds));
+                var result = !string.IsNullOrEmpty(service.Add(model, grpIds, roleIds, wardCodes));
                 responseModel.First = result;
 
                 if (result) service.AddActionLog(new ActionLogModel { Actions = string.Format("{0}:\"{1}\"", Translate("Add User"), model.Name), Ip = Utility.ClientTool.GetIpAddress(), Time = DateTime.Now, Type = "userLog", Account = user.Account, UserName = user.Name });
@@ -196,6 +222,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             data = request.Params.Get("roleIds");
             if (!string.IsNullOrEmpty(data))
                 roleIds = JsonHelper.DeserializeObject<List<string>>(data);
+            List<string> wardCodes = null;
+            data = request.Params.Get("wardCodes");
+            if (!string.IsNullOrEmpty(data))
+                wardCodes = JsonHelper.DeserializeObject<List<string>>(data);
             try
             {
                 var user = HttpContext.Current.Session["USER"] as UserModel;
@@ -206,7 +236,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var userModel = service.FindById(model.Id);
                 model.CreateTime = userModel.CreateTime;
                 model.CreateUserId = userModel.CreateUserId;
-                var result = service.Modify(model, grpIds, roleIds);
+                var result = service.Modify(model, grpIds, roleIds, wardCodes);
                 var currentUser = HttpContext.Current.Session["USER"] as UserModel;
                 if (model.Id == currentUser.Id)
                 {
