@@ -123,5 +123,23 @@ namespace RendaDex.Media.Tests
                 Assert.True(Drawn(background));
             }
         }
+
+        [Fact]
+        public void CustomName_AnswersItsScript()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.StartsWith("window.SWCN={", web.Text("sw.aspx", "responderID", "login", "action", "customname"));
+            }
+        }
+
+        [Fact]
+        public void Css_RefusesAFileThatIsNotCss()
+        {
+            using (var web = new WebClientSession())
+            {
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, web.Send("sw.aspx", "responderID", "css", "path", "/Web.config").StatusCode);
+            }
+        }
     }
 }
