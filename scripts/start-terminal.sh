@@ -31,4 +31,6 @@ WOL=$(sed -n 's:.*<WakeOnLanPort>\(.*\)</WakeOnLanPort>.*:\1:p' "$CFG")
 ip netns exec "${RDX_NS:-rdx}" mono "$EXE" "$ID" "$IP:$PORT" "$WEB" $WOL >"$STATE/terminal-$ID.log" 2>&1 &
 echo $! >"$PIDFILE"
 for _ in $(seq 30); do grep -q "regist" "$STATE/terminal-$ID.log" && break; sleep 1; done
+# The media server writes a beating player online every 20 s; wait until the web lists it online.
+for _ in $(seq 45); do ip netns exec "${RDX_NS:-rdx}" curl -s "${WEB%DBService.asmx}MediaService.asmx/GetOnlinePlayers" | grep -q "$ID" && break; sleep 1; done
 echo "Terminal $ID beats to $IP:$PORT (log: $STATE/terminal-$ID.log)"
