@@ -94,6 +94,10 @@ namespace RendaDex.Media.Service.Utilities
             try
             {
                 semaphore.WaitOne();
+                // Another request may have created it while this one waited.
+                result = hashObj[objectID];
+                if (result != null)
+                    return result;
                 string type = (string)hashType[objectID];
 
                 // An id that appears in no configured file returns null rather than throwing.
