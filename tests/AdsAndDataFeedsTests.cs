@@ -15,6 +15,7 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.SecondaryDB;
 using RendaDex.Media.Service;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -24,11 +25,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class AdsAndDataFeedsTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static WebClientSession Admin()
         {
             var web = new WebClientSession();

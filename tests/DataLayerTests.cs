@@ -5,6 +5,7 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Model.File;
 using RendaDex.Media.Service;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -13,11 +14,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class DataLayerTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static string NewUser(UserService users, List<string> groupIds, List<string> roleIds, string password = "Secret1!")
         {
             var user = new UserModel { Account = Unique("u"), Name = Unique("name"), Password = password };

@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using RendaDex.DBUtility;
 using RendaDex.Media.Serialization;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -24,10 +25,6 @@ namespace RendaDex.Media.Tests
         private const string Device = "TERMINAL-01";
         private static readonly string Log = Path.Combine(Environment.GetEnvironmentVariable("RDX_STATE") ?? "/var/tmp/rdx", "terminal-" + Device + ".log");
 
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static object Sql(string sql, params object[] nameValues)
         {

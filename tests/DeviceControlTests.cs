@@ -15,6 +15,7 @@ using RendaDex.Media.NetWork;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Service;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -41,10 +42,6 @@ namespace RendaDex.Media.Tests
             }
         }
 
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static WebClientSession Admin()
         {

@@ -12,6 +12,7 @@ using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using RendaDex.DBUtility;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -22,11 +23,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class HospitalGuidanceTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static object Sql(string sql, params object[] values)
         {
             using (DbConnection conn = DbHelper.Provider.Factory.CreateConnection())

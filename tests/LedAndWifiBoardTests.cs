@@ -5,6 +5,7 @@ using RendaDex.Media.Model.DB;
 using RendaDex.Media.Service;
 using WifiBoard;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -14,11 +15,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class LedAndWifiBoardTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static WebClientSession Admin()
         {
             var web = new WebClientSession();

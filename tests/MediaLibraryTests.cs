@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -19,10 +20,6 @@ namespace RendaDex.Media.Tests
         private const string Library = "ResourceNewResponder";
         private static readonly string Home = "/opt/resources/Administrator";
 
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         /// <summary>
         /// A file made by ffmpeg from its test source: a 640x480 picture or a 2 s 320x240 video

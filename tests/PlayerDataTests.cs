@@ -7,6 +7,7 @@ using RendaDex.Media.DBDAO;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Service;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -15,11 +16,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class PlayerDataTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         /// <summary>
         /// PlayerService.Register needs a web request (HttpContext), and under Mono making one
         /// turns the configuration to the web's: the player is added through its DAO instead.

@@ -17,6 +17,7 @@ using RendaDex.Media.Model.NetWork;
 using RendaDex.Media.NetWork;
 using RendaDex.Media.Serialization;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -37,10 +38,6 @@ namespace RendaDex.Media.Tests
             return dir.FullName;
         }
 
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static PlayerModel NewPlayer()
         {

@@ -9,6 +9,7 @@ using RendaDex.DBUtility;
 using RendaDex.Media.DBDAO;
 using RendaDex.Media.Model.DB;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -19,11 +20,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class QueueTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static WebClientSession Admin()
         {
             var web = new WebClientSession();

@@ -9,6 +9,7 @@ using RendaDex.DBUtility;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.Service;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -26,11 +27,6 @@ namespace RendaDex.Media.Tests
     [Collection("Database maintenance")]
     public class StatisticsDatabaseTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static object Sql(string sql, params object[] values)
         {
             using (DbConnection conn = DbHelper.Provider.Factory.CreateConnection())

@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using ThriftCommon.ThriftCase;
 using Xunit;
 using static RendaDex.Media.Tests.WardMediaTests;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {

@@ -11,6 +11,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using RendaDex.DBUtility;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -20,11 +21,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class WardMediaTests
     {
-        internal static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         internal static void Sql(string sql, params object[] values)
         {
             using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())

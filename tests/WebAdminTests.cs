@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static RendaDex.Media.Tests.WebClientSession;
 
 namespace RendaDex.Media.Tests
 {
@@ -10,11 +11,6 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class WebAdminTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
-
         private static string AddGroup(WebClientSession web, string name, string parentId)
         {
             JObject r = web.Json("sw.aspx", "responderID", "group", "action", "add", "data", new JObject { ["name"] = name, ["parentId"] = parentId }.ToString());

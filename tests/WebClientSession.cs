@@ -14,6 +14,12 @@ namespace RendaDex.Media.Tests
     public class WebClientSession : IDisposable
     {
         public const string Site = "http://10.77.0.2:6101";
+
+        /// <summary>A name no earlier run used: the prefix and 8 hex digits.</summary>
+        internal static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
         public const string AdminAccount = "admin";
         public const string AdminPassword = "Admin@123";
 
