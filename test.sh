@@ -8,7 +8,7 @@ export MONO_IOMAP=all
 dotnet build RendaDexMedia.sln || exit 1
 out=$(mktemp)
 rc=0
-bash scripts/start-web.sh || rc=1
+RDX_FRESH=1 bash scripts/start-web.sh || rc=1
 # The media server's statistics task (App_Data/StatisticConfiguration.xml) every 20 s in the run.
 STATCFG=015_RendaDexMediaServer/bin/Debug/App_Data/StatisticConfiguration.xml
 mkdir -p "$(dirname "$STATCFG")"

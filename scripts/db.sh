@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts MariaDB inside the test host's namespace (scripts/netns.sh) on 127.0.0.1:3306, with its
 # own data directory and socket under $RDX_STATE (default /var/tmp/rdx), creates the database
-# and its user if missing and loads the schema (CREATE TABLE IF NOT EXISTS: safe to rerun) (014_RendaDexMediaDAO/sql/schema.sql).
+# and its user if missing (anew with RDX_FRESH=1) and loads the schema (CREATE TABLE IF NOT EXISTS: safe to rerun) (014_RendaDexMediaDAO/sql/schema.sql).
 # "scripts/db.sh stop" stops it.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -29,6 +29,8 @@ if ! mariadb-admin --no-defaults -S "$SOCK" -uroot ping >/dev/null 2>&1; then
     done
 fi
 SQL="mariadb --no-defaults -S $SOCK -uroot"
+# A test run (test.sh sets RDX_FRESH=1) starts on a new database, whatever an earlier run left in $STATE.
+if [ "${RDX_FRESH:-}" = 1 ]; then $SQL -e "DROP DATABASE IF EXISTS rendadex"; fi
 if ! $SQL -e "use rendadex" 2>/dev/null; then
     $SQL -e "CREATE DATABASE rendadex DEFAULT CHARACTER SET utf8mb4;
              CREATE USER IF NOT EXISTS 'rendadex'@'127.0.0.1' IDENTIFIED BY 'rendadex';
