@@ -112,7 +112,8 @@ namespace RendaDex.Media.Tests
             Func<string> got = () => TerminalLog().Substring(mark);
             Assert.True(Wait(() => got().Contains("TransitType=2012 Content=" + monitor) && Regex.IsMatch(got(), "TransitType=2010 Content=\\{\\s*\"type\": 3"), 30), got());
             Assert.Equal("1", Sql("select group_concat(distinct `State`) from `message` where `MessageId` in (@a,@b)", "@a", filter, "@b", monitor).ToString());
-            Assert.Equal("0", Sql("select count(*) from `message` where `MessageId` = @id", "@id", expired).ToString());
+            // Expired messages are cleared at the start of each 5 s round, which may have begun before this one was stored.
+            Assert.True(Wait(() => Sql("select count(*) from `message` where `MessageId` = @id", "@id", expired).ToString() == "0", 15));
             Assert.DoesNotContain(expired, got());
         }
 
