@@ -117,9 +117,16 @@ namespace RendaDex.Media.Tests
 
                     var zip = new MemoryStream();
                     using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                    {
                         foreach (string file in Directory.GetFiles(Path.GetDirectoryName(programFile)))
                             using (var writer = new StreamWriter(archive.CreateEntry("programs/" + Path.GetFileName(file)).Open()))
                                 writer.Write(File.ReadAllText(file));
+                        // A video the library does not hold yet gets its length from ffmpeg.
+                        string clip = Path.Combine(Path.GetTempPath(), Unique("clip") + ".mp4");
+                        using (var ffmpeg = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/ffmpeg", "-y -loglevel error -f lavfi -i testsrc=duration=2:size=160x120:rate=10 \"" + clip + "\"") { UseShellExecute = false }))
+                            ffmpeg.WaitForExit();
+                        archive.CreateEntryFromFile(clip, "resource/opt/resources/" + export + "/clip.mp4");
+                    }
                     var form = new MultipartFormDataContent();
                     form.Add(new ByteArrayContent(zip.ToArray()), "file", export + ".zip");
                     JObject imported = JObject.Parse(web.Send("sw.aspx?responderID=program&action=importprogram", form).Content.ReadAsStringAsync().Result);
@@ -134,6 +141,11 @@ namespace RendaDex.Media.Tests
                     var listed = (JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystate", "state", "n")["second"];
                     Assert.Contains(listed, p => (string)p["id"] == id);
                     Assert.Contains("Saved text", (string)listed.Single(p => (string)p["id"] == importedId)["json"]);
+                    using (DbConnection connection = DbHelper.Provider.Factory.CreateConnection())
+                    {
+                        connection.ConnectionString = DbHelper.ConnectionString;
+                        Assert.Equal(2.0M, new ResourceDAO().Find("/opt/resources/" + export + "/clip.mp4", connection).Duration);
+                    }
                 }
                 finally
                 {
@@ -428,6 +440,12 @@ namespace RendaDex.Media.Tests
                     JObject list = api.Json("API.aspx", "apiID", "program", "accessToken", (string)token["token"], "command", "getprogram");
                     Assert.Equal("0", (string)list["errorCode"]);
                     Assert.Equal(category, (string)((JArray)list["data"]).Single(p => (string)p["id"] == programId)["categoryName"]);
+                    Assert.Equal(category, (string)web.Json("sw.aspx", "responderID", "program", "action", "getbyid", "id", programId)["second"]["categoryName"]);
+                    // No other program has a category, so it heads the page sorted by category.
+                    var page = (JArray)web.Json("sw.aspx", "responderID", "program", "action", "read", "start", "0", "limit", "1", "sort", "[{\"property\":\"CategoryId\",\"direction\":\"DESC\"}]")["second"];
+                    Assert.Equal(category, (string)page.Single(p => (string)p["id"] == programId)["categoryName"]);
+                    var newProgram = new JObject { ["Name"] = Unique("apiprog"), ["State"] = "n", ["CategoryId"] = categoryId, ["Json"] = ProgramJson("text") };
+                    Assert.Equal(category, (string)api.Json("API.aspx", "apiID", "program", "accessToken", (string)token["token"], "command", "newprogram", "programData", newProgram.ToString())["data"]["categoryName"]);
 
                     string deviceId = AddPlayer();
                     var send = new JObject { ["ProgramId"] = programId, ["DeviceId"] = deviceId, ["Name"] = "Api send", ["BeginTime"] = "2026-06-01 08:00:00", ["EndTime"] = "2026-06-01 09:00:00" };

@@ -53,7 +53,7 @@ namespace RendaDex.Media.DBDAO
 
         public ProgramModel FindById(string programId, DbConnection connection)
         {
-            return QueryOne<ProgramModel>(connection, "select * from `program` where `Id` = @id", P("@id", programId));
+            return QueryOne<ProgramModel>(connection, Select + " where p.`Id` = @id", P("@id", programId));
         }
 
         public IList<ProgramModel> FindByName(string name, DbConnection conn)
@@ -123,7 +123,7 @@ namespace RendaDex.Media.DBDAO
 
         public IList<ProgramModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn)
         {
-            return Query<ProgramModel>(conn, "select * from `program` p where" + NotRecycled + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
+            return Query<ProgramModel>(conn, Select + " where" + NotRecycled + PageHelper.OrderBy(sort, dir, "ModifyTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
         }
 
         public void UpdateCategoryId(string id, string categoryId, DbConnection conn)

@@ -1969,7 +1969,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     Pro.StartInfo.ErrorDialog = false;
                     Pro.StartInfo.RedirectStandardError = true;
                     Pro.StartInfo.CreateNoWindow = false;
-                    Pro.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "Application\\ffmpeg.exe";
+                    Pro.StartInfo.FileName = WebConfiguration.FfmpegPath;
                     if (File.Exists(fileName))
                     {
                         Pro.StartInfo.Arguments = " -i \"" + fileName + "\"";
@@ -1980,27 +1980,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                         if (!string.IsNullOrEmpty(strOuput))
                         {
-                            int n = strOuput.LastIndexOf("Video: ");
-                            string strRe = "";
-                            if (n != -1)
-                            {
-                                string t = strOuput.Substring(n + "Video: ".Length, 35);
-                                string[] p = t.Split(',');
-                                string q = p[2].Replace(" ", "");
-
-                                for (int i = 0; i < q.Length; ++i)
-                                {
-                                    bool r = new System.Text.RegularExpressions.Regex(@"[0-9x]").IsMatch(q[i].ToString());
-                                    if (r)
-                                    {
-                                        strRe = strRe + q[i];
-                                    }
-                                    else
-                                    {
-                                        break;
-                                    }
-                                }
-                            }
+                            string strRe = VideoResolution(strOuput);
 
                             strOuput = strOuput.Substring(strOuput.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 
