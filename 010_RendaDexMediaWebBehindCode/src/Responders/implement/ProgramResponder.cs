@@ -1980,8 +1980,6 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                         if (!string.IsNullOrEmpty(strOuput))
                         {
-                            string strRe = VideoResolution(strOuput);
-
                             strOuput = strOuput.Substring(strOuput.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 
                             length = strOuput;
