@@ -20,6 +20,7 @@ namespace RendaDex.Media.Tests
     /// (players pool, message centre and its monitors, task centre), with the site, the media server
     /// and the stand-in terminal TERMINAL-01 that test.sh starts; the terminal's log tells what it got.
     /// </summary>
+    [Collection("TERMINAL-01's password")]
     public class DataServiceTests
     {
         private const string Device = "TERMINAL-01";

@@ -14,6 +14,8 @@ namespace RendaDex.Media.Tests
     /// <summary>
     /// Players and their passwords through the services, on the test host's MariaDB.
     /// </summary>
+    // The password job remakes TERMINAL-01's password, which DataServiceTests checks: the two classes run one after the other.
+    [Collection("TERMINAL-01's password")]
     public class PlayerDataTests
     {
         /// <summary>

@@ -145,7 +145,10 @@ namespace RendaDex.Media.Tests
             Sql("insert into wmtvmodulegroup (Id, Name, IsDefault, WardCode) values (@p0, @p1, '0', @p2)", ward, Unique("mg"), t[0]);
             Sql("insert into wmtvmodulegroupref (Id, GroupId, ModuleId, OrderNo) values (@p0, @p1, 'wmtvmodule-live', 1)", Guid.NewGuid().ToString(), ward);
             Assert.Equal(new[] { "live" }, Device("WardMediaModule", "getModuleList", "DeviceId", t[3])["second"]["moduleList"].Select(m => (string)m["moduleCode"]));
-            Sql("update wmtvmodulegroup set IsDefault = '0' where Id = @p0", group);
+
+            // A group of the same ward bound to another terminal comes after the ward's unbound one.
+            Sql("update wmtvmodulegroup set IsDefault = '0', WardCode = @p1 where Id = @p0", group, t[0]);
+            Assert.Equal(new[] { "live" }, Device("WardMediaModule", "getModuleList", "DeviceId", t[3])["second"]["moduleList"].Select(m => (string)m["moduleCode"]));
         }
 
         [Fact]
