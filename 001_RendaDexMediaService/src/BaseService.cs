@@ -99,6 +99,8 @@ namespace RendaDex.Media.Service
                 return;
             }
             client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
             RendaDex.Media.Model.NetWork.SynchrodataTaskModel syncTask = new RendaDex.Media.Model.NetWork.SynchrodataTaskModel();
             syncTask.HasParameter = true;
             syncTask.ToServer = true;
@@ -141,6 +143,11 @@ namespace RendaDex.Media.Service
 
             // The reply is acknowledged whatever type it carried.
             client.Send(Serialization.MessageHelper.Pack((int)RendaDex.Media.Constant.MessageType.C2S_Ack));
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         public virtual string AddActionLog(ActionLogModel model)
