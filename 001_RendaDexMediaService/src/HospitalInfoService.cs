@@ -229,7 +229,7 @@ namespace RendaDex.Media.Service
                     bool flag = DAO.ModifyCategory(model, userId, conn);
                     // Child categories are updated in the same transaction as the parent.
                     bool flag1 = DAO.ModifyChildCategory(model, userId, conn);
-                    if (flag && flag1 && groupFlag)
+                    if (flag && flag1 && groupFlag && groupFlag2)
                     {
                         trans.Commit();
                         return true;
