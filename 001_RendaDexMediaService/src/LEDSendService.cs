@@ -217,7 +217,10 @@ namespace RendaDex.Media.Service
                 if (send != null)
                 {
                     send.Program = programDAO.FindById(send.ProgramId, conn);
-                    send.Program.Xml = programDAO.FindProgramContent(send.ProgramId, conn);
+                    if (send.Program != null)
+                    {
+                        send.Program.Xml = programDAO.FindProgramContent(send.ProgramId, conn);
+                    }
                 }
                 return send;
             }
