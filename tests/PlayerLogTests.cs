@@ -31,6 +31,7 @@ namespace RendaDex.Media.Tests
             var found = logs.Find(new List<string> { device }, null, Day, Day.AddDays(1));
             Assert.Equal(new[] { "a.mp4", "b.jpg" }, found.Select(l => l.Url));
             Assert.Equal(13, found[0].Len);
+            Assert.Equal(0, found[1].Len);
             Assert.Equal("2012-08-30 13:23:43", found[0].LogDate);
 
             int total;

@@ -114,6 +114,7 @@ namespace RendaDex.Media.Service
                         row["itemtype"] = values[1];
                         row["programID"] = values[2];
                         row["item"] = values[3];
+                        len = 0;
                         if (values.Length == 5)
                         {
                             double dLen = 0;
@@ -165,6 +166,7 @@ namespace RendaDex.Media.Service
         {
             // Debug lines need at least three fields. The whole original line is stored as
             // content, not the split fields, and the file name is stored as item.
+            tableDebug.Clear();
             if (logs == null)
             {
                 return false;
@@ -253,6 +255,7 @@ namespace RendaDex.Media.Service
         {
             // Unlike UploadDebug, empty fields are removed before counting, so two non-empty
             // fields are enough. A 14-character time is not completed from the file name here.
+            tableDebug.Clear();
             if (logs == null)
             {
                 return false;
