@@ -120,7 +120,7 @@ namespace RendaDex.Media.Service
                 {
                     cn.Open();
                 }
-                return dao.Exist(targetId, category, cn);
+                return checkOnlyCategory ? dao.Exist(targetId, category, cn) : dao.Exist(targetId, category, type, cn);
             }
         }
 
