@@ -117,6 +117,11 @@ namespace RendaDex.Media.Service
 						}
 
 						bool flag = DAO.AddCategoryInfo(model, userId, conn);
+						if (!flag)
+						{
+							tran.Rollback();
+							return false;
+						}
 
 						tran.Commit();
 
@@ -449,6 +454,11 @@ namespace RendaDex.Media.Service
 						refModel.CreateId = tmpModel.CreateId;
 						refModel.ModifyId = tmpModel.ModifyId;
 						Boolean flg = DAO.AddWmFilmVideoRefInfo(refModel, conn);
+						if (!flg)
+						{
+							tran.Rollback();
+							return false;
+						}
 
 						// 获取视频信息
 						WmResourceModel resourceModel = DAO.SelectWmResourceByPath(tmpModel.Id, conn);
