@@ -88,8 +88,8 @@ namespace RendaDex.Media.Service
 
                 using (DbTransaction trans = connection.BeginTransaction(IsolationLevel.RepeatableRead))
                 {
-                    bool result = true;
-                    if (playerDAO.Modify(player, connection))
+                    bool result = playerDAO.Modify(player, connection);
+                    if (result)
                     {
                         // Existing rows are read once, before the loop. Attributes are only added
                         // or changed, never removed, and one whose value is unchanged is not
@@ -118,8 +118,11 @@ namespace RendaDex.Media.Service
                             }
                         }
                     }
-                    trans.Commit();
-                    return true;
+                    if (result)
+                        trans.Commit();
+                    else
+                        trans.Rollback();
+                    return result;
                 }
             }
         }
@@ -599,8 +602,11 @@ namespace RendaDex.Media.Service
                             }
                         }
                     }
-                    trans.Commit();
-                    return true;
+                    if (result)
+                        trans.Commit();
+                    else
+                        trans.Rollback();
+                    return result;
                 }
             }
         }
