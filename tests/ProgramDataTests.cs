@@ -75,6 +75,7 @@ namespace RendaDex.Media.Tests
 
             Assert.Equal("<template/>", service.FindTemplateByID(id).Xml);
             Assert.Contains(service.FindTemplateByState(null, false), t => t.Id == id);
+            Assert.Equal("<template/>", service.FindTemplateByState(null, true).Single(t => t.Id == id).Xml);
 
             Assert.True(service.DeleteProgramTemplateByIDSet(new List<string> { id }));
             Assert.DoesNotContain(service.FindTemplateByState(null, false), t => t.Id == id);

@@ -422,7 +422,7 @@ namespace RendaDex.Media.Service
                         //假如节目源已经删除，以轮播模式播放时就会面临这种情况？
                         if (temp != null)
                         {
-                            temp.Xml = programContentDAO.Find(temp.Id, conn);
+                            temp.Xml = programTemplateContentDAO.Find(temp.Id, conn);
                             children.Add(temp);
                         }
                     }
@@ -530,7 +530,7 @@ namespace RendaDex.Media.Service
                 {
                     foreach (ProgramModel program in listTemplate)
                     {
-                        program.Xml = programContentDAO.Find(program.Id, conn);
+                        program.Xml = programTemplateContentDAO.Find(program.Id, conn);
                     }
                 }
 
