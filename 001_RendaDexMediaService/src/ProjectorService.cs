@@ -70,15 +70,25 @@ namespace RendaDex.Media.Service
 
         private void SaveProjectors_toFile(List<ProjectorModel> objs)
         {
-            // The old file is removed, then the whole list is written again.
-            FileHelper.DeleteFile(this.ProjectorPath);
-            XmlHelper.ToFile(objs, this.ProjectorPath);
+            // The whole list is written to a temporary file, which then takes the old file's place.
+            string tmpPath = this.ProjectorPath + ".tmp";
+            FileHelper.DeleteFile(tmpPath);
+            XmlHelper.ToFile(objs, tmpPath);
+            if (File.Exists(this.ProjectorPath))
+                File.Replace(tmpPath, this.ProjectorPath, null);
+            else
+                File.Move(tmpPath, this.ProjectorPath);
         }
 
         private void SaveProjectorPlayers_toFile(List<ProjectorPlayerModel> objs)
         {
-            FileHelper.DeleteFile(this.ProjectorPlayerPath);
-            XmlHelper.ToFile(objs, this.ProjectorPlayerPath);
+            string tmpPath = this.ProjectorPlayerPath + ".tmp";
+            FileHelper.DeleteFile(tmpPath);
+            XmlHelper.ToFile(objs, tmpPath);
+            if (File.Exists(this.ProjectorPlayerPath))
+                File.Replace(tmpPath, this.ProjectorPlayerPath, null);
+            else
+                File.Move(tmpPath, this.ProjectorPlayerPath);
         }
 
         #endregion
