@@ -39,8 +39,8 @@ namespace RendaDex.Media.Service
         }
 
         /// <summary>
-        /// Takes the part after the last '-' of each child ID, picks the greatest, parses it as an
-        /// integer and adds 1. Children "G-1" and "G-2" give "3", and no children gives "1". A
+        /// Takes the part after the last '-' of each child ID, parses each as an integer, picks the
+        /// greatest and adds 1. Children "G-1" and "G-2" give "3", and no children gives "1". A
         /// non-numeric last part makes int.Parse throw.
         /// </summary>
         public string GetMaxIDbyParentID(string id)
@@ -51,8 +51,8 @@ namespace RendaDex.Media.Service
                 List<queueservergroup> models = queueEngine.GetqueueservergroupsByParentID(id);
                 if (models != null && models.Count > 0)
                 {
-                    string maxID = models.Max(a => a.ID.Split('-').Last());
-                    iresult = int.Parse(maxID) + 1;
+                    int maxID = models.Max(a => int.Parse(a.ID.Split('-').Last()));
+                    iresult = maxID + 1;
                 }
                 return iresult.ToString();
             }
