@@ -33,7 +33,7 @@ namespace RendaDex.Media.Service
                 //先以目标数据为基准
                 foreach (var st in stList)
                 {
-                    var ftItem = bList.FirstOrDefault(b => b.Id.Equals(st.C1));
+                    var ftItem = bList.FirstOrDefault(b => b.Code.Equals(st.C1));
                     if (ftItem == null) //目标已经不存在，则应清除本地
                     {
                         st.C1 = string.Empty;
@@ -79,7 +79,7 @@ namespace RendaDex.Media.Service
                 //先以目标数据为基准
                 foreach (var us in usList)
                 {
-                    var stafftItem = bList.FirstOrDefault(b => b.Id.Equals(us.C1));
+                    var stafftItem = sList.FirstOrDefault(s => s.Code.Equals(us.C1));
                     if (stafftItem == null) //目标已经不存在，则应清除本地
                     {
                         us.C1 = string.Empty;
@@ -150,7 +150,7 @@ namespace RendaDex.Media.Service
                 //先以目标数据为基准
                 foreach (var st in stList)
                 {
-                    var ftItem = bList.FirstOrDefault(b => b.Id.Equals(st.C1));
+                    var ftItem = bList.FirstOrDefault(b => b.Code.Equals(st.C1));
                     if (ftItem == null) //目标已经不存在，则应清除本地
                     {
                         st.C1 = string.Empty;
@@ -191,7 +191,7 @@ namespace RendaDex.Media.Service
                 //先以目标数据为基准
                 foreach (var us in usList)
                 {
-                    var stafftItem = bList.FirstOrDefault(b => b.Id.Equals(us.C1));
+                    var stafftItem = sList.FirstOrDefault(s => s.Code.Equals(us.C1));
                     if (stafftItem == null) //目标已经不存在，则应清除本地
                     {
                         us.C1 = string.Empty;
