@@ -141,7 +141,7 @@ namespace RendaDex.Media.Service
             using (var engine = QueueEngine)
             {
                 bool result = false;
-                var data = engine.TryGetqueueuserByUserID(model.UserID);
+                var data = engine.TryGetqueueuserByAccount(model.Account);
                 if (data != null)
                 {
                     if (string.IsNullOrEmpty(model.UserID) || data.UserID != model.UserID)
