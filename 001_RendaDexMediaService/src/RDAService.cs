@@ -46,11 +46,14 @@ namespace RendaDex.Media.Service
         private List<RDAModel> GetRDAs_fromFile()
         {
             // A missing file reads as an empty list, so the first save creates the file.
-            if (!File.Exists(this.RDAPath))
+            lock (lckObj)
             {
-                return new List<RDAModel>();
+                if (!File.Exists(this.RDAPath))
+                {
+                    return new List<RDAModel>();
+                }
+                return XmlHelper.FromFile<List<RDAModel>>(this.RDAPath);
             }
-            return XmlHelper.FromFile<List<RDAModel>>(this.RDAPath);
         }
 
 
@@ -66,15 +69,25 @@ namespace RendaDex.Media.Service
 
         private void SaveRDAs_toFile(List<RDAModel> objs)
         {
-            // The old file is removed, then the whole list is written again.
-            FileHelper.DeleteFile(this.RDAPath);
-            XmlHelper.ToFile(objs, this.RDAPath);
+            // The whole list is written to a temporary file, which then takes the place of the old one.
+            string tmpPath = this.RDAPath + ".tmp";
+            FileHelper.DeleteFile(tmpPath);
+            XmlHelper.ToFile(objs, tmpPath);
+            if (File.Exists(this.RDAPath))
+                File.Replace(tmpPath, this.RDAPath, null);
+            else
+                File.Move(tmpPath, this.RDAPath);
         }
 
         private void SaveRDAPlayers_toFile(List<RDAPlayerModel> objs)
         {
-            FileHelper.DeleteFile(this.RDAPlayerPath);
-            XmlHelper.ToFile(objs, this.RDAPlayerPath);
+            string tmpPath = this.RDAPlayerPath + ".tmp";
+            FileHelper.DeleteFile(tmpPath);
+            XmlHelper.ToFile(objs, tmpPath);
+            if (File.Exists(this.RDAPlayerPath))
+                File.Replace(tmpPath, this.RDAPlayerPath, null);
+            else
+                File.Move(tmpPath, this.RDAPlayerPath);
         }
 
         #endregion
