@@ -54,8 +54,14 @@ namespace RendaDex.Media.Service
                         }
                     }
 
-                    // The commit and the return of roleId happen whatever the assignment result
-                    // was, so a role can be saved with only some of its permissions.
+                    // If any permission assignment fails, the whole add is rolled back and no
+                    // role id is returned.
+                    if (!string.IsNullOrEmpty(roleId) && !result)
+                    {
+                        trans.Rollback();
+                        return null;
+                    }
+
                     trans.Commit();
                     return roleId;
                 } 
@@ -158,11 +164,15 @@ namespace RendaDex.Media.Service
                 {
                     roleDAO.Modify(roleModel, conn);
                     // The permission set is replaced, not merged. An empty list leaves the role
-                    // with no permissions. Results from AssignPermissions are not checked.
+                    // with no permissions. A failed assignment rolls the whole change back.
                     roleDAO.DeletePermissionsByRoleId(roleModel.Id, conn);
                     foreach (string permissionId in permissionList)
                     {
-                        roleDAO.AssignPermissions(roleModel.Id, permissionId, conn);
+                        if (!roleDAO.AssignPermissions(roleModel.Id, permissionId, conn))
+                        {
+                            trans.Rollback();
+                            return false;
+                        }
                     }
 
                     trans.Commit();
