@@ -116,8 +116,8 @@ namespace RendaDex.Media.Service
         /// </summary>
         public ProgramLineModel DeleteByProgram(string id) {
             // The tree is loaded first with lines and parts, and nothing is deleted when it is
-            // missing. The returned copy lets CreateProgramLine carry settings and time parts
-            // over.
+            // missing. The returned copy holds the deleted tree with its settings and time
+            // parts.
             ProgramLineModel plModel = this.LoadByProgram(id);
             if (plModel == null || plModel.TimeLines == null) { 
                 return null;
@@ -271,20 +271,22 @@ namespace RendaDex.Media.Service
         /// </summary>
         public void CreateProgramLine(ProgramModel model)
         {
-            // The existing line is deleted first, and its loaded copy is kept. Time lines are
+            // The existing line is loaded first, and is deleted in the same transaction that
+            // inserts its replacement. Time lines are
             // matched by element id and keep their loaded time parts, which AddProgramLine inserts
             // again under new ids. If the XML has no "timershaft" elements, no new line is
             // created.
-            ProgramLineModel plModel = DeleteByProgram(model.Id);
+            ProgramLineModel plModel = LoadByProgram(model.Id);
 
             XmlDocument xml = new XmlDocument();
             xml.LoadXml(model.Xml);
 
             XmlNodeList list = xml.SelectNodes("//element[@type='timershaft']");
 
+            ProgramLineModel newLine = null;
             if (list.Count > 0)
             {
-                ProgramLineModel newLine = new ProgramLineModel();
+                newLine = new ProgramLineModel();
                 // Defaults are all seven weekdays with begin and end set to today. When a previous
                 // line existed, its days, times and device and player ids replace them.
                 newLine.Weeks = "0,1,2,3,4,5,6";
@@ -327,7 +329,45 @@ namespace RendaDex.Media.Service
 
                     newLine.TimeLines.Add(tlModel);
                 }
-                this.AddProgramLine(newLine);
+            }
+            this.ReplaceProgramLine(plModel, newLine);
+        }
+
+        /// <summary>
+        /// 在同一事务中删除旧节目单并添加新节目单
+        /// </summary>
+        private void ReplaceProgramLine(ProgramLineModel oldLine, ProgramLineModel newLine)
+        {
+            using (DbConnection conn = GetConnection())
+            {
+                if (conn.State != System.Data.ConnectionState.Open) { conn.Open(); }
+                using (DbTransaction transaction = conn.BeginTransaction(System.Data.IsolationLevel.RepeatableRead))
+                {
+                    if (oldLine != null)
+                    {
+                        foreach (TimeLineModel line in oldLine.TimeLines)
+                        {
+                            timePartDAO.DeleteByTimeLine(line.ID, conn);
+                        }
+                        timeLineDAO.DeleteByProgramLine(oldLine.ID, conn);
+                        programLineDAO.Delete(oldLine, conn);
+                    }
+                    if (newLine != null)
+                    {
+                        string id = programLineDAO.Add(newLine, conn);
+                        foreach (TimeLineModel line in newLine.TimeLines)
+                        {
+                            line.PlineId = id;
+                            line.ID = timeLineDAO.Add(line, conn);
+                            foreach (TimePartModel part in line.TimeParts)
+                            {
+                                part.LineId = line.ID;
+                                timePartDAO.Add(part, conn);
+                            }
+                        }
+                    }
+                    transaction.Commit();
+                }
             }
         }
 
