@@ -289,6 +289,7 @@ namespace RendaDex.Media.Service
                     this.userDAO.DeleteGroupFromUser(id, connection);
                     //delete user related role
                     this.userDAO.DeleteRoleFromUser(id, connection);
+                    this.userDAO.DeleteWeChatById(new List<string> { id }, connection);
                     //delete user
                     this.userDAO.DeleteById(id, connection);
                     tran.Commit();
@@ -323,8 +324,7 @@ namespace RendaDex.Media.Service
                         this.userDAO.DeleteGroupFromUser(uid, connection);
                     }
 
-                    // Only this overload removes WeChat records. The single-id delete leaves them
-                    // in place.
+                    // WeChat records are removed before the user rows, as in the single-id delete.
                     this.userDAO.DeleteWeChatById(ids, connection);
 
                     //delete user
