@@ -403,7 +403,7 @@ namespace RendaDex.Media.Service
                             {
                                 id = null,
                                 parentid = new int?(item.categoryid),
-                                name = item.categoryName,
+                                name = item.name,
                                 Data = item
                             });
                         }
@@ -503,6 +503,7 @@ namespace RendaDex.Media.Service
                 con.Open();
                 this.programContentDAO.Delete(con, new WifiBoardProgramContent { programid = proid });
                 this.programContentDAO.Add(con, new WifiBoardProgramContent { programid = proid, content = content });
+                success = true;
             }
             return success;
         }
@@ -828,12 +829,25 @@ namespace RendaDex.Media.Service
                 // Groups without a parentid hang directly under root.
                 if (g.parentid == null)
                 {
-                    root.children.Add(new TreeNode
+                    TreeNode topNode;
+                    if (g.id.HasValue && groupNodes.TryGetValue(g.id.Value, out topNode))
                     {
-                        id = g.id,
-                        parentid = new int?(TreeNode.RootId),
-                        name = g.name
-                    });
+                        topNode.name = g.name;
+                    }
+                    else
+                    {
+                        topNode = new TreeNode
+                        {
+                            id = g.id,
+                            parentid = new int?(TreeNode.RootId),
+                            name = g.name
+                        };
+                        root.children.Add(topNode);
+                        if (g.id.HasValue)
+                        {
+                            groupNodes.Add(g.id.Value, topNode);
+                        }
+                    }
                 }
                 else
                 {
@@ -853,6 +867,7 @@ namespace RendaDex.Media.Service
                     else
                     {
                         currentNode = groupNodes[g.id.Value];
+                        root.children.Remove(currentNode);
                         currentNode.name = g.name;
                         currentNode.parentid = new int?(g.parentid.Value);
                     }
