@@ -103,6 +103,11 @@ namespace RendaDex.Media.Service
                         // Any exception rolls back and becomes false. Nothing propagates to the
                         // caller, and nothing is logged.
                         bool result = WmAvcMonitorDAO.AddWmAvcMonitor(model, sconn);
+                        if (!result)
+                        {
+                            tran.Rollback();
+                            return false;
+                        }
                         tran.Commit();
                         return true;
                     }
@@ -133,7 +138,7 @@ namespace RendaDex.Media.Service
                 {
                     try
                     {
-                        // This is handled the same way as adding. An exception rolls back the
+                        // Exceptions are handled the same way as adding. An exception rolls back the
                         // removal and returns false; otherwise the removal commits and true is
                         // returned.
                         bool result = WmAvcMonitorDAO.RemoveWmAvcMonitor(Ids, sconn);
