@@ -131,6 +131,11 @@ namespace RendaDex.Media.Service
                     try
                     {
                         bool result = WmDoctorInfoDAO.UpdateDoctor(model, sconn);
+                        if (!result)
+                        {
+                            tran.Rollback();
+                            return false;
+                        }
                         tran.Commit();
                         return true;
                     }
