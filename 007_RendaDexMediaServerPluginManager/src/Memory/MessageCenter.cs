@@ -204,11 +204,14 @@ namespace RendaDex.Media.Server.PluginManager.Memory
         public void KillMessage()
         {
             MessageModel message = null;
-            // Every cached entry is removed, not only expired ones; expiry itself is left to the
-            // database call below.
+            // Only cached entries whose expiry time has passed are removed; the database call
+            // below clears expired rows.
             foreach (var item in _messages)
             {
-                _messages.TryRemove(item.Key, out message);
+                if (item.Value != null && item.Value.ExpiredTime < DateTime.Now)
+                {
+                    _messages.TryRemove(item.Key, out message);
+                }
             }
             try
             {
