@@ -79,6 +79,7 @@ namespace RendaDex.Media.Server.PluginManager.Memory
                         {
                             try
                             {
+                                Core.DB.UpdatePasswordByDeviceIdCompleted -= new DBClient.UpdatePasswordByDeviceIdCompletedEventHandler(DB_UpdatePasswordByDeviceIdCompleted);
                                 Core.DB.UpdatePasswordByDeviceIdCompleted += new DBClient.UpdatePasswordByDeviceIdCompletedEventHandler(DB_UpdatePasswordByDeviceIdCompleted);
                                 // MessageId travels as the user state, so the completion handler
                                 // knows which message to kill or pend.
