@@ -25,14 +25,14 @@ namespace RendaDex.Media.Server.PluginManager
 
             foreach (string f in files)
             {
-                // This test and the "plugin" test match anywhere in the full path, not just the
+                // This test matches anywhere in the full path, not just the
                 // file name.
                 if (f.IndexOf("Media.Business.dll", StringComparison.CurrentCultureIgnoreCase) >= 0)
                 {
                     continue;
                 }
 
-                if (f.IndexOf("plugin", StringComparison.CurrentCultureIgnoreCase) < 0)
+                if (Path.GetFileName(f).IndexOf("plugin", StringComparison.CurrentCultureIgnoreCase) < 0)
                 {
                     continue;
                 }
