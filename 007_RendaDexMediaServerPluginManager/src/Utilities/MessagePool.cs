@@ -48,18 +48,26 @@ namespace RendaDex.Media.Server.PluginManager.Utilities
 
                 MessageMeta message; DataRow r;
 
-                foreach (DictionaryEntry o in messages)
+                messagesAccessSemaphore.WaitOne();
+                try
                 {
-                    message = o.Value as MessageMeta;
+                    foreach (DictionaryEntry o in messages)
+                    {
+                        message = o.Value as MessageMeta;
 
-                    r = dt.NewRow();
+                        r = dt.NewRow();
 
-                    r[0] = o.Key.ToString();
-                    r[1] = message.CreateTime.ToString("yyyy-MM-dd HH:mm:ss");
-                    r[2] = message.LastAccessTime.ToString("yyyy-MM-dd HH:mm:ss");
-                    r[3] = message.Expiration.ToString("yyyy-MM-dd HH:mm:ss");
+                        r[0] = o.Key.ToString();
+                        r[1] = message.CreateTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        r[2] = message.LastAccessTime.ToString("yyyy-MM-dd HH:mm:ss");
+                        r[3] = message.Expiration.ToString("yyyy-MM-dd HH:mm:ss");
 
-                    dt.Rows.Add(r);
+                        dt.Rows.Add(r);
+                    }
+                }
+                finally
+                {
+                    messagesAccessSemaphore.Release(1);
                 }
 
                 return dt;
