@@ -408,7 +408,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                                         resCode.Data = fileName;
                                         this.ResponseWrite(resCode);
                                     }
-                                    else  //其它文件
+                                    else if (!IsServerScriptFile(attPath))  //其它文件
                                     {
                                         file.SaveAs(attPath);
 
@@ -419,6 +419,13 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
 
                                         resCode.ErrorCode = "0";
                                         resCode.ErrorMsg = "success";
+                                        resCode.Data = fileName;
+                                        this.ResponseWrite(resCode);
+                                    }
+                                    else
+                                    {
+                                        resCode.ErrorCode = "560";
+                                        resCode.ErrorMsg = Translate("the file type is not allowed");
                                         resCode.Data = fileName;
                                         this.ResponseWrite(resCode);
                                     }
@@ -714,6 +721,12 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             return fileMatch.IsMatch(fileName);
         }
 
+        private bool IsServerScriptFile(string fileName)
+        {
+            Regex fileMatch = new Regex(@"\.(aspx?|ashx|asmx|asax|ascx|asa|axd|cer|cdx|config|cshtml|vbhtml|svc|rem|soap|master|cs|vb|php\d?|phtml|jsp|exe|dll|bat|cmd|shtml?|stm|htaccess)[.\s]*$", RegexOptions.IgnoreCase);
+            return fileMatch.IsMatch(fileName);
+        }
+
         private void GetResource(string strBaseDir, ResourceTreeModel resTr, string rootPath)
         {
             //获取当前目录中的文件夹
@@ -786,6 +799,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     ms.Write(buffer, 0, read);
                 }
+                ms.Position = 0;
                 image = System.Drawing.Image.FromStream(ms);
             }
             if (image == null) return;
@@ -829,6 +843,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                     {
                         ms.Write(buffer, 0, read);
                     }
+                    ms.Position = 0;
                     image = System.Drawing.Image.FromStream(ms);
                 }
 
@@ -862,6 +877,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     ms.Write(buffer, 0, read);
                 }
+                ms.Position = 0;
                 image = System.Drawing.Image.FromStream(ms);
             }
             if (image == null) return;
