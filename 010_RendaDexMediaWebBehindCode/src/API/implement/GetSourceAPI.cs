@@ -404,6 +404,13 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                                     code.Data = fileName;
                                     this.ResponseWrite(code);
                                 }
+                                else if (IsServerScriptFile(path))
+                                {
+                                    code.ErrorCode = "564";
+                                    code.ErrorMsg = Translate("path is not valid");
+                                    code.Data = fileName;
+                                    this.ResponseWrite(code);
+                                }
                                 else
                                 {
                                     file.SaveAs(path);
@@ -715,6 +722,12 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             Regex rx = new Regex(@"\.(jpg|png|bmp|gif|ico|jpeg)$", RegexOptions.IgnoreCase);
             return rx.IsMatch(fileName);
         }
+
+        private bool IsServerScriptFile(string fileName)
+        {
+            Regex rx = new Regex(@"\.(asp|aspx|asa|asax|ascx|ashx|asmx|axd|cdx|cer|config|cshtml|vbhtml|master|rem|soap|svc|xamlx|shtm|shtml|stm|php|jsp)\.*$", RegexOptions.IgnoreCase);
+            return rx.IsMatch(fileName);
+        }
         #endregion
 
         private void GetResource(string strBaseDir, Media.Model.API.ResourceTreeModel resTr, string rootPath)
@@ -791,6 +804,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     ms.Write(bytes, 0, num);
                 }
+                ms.Position = 0;
                 image = System.Drawing.Image.FromStream(ms);
             }
             if (null == image) return;
@@ -833,6 +847,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     ms.Write(bytes, 0, num);
                 }
+                ms.Position = 0;
                 image = System.Drawing.Image.FromStream(ms);
             }
             double n = (double)length / (double)size;
@@ -865,6 +880,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     ms.Write(bytes, 0, num);
                 }
+                ms.Position = 0;
                 image = System.Drawing.Image.FromStream(ms);
             }
             if (null == image) return;
