@@ -358,7 +358,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                     }
 
                     bool needPlayer = true;
-                    Boolean.TryParse(request.Params.Get("needPlayer"), out needPlayer);
+                    if (!Boolean.TryParse(request.Params.Get("needPlayer"), out needPlayer)) needPlayer = true;
                     if (needPlayer)
                     {
                         string groupIds = GetGroupIds(treeRoot);
