@@ -949,6 +949,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                     msImg.Write(buf, 0, size);
                 }
 
+                msImg.Position = 0;
                 sourceImage = System.Drawing.Image.FromStream(msImg);
             }
 
