@@ -1310,6 +1310,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                 {
                     tempStream.Write(bytes, 0, len);
                 }
+                tempStream.Position = 0;
                 image = Image.FromStream(tempStream);
             }
             if (null == image) return;
