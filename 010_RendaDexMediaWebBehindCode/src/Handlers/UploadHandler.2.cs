@@ -34,15 +34,14 @@ namespace RendaDex.Media.Web.BehindCode.Handlers
             IServiceProvider provider = (IServiceProvider)context;
             HttpWorkerRequest wr = (HttpWorkerRequest)provider.GetService(typeof(HttpWorkerRequest));
 
-            // OpenOrCreate does not truncate, so a shorter body leaves the tail of an earlier file
-            // in place.
+            // Create truncates any earlier file, so no tail of an earlier upload remains.
             FileStream myStream = new FileStream(@"D:\abc",
-              FileMode.OpenOrCreate, FileAccess.Write);
+              FileMode.Create, FileAccess.Write);
             //存储Http请求实体体的起始字节
             //由请求体读取已读取的字节数。
             int totalBytes = 0;
             //从请求内容中读取预加载的字节
-            byte[] bytes = wr.GetPreloadedEntityBody();
+            byte[] bytes = wr.GetPreloadedEntityBody() ?? new byte[0];
             // The preloaded part is written first so that the chunks read later follow it in
             // order.
             myStream.Write(bytes, 0, bytes.Length);
