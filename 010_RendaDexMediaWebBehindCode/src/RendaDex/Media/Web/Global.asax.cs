@@ -45,7 +45,7 @@ namespace RendaDex.Media.Web
 
             bool isdebug = false;
 
-            long.TryParse(maxUploadLength_str, out maxUploadLength);
+            if (!long.TryParse(maxUploadLength_str, out maxUploadLength)) maxUploadLength = 104857600;
 
             bool.TryParse(isdebug_str, out isdebug);
 
