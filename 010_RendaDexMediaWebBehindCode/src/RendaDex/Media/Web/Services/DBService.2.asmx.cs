@@ -193,6 +193,7 @@ namespace RendaDex.Media.Web.Services
         {
             nlog.Trace("WebService.ToVisualPath");
             var serverroot = HttpContext.Current.Server.MapPath("/");
+            if (PhysicalPath.Length < serverroot.Length) return PhysicalPath;
             var path = "/" + PhysicalPath.Substring(serverroot.Length).Replace("\\", "/");
 
             return path;
@@ -724,6 +725,7 @@ namespace RendaDex.Media.Web.Services
         /// <param name="deviceId">终端ID</param>
         /// <returns>终端的下载状态的JSON</returns>
         [WebMethod]
+        [SoapHeader("Header")]
         public string GetDownloadInfoByDeviceId(string deviceId)
         {
             nlog.Debug("WebService.GetDownloadInfoByDeviceId");
