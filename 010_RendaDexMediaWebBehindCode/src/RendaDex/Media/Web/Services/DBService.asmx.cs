@@ -148,7 +148,7 @@ namespace RendaDex.Media.Web.Services
             else
             {
                 string newpath = ToVisualPath(path);
-                model = this.GetResouce(newpath);
+                model = (ServiceManager.GetByType(typeof(ResourceService)) as ResourceService).Find(newpath);
                 if (model != null)
                 {
                     return model.Id;
