@@ -311,7 +311,7 @@ namespace RendaDex.Media.Web.Services
                 NTrace.LogAppMessage("NYVirtualEvaluation", "send msg fail.({0})", ex.Message);
                 return "<Result><ResultCode>1</ResultCode><Msg>" + ex.Message + "</Msg></Result>";
             }
-            return "<Result><ResultCode>0</ResultCode><Msg>请求成功</Msg></Result>";
+            return "<Result><ResultCode>1</ResultCode><Msg>请求失败</Msg></Result>";
         }
 
     }
