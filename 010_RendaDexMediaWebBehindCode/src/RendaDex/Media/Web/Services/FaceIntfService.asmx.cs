@@ -32,7 +32,7 @@ namespace RendaDex.Media.Web.Services
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { inXmlParams, jsonStr };
             method.Invoke(classDynamic, uploadParam);
-            return uploadParam[2];
+            return uploadParam[1];
         }
     }
 }
