@@ -71,8 +71,13 @@ namespace RendaDex.Media.Web.Services
                 }
                 if (!Directory.Exists(serverFolderPath)) Directory.CreateDirectory(serverFolderPath);
 
-                string filePath = serverFolder + "\\" + fileKey;
+                string filePath = serverFolderPath + "\\" + fileKey;
                 if (!IsInsideFolder(serverFolder, filePath))
+                {
+                    throw new ArgumentException("fileKey");
+                }
+                string extension = Path.GetExtension(Path.GetFullPath(filePath)).ToLowerInvariant();
+                if (BlockedExtensions.Contains(extension))
                 {
                     throw new ArgumentException("fileKey");
                 }
@@ -100,6 +105,8 @@ namespace RendaDex.Media.Web.Services
             }
             return result;
         }
+
+        private static readonly string[] BlockedExtensions = { ".aspx", ".asmx", ".ashx", ".ascx", ".asax", ".asp", ".axd", ".config", ".cshtml", ".vbhtml", ".svc", ".master", ".dll", ".exe", ".cer", ".shtml", ".stm" };
 
         private static bool IsInsideFolder(string baseFolder, string path)
         {
