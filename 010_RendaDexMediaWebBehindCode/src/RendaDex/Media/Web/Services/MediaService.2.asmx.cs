@@ -1414,7 +1414,8 @@ namespace RendaDex.Media.Web.Services
             {
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                     socket.Dispose();
                 }
