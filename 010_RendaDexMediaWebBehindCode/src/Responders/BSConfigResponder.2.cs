@@ -44,9 +44,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders
                 switch (dtFormat)
                 {
                     case "yyyy/MM/dd":
-                        return Common.NowWithM.ToString("");
+                        return Common.NowWithM.ToString("yyyy/MM/dd");
                     case "yyyy/MM/dd HH:mm:ss":
-                        return Common.NowWithM.ToString("");
+                        return Common.NowWithM.ToString("yyyy/MM/dd HH:mm:ss");
                     case "yyyy-MM-dd HH-mm-ss [zzz].ffffff":
                         return Common.NowWithM.ToString("yyyy-MM-dd HH-mm-ss [zzz].ffffff");
                     case "HH:mm:ss":
