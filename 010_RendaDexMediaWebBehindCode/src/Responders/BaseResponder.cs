@@ -319,6 +319,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             if (opPermissions.Length == 0 || (opPermissions.Length==1 && opPermissions[0]== CommonPermission)) return true;
 
             UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+            if (user == null)
+            {
+                ResponseWrite(new ResponseModel() { First = false, Third = "session_timeout", Fourth = tr("illegal operation") });
+                return false;
+            }
             bool result = true;
             if (logic == Logical.Or)
             {
