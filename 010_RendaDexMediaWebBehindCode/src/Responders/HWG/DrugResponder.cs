@@ -139,7 +139,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                 foreach (var view in objLstViewShow)
                 {
                     sddata = new PharmacyStyleDModel();
-                    // Rooms whose colID is All skip both the query and the empty check below.
+                    // Rooms whose colID is All are skipped.
                     if (view.colID != "All")
                     {
                         objLstQueue = OVqDal.GetViewDocCallQueueForPharmacyStyleD(view.Bak1, view.colID).Where(q => (q.StateID == 1 || q.StateID == 5)).ToList();
@@ -147,6 +147,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                         if (objLstQueue.Count() == 0)
                         { continue; }
                     }
+                    else
+                    { continue; }
                     List<WIT120.Model.Exchange.QueueData.StyleF.Patient> patientlist = new List<WIT120.Model.Exchange.QueueData.StyleF.Patient>();
 
                     WIT120.Model.Exchange.QueueData.StyleF.Patient patient;
@@ -165,7 +167,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                         if (objLstQueue[i].PrintQueueNo.Length > 8)
                         {
                             numid = objLstQueue[i].PrintQueueNo.Substring(2, 4);
-                            pid = objLstQueue[i].PrintQueueNo.Substring(7, 7);
+                            pid = objLstQueue[i].PrintQueueNo.Substring(7, Math.Min(7, objLstQueue[i].PrintQueueNo.Length - 7));
                         }
                         patient.setpId(pid);
                         // State 5 is sent as status 1, and every other kept row, which is state 1,
@@ -215,7 +217,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                 }
                 QueueDAL objqueuedal = new QueueDAL();
                 // Any isAll other than "0", including a missing one, is sent as true.
-                sA.passPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 5, objroom.RoomID);
+                if (objroom != null)
+                    sA.passPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 5, objroom.RoomID);
                
             }
             catch (Exception e)
@@ -246,7 +249,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                 
                 QueueDAL objqueuedal = new QueueDAL();
                 // Same room lookup and isAll rule as PassPatients, with list selector 1.
-                sA.readyPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 1, objroom.RoomID);
+                if (objroom != null)
+                    sA.readyPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 1, objroom.RoomID);
 
             }
             catch (Exception e)
@@ -276,7 +280,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                 
                 QueueDAL objqueuedal = new QueueDAL();
                 // Same room lookup and isAll rule as PassPatients, with list selector 0.
-                sA.registerPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 0, objroom.RoomID);
+                if (objroom != null)
+                    sA.registerPatis = objqueuedal.GetDrugQueueInfoByDeviceId(deviceid, isall == "0" ? false : true, 0, objroom.RoomID);
 
                
             }
@@ -372,7 +377,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                             }
                         }
                         catch { }
-                        if (sA.windowName.Contains("("))
+                        if (sA.windowName != null && sA.windowName.Contains("("))
                         {
                             try
                             {
