@@ -397,12 +397,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                             string pId = "000X000";
                             // Numbers of 8 characters or fewer keep the placeholders "0000" and
                             // "000X000". From a longer number, characters 2–5 become the order and
-                            // characters 7–13 the id, so the id slice needs at least 14
-                            // characters.
+                            // characters 7–13 the id; the id slice needs at least 14
+                            // characters, otherwise the id placeholder stays.
                             if (lstViewQueue[i].PrintQueueNo.Length > 8)
                             {
                                 queueOrder = lstViewQueue[i].PrintQueueNo.Substring(2, 4);
-                                pId = lstViewQueue[i].PrintQueueNo.Substring(7, 7);
+                                if (lstViewQueue[i].PrintQueueNo.Length >= 14) pId = lstViewQueue[i].PrintQueueNo.Substring(7, 7);
                             }
                             pati.setpId(pId);
                             // Called (5) is sent as status 1; waiting (1) as status 2.
