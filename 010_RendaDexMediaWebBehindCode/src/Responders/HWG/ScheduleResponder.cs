@@ -518,6 +518,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                             dept.deptName = item1.DepartmentName;
                             tsdoct = listdoct.Where(x => x.DepartmentID == dept.deptCode).ToList();
                             tslist = new List<TimeSection>();
+                            ts = new TimeSection();
                             foreach (var item2 in tsdoct)
                             {
                                 // Within a department, a new time section starts when the session
