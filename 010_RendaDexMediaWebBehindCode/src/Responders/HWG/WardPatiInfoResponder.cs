@@ -191,10 +191,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
                     //给病区终端机发送信息
                     //OMss.SendExchangeQueueType方法调用webservice   返回ReturnModel消息类型      参数：医护呼叫页面的DeviceId（唯一标识符）、Type（类型：6表示病区）、IsCall（是否呼叫变量数据，1或0）、CallTimes（播放声音及气泡时间如5次）、
                     nlog.Debug("deviceid:{0}", item != null ? item.DeviceId : "NULL");
-                    WIT120.HWG.Server.CallInterface.WebReference.ResponseModel responseModel = OMss.SendExchangeQueueType(item.DeviceId, 6, 1, int.Parse(OCfDal.oGetConfigByParamCode("1500001").ToString()), int.Parse(OCfDal.oGetConfigByParamCode("1500002").ToString()), strRoom);
+                    WIT120.HWG.Server.CallInterface.WebReference.ResponseModel responseModel = OMss.SendExchangeQueueType(item.DeviceId, 6, 1, int.Parse(OCfDal.oGetConfigByParamCode("1500001").ParamValue.ToString()), int.Parse(OCfDal.oGetConfigByParamCode("1500002").ParamValue.ToString()), strRoom);
 
                     //记录医护对讲呼叫日志
-                    nlog.Debug(string.Format("呼叫：DeviceId={0}, ClinicRoom={1}, IsCall={2}, CallTimes={3}, strRoom={4}", item.DeviceId, 6, int.Parse(OCfDal.oGetConfigByParamCode("1500001").ToString()), int.Parse(OCfDal.oGetConfigByParamCode("1500002").ToString()), strRoom));
+                    nlog.Debug(string.Format("呼叫：DeviceId={0}, ClinicRoom={1}, IsCall={2}, CallTimes={3}, strRoom={4}", item.DeviceId, 6, int.Parse(OCfDal.oGetConfigByParamCode("1500001").ParamValue.ToString()), int.Parse(OCfDal.oGetConfigByParamCode("1500002").ParamValue.ToString()), strRoom));
                 }
                 //返回调用信息给呼叫页面
                 nlog.Debug("{\"Result\": 0}");
@@ -204,7 +204,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG
             catch (Exception ex)
             {
                 nlog.Debug(String.Format("{{\"Result\": 1, \"Message\": {0} }}", ex.Message + "; " + (ex.InnerException != null ? ex.InnerException.Message : "")));
-                response.Write(String.Format("{{\"Result\": 1, \"Message\": {0} }}", ex.Message + "; " + (ex.InnerException != null ? ex.InnerException.Message : "")));
+                response.Write(String.Format("{{\"Result\": 1, \"Message\": {0} }}", new JavaScriptSerializer().Serialize(ex.Message + "; " + (ex.InnerException != null ? ex.InnerException.Message : ""))));
             }
         }
         #endregion
