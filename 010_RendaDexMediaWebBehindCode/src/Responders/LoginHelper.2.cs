@@ -123,6 +123,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders
 
             HttpCookie passwordCookie = new HttpCookie(USER_PASSWORD_KEY, password);
             passwordCookie.Expires = DateTime.Now.AddDays(COOKIE_ALIVE); //cookie的有效期
+            passwordCookie.HttpOnly = true;
             resp.SetCookie(passwordCookie);
 
             HttpCookie systemCookie = new HttpCookie(USER_SYSTEM_KEY, system);
