@@ -115,12 +115,14 @@ namespace RendaDex.Media.Tests
         public void DbVersion_IsShown_AndAnOlderDatabaseIsUpgradedByItsScript()
         {
             using (var web = new WebClientSession())
+            using (var admin = Admin())
             {
                 Assert.Equal("1.0.0", (string)Call(web, "DbUpgrade", "getcurrentdbversion")["second"]["versionName"]);
                 Sql("insert into `dbupgrade` (`VersionName`) values ('0.0.0')");
                 Assert.Equal("0.0.0", (string)Call(web, "DbUpgrade", "getcurrentdbversion")["second"]["versionName"]);
+                Assert.Equal("sw_no_login", (string)Call(web, "DbUpgrade", "dodbupgradestruct")["success"]);
 
-                JObject upgraded = Call(web, "DbUpgrade", "dodbupgradestruct");
+                JObject upgraded = Call(admin, "DbUpgrade", "dodbupgradestruct");
                 Assert.True((bool)upgraded["first"], upgraded.ToString());
                 Assert.Equal("1.0.0", (string)upgraded["second"]["versionName"]);
                 Assert.Equal("1.0.0", (string)Call(web, "DbUpgrade", "getcurrentdbversion")["second"]["versionName"]);

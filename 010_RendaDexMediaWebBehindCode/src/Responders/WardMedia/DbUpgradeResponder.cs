@@ -18,12 +18,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
     public class DbUpgradeResponder : BaseResponder, IResponder
     {
         /// <summary>
-        /// 跳过登录验证
+        /// 仅获取数据库版本时跳过登录验证
         /// </summary>
         /// <returns></returns>
         public override bool CheckLoginOrNot()
         {
-            return false;
+            string action = HttpContext.Current.Request.Params.Get("action");
+            return !"getcurrentdbversion".Equals(action, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
