@@ -174,6 +174,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
             try
             {
                 HttpPostedFile uploadFile = request.Files["Image"];
+                if (!IsImageFile(uploadFile.FileName))
+                {
+                    res.First = false;
+                    res.Success = false;
+                    res.Fourth = "不支持该格式图片";
+                    ResponseWrite(res, false);
+                    return;
+                }
                 if (!System.IO.Directory.Exists(request.MapPath("/wardmedia/RichTextImg")))
                 {
                     System.IO.Directory.CreateDirectory(request.MapPath("/wardmedia/RichTextImg"));
@@ -211,6 +219,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
 
             }
             ResponseWrite(res, false);
+        }
+
+        //是否是图片格式
+        private bool IsImageFile(string fileName)
+        {
+            Regex reg = new Regex(@"\.(jpg|jpeg|png|gif|bmp|ico|webp)$", RegexOptions.IgnoreCase);
+            return reg.IsMatch(fileName);
         }
 
         //是否是视频格式
