@@ -251,6 +251,7 @@ namespace RendaDex.Media.Tests
                 string cat = Unique("cat"), server = Unique("srv"), channel = Unique("ch");
                 Assert.True((bool)Call(admin, "LiveResponder", "addCategory", "data", new JObject { ["Name"] = cat, ["OrderNo"] = "1" }.ToString())["first"]);
                 string catId = (string)Call(admin, "LiveResponder", "getAllCategory", "start", "0", "limit", "10", "categoryName", cat)["second"][0]["id"];
+                Assert.Equal("1", (string)Call(admin, "LiveResponder", "getMaxOrderNoByServerInfo", "serverType", "3")["second"][0]["orderNo"]);
                 Assert.True((bool)Call(admin, "LiveResponder", "addServerInfo", "data", new JObject { ["Name"] = server, ["Ip"] = "10.77.0.2", ["Port"] = "1935", ["Type"] = "1", ["Protocol"] = "rtmp", ["Enable"] = "1" }.ToString())["first"]);
                 string serverId = (string)Call(admin, "LiveResponder", "getAllServerInfo", "start", "0", "limit", "10", "serverName", server, "serverType", "1")["second"][0]["id"];
                 Assert.True((bool)Call(admin, "LiveResponder", "addChannelInfo", "data", new JObject { ["ChannelName"] = channel, ["ChannelCateId"] = catId, ["ServerId"] = serverId, ["Path"] = "live/" + channel, ["Enable"] = "1" }.ToString())["first"]);

@@ -417,12 +417,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 // The proposed next number is written into the first row of the full list rather
                 // than returned on its own, so callers read it from Second[0].OrderNo. A null
                 // OrderNo counts as 0. For example, stored values 3, null and 7 give a maximum of
-                // 7, so "8" is proposed. An empty list makes list[0] throw, and the catch reports
-                // First=false.
-                list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
+                // 7, so "8" is proposed. An empty list yields a single row with OrderNo "1".
+                if (list.Any())
+                    list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
 
                 ret.First = true;
-                ret.Second = list;
+                ret.Second = list.Any() ? (object)list : new[] { new { OrderNo = "1" } };
                 ret.Third = total;
 
             }
@@ -585,12 +585,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 var list = liveService.GetAllServerInfo(0, 50000, out total,"",serverType);
                 // Same scheme as for categories, but limited to the requested serverType, so each
                 // server type keeps its own numbering. For example, values 1 and 2 under that type
-                // give "3". No server of that type means an empty list, so list[0] throws and the
-                // catch reports First=false.
-                list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
+                // give "3". No server of that type yields a single row with OrderNo "1".
+                if (list.Any())
+                    list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
 
                 ret.First = true;
-                ret.Second = list;
+                ret.Second = list.Any() ? (object)list : new[] { new { OrderNo = "1" } };
                 ret.Third = total;
 
             }
@@ -756,10 +756,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 // empty name filter. The channelName read above plays no part in it. For example,
                 // values 10 and 12 give "13" in Second[0].OrderNo. A non-numeric OrderNo makes
                 // Convert.ToInt32 throw, and this ends as First=false.
-                list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
+                if (list.Any())
+                    list[0].OrderNo = (list.Max(x => Convert.ToInt32(x.OrderNo == null ? "0" : x.OrderNo)) + 1).ToString();
 
                 ret.First = true;
-                ret.Second = list;
+                ret.Second = list.Any() ? (object)list : new[] { new { OrderNo = "1" } };
                 ret.Third = total;
 
             }
