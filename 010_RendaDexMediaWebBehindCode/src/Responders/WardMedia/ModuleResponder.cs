@@ -159,8 +159,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 HttpPostedFile file = request.Files["Image"];
                 string name = System.IO.Path.GetFileName(file.FileName);//上传文件的名字
                 // Only the extension of the file name is checked, through the MIME map; a name
-                // with no known image extension is rejected.
-                if (!MimeMapping.GetMimeMapping(name).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                // with no known image extension, or with a vector (svg) image extension, is rejected.
+                string mime = MimeMapping.GetMimeMapping(name);
+                if (!mime.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || mime.IndexOf("svg", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     throw new Exception("上传的文件不是图片");
                 }
@@ -236,10 +237,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 // Fetches up to 50000 groups in one page so the maximum is taken over all of them.
                 List<WmTvModuleGroupModel> items = service.GetAllModuleGroup(0, 50000, out totalnumber, "", user);//因为只获取一条，所以使用全部获取
                 // Only the first item's OrderNo is replaced with max + 1; e.g. order numbers 1, 4
-                // and 2 give 5. With no groups, items[0] throws and the error is returned.
-                items[0].OrderNo = (Convert.ToInt32(items.Max(a => Convert.ToInt32(a.OrderNo)))) + 1;//获取最大排序号并+1
+                // and 2 give 5. With no groups, a single row with OrderNo 1 is returned.
+                if (items.Any())
+                    items[0].OrderNo = (Convert.ToInt32(items.Max(a => Convert.ToInt32(a.OrderNo)))) + 1;//获取最大排序号并+1
                 model.First = true;
-                model.Second = items;
+                model.Second = items.Any() ? (object)items : new[] { new { OrderNo = 1 } };
                 model.Third = totalnumber;
             }
             catch (Exception ex)
