@@ -765,6 +765,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
             ResponseModel responseResult = new ResponseModel();
             string categoryId = request.Params["CategoryId"];
             UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+            string filePath = null;
             try
             {
                 if (request.Files.Count < 1)
@@ -781,7 +782,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                     Directory.CreateDirectory(request.MapPath("/wardmedia/picture"));
                 }
                 var file = request.Files[0];
-                string filePath = Path.Combine(directory, DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
+                filePath = Path.Combine(Path.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
                 if (File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -923,6 +924,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 nlog.Error(e);
                 responseResult.First = false;
                 responseResult.Fourth = e.Message;
+                try
+                {
+                    if (filePath != null && File.Exists(filePath))
+                    {
+                        File.Delete(filePath);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    nlog.Error(ex);
+                }
                 ResponseWrite(responseResult);
             }
         }
@@ -971,6 +983,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 }
                 var file = request.Files["Image"];
                 string filename = Path.GetFileName(file.FileName);
+                if (!Regex.IsMatch(filename, @"\.(jpg|jpeg|png|gif|bmp|ico)$", RegexOptions.IgnoreCase))
+                {
+                    responseResult.First = false;
+                    responseResult.Success = false;
+                    responseResult.Fourth = "不支持该格式图片";
+                    ResponseWrite(responseResult);
+                    return;
+                }
                 string radomName = StringHelper.GetRadomFileName();
                 string fileTempPath = "/wardmedia/picture/" + radomName + Path.GetExtension(filename);
                 string filePath = request.MapPath(fileTempPath);
