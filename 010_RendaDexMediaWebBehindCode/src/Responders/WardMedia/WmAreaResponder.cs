@@ -562,7 +562,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 // The upload is stored under a second-precision timestamp plus its original name.
                 // Two uploads with the same name in the same second map to one path, which is why
                 // any existing file is removed first.
-                var fname = Path.Combine(savepath, DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
+                var fname = Path.Combine(Path.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
                 // Every early-return path below deletes the saved upload. Only the outer catch
                 // leaves it on disk.
                 if (File.Exists(fname)) File.Delete(fname);
@@ -664,9 +664,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 for (int i = 0; i < list.Count; i++)
                 {
                     list[i].OrderNo = (doctorMaxNO + i + 1).ToString(); ;
-                    // The result of each insert is not checked. Success is reported once the loop
-                    // finishes without an exception.
-                    service.AddWmWardInfo(list[i], user.Account);
+                    // A failed insert stops the import and reports the ward code that was not saved.
+                    if (!service.AddWmWardInfo(list[i], user.Account)) {
+                        re.First = false;
+                        re.Success = false;
+                        re.Fourth = string.Format("病区编号【{0}】重复", list[i].WardCode);
+                        File.Delete(fname);
+                        ResponseWrite(re);
+                        return;
+                    }
                 }
 
                 File.Delete(fname);
@@ -1019,7 +1025,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 }
                 var file = request.Files[0];
 
-                var fname = Path.Combine(savepath, DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
+                var fname = Path.Combine(Path.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
                 if (File.Exists(fname)) File.Delete(fname);
                 file.SaveAs(fname);
                 var imgurl = "/wardmedia/picture";
@@ -1111,11 +1117,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                 {
                     list[i].OrderNo = (doctorMaxNO + i + 1).ToString(); ;
 
-                    serv.AddWmDeptInfo(list[i], user.Account);
-                    sizenum++;
+                    if (serv.AddWmDeptInfo(list[i], user.Account)) {
+                        sizenum++;
+                    }
+                    else {
+                        re.Fourth = string.Format("科室编号【{0}】重复", list[i].DeptCode);
+                    }
                 }
-                // sizenum is incremented on every pass, so after a loop that completes it always
-                // equals list.Count. An insert that throws goes to the catch instead.
+                // sizenum counts only the inserts that succeeded, so it falls short of list.Count
+                // when any row was not saved. An insert that throws goes to the catch instead.
                 if (sizenum == list.Count) {
                     re.First = true;
                 }
@@ -1123,8 +1133,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia {
                     re.First = false;
                 
                 }
-                // The upload is not deleted on this success path, unlike in AddListWard.
-                re.Success = true;
+                // The upload is deleted on this path too, as in AddListWard.
+                File.Delete(fname);
+                re.Success = sizenum == list.Count;
                 ResponseWrite(re);
             }
             catch (Exception e) {
