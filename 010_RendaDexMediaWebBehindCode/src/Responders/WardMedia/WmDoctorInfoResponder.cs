@@ -200,7 +200,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                     Directory.CreateDirectory(request.MapPath("/wardmedia/doctor/picture"));
                 }
                 HttpPostedFile file = request.Files[0];
-                string text = Path.Combine(path, DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
+                string text = Path.Combine(Path.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetFileName(file.FileName));
                 if (File.Exists(text))
                 {
                     File.Delete(text);
@@ -465,8 +465,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 HttpPostedFile f = request.Files["Image"];
 
                 string sFile = Path.GetFileName(f.FileName);
+                string ext = Path.GetExtension(sFile).ToLowerInvariant();
+                if (!new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".ico", ".webp" }.Contains(ext))
+                {
+                    data.First = false;
+                    data.Success = false;
+                    data.Fourth = "不支持的图片格式";
+                    ResponseWrite(data);
+                    return;
+                }
                 string fileName = StringHelper.GetRadomFileName();
-                string sPath = "/wardmedia/doctor/picture/" + fileName + Path.GetExtension(sFile);
+                string sPath = "/wardmedia/doctor/picture/" + fileName + ext;
                 string filePath = request.MapPath(sPath);
                 string filePath2x = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath));
                 f.SaveAs(filePath);
