@@ -117,6 +117,8 @@ namespace RendaDex.Media.Tests
             {
                 Assert.True(admin.Login());
                 string item = new JObject { ["parentCode"] = ward, ["dicCode"] = "volume", ["dicValue"] = "30" }.ToString();
+                using (var anonymous = new WebClientSession())
+                    Assert.Equal("sw_no_login", (string)Call(anonymous, "WmSystemConfigResponder", "adddictionarybyward", "data", item)["success"]);
                 Assert.True((bool)Call(admin, "WmSystemConfigResponder", "adddictionarybyward", "data", item)["second"]);
                 JObject again = Call(admin, "WmSystemConfigResponder", "adddictionarybyward", "data", item);
                 Assert.False((bool)again["first"]);

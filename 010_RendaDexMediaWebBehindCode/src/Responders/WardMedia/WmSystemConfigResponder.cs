@@ -18,7 +18,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
         #region BaseRespnder
         public override bool CheckLoginOrNot()
         {
-            return false;
+            string act = (HttpContext.Current.Request.Params.Get("action") ?? "").ToLower();
+            return act == "modifydictionarybyid" || act == "adddictionarybyward" || act == "deletedictionarybyward";
         }
         #endregion
 
