@@ -77,6 +77,14 @@ namespace RendaDex.Media.Tests
                 Assert.All(copied, a => Assert.Equal("unchecked", (string)a["state"]));
                 Assert.DoesNotContain(copied, a => (string)a["id"] == a1);
 
+                // A user who may delete only his own ads can't delete the admin's.
+                string account = Unique("u");
+                WebAdminTests.AddUser(web, account, "Abc123!x", WebAdminTests.AddGroup(web, Unique("g"), ""), WebAdminTests.AddRole(web, "ad_DeleteOwnAd"));
+                using (var user = new WebClientSession())
+                {
+                    Assert.True(user.Login(account, "Abc123!x"));
+                    Assert.False((bool)Sw(user, "ad", "delete", "data", new JArray(b1).ToString())["first"]);
+                }
                 Assert.True((bool)Sw(web, "ad", "delete", "data", new JArray(b1).ToString())["first"]);
                 Assert.Equal(a1, (string)Ads(web, listId).Single()["id"]);
                 Assert.True((bool)Sw(web, "adlist", "delete", "data", new JArray(listId, copyId).ToString())["first"]);

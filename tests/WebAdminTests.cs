@@ -11,14 +11,14 @@ namespace RendaDex.Media.Tests
     /// </summary>
     public class WebAdminTests
     {
-        private static string AddGroup(WebClientSession web, string name, string parentId)
+        internal static string AddGroup(WebClientSession web, string name, string parentId)
         {
             JObject r = web.Json("sw.aspx", "responderID", "group", "action", "add", "data", new JObject { ["name"] = name, ["parentId"] = parentId }.ToString());
             Assert.True((bool)r["first"]);
             return (string)r["second"]["id"];
         }
 
-        private static string AddRole(WebClientSession web, params string[] permissions)
+        internal static string AddRole(WebClientSession web, params string[] permissions)
         {
             string name = Unique("role");
             Assert.True((bool)web.Json("sw.aspx", "responderID", "role", "action", "add", "role", new JObject { ["name"] = name }.ToString(), "permissions", new JArray(permissions).ToString())["first"]);
@@ -26,7 +26,7 @@ namespace RendaDex.Media.Tests
             return (string)roles.Single(r => (string)r["name"] == name)["id"];
         }
 
-        private static string AddUser(WebClientSession web, string account, string password, string groupId, string roleId)
+        internal static string AddUser(WebClientSession web, string account, string password, string groupId, string roleId)
         {
             var user = new JObject { ["account"] = account, ["name"] = "Name " + account, ["password"] = password, ["state"] = "1" };
             Assert.True((bool)web.Json("sw.aspx", "responderID", "user", "action", "create", "baseInformation", user.ToString(),

@@ -177,10 +177,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 AdService service = ServiceManager.GetByType(typeof(AdService)) as AdService;
                 UserModel userModel = HttpContext.Current.Session["USER"] as UserModel;
                 StringBuilder sb = new StringBuilder();
+                bool hasOthersAd = false;
                 foreach (AdModel adModel in service.FindByIds(adIds))
                 {
                     sb.AppendFormat("{0},", adModel.Name);
+                    if (adModel.SendUserId != userModel.Id)
+                        hasOthersAd = true;
                 }
+                if (hasOthersAd && !CheckPermission("ad_DeleteOthersAd"))
+                    return;
                 sb.Remove(sb.Length - 1, 1);
                 bool result = service.Dete(adIds);
                 res.First = result;
@@ -250,7 +255,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         ids.Add(adModel.Id);
                     }
-                    if (!string.IsNullOrEmpty(auto) && auto.ToLower() == "true")
+                    if (!string.IsNullOrEmpty(auto) && auto.ToLower() == "true" && HavePermission(userModel, "ad_Check"))
                     {
                         List<string> adIds = new List<string>();
                         foreach (AdModel item in adModels)
