@@ -50,6 +50,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             foreach (MethodInfo met in methods)
             {
+                bool invoking = false;
                 try
                 {
                     ParameterInfo[] paras = met.GetParameters();
@@ -70,6 +71,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                                 realArgs[i] = args[i];
                             }
                         }
+                        invoking = true;
                         object obj = met.Invoke(service, realArgs);
                         if (obj == null)
                         {
@@ -86,6 +88,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 catch(Exception ex)
                 {
                     nlog.Error(ex);
+                    if (invoking && ex is TargetInvocationException)
+                    {
+                        throw;
+                    }
                 }
             }
         }
