@@ -41,6 +41,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 nlog.Debug(string.Format("{0}\t\t{1}\t\t{2}\t\t{3}\r\n", DateTime.Now.ToString(), clazz, method, arguments_str));
             }
+            Exception lastError = null;
             foreach (var mi in ms)
             {
                 try
@@ -80,7 +81,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 catch (Exception ex)
                 {
                     nlog.Error(ex);
+                    lastError = ex;
                 }
+            }
+            if (null != lastError)
+            {
+                throw lastError;
             }
         }
     }
