@@ -37,6 +37,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 action = action.Trim().ToLower();
             }
+            UserModel currentUser = HttpContext.Current.Session == null ? null : HttpContext.Current.Session["USER"] as UserModel;
+            if (currentUser == null && (action == "create" || action == "delete" || action == "update"))
+            {
+                ResponseModel deniedModel = new ResponseModel();
+                deniedModel.First = false;
+                ResponseWrite(deniedModel);
+                return;
+            }
             switch (action)
             {
                 case "create":
