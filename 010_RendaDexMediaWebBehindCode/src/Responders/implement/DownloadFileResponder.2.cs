@@ -145,10 +145,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 				long id = long.Parse(value);
 				CacheServerService cacheServerService = ServiceManager.GetByType(typeof(CacheServerService)) as CacheServerService;
 				CacheServerModel cacheServerModel = cacheServerService.TryGetByID(id);
-				string text3 = string.Format("{0}://{1}:{2}", ConfigurationHelper<ServerConfiguration>.Current.WebProtocol, cacheServerModel.Ip, cacheServerModel.Port);
-				if (!this.InStringList(text3, array))
+				if (cacheServerModel != null)
 				{
-					text2 = text3;
+					string text3 = string.Format("{0}://{1}:{2}", ConfigurationHelper<ServerConfiguration>.Current.WebProtocol, cacheServerModel.Ip, cacheServerModel.Port);
+					if (!this.InStringList(text3, array))
+					{
+						text2 = text3;
+					}
 				}
 			}
 			if (string.IsNullOrEmpty(text2))
