@@ -168,6 +168,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         break;
                     case "linked":
                         FindLinkedProgramName(jobject);
+                        BuildLinkedProgramBackground(jobject, bitmap);
                         break;
                     case "real-label":
                         BuildRealLabelBackground(jobject, bitmap);
