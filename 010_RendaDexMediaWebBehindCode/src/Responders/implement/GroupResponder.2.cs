@@ -36,6 +36,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             HttpRequest request = System.Web.HttpContext.Current.Request;
             HttpResponse response = System.Web.HttpContext.Current.Response;
             string action = request.Params.Get("action");
+            if (!(HttpContext.Current.Session["USER"] is UserModel))
+                return;
 
 
             switch (action)
