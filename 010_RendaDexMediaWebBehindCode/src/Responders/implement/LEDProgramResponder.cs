@@ -146,7 +146,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     temp.Remove(temp.Length - 1, 1);
                     service.AddActionLog(new ActionLogModel
                     {
-                        Actions = Translate("New Program") + ": " + temp,
+                        Actions = Translate("Delete Program") + ": " + temp,
                         Ip = ClientTool.GetIpAddress(),
                         Time = DateTime.Now,
                         Type = "ledprogramlog",
@@ -191,7 +191,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     model.Second = program;
                     service.AddActionLog(new ActionLogModel
                     {
-                        Actions = Translate("New Program") + ": " + program.Name,
+                        Actions = Translate("Modify Program") + ": " + program.Name,
                         Ip = ClientTool.GetIpAddress(),
                         Time = DateTime.Now,
                         Type = "ledprogramlog",
