@@ -198,6 +198,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     case "adjusttime":
                         DoSocket(2005, communicateMode, request, response);
                         break;
+                    default:
+                        res.First = false;
+                        res.Second = "action is not supported by this led";
+                        this.ResponseWrite(res, false);
+                        break;
                 }
             }
         }
