@@ -291,6 +291,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         //调整时间
                         DoSocket((int)TransitType.ModifyTime, communicateMode, request, response);
                         break;
+                    default:
+                        result.First = false;
+                        result.Fourth = "action is not supported for this model";
+                        ResponseWrite(result);
+                        break;
                 }
             }
         }
