@@ -190,7 +190,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     csvBuilder.Append(item.UserName + ",");
                     csvBuilder.Append(item.Ip + ",");
                     csvBuilder.Append(item.Actions + ",");
-                    csvBuilder.Append(" " + item.Time.ToString("yyyy-MM-dd hh:mm:ss"));
+                    csvBuilder.Append(" " + item.Time.ToString("yyyy-MM-dd HH:mm:ss"));
                     sw.WriteLine(csvBuilder.ToString());
                 }
             }
