@@ -162,8 +162,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             log.Account = account;
             bool hasSystemPermission = false;
             bool IsCode = true;//是否验证失败
-            string cookie = request.Cookies.Get("southwing_cookie_key_code").Value;
-            IsCode = (EncryptHelper.Decrypt(cookie) != code.ToLower());
+            HttpCookie codeCookie = request.Cookies.Get("southwing_cookie_key_code");
+            string cookie = codeCookie == null ? null : codeCookie.Value;
+            IsCode = (cookie == null || code == null || EncryptHelper.Decrypt(cookie) != code.ToLower());
             UserLoginInfoModel info = new UserLoginInfoModel();
             info.Account = account;
             IList<UserLoginInfoModel> infolist = userService.FindUserLoginInfo(info);
