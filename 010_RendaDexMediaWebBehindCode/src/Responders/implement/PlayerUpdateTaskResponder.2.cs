@@ -135,12 +135,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     PlayerModel palyer = playerservice.FindByDeviceId(newData.Mac);
                     service.AddActionLog(new ActionLogModel()
                     {
-                        Actions = Translate("new update task to terminal") + ": " + palyer.Name,
+                        Actions = Translate("new update task to terminal") + ": " + (palyer != null ? palyer.Name : newData.Mac),
                         Ip = ClientTool.GetIpAddress(),
                         Time = DateTime.Now,
                         Type = "playerLog",
-                        Account = suser.Account,
-                        UserName = suser.Name
+                        Account = suser != null ? suser.Account : null,
+                        UserName = suser != null ? suser.Name : null
                     });
                 }
                 else
