@@ -134,7 +134,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     UserModel logger = HttpContext.Current.Session["USER"] as UserModel;
                     var playerService = ServiceManager.GetByType(typeof(PlayerService)) as PlayerService;
                     PlayerModel p = playerService.FindByDeviceId(dt.Mac);
-                    service.AddActionLog(new ActionLogModel() { Actions = Translate("new update task to terminal") + ": " + p.Name, Ip = ClientTool.GetIpAddress(), Time = DateTime.Now, Type = "playerLog", Account = logger.Account, UserName = logger.Name });
+                    service.AddActionLog(new ActionLogModel() { Actions = Translate("new update task to terminal") + ": " + (null != p ? p.Name : String.Empty), Ip = ClientTool.GetIpAddress(), Time = DateTime.Now, Type = "playerLog", Account = logger.Account, UserName = logger.Name });
                 }
                 else
                 {
