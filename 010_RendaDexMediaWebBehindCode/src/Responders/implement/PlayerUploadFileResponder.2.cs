@@ -126,6 +126,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
         private static void CB_ClearItems(object args)
         {
+            bool idle = false;
             try
             {
                 while (true)
@@ -137,6 +138,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (SaveItems.Count > 0)
                         {
                             saveItem = SaveItems.Dequeue();
+                        }
+                        else
+                        {
+                            IsRunning = false;
+                            idle = true;
                         }
                     }
                     if (saveItem == null)
@@ -166,8 +172,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             }
             finally
             {
-                lock (SaveItems)
-                    IsRunning = false;
+                if (!idle)
+                    lock (SaveItems)
+                        IsRunning = false;
             }
         }
 
@@ -300,7 +307,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             isEngine = faceLogsService.UploadFace(DeviceId, str.ToLines());
                             break;
                         case "facepicture":
-                            if (PostFiles_ms.Count > 0)
+                            if (PostFiles_ms.Count > 0 && item.Key == PostFiles_ms.Keys.First())
                             {
                                 isEngine = faceLogsService.UploadFacePicture(DeviceId, LogDate, PostFiles_ms);
                             }
