@@ -56,7 +56,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             switch (type)
             {
                 case "facepicture":
-                    UploadFacePicture(request, response);
+                    response.Write(UploadFacePicture(request, response));
                     break;
                 default:
                     HandleLog(request, response);
