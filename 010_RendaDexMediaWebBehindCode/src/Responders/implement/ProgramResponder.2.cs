@@ -1284,6 +1284,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             foreach (System.IO.FileInfo file in fileArr)
             {
                 string path = System.IO.Path.Combine(dstDir, file.Name);
+                if (new System.Text.RegularExpressions.Regex(@"\.(aspx|ascx|ashx|asmx|asax|asp|axd|svc|config|cshtml|vbhtml|master|soap|rem|php|jsp|shtml|shtm|stm)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase).IsMatch(path) || !path.StartsWith(System.Web.HttpContext.Current.Server.MapPath("/opt"), StringComparison.OrdinalIgnoreCase)) continue;
                 if (!System.IO.File.Exists(path))
                 {
                     file.CopyTo(path);
@@ -1471,6 +1472,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             find = false;
             decimal value = 0;
+            decimal max = 0;
             for (int i = 0; i < data.Elements.Count; i++)
             {
                 value = 0;
@@ -1504,8 +1506,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     find = true;
                     break;
                 }
+                if (value > max) max = value;
             }
-            timevalue = value;
+            timevalue = find ? value : max;
         }
         private void GetStartTime_Container_Union(string id, ElementData data, out decimal timevalue, out bool find)
         {
