@@ -247,7 +247,17 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             string state = request.Params.Get("state");
             try
             {
-                IList<ProgramModel> list = ProService.FindByState(state, false);
+                UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+                IList<ProgramModel> list;
+                if (Utility.SystemUserConfiguration.HasAccount(user.Account) || IfViewAllProgramPower(user))
+                {
+                    list = ProService.FindByState(state, false);
+                }
+                else
+                {
+                    List<string> userIds = IfViewUserGroupProgramPower(user) ? GetCurrentUserSubUserIds() : new List<string> { user.Id };
+                    list = ProService.FindByStateUserId(state, userIds, false);
+                }
                 resM.First = true;
                 resM.Second = list;
             }
@@ -1532,6 +1542,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             find = false;
             decimal t = new decimal(0);
+            decimal max = new decimal(0);
             for (int i = 0; i < data.Elements.Count; i++)
             {
                 t = new decimal(0);
@@ -1567,8 +1578,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     find = true;
                     break;
                 }
+                if (t > max) max = t;
             }
-            timevalue = t;
+            timevalue = find ? t : max;
         }
         //查询指定containerId开始执行的时间--容器-平铺方式-时间并列
         private void GetStartTime_Container_Union(string id, ElementData data, out decimal timevalue, out bool find)
@@ -1948,6 +1960,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             Regex r = new Regex(@"\.(doc|docx|xls|xlsx|ppt|pptx|pdf)$", RegexOptions.IgnoreCase);
             return r.IsMatch(fileName);
         }
+        //服务器页面，或落在/opt之外（bin、App_Code、站点根）的文件
+        private bool IsServerExecutableFile(string filePath)
+        {
+            Regex r = new Regex(@"\.(aspx|ascx|ashx|asmx|asax|asp|axd|svc|config|cshtml|vbhtml|master|soap|rem|php|jsp|shtml|shtm|stm)$", RegexOptions.IgnoreCase);
+            return r.IsMatch(filePath) || !filePath.StartsWith(HttpContext.Current.Server.MapPath("/opt"), StringComparison.OrdinalIgnoreCase);
+        }
         private bool IsPictureFile(string fileName)
         {
             Regex r = new Regex(@"\.(jpg|png|bmp|gif|ico|jpeg)$", RegexOptions.IgnoreCase);
@@ -2029,7 +2047,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             foreach (var file in srcInfoList)
             {
                 string filePath = Path.Combine(dstDir, file.Name);
-                if (!File.Exists(filePath))
+                if (!File.Exists(filePath) && !IsServerExecutableFile(filePath))
                 {
                     file.CopyTo(filePath);
                     if (file.Extension == ".hash" || file.Name.EndsWith(".preview.flv") || file.Name.EndsWith(".preview.jpg"))
