@@ -432,7 +432,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         if (deviceid.ToLower() == players[i].ToLower())
                         {
-                            MediaServerTool.Transit(transitType, deviceid);
+                            MediaServerTool.Transit(transitType, players[i]);
                             break;
                         }
                     }
