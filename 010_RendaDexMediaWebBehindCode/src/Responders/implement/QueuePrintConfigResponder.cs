@@ -325,6 +325,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         if (!auth)
         {
             List<string> suffix = new List<string>();
+            string fn = null;
 
             try
             {
@@ -340,11 +341,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
 
                     string name = Path.GetFileName(file.FileName);
-                    name = IDHelper.NewID().ToString() + Path.GetExtension(name);
+                    name = IDHelper.NewID().ToString() + ".tmp";
                     string vpath = path + "/" + name;
 
                     string spath = HttpContext.Current.Request.MapPath(path);
-                    string fn = Path.Combine(spath, name);
+                    fn = Path.Combine(spath, name);
 
                     file.SaveAs(fn);
 
@@ -380,6 +381,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             catch (Exception ex)
             {
                 nlog.Error(ex);
+                if (fn != null && File.Exists(fn))
+                    FileHelper.DeleteFile(fn);
 
                 ResponseWrite(new Tuple<bool, string>(false, "UploadFailed"));
                 return;
