@@ -277,7 +277,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             var bname = before.GroupName != groupModel.Name;
             var parent = groupModel.ParentId == null ? "" : groupModel.ParentId;
-            if (bname && service.ExistGroupName(before))
+            if (bname && service.ExistGroupName(new queueservergroup() { ID = groupModel.Id, ParentID = parent, GroupName = groupModel.Name, Remark = groupModel.Remark }))
             {
                 rm.First = false;
                 rm.Fourth = "The same group of sub group name cannot be the same";
