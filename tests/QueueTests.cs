@@ -269,6 +269,7 @@ namespace RendaDex.Media.Tests
                 Assert.Equal(c.UserId, (string)staff["item1"]);
                 Assert.False((bool)Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "bad")["first"]);
                 string hash = (string)Ok(Sw(web, "queueuser", "getbyuserid", "userid", c.UserId))["second"]["photoHash"];
+                Assert.Null((string)Ok(Sw(web, "queueuser", "getbyuserid", "userid", c.UserId))["second"]["password"]);
                 Ok(Sw(web, "EvaluateResponder", "modifypassword", "account", c.Account, "pwd", "pw1", "newPwd", "pw2", "newPwdConfirm", "pw2"));
                 Assert.Equal(hash, (string)Ok(Sw(web, "queueuser", "getbyuserid", "userid", c.UserId))["second"]["photoHash"]);
                 Assert.Equal(c.Account, (string)Ok(Sw(web, "EvaluateResponder", "logon", "account", c.Account, "pwd", "pw2"))["second"]["item2"]);

@@ -80,6 +80,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 QueueUserService service = ServiceManager.GetByType(typeof(QueueUserService)) as QueueUserService;
                 // 取分页数据
                 var result = service.FindPage(page, limit, account, userName);
+                result.Objs.ForEach(o => o.Password = null);
                 resultData.First = true;
                 resultData.Second = result.Objs;
                 resultData.Third = result.Total;
@@ -125,6 +126,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 QueueUserService service = ServiceManager.GetByType(typeof(QueueUserService)) as QueueUserService;
                 var result = service.GetByWinID(winID);
+                result.ForEach(o => o.Password = null);
                 resultData.First = true;
                 resultData.Second = result;
             }
@@ -147,6 +149,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 var result = service.GetByUserID(userid);
                 result.C1 = Encoding.UTF8.GetString(result.Photo ?? new byte[0]);
                 result.Photo = new byte[0];
+                result.Password = null;
                 resultData.First = true;
                 resultData.Second = result;
             }
@@ -200,6 +203,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 else
                 {
                     var oldObj = service.GetByUserID(obj.UserID);
+                    if (string.IsNullOrEmpty(obj.Password))
+                    {
+                        obj.Password = oldObj.Password;
+                    }
                     if (Encoding.UTF8.GetString(oldObj.Photo ?? new byte[0]) != photostr)
                     {
                         obj.PhotoHash = DateTime.Now.ToString("yyyyMMddhhmmssff");
