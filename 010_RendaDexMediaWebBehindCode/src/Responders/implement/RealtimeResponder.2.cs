@@ -217,7 +217,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 LogsService service1 = ServiceManager.GetByType(typeof(LogsService)) as LogsService;
 
-                List<Tuple<string, string>> HardwareInfoList = service1.FindHardwareInfo(lst);
+                List<Tuple<string, string>> HardwareInfoList = service1.FindHardwareInfo(lst.Where(id => lstModel.Exists(item => item.DeviceId == id)).ToList());
 
                 List<HardwareModel> result1 = new List<HardwareModel>();
 
