@@ -206,7 +206,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     directory = UserDir;
                 }
                 //Only of the current user root directory and its subdirectories to view
-                else if (directory.StartsWith(UserDir))
+                else if (IsInDirectory(directory, UserDir))
                 {
                     resModel.First = true;
                 }
@@ -221,7 +221,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(tempUserName))
                         {
                             UserDir = sourceDir + "/" + tempUserName;
-                            if (directory.StartsWith(UserDir))
+                            if (IsInDirectory(directory, UserDir))
                             {
                                 resModel.First = true;
                             }
@@ -666,7 +666,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     directory = UserDir;
                 }
                 //Only of the current user root directory and its subdirectories to view
-                else if (directory.StartsWith(UserDir))
+                else if (IsInDirectory(directory, UserDir))
                 {
                     resModel.First = true;
                 }
@@ -681,7 +681,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(tempUserName))
                         {
                             UserDir = sourceDir + "/" + tempUserName;
-                            if (directory.StartsWith(UserDir))
+                            if (IsInDirectory(directory, UserDir))
                             {
                                 resModel.First = true;
                             }
@@ -945,7 +945,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     directory = UserDir;
                 }
                 //Only of the current user root directory and its subdirectories to view
-                else if (directory.StartsWith(UserDir))
+                else if (IsInDirectory(directory, UserDir))
                 {
                     success = true;
                 }
@@ -960,7 +960,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(tempUserName))
                         {
                             UserDir = sourceDir + "/" + tempUserName;
-                            if (directory.StartsWith(UserDir))
+                            if (IsInDirectory(directory, UserDir))
                             {
                                 success = true;
                             }
@@ -1192,6 +1192,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     stream2.Write(buffer, 0, count);
                 }
+                stream2.Position = 0;
                 image = Image.FromStream(stream2);
             }
             if (image == null) return;
@@ -1231,6 +1232,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         stream2.Write(buffer, 0, count);
                     }
+                    stream2.Position = 0;
                     image = Image.FromStream(stream2);
                 }
                 double ratio = ((double)length) / ((double)size);
@@ -1263,6 +1265,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     stream2.Write(buffer, 0, count);
                 }
+                stream2.Position = 0;
                 image = Image.FromStream(stream2);
             }
             if (image == null) return;
@@ -1302,6 +1305,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             ResponseModel resModel = new ResponseModel();
             string directory = request.Params.Get("remotePath");
+            string oldNameParam = request.Params.Get("oldName");
+            if (!HasResourcePathPower(HttpContext.Current.Session["USER"] as UserModel, directory) || oldNameParam == ".." || Path.GetFileName(oldNameParam) != oldNameParam)
+            {
+                resModel.First = false;
+                this.ResponseWrite(resModel, false);
+                return;
+            }
             directory = request.MapPath(directory);
             string oldName = request.Params.Get("oldName");
             oldName = Path.Combine(directory, oldName);
@@ -1352,7 +1362,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 resModel.First = true;
 
                 UserModel model = HttpContext.Current.Session["USER"] as UserModel;
-                string strName = request.Params.Get("remotePath") + @"/" + request.Params.Get("newName");
+                string strName = request.Params.Get("remotePath") + @"/" + FilterBadNameCharacter(request.Params.Get("newName"));
                 string strName2 = request.Params.Get("remotePath") + @"/" + request.Params.Get("oldName");
                 //文件改名时，更新数据库文件名，2016.08.06
                 ResourceModel resourceModel = ResourceService.Find(strName2);
@@ -1454,7 +1464,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     resModel.Fourth = remotePath;
                 }
                 //Create a file for the current user
-                else if (remotePath.StartsWith(UserDir))
+                else if (IsInDirectory(remotePath, UserDir))
                 {
                     resModel.First = true;
                 }
@@ -1467,7 +1477,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(tempUserName))
                         {
                             UserDir = sourceDir + "/" + tempUserName;
-                            if (remotePath.StartsWith(UserDir))
+                            if (IsInDirectory(remotePath, UserDir))
                             {
                                 resModel.First = true;
                             }
@@ -1594,7 +1604,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                     catch { }
                 }
-                else if (remotePath.StartsWith(UserDir))
+                else if (IsInDirectory(remotePath, UserDir))
                 {
                     resModel.First = true;
                 }
@@ -1608,7 +1618,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(tempUserName))
                         {
                             UserDir = sourceDir + "/" + tempUserName;
-                            if (remotePath.StartsWith(UserDir))
+                            if (IsInDirectory(remotePath, UserDir))
                             {
                                 resModel.First = true;
                             }
@@ -1630,6 +1640,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     try
                     {
 
+                        string oldNameParam = request.Params.Get("oldName");
+                        if (oldNameParam == ".." || Path.GetFileName(oldNameParam) != oldNameParam || request.Params.Get("remotePath").Split('/', '\\').Contains(".."))
+                        {
+                            throw new ArgumentException("oldName");
+                        }
                         Directory.Delete(oldName, true);
                         resModel.First = true;
 
@@ -1860,6 +1875,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             destPath = request.MapPath(destPath);
 
             ResponseModel resModel = new ResponseModel();
+            UserModel pastUser = HttpContext.Current.Session["USER"] as UserModel;
+            if (sourcePaths == null || !HasResourcePathPower(pastUser, request.Params.Get("destPath")) || sourcePaths.Any(p => !HasResourcePathPower(pastUser, p)))
+            {
+                resModel.First = false;
+                this.ResponseWrite(resModel, false);
+                return;
+            }
             try
             {
                 foreach (string item in sourcePaths)
@@ -1952,13 +1974,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             if (Directory.Exists(pathName))
             {
-                string result = pathName.Insert(pathName.Length - 1, suffit);
+                string result = pathName + suffit;
                 int index = 2;
                 while (true)
                 {
-                    if (File.Exists(result))
+                    if (Directory.Exists(result))
                     {
-                        result = pathName.Insert(pathName.LastIndexOf('\\'), suffit + index);
+                        result = pathName + suffit + index;
                         index++;
                     }
                     else
@@ -2004,6 +2026,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         private void DownLoadSingleFile(HttpRequest request, HttpResponse response)
         {
             string fileName = request.Params.Get("fileName");
+            if (!HasResourcePathPower(HttpContext.Current.Session["USER"] as UserModel, fileName)
+                && !(fileName != null && fileName.StartsWith(@"/opt/temp/resource/download/") && !fileName.Split('/', '\\').Contains("..")))
+            {
+                response.StatusCode = 403;
+                return;
+            }
             fileName = request.MapPath(fileName);
             if (System.IO.File.Exists(fileName))
             {
@@ -2039,6 +2067,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 Directory.CreateDirectory(pzip);
                 foreach (string path in paths)
                 {
+                    if (!HasResourcePathPower(HttpContext.Current.Session["USER"] as UserModel, path))
+                    {
+                        throw new UnauthorizedAccessException(path);
+                    }
                     string ppath = HttpContext.Current.Server.MapPath(path);
                     this.CoptyFile(ppath, pzip);
                 }
@@ -2179,6 +2211,28 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             }
             return nameList;
         }
+
+        /// <summary>
+        /// Judge whether the path is the directory itself or inside it
+        /// </summary>
+        private bool IsInDirectory(string path, string dir)
+        {
+            return !path.Split('/', '\\').Contains("..") && (path == dir || path.StartsWith(dir + "/"));
+        }
+
+        /// <summary>
+        /// Judge whether the user may operate on the resource path
+        /// </summary>
+        private bool HasResourcePathPower(UserModel user, string path)
+        {
+            if (user == null || string.IsNullOrEmpty(path) || path.Split('/', '\\').Contains(".."))
+                return false;
+            if (SystemUserConfiguration.HasAccount(user.Account) || IfViewAllResourcePower(user))
+                return true;
+            string[] userPath = path.Split('/');
+            return userPath.Length > 3 && userPath[0] == "" && userPath[1] == "opt" && userPath[2] == "resources"
+                && (userPath[3] == user.Name || IfUserSubName(userPath[3]));
+        }
         private void SaveResource(string sourcePath, string targetPath)
         {
             if (!File.Exists(targetPath)) return;
@@ -2269,9 +2323,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         string resolution = "";
                         if (start != -1)
                         {
-                            string temp = content.Substring(start + "Video: ".Length, 35);
+                            int lineEnd = content.IndexOfAny(new char[] { '\r', '\n' }, start);
+                            string temp = lineEnd == -1 ? content.Substring(start + "Video: ".Length) : content.Substring(start + "Video: ".Length, lineEnd - start - "Video: ".Length);
                             string[] videoArray = temp.Split(',');
-                            string resolutionArea = videoArray[2].Replace(" ", "");
+                            string resolutionArea = videoArray.Length > 2 ? videoArray[2].Replace(" ", "") : "";
                             for (int i = 0; i < resolutionArea.Length; i++)
                             {
                                 bool flag = new Regex(@"[0-9x]").IsMatch(resolutionArea[i].ToString());
