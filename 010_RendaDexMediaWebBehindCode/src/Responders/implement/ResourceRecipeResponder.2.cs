@@ -315,7 +315,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         {
                             string str4 = str2.Substring(index + "Video: ".Length, 0x23);
                             string[] strArray = str4.Split(new char[] { ',' });
-                            string str5 = strArray[2].Replace(" ", "");
+                            string str5 = (strArray.Length > 2) ? strArray[2].Replace(" ", "") : "";
                             for (int i = 0; i < str5.Length; i++)
                             {
                                 if (new Regex("[0-9x]").IsMatch(str5[i].ToString()))
@@ -329,7 +329,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             }
                         }
                         durationString = str2.Substring(str2.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
-                        if (string.IsNullOrEmpty(str3))
+                        if (index != -1 && string.IsNullOrEmpty(str3))
                         {
                             durationString = "00:00:00";
                         }
