@@ -685,7 +685,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
 					result = runResult.Substring(runResult.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 
-					if (string.IsNullOrEmpty(videoType))
+					if (string.IsNullOrEmpty(videoType) && runResult.LastIndexOf("Audio: ") == -1)
 					{
 						result = "00:00:00";
 					}
