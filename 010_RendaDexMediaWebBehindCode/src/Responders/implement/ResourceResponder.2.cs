@@ -332,6 +332,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                         string remoteFileName = Path.Combine(remotePath, fileName);
 
+                        if (!IsInsideFolder(request.MapPath("/opt/resources"), remoteFileName) || IsServerScriptFile(remoteFileName))
+                            throw new UnauthorizedAccessException(remoteFileName);
+
                         if (File.Exists(remoteFileName))
                             File.Delete(remoteFileName);
 
@@ -396,6 +399,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(@"\.(mp4|3gp|rmvb|rm|avi|wmv|mkv|mpg|flv|mov)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             return reg.IsMatch(fileName);
+        }
+
+        private bool IsServerScriptFile(string fileName)
+        {
+            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(@"\.(asp|aspx|ashx|asmx|asax|ascx|axd|asa|cer|cdx|config|cshtml|vbhtml|svc|rem|soap|shtml|shtm|stm|php|jsp)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+            return reg.IsMatch(fileName.TrimEnd('.', ' '));
         }
 
         private void RenameFile(HttpRequest request, HttpResponse response)
@@ -502,7 +512,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             try
             {
-                if (IsInsideFolder(remotePath, oldName))
+                if (IsInsideFolder(remotePath, oldName) && IsInsideFolder(request.MapPath("/opt/resources"), oldName))
                 {
                     Directory.Delete(oldName, true);
                     model.First = true;
@@ -533,7 +543,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             try
             {
-                if (IsInsideFolder(Directory.GetParent(remotePath).FullName, renamePath))
+                if (IsInsideFolder(request.MapPath("/opt/resources"), remotePath) && IsInsideFolder(Directory.GetParent(remotePath).FullName, renamePath))
                 {
                     Directory.Move(remotePath, renamePath);
                     model.First = true;
