@@ -134,6 +134,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             string directory = request.Params.Get("directory");
             ResponseModel result = new ResponseModel();
+            if (!IsUnderResourceRoot(HttpContext.Current.Server.MapPath(directory) + Path.DirectorySeparatorChar))
+            {
+                result.First = false;
+                ResponseWrite(result);
+                return;
+            }
             result.First = true;
             if (directory.ToLower() == "/opt/resources".ToLower())
             {
@@ -237,6 +243,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             string path = request.Params.Get("path");
             string fileName = request.Params.Get("fileName");
             path = HttpContext.Current.Server.MapPath(path);
+            if (!IsUnderResourceRoot(path + Path.DirectorySeparatorChar))
+            {
+                result.First = false;
+                ResponseWrite(result);
+                return;
+            }
             int count = 0;
             try
             {
@@ -359,7 +371,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         string fileName = Path.GetFileName(uploadFile.FileName);
                         fileName = FilterBadNameCharacter(fileName);
                         string savePath = Path.Combine(remotePath, fileName);
-                        if (!IsUnderResourceRoot(savePath))
+                        if (!IsUnderResourceRoot(savePath) || new Regex(@"\.(asp|aspx|ashx|asmx|asax|ascx|axd|asa|cer|cdx|config|cshtml|vbhtml|svc|rem|soap|shtml|shtm|stm|php|jsp)$", RegexOptions.IgnoreCase).IsMatch(savePath.TrimEnd('.', ' ')))
                             throw new UnauthorizedAccessException();
                         if (File.Exists(savePath))
                             File.Delete(savePath);
