@@ -67,6 +67,7 @@ namespace RendaDex.Media.Tests
                 var css = web.Send("sw.aspx", "responderID", "css", "path", "/css/site.css");
                 Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
                 Assert.Contains("font-family", css.Content.ReadAsStringAsync().Result);
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, web.Send("sw.aspx", "responderID", "script", "key", "class", "path", "/Web.config").StatusCode);
 
                 string paths = web.Text("sw.aspx", "responderID", "path", "action", "getall");
                 Assert.Contains("resources", paths);

@@ -74,6 +74,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             string path = request.Params.Get("path");
 
+            if (path == null || !path.EndsWith(".js", StringComparison.OrdinalIgnoreCase))
+            {
+                response.StatusCode = 404;
+                return;
+            }
+
             this.ResponseCachedFile(request, response, path);
         }
 
