@@ -116,7 +116,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         HttpPostedFile hpfrom = request.Files[0];
                         string fileName = Path.GetFileName(hpfrom.FileName);
                         string uuidname = IDHelper.NewID().ToString();
-                        string extname = Path.GetExtension(fileName);
+                        string extname = Path.GetExtension(fileName).ToLowerInvariant();
+                        if (Array.IndexOf(new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }, extname) < 0)
+                        {
+                            ResponseWrite(new { success = false, errMsg = "UploadFailed" });
+                            return;
+                        }
                         fileName = uuidname + extname;
 
                         string virtualDIR = tmpDir + "/" + fileName;
