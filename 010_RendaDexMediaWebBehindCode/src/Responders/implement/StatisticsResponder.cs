@@ -184,7 +184,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (LogStatModel logModel in data)
                 {
                     sw.WriteLine("{0},{1},{2},{3},{4}",
-                        logModel.PlayerName, logModel.ProgramName, logModel.Item, logModel.Times, logModel.Len);
+                        ReplaceCharacter("" + logModel.PlayerName), ReplaceCharacter("" + logModel.ProgramName), ReplaceCharacter("" + logModel.Item), logModel.Times, logModel.Len);
                 }
             }
         }
@@ -314,7 +314,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (StatisticsModel logModel in data)
                 {
                     sw.WriteLine("{0},{1},{2},{3},{4}",
-                        logModel.LogDate, logModel.Url, logModel.Type, logModel.Times, logModel.Len);
+                        logModel.LogDate, ReplaceCharacter("" + logModel.Url), logModel.Type, logModel.Times, logModel.Len);
                 }
             }
         }
@@ -458,7 +458,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (LogModel logModel in data)
                 {
                     sw.WriteLine("{0},{1},{2},{3},{4},{5},{6}",
-                        logModel.PlayerName, logModel.ProgramName, logModel.LogDate, logModel.Category, logModel.Url, logModel.Type, logModel.Len);
+                        ReplaceCharacter("" + logModel.PlayerName), ReplaceCharacter("" + logModel.ProgramName), logModel.LogDate, logModel.Category, ReplaceCharacter("" + logModel.Url), logModel.Type, logModel.Len);
                 }
             }
         }
@@ -541,7 +541,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 sw.WriteLine("{0},{1},{2}", this.tr("Date"), this.tr("Terminal name"), this.tr("OnlineTime"));
                 foreach (PlayerOnlineResultModel playerModel in data)
                 {
-                    sw.WriteLine("{0},{1},{2}", playerModel.LogDate, playerModel.PlayerName, playerModel.OnlineTime);
+                    sw.WriteLine("{0},{1},{2}", playerModel.LogDate, ReplaceCharacter("" + playerModel.PlayerName), playerModel.OnlineTime);
                 }
             }
         }
@@ -643,7 +643,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 sw.WriteLine("{0},{1},{2}", this.tr("Date"), this.tr("Terminal name"), this.tr("running_time"));
                 foreach (PlayerRuntimeResultModel playerModel in data)
                 {
-                    sw.WriteLine("{0},{1},{2}", playerModel.LogDate, playerModel.PlayerName, playerModel.Runtime);
+                    sw.WriteLine("{0},{1},{2}", playerModel.LogDate, ReplaceCharacter("" + playerModel.PlayerName), playerModel.Runtime);
                 }
             }
         }
