@@ -186,7 +186,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     name = beginTime.ToString("yyyyMMddHHmmss");
                 }
-                string cachePath = "/opt/temp/program/export/" + Guid.NewGuid().ToString("D") + "/" + name;
+                string packageName = Path.GetFileName(name);
+                if (string.IsNullOrEmpty(packageName) || packageName.Trim('.').Length == 0)
+                {
+                    packageName = beginTime.ToString("yyyyMMddHHmmss");
+                }
+                string cachePath = "/opt/temp/program/export/" + Guid.NewGuid().ToString("D") + "/" + packageName;
 
                 List<string> programFiles= GenerateProgram(originalProgram, linkedProgram, innerPrograms, beginTime, endTime, name, cachePath);
                 List<string> resourceFiles = GetProgramFiles(linkedProgram);
