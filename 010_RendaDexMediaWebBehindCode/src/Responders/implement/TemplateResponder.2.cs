@@ -132,6 +132,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                                 continue;
 
                             path1 = SystemPathConfiguration.GetByName("templates") + "/" + name + "/" + IMAGE_FILE;
+
+                            // 背景必须是图片文件
+                            using (System.Drawing.Image.FromFile(HttpContext.Current.Server.MapPath(background))) { }
                         }
                         if (child.Value is JArray && child.Key == "elements")
                         {
@@ -252,7 +255,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 HttpPostedFile file = request.Files[0];
 
                 FastZip fz = new FastZip();
-                fz.ExtractZip(file.InputStream, tempDir, FastZip.Overwrite.Always, null, string.Empty, string.Empty, true, false);
+                fz.ExtractZip(file.InputStream, tempDir, FastZip.Overwrite.Always, null, @"(^|[\\/])json\.json$;(^|[\\/])background\.jpg$", string.Empty, true, false);
 
                 string[] dirs = Directory.GetDirectories(tempDir, "*", SearchOption.TopDirectoryOnly);
 
