@@ -136,6 +136,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             {
                                 continue;
                             }
+                            string backgroundExt = Path.GetExtension(HttpContext.Current.Server.MapPath(backgroundFilePath)).ToLowerInvariant();
+                            if (Array.IndexOf(new[] { ".jpg", ".jpeg", ".png", ".bmp", ".gif" }, backgroundExt) < 0)
+                            {
+                                throw new ArgumentException("invalid background file");
+                            }
                             outputFilePath = SystemPathConfiguration.GetByName("templates") + "/" + name + "/background.jpg";
                         }
 
@@ -257,7 +262,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 HttpPostedFile programFile = request.Files[0];
                 FastZip zip = new FastZip();
-                zip.ExtractZip(programFile.InputStream, inputPath, FastZip.Overwrite.Never, null, string.Empty, string.Empty, true, false);
+                zip.ExtractZip(programFile.InputStream, inputPath, FastZip.Overwrite.Never, null, @"(^|[\\/])json\.json$;(^|[\\/])background\.jpg$", string.Empty, true, false);
 
                 //判断模板是否合法
                 string[] directories = Directory.GetDirectories(inputPath, "*", SearchOption.TopDirectoryOnly);
