@@ -5,6 +5,7 @@ using RendaDex.Media.Model.Web;
 using RendaDex.Media.Serialization;
 using RendaDex.Media.Web.BehindCode.Responders;
 using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 
 namespace RendaDex.Media.Web.BehindCode.Responders.implement
 {
@@ -226,7 +227,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             // 构建跨域json
             string output = string.Empty;
-            if (!string.IsNullOrEmpty(callback)) output = callback + "(" + content + ")";
+            if (!string.IsNullOrEmpty(callback) && Regex.IsMatch(callback, @"^[A-Za-z_$][\w$.]*$")) output = callback + "(" + content + ")";
             else output = content;
 
             // 输出响应数据
