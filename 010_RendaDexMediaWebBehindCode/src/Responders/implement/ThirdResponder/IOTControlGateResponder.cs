@@ -67,10 +67,15 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                         break;
                 }
 
+                bool allSucceeded = true;
                 foreach (var deviceId in deviceIds)
                 {
-                    rrm.First = api.SendDoSocket(deviceId, paramenu, "");
+                    if (!api.SendDoSocket(deviceId, paramenu, ""))
+                    {
+                        allSucceeded = false;
+                    }
                 }
+                rrm.First = allSucceeded;
             }
             catch (Exception ex)
             {
