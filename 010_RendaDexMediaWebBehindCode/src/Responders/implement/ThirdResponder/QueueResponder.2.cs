@@ -131,6 +131,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
 
                 foreach (var queueModel in queueModelList)
                 {
+                    deviceIds.Clear();
                     foreach (var deviceInfo in playerService.FindByCode(queueModel.Code))
                     {
                         if(!deviceIds.Contains(deviceInfo.DeviceId))
@@ -158,6 +159,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                                 if(onlinePlayers.Contains(device)&&!notifyDeviceIds.Contains(device)) notifyDeviceIds.Add(device);
                             }
                          
+                        }
+                        else
+                        {
+                            rc.ErrorCode = "1";
+                            break;
                         }
 
                         rc.ErrorCode = "0";
@@ -207,6 +213,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                 QueueModelList2.AddRange(listTag[1]);
                 foreach (var queueModel in QueueModelList1)
                 {
+                    deviceIds.Clear();
                     foreach (var deviceInfo in playerService.FindByCode(queueModel.Code))
                     {
                         if (!deviceIds.Contains(deviceInfo.DeviceId))
