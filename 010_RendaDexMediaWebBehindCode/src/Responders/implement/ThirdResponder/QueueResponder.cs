@@ -120,6 +120,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                 List<string> playerIdList = new List<string>();
                 foreach (QueueModel model in modelList)
                 {
+                    deviceIdList.Clear();
                     foreach (PlayerModel pm in pservice.FindByCode(model.Code))
                     {
                         if (!deviceIdList.Contains(pm.DeviceId))
@@ -146,6 +147,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                                     playerIdList.Add(deviceid);
                                 }
                             }
+                        }
+                        else
+                        {
+                            rep.ErrorCode = "1";
+                            break;
                         }
                         rep.ErrorCode = "0";
                     }
@@ -193,6 +199,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement.ThirdResponder
                 UpdateList.AddRange(QueueList[1]);
                 foreach (QueueModel model in modelList)
                 {
+                    deviceIdList.Clear();
                     foreach (PlayerModel pm in pservice.FindByCode(model.Code))
                     {
                         if (!deviceIdList.Contains(pm.DeviceId))
