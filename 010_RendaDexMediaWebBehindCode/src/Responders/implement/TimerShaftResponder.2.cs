@@ -346,6 +346,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             if (liTimeSlotUserModel != null)
             {
                 resposeModel.First = true;
+                resposeModel.Second = liTimeSlotUserModel;
             }
             ResponseWrite(resposeModel);
         }
@@ -733,7 +734,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     //获取节目单
                     ProgramLineModel programModel = timelineService.LoadByProgram(programId);
                     //添加资源配方
-                    InsertParogram(programModel);
+                    if (!InsertParogram(programModel))
+                    {
+                        resposeModel.First = false;
+                        ResponseWrite(resposeModel);
+                        return;
+                    }
                     string[] weeks = programModel.Weeks.Split(',');
                     string[] devIds = programModel.DeviceIds.Split(',');
                     DateTime now = DateTime.Now;
