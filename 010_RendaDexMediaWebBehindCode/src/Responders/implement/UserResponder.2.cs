@@ -285,10 +285,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 UserService service = ServiceManager.GetByType(typeof(UserService)) as UserService;
-                bool success = service.Modify(userModel);
-                responseModel.First = success;
-
                 UserModel loginUser = HttpContext.Current.Session["USER"] as UserModel;
+                bool success = userModel.Id == loginUser.Id && service.Modify(userModel);
+                responseModel.First = success;
                 if (success)
                 {
                     service.AddActionLog(new ActionLogModel
