@@ -49,16 +49,29 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                                     fileInfo.Length);
             return "\"" + etag + "\"";
         }
+        private bool IsStale(CachedFileItem item, string path)
+        {
+            try
+            {
+                if (item.IsEmpty)
+                    return File.Exists(path);
+                return !File.Exists(path) || item.ETag != BuildETag(path);
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+        }
         private CachedFileItem GetCachedFile(string path)
         {
             var item = HttpContext.Current.Application.Get(path) as CachedFileItem;
-            if (null == item)
+            if (null == item || IsStale(item, path))
             {
                 try
                 {
                     HttpContext.Current.Application.Lock();
                     item = HttpContext.Current.Application.Get(path) as CachedFileItem;
-                    if (null != item)
+                    if (null != item && !IsStale(item, path))
                         return item;
 
                     item = new CachedFileItem();
@@ -70,7 +83,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                         item.IsEmpty = false;
                     }
 
-                    HttpContext.Current.Application.Add(path, item);
+                    HttpContext.Current.Application.Set(path, item);
                 }
                 catch (Exception ex)
                 {
