@@ -17,7 +17,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     {
                         language = "zh-Hant";
                         if (userLanguage.StartsWith("zh-cn") || userLanguage.StartsWith("zh-hans")
-                            || userLanguage.StartsWith("zh") || userLanguage.StartsWith("zh-hans-cn"))
+                            || userLanguage.Split(';')[0].Trim() == "zh" || userLanguage.StartsWith("zh-hans-cn"))
                             language = "zh-Hans";
                         break;
                     }
