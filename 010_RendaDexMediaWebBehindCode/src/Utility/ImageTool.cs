@@ -39,7 +39,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 }
             }
 
-            var displayImage = new Bitmap(width, height, image.PixelFormat);
+            var displayImage = new Bitmap(width, height, (image.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : image.PixelFormat);
             var displayGraphics = Graphics.FromImage(displayImage);
             displayGraphics.InterpolationMode = InterpolationMode.High;
             displayGraphics.SmoothingMode = SmoothingMode.HighQuality;
