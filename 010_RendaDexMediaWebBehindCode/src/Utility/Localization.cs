@@ -52,7 +52,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility {
                     if (j != null) {
                         // If a key appears twice, the script gets both entries, while the table
                         // below keeps only the later value.
-                        j.AppendFormat("\"{0}\":\"{1}\",", key, item.Attributes[id].Value);
+                        j.AppendFormat("\"{0}\":\"{1}\",", HttpUtility.JavaScriptStringEncode(key), HttpUtility.JavaScriptStringEncode(item.Attributes[id].Value));
                     }
                     Hashtable table = languageResource[id] as Hashtable;
                     if (table != null) {
@@ -75,7 +75,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility {
                         // An empty dictionary value falls back to its code, so the script never
                         // maps a name to an empty text.
                         if (string.IsNullOrEmpty(dic)) dic = item.dicCode;
-                        j.AppendFormat("\"{0}\":\"{1}\",", ccname, dic);
+                        j.AppendFormat("\"{0}\":\"{1}\",", HttpUtility.JavaScriptStringEncode(ccname), HttpUtility.JavaScriptStringEncode(dic));
                         // The map stores the whole dictionary model, not the display text.
                         wcTable[ccname] = item;
                     }
@@ -146,7 +146,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility {
                     if (item.Attributes[id] == null) continue;
                     StringBuilder j = scripts[id] as StringBuilder;
                     if (j == null) continue;
-                    j.AppendFormat("\"{0}\":\"{1}\",", key, item.Attributes[id].Value);
+                    j.AppendFormat("\"{0}\":\"{1}\",", HttpUtility.JavaScriptStringEncode(key), HttpUtility.JavaScriptStringEncode(item.Attributes[id].Value));
                 }
             }
             foreach (DictionaryEntry item in scripts) {
