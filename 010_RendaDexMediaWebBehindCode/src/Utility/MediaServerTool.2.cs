@@ -274,6 +274,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                             if (data != null)
                             {
                                 novRes = MessageHelper.Unpack<TransitResponseModel>(data);
+                                result = true;
+                                outContent = novRes.Content;
                             }
                             break;
                         default:
@@ -290,7 +292,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                 }
             }
@@ -488,7 +491,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                     socket.Dispose();
                 }
@@ -744,7 +748,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                     socket.Dispose();
                 }
@@ -757,7 +762,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             try
             {
                 // An empty collector list returns false without connecting. The finally block
-                // still calls Shutdown on the unconnected socket.
+                // still closes the socket.
                 if (collectors.Length == 0) return false;
                 var requestModel = new CollectDataModel { Ids = ids };
                 requestModel.Collectors.AddRange(collectors);
@@ -794,7 +799,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                     socket.Dispose();
                 }
@@ -1009,12 +1015,17 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             }
             finally
             {
-                if (socket != null)
+                try
                 {
-                    socket.Shutdown(SocketShutdown.Both);
-                    socket.Close();
-                    socket.Dispose();
+                    if (socket != null)
+                    {
+                        socket.Shutdown(SocketShutdown.Both);
+                        socket.Close();
+                        socket.Dispose();
+                    }
                 }
+                catch
+                { }
             }
         }
 
