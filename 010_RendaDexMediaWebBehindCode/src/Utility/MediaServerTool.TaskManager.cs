@@ -59,7 +59,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }
@@ -169,7 +170,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }
