@@ -40,7 +40,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 Thread.Sleep(50);
                 hash = FileHashHelper.GetHash(file);
             }
-            if (!File.Exists(hashFile))
+            lock (hashLock) if (!File.Exists(hashFile))
             {
                 //Ntfs目录，并发可能会报错！
                 //有多个线程可能执行到这里，这里只会有一次创建成功，其它的会抛出异常，要注意捕获
