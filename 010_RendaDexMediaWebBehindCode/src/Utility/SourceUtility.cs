@@ -42,7 +42,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         {
             nlog = LogManager.GetCurrentClassLogger();
             // Runs once per AppDomain on first use of the class; if the lookup fails the address
-            // stays null and is never retried, so later requests build URLs with an empty host.
+            // stays null until a later request repeats the lookup.
             InitSourceServerAddress();
         }
 
@@ -153,6 +153,10 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             StreamReader reader = null;
             try
             {
+                if (SourceServerAddress == null)
+                {
+                    InitSourceServerAddress();
+                }
                 var requestString = string.Format("{0}://{1}?responderId=downloadFile&action=files&dir={2}",
                                                   ConfigurationHelper<ServerConfiguration>.Current.WebProtocol,
                                                   SourceServerAddress, directory);
@@ -202,6 +206,10 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             StreamReader reader = null;
             try
             {
+                if (SourceServerAddress == null)
+                {
+                    InitSourceServerAddress();
+                }
                 var requestString = string.Format("{0}://{1}?responderId=downloadFile&action=directorys&dir={2}",
                                                   ConfigurationHelper<ServerConfiguration>.Current.WebProtocol,
                                                   SourceServerAddress, directory);
