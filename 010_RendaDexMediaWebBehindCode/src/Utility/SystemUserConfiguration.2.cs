@@ -11,6 +11,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
     {
         private static XmlDocument xml = new XmlDocument();
         private static string xmlFile = String.Empty;
+        private static readonly object syncRoot = new object();
         private const string SUPER_ADMIN = "superadmin";
 
         public static bool isSuperAdmin(string account)
@@ -51,8 +52,11 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static bool HasAccount(string account)
         {
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@account={0}]", XPathLiteral(account)));
             return node != null;
+            }
         }
 
         /// <summary>
@@ -62,8 +66,11 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static bool HasName(string name)
         {
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@name={0}]", XPathLiteral(name)));
             return node != null;
+            }
         }
 
         /// <summary>
@@ -72,6 +79,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static List<string> GetSystemUserAccount()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodeList = xml.SelectNodes(string.Format("/Users/User"));
             if (nodeList == null) return new List<string>();
 
@@ -90,11 +99,14 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 }
             }
             return _userList;            
+            }
         }
 
 
         public static List<string> GetSystemUserName()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodeList = xml.SelectNodes(string.Format("/Users/User"));
             if (nodeList == null) return new List<string>();
 
@@ -113,10 +125,13 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 }
             }
             return _userList;
+            }
         }
 
         public static List<string> GetSystemUserIds()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodeList = xml.SelectNodes(string.Format("/Users/User"));
             if (nodeList == null) return new List<string>();
 
@@ -135,6 +150,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 }
             }
             return _userList;
+            }
         }
 
         /// <summary>
@@ -144,8 +160,11 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static bool HasId(string id)
         {
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@id={0}]", XPathLiteral(id)));
             return node != null;
+            }
         }
 
         /// <summary>
@@ -157,6 +176,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         public static UserModel Validate(string account, string password)
         {
             password = Hash(account,password);
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@account={0}]", XPathLiteral(account)));
             if (node == null) return null;
             string pwd = node.Attributes["password"].Value;
@@ -167,6 +188,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             model.Password = password;
             model.Name = node.Attributes["name"].Value;
             return model;
+            }
         }
 
         /// <summary>
@@ -177,16 +199,19 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static bool ChangePassword(string id, string password)
         {
-            password = Hash(id, password);
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@id={0}]", XPathLiteral(id)));
             if (node == null)
             {
                 return false;
             }
+            password = Hash(node.Attributes["account"].Value, password);
 
             node.Attributes["password"].Value = password;
             xml.Save(xmlFile);
             return true;
+            }
         }
 
         /// <summary>
@@ -198,6 +223,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         public static bool ChangePasswordByAccount(string account, string password)
         {
             password = Hash(account,password);
+            lock (syncRoot)
+            {
             XmlNode node = xml.SelectSingleNode(string.Format("/Users/User[@account={0}]", XPathLiteral(account)));
             if (node == null)
             {
@@ -207,6 +234,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             node.Attributes["password"].Value = password;
             xml.Save(xmlFile);
             return true;
+            }
         }
 
         /// <summary>
