@@ -12,6 +12,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
     {
         private static XmlDocument xml = new XmlDocument();
         private static string xmlFile = string.Empty;
+        private static readonly object syncRoot = new object();
         static SystemUserConfiguration()
         {
             xmlFile = HttpContext.Current.Server.MapPath("/xml/User/Users.xml");
@@ -24,14 +25,17 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         private static XmlNode FindUser(string attribute, string value)
         {
             string expected = value ?? string.Empty;
-            XmlNodeList nodes = xml.SelectNodes("/Users/User");
-            if (nodes == null) return null;
-            foreach (XmlNode n in nodes)
+            lock (syncRoot)
             {
-                XmlAttribute a = n.Attributes[attribute];
-                if (a != null && a.Value == expected) return n;
+                XmlNodeList nodes = xml.SelectNodes("/Users/User");
+                if (nodes == null) return null;
+                foreach (XmlNode n in nodes)
+                {
+                    XmlAttribute a = n.Attributes[attribute];
+                    if (a != null && a.Value == expected) return n;
+                }
+                return null;
             }
-            return null;
         }
         /// <summary>
         /// 判断系统账号是否存在
@@ -62,6 +66,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static List<string> GetSystemUserAccount()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodes = xml.SelectNodes(string.Format("/Users/User"));
             if (nodes == null) return new List<string>();
 
@@ -80,6 +86,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 return new List<string>();
             }
+            }
         }
 
         /// <summary>
@@ -88,6 +95,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static List<string> GetSystemUserName()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodes = xml.SelectNodes(string.Format("/Users/User"));
             if (nodes == null) return new List<string>();
 
@@ -106,6 +115,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 return new List<string>();
             }
+            }
         }
 
         /// <summary>
@@ -114,6 +124,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         /// <returns></returns>
         public static List<string> GetSystemUserIds()
         {
+            lock (syncRoot)
+            {
             XmlNodeList nodes = xml.SelectNodes(string.Format("/Users/User"));
             if (nodes == null) return new List<string>();
 
@@ -131,6 +143,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             catch (Exception e)
             {
                 return new List<string>();
+            }
             }
         }
 
@@ -154,6 +167,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         public static UserModel Validate(string account, string password)
         {
             password = Hash(password);
+            lock (syncRoot)
+            {
             XmlNode xn = FindUser("account", account);
             if (xn == null) return null;
             else
@@ -168,6 +183,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                         Name = xn.Attributes["name"].Value
                     };
             }
+            }
         }
         /// <summary>
         /// 修改密码
@@ -178,6 +194,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         public static bool ChangePassword(string id, string password)
         {
             password = Hash(password);
+            lock (syncRoot)
+            {
             XmlNode xn = FindUser("id", id);
             if (xn == null)
             {
@@ -189,6 +207,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 xml.Save(xmlFile);
                 return true;
             }
+            }
         }
         /// <summary>
         /// 通过账户修改密码
@@ -199,6 +218,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         public static bool ChangePasswordByAccount(string account, string password)
         {
             password = Hash(password);
+            lock (syncRoot)
+            {
             XmlNode xn = FindUser("account", account);
             if (xn == null)
             {
@@ -209,6 +230,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 xn.Attributes["password"].Value = password;
                 xml.Save(xmlFile);
                 return true;
+            }
             }
         }
 
