@@ -231,7 +231,7 @@ namespace RendaDex.Media.Model.DB
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return id == null ? 0 : id.GetHashCode();
         }
         public override string ToString()
         {
