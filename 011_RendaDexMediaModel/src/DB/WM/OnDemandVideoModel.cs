@@ -48,8 +48,8 @@ namespace RendaDex.Media.Model.DB.WM
             OnDemandVideoModel p = (OnDemandVideoModel)obj;
 
             // These steps write empty strings into this instance's own null fields, so calling
-            // Equals changes the object. Only this side is normalized: if both Name values are
-            // null, "" is compared with null and the result is false.
+            // Equals changes the object. The other side's null fields are read as empty strings
+            // without being changed, so null and "" compare equal on both sides.
             if (this.Name==null)
             {
                 Name = "";
@@ -78,8 +78,8 @@ namespace RendaDex.Media.Model.DB.WM
             {
                 Star = "";
             }
-            return this.Name.Equals(p.Name) && this.Director.Equals(p.Director) && this.Year.Equals(p.Year) && this.Star.Equals(p.Star)
-                    && this.CategoryId.Equals(p.CategoryId) && this.IconResourceId.Equals(p.IconResourceId) && this.Introduction.Equals(p.Introduction);
+            return this.Name.Equals(p.Name ?? "") && this.Director.Equals(p.Director ?? "") && this.Year.Equals(p.Year ?? "") && this.Star.Equals(p.Star ?? "")
+                    && this.CategoryId.Equals(p.CategoryId ?? "") && this.IconResourceId.Equals(p.IconResourceId ?? "") && this.Introduction.Equals(p.Introduction ?? "");
         }
     }
 }
