@@ -53,7 +53,7 @@ namespace RendaDex.Media.Model
         }
         else
         {
-          string[] t = ss[1].Split(',');
+          string[] t = ss[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
           TimeGroupNum = new int[t.Length];
           for (int i = 0; i < t.Length; i++)
           {
