@@ -182,7 +182,7 @@ namespace RendaDex.Media.Model
                 // enabled entry; the count only has to be above zero.
                 if (dt.IsEnable)
                     enableTimeCount++;
-                if (dt.IsIn(now))
+                if (dt.IsEnable && dt.IsIn(now))
                 {
                     inTime = true;
                     break;
