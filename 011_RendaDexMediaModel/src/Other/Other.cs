@@ -295,10 +295,8 @@ namespace RendaDex.Media.Model.Other
             Width = width;
             Height = height;
             PlayMode = mode;
-            // IsDebug and IsVideoMenu are always set to false here; the isDebug and isVideoMenu
-            // arguments are not used.
-            this.IsDebug = false;
-            this.IsVideoMenu = false;
+            this.IsDebug = isDebug;
+            this.IsVideoMenu = isVideoMenu;
             register = GetRegister();
         }
 
