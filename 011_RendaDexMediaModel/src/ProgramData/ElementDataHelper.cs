@@ -19,9 +19,8 @@ namespace RendaDex.Media.Model.ProgramData
 			// LoadXml throws XmlException on malformed input; nothing here catches it.
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xml);
-			// FirstChild must be the root element; a leading XML declaration or comment would be
-			// parsed in its place.
-			ElementData ret = ParseElement(doc.FirstChild);
+			// The root element is parsed; a leading XML declaration or comment is passed over.
+			ElementData ret = ParseElement(doc.DocumentElement);
 			return ret;
 		}
 
@@ -257,9 +256,8 @@ namespace RendaDex.Media.Model.ProgramData
 						// everything before the last "/"; for example "apps\\a\\run.exe" gives
 						// "apps/a".
 						src = src.Replace("\\", "/");
-						// A path with no slash makes LastIndexOf return -1, and Substring then
-						// throws.
-						src = src.Substring(0, src.LastIndexOf("/"));
+						// A path with no slash gives an empty string.
+						src = src.Substring(0, Math.Max(0, src.LastIndexOf("/")));
 						directories.Add(src);
 					}
 				}
@@ -352,7 +350,7 @@ namespace RendaDex.Media.Model.ProgramData
 					if (!string.IsNullOrEmpty(src))
 					{
 						src = src.Replace("\\", "/");
-						src = src.Substring(0, src.LastIndexOf("/"));
+						src = src.Substring(0, Math.Max(0, src.LastIndexOf("/")));
 						directories.Add(src);
 					}
 				}
@@ -436,7 +434,7 @@ namespace RendaDex.Media.Model.ProgramData
 					if (!string.IsNullOrEmpty(src))
 					{
 						src = src.Replace("\\", "/");
-						src = src.Substring(0, src.LastIndexOf("/"));
+						src = src.Substring(0, Math.Max(0, src.LastIndexOf("/")));
 						directories.Add(src);
 					}
 				}
