@@ -131,9 +131,8 @@ namespace RendaDex.Media.Serialization
                         // picIndex 0 it is column 5. FilePath is still counted because it is
                         // removed only after this loop.
                         int newIndex = insertDataTable.Columns.Count - 3 - picIndex;
-                        // The anchor uses ws.Rows[index], not index + 1, so it is placed one row
-                        // above the row made taller.
-                        ws.Pictures.Add(filePath, new AnchorCell(ws.Columns[newIndex], ws.Rows[index], false), 100, 80, LengthUnit.Pixel);
+                        // The anchor uses ws.Rows[index + 1], the same row made taller.
+                        ws.Pictures.Add(filePath, new AnchorCell(ws.Columns[newIndex], ws.Rows[index + 1], false), 100, 80, LengthUnit.Pixel);
                     }
                 }
                 // Removed before InsertDataTable so the raw path is not exported as a column.
