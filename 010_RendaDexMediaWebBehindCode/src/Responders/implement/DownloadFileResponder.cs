@@ -162,11 +162,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 long id = long.Parse(sid);
                 CacheServerService css = ServiceManager.GetByType(typeof(CacheServerService)) as CacheServerService;
                 CacheServerModel server=css.TryGetByID(id);
-                string s = string.Format("http://{0}:{1}",server.Ip,server.Port);
-                // If the device's own cache server is in the "cl" list, the configured server is
-                // tried next. If both are listed, an empty string is written.
-                if(!InStringList(s,ignoreIPs))
-                    ip = s;
+                if (null != server)
+                {
+                    string s = string.Format("http://{0}:{1}",server.Ip,server.Port);
+                    // If the device's own cache server is in the "cl" list, the configured server is
+                    // tried next. If both are listed, an empty string is written.
+                    if(!InStringList(s,ignoreIPs))
+                        ip = s;
+                }
             }
 
             if (string.IsNullOrEmpty(ip))
