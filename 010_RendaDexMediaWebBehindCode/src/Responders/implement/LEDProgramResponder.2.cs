@@ -131,7 +131,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     logs.Remove(logs.Length - 1, 1);
                     service.AddActionLog(new ActionLogModel()
                     {
-                        Actions = Translate("New Program") + ": " + logs,
+                        Actions = Translate("Delete Program") + ": " + logs,
                         Ip = ClientTool.GetIpAddress(),
                         Time = DateTime.Now,
                         Type = "ledprogramlog",
@@ -174,7 +174,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                     service.AddActionLog(new ActionLogModel()
                     {
-                        Actions = Translate("New Program") + ": " + program.Name,
+                        Actions = Translate("Modify Program") + ": " + program.Name,
                         Ip = ClientTool.GetIpAddress(),
                         Time = DateTime.Now,
                         Type = "ledprogramlog",
