@@ -152,7 +152,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     sb.Append(model.UserName + ",");
                     sb.Append(model.Ip + ",");
                     sb.Append(model.Actions + ",");
-                    sb.Append(" " + model.Time.ToString("yyyy-MM-dd hh:mm:ss"));
+                    sb.Append(" " + model.Time.ToString("yyyy-MM-dd HH:mm:ss"));
                     sw.WriteLine(sb.ToString());
                 }
             }
