@@ -204,6 +204,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 List<string> changedLeds = new List<string>();
                 LEDSendModel sendModel = JsonHelper.DeserializeObject<LEDSendModel>(dataJson);
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+                autoCheck = autoCheck && HavePermission(user, "LED_CheckPlayList");
                 string xmlData = sendModel.Data;
                 // Data arrives as JSON and is stored as XML built by JsonToXml. Empty Data is
                 // stored unchanged.
@@ -534,6 +535,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 // data is a JSON array of send records, one per screen and program.
                 List<LEDSendModel> sendModels = JsonHelper.DeserializeObject<List<LEDSendModel>>(dataJson);
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
+                autoCheck = autoCheck && HavePermission(user, "LED_CheckPlayList");
                 foreach (LEDSendModel sendModel in sendModels)
                 {
                     sendModel.SendState = "unsent";
