@@ -329,7 +329,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         if (iter.ToLower() == onlines[i].ToLower())
                         {
-                            MediaServerTool.Transit(transitType, iter, null);
+                            MediaServerTool.Transit(transitType, onlines[i], null);
                             break;
                         }
                     }
