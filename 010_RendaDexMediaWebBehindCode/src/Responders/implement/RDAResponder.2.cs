@@ -240,7 +240,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         if (tvdId.ToLower() == onlinePlayers[i].ToLower())
                         {
-                            MediaServerTool.Transit(transitType, tvdId, null);
+                            MediaServerTool.Transit(transitType, onlinePlayers[i], null);
                             break;
                         }
                     }
