@@ -49,7 +49,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     if (node.Attributes[id] == null) continue;
                     StringBuilder sb = scripts[id] as StringBuilder;
                     if (null == sb) continue;
-                    sb.AppendFormat("\"{0}\":\"{1}\",", key, node.Attributes[id].Value);
+                    sb.AppendFormat("\"{0}\":\"{1}\",", HttpUtility.JavaScriptStringEncode(key), HttpUtility.JavaScriptStringEncode(node.Attributes[id].Value));
                 }
             }
 
