@@ -92,6 +92,20 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             return "\"" + etag + "\"";
         }
 
+        private bool IsStale(CachedFileItem cachedItem, string path)
+        {
+            try
+            {
+                if (cachedItem.IsEmpty)
+                    return File.Exists(path);
+                return !File.Exists(path) || cachedItem.ETag != BuildETag(path);
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+        }
+
         /// <summary>
         /// Get the target file from cache (cache it if necessary)
         /// </summary>
@@ -100,13 +114,13 @@ namespace RendaDex.Media.Web.BehindCode.Utility
         {
             CachedFileItem cachedItem = HttpContext.Current.Application.Get(path) as CachedFileItem;
 
-            if (cachedItem == null)
+            if (cachedItem == null || IsStale(cachedItem, path))
             {
                 try
                 {
                     HttpContext.Current.Application.Lock();
                     cachedItem = HttpContext.Current.Application.Get(path) as CachedFileItem;
-                    if (cachedItem != null)
+                    if (cachedItem != null && !IsStale(cachedItem, path))
                         return cachedItem;
 
                     cachedItem = new CachedFileItem();
@@ -118,7 +132,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                         cachedItem.IsEmpty = false;
                     }
 
-                    HttpContext.Current.Application.Add(path, cachedItem);
+                    HttpContext.Current.Application.Set(path, cachedItem);
                 }
                 catch (Exception ex)
                 {
