@@ -316,7 +316,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (sKet != null)
                 {
-                    sKet.Shutdown(SocketShutdown.Both);
+                    if (sKet.Connected)
+                        sKet.Shutdown(SocketShutdown.Both);
                     sKet.Close();
                     sKet.Dispose();
                 }
@@ -569,7 +570,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (sKet != null)
                 {
-                    sKet.Shutdown(SocketShutdown.Both);
+                    if (sKet.Connected)
+                        sKet.Shutdown(SocketShutdown.Both);
                     sKet.Close();
                     sKet.Dispose();
                 }
@@ -620,7 +622,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (sKet != null)
                 {
-                    sKet.Shutdown(SocketShutdown.Both);
+                    if (sKet.Connected)
+                        sKet.Shutdown(SocketShutdown.Both);
                     sKet.Close();
                     sKet.Dispose();
                 }
@@ -915,7 +918,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }
@@ -1035,7 +1039,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }
