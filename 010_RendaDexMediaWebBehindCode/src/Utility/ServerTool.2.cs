@@ -56,7 +56,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 //重新计算
                 hash = FileHashHelper.GetHash(file);
             }
-            if (!File.Exists(path))
+            lock (hashLock) if (!File.Exists(path))
             {
                 //如果没有保存这个文件就保存起来，并返回
                 File.AppendAllText(path, hash);
