@@ -640,11 +640,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.WardMedia
                 // The next group order number is the highest existing OrderNo plus one, with a
                 // null OrderNo counted as "0". For example, OrderNos "1", "3" and null give "4".
                 // The result is written into the first row's OrderNo, and the client reads it from
-                // there. If there are no groups, orderno[0] throws, and if an OrderNo is not
-                // numeric, Convert throws. Either way the catch reports First = false.
-                orderno[0].OrderNo = (orderno.Max(a => Convert.ToInt32(a.OrderNo == null ? "0" : a.OrderNo)) + 1).ToString();
+                // there. If there are no groups, a single row with OrderNo "1" is returned. If an
+                // OrderNo is not numeric, Convert throws and the catch reports First = false.
+                if (orderno.Any())
+                    orderno[0].OrderNo = (orderno.Max(a => Convert.ToInt32(a.OrderNo == null ? "0" : a.OrderNo)) + 1).ToString();
                 returnResult.First = true;
-                returnResult.Second = orderno;
+                returnResult.Second = orderno.Any() ? (object)orderno : new[] { new { OrderNo = "1" } };
                 returnResult.Third = count;
             }
             catch (Exception exception)
