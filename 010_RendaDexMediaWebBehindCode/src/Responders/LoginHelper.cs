@@ -120,6 +120,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             response.SetCookie(cookie);
             cookie = new HttpCookie(USER_PASSWORD_KEY, password);
             cookie.Expires = deadLine;
+            cookie.HttpOnly = true;
             response.SetCookie(cookie);
             cookie = new HttpCookie(USER_LANGUAGE_KEY, language);
             cookie.Expires = deadLine;
