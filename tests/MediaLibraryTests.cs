@@ -138,6 +138,7 @@ namespace RendaDex.Media.Tests
                 byte[] bytes = zip.Content.ReadAsByteArrayAsync().Result;
                 Assert.Equal("PK", Encoding.ASCII.GetString(bytes, 0, 2));
                 Assert.Contains("zipped.png", Encoding.UTF8.GetString(bytes));
+                Assert.False((bool)Do(web, Library, "action", "generatedownloadfile", "data", new JArray("/Web.config").ToString())["first"]);
                 Do(web, Library, "action", "deletedirectory", "remotePath", Home, "oldName", folder.Substring(Home.Length + 1));
             }
         }

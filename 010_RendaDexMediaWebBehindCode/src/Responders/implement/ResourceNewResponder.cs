@@ -299,7 +299,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     result.First = true;
                     directoryName = myselfURLPath;
                 }
-                else if (directoryName.StartsWith(myselfURLPath))
+                else if (IsInDirectory(directoryName, myselfURLPath))
                 {
                     result.First = true;
                 }
@@ -312,7 +312,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(userSubName))                     
                         {
                             myselfURLPath = defaultURLPath +"/"+ userSubName;
-                            if (directoryName.StartsWith(myselfURLPath))
+                            if (IsInDirectory(directoryName, myselfURLPath))
                             {
                                 result.First = true;
                             }
@@ -725,7 +725,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     result.First = true;
                     path = myselfURLPath;
                 }
-                else if (path.StartsWith(myselfURLPath))
+                else if (IsInDirectory(path, myselfURLPath))
                 {
                     result.First = true;
                 }
@@ -738,7 +738,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(userSubName))
                         {
                             myselfURLPath = defaultURLPath + "/" + userSubName;
-                            if (path.StartsWith(myselfURLPath))
+                            if (IsInDirectory(path, myselfURLPath))
                             {
                                 result.First = true;
                             }
@@ -1000,7 +1000,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     br = true;
                     remotePath = myselfURLPath;
                 }
-                else if (remotePath.StartsWith(myselfURLPath))
+                else if (IsInDirectory(remotePath, myselfURLPath))
                 {
                     br = true;
                 }
@@ -1013,7 +1013,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(userSubName))
                         {
                             myselfURLPath = defaultURLPath + "/" + userSubName;
-                            if (remotePath.StartsWith(myselfURLPath))
+                            if (IsInDirectory(remotePath, myselfURLPath))
                             {
                                 br = true;
                             }
@@ -1310,6 +1310,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     msI.Write(buffI, 0, m);
                 }
+                msI.Position = 0;
                 img = Image.FromStream(msI);
             }
             if (null == img) return;
@@ -1350,6 +1351,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                         msI.Write(buffI, 0, mI);
                     }
+                    msI.Position = 0;
                     img = Image.FromStream(msI);
                 }
                 double proportion = ((double)(length) / (double)(size));
@@ -1382,6 +1384,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     msI.Write(buffI, 0, mI);
                 }
+                msI.Position = 0;
                 img = Image.FromStream(msI);
             }
             if (null == img) return;
@@ -1472,7 +1475,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 Result.First = true;
                 UserModel user = HttpContext.Current.Session["USER"] as UserModel;
-                string newPath = request.Params.Get("remotePath") + "/" + request.Params.Get("newName");
+                string newPath = request.Params.Get("remotePath") + "/" + FilterBadNameCharacter(request.Params.Get("newName"));
                 string oldPath = request.Params.Get("remotePath") + "/" + request.Params.Get("oldName");
                 ResourceModel resource = ResourceService.Find(oldPath);
                 if (resource != null)
@@ -1567,7 +1570,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     Result.First = true;
                     Result.Fourth = remotePath;
                 }
-                else if (remotePath.StartsWith(myselfURLPath))
+                else if (IsInDirectory(remotePath, myselfURLPath))
                 {
                     Result.First = true;
                 }
@@ -1580,7 +1583,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(userSubName))
                         {
                             myselfURLPath = defaultURLPath +"/"+ userSubName;
-                            if (remotePath.StartsWith(myselfURLPath))
+                            if (IsInDirectory(remotePath, myselfURLPath))
                             {
                                 Result.First = true;
                             }
@@ -1718,7 +1721,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {
                     }
                 }              
-                else if (remotePath.StartsWith(myselfURLPath))
+                else if (IsInDirectory(remotePath, myselfURLPath))
                 {
                     Result.First = true;
                 }
@@ -1732,7 +1735,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         if (IfUserSubName(userSubName))
                         {
                             myselfURLPath = defaultURLPath + "/" + userSubName;
-                            if (remotePath.StartsWith(myselfURLPath))
+                            if (IsInDirectory(remotePath, myselfURLPath))
                             {
                                 Result.First = true;
                             }
@@ -1753,7 +1756,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     Result.First = false;
                     try
                     {
-                        if (!SecurityTool.CheckSecurityPath(oldName))
+                        string oldNameParam = request.Params.Get("oldName");
+                        if (!SecurityTool.CheckSecurityPath(oldName) || oldNameParam == ".." || Path.GetFileName(oldNameParam) != oldNameParam || request.Params.Get("remotePath").Split('/', '\\').Contains(".."))
                             throw new Exception(Translate("path is not valid"));
                         System.IO.Directory.Delete(oldName, true);
 
@@ -2036,6 +2040,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     {                      
                         string destPathName = Path.Combine(destPath, Path.GetFileName(sourcePath));
                         destPathName = GeneratePathName(destPathName, "-copy");
+                        if (!SecurityTool.CheckSecurityPath(sourcePath) || !SecurityTool.CheckSecurityPath(destPathName))
+                            throw new Exception(Translate("path is not valid"));
                         CopyDirectory(sourcePath,destPathName );
                     }                   
                 }
@@ -2188,6 +2194,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (var file in entrys)
                 {
                     string fileName = HttpContext.Current.Server.MapPath(file);
+                    if (!SecurityTool.CheckSecurityPath(fileName))
+                        throw new Exception(Translate("path is not valid"));
                     CoptyFile(fileName, downloadFilePath2);
                 }
 
@@ -2325,6 +2333,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 names.AddRange(sysName);
             }
             return names;
+        }
+
+        /// <summary>
+        /// Judge whether the path is the directory itself or inside it
+        /// </summary>
+        private bool IsInDirectory(string path, string dir)
+        {
+            return !path.Split('/', '\\').Contains("..") && (path == dir || path.StartsWith(dir + "/"));
         }
 
         /// <summary>
