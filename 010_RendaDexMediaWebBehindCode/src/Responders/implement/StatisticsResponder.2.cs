@@ -196,9 +196,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (LogStatModel item in data)
                 {
                     writer.WriteLine(string.Format("{0},{1},{2},{3},{4}",
-                        item.PlayerName,
-                        item.ProgramName,
-                        item.Item,
+                        ReplaceCharacter("" + item.PlayerName),
+                        ReplaceCharacter("" + item.ProgramName),
+                        ReplaceCharacter("" + item.Item),
                         item.Times,
                         item.Len));
                 }
@@ -292,7 +292,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     writer.WriteLine(string.Format("{0},{1},{2},{3},{4}",
                         item.LogDate,
-                        item.Url,
+                        ReplaceCharacter("" + item.Url),
                         item.Type,                       
                         item.Times,
                         item.Len));
@@ -447,11 +447,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (LogModel item in data)
                 {
                     writer.WriteLine(string.Format("{0},{1},{2},{3},{4},{5},{6}",
-                        item.PlayerName,
-                        item.ProgramName,
+                        ReplaceCharacter("" + item.PlayerName),
+                        ReplaceCharacter("" + item.ProgramName),
                         item.LogDate,
                         item.Category,
-                        item.Url,
+                        ReplaceCharacter("" + item.Url),
                         item.Type,
                         item.Len));
                 }
@@ -579,7 +579,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     writer.WriteLine(string.Format("{0},{1},{2}",
                         item.LogDate,
-                        item.PlayerName,
+                        ReplaceCharacter("" + item.PlayerName),
                         item.Runtime
                         ));
                 }
