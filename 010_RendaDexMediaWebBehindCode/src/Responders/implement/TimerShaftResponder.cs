@@ -765,7 +765,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     Model.DB.ProgramLineModel programLineModel = timelineService.LoadByProgram(programId);
 
                     //编排节目
-                    InsertParogram(programLineModel);
+                    if (!InsertParogram(programLineModel))
+                    {
+                        responsModel.First = false;
+                        ResponseWrite(responsModel);
+                        return;
+                    }
                     //播放到的播放器
                     string[] weekStrs = programLineModel.Weeks.Split(',');//1,2,3,4,5 逗号分隔)
                     string[] deviceIdsStrs = programLineModel.DeviceIds.Split(',');
