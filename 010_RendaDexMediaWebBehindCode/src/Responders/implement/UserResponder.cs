@@ -263,10 +263,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 var service =
                     ServiceManager.GetByType(typeof (UserService)) as UserService;
-                var result = service.Modify(user);
+                var curUser = HttpContext.Current.Session["USER"] as UserModel;
+                var result = user.Id == curUser.Id && service.Modify(user);
                 
                 responseModel.First = result;
-                var curUser = HttpContext.Current.Session["USER"] as UserModel;
                 if (result) service.AddActionLog(new ActionLogModel { Actions = string.Format("{0}:\"{1}\"", Translate("Modify User Information"), user.Name), Ip = Utility.ClientTool.GetIpAddress(), Time = DateTime.Now, Type = "schedulingLog", Account = curUser.Id, UserName = curUser.Name });
             }
             catch (Exception ex)
