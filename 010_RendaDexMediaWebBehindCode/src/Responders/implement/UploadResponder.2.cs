@@ -64,7 +64,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement {
                         if (index != -1) {
                             string str4 = input.Substring(index + "Video: ".Length, 0x23);
                             string[] strArray = str4.Split(new char[] { ',' });
-                            string str5 = strArray[2].Replace(" ", "");
+                            string str5 = (strArray.Length > 2) ? strArray[2].Replace(" ", "") : "";
                             for (int i = 0; i < str5.Length; i++) {
                                 string pattern = @"[0-9x]";
                                 bool flag = new Regex(pattern).IsMatch(str5[i].ToString());
@@ -77,7 +77,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement {
                             }
                         }
                         str = input.Substring(input.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
-                        if (string.IsNullOrEmpty(str3)) {
+                        if (index != -1 && string.IsNullOrEmpty(str3)) {
                             str = "00:00:00";
                         }
                     }
