@@ -67,6 +67,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     Directory.CreateDirectory(savePath);
                 }
+                if (Regex.IsMatch(fileName, @"\.(asp|aspx|asa|asax|ascx|ashx|asmx|axd|cdx|cer|config|cshtml|vbhtml|master|rem|soap|svc|xamlx|shtm|shtml|stm|php|jsp)\.*$", RegexOptions.IgnoreCase))
+                    throw new ArgumentException(fileName);
                 string newFileName = fileName;
                 string newPathfileName = Path.Combine(savePath, newFileName);
                 string url = path + "/" + newFileName;
@@ -136,9 +138,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     if (!string.IsNullOrEmpty(output))
                     {
 	                    string strHeight = VideoResolution(output);
+	                    bool noAudio = output.LastIndexOf("Audio: ") == -1;
 	                    //video信息
 	                    output = output.Substring(output.LastIndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
-	                    if (string.IsNullOrEmpty(strHeight))
+	                    if (string.IsNullOrEmpty(strHeight) && noAudio)
 	                    {
 	                        output = "00:00:00";
 	                    }
