@@ -291,6 +291,8 @@ namespace RendaDex.Media.Tests
                     Assert.Equal("33", (string)api(new[] { "command", "getvolume", "deviceId", Device })["data"]);
                     Assert.Contains("TransitType=501 Content=33|30", LoggedSince(mark));
                     Assert.Equal("error in account or password", (string)api(new[] { "command", "getuserterminaltree", "account", "admin", "password", "wrong" })["errorMsg"]);
+                    JToken tree = api(new[] { "command", "getuserterminaltree", "account", "admin", "password", WebClientSession.AdminPassword })["data"];
+                    Assert.Equal(Device, (string)tree["children"].Single(g => (string)g["id"] == "terminal-01-group")["children"].Single()["deviceId"]);
                     Assert.Equal("0", (string)api(new[] { "command", "startup", "terminalId", Device })["errorCode"]);
                     Assert.Contains("wake MAC=00-11-22-AA-BB-CC bytes=102", LoggedSince(mark));
                 }

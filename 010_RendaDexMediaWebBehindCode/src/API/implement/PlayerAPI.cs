@@ -439,7 +439,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                         }
 
                         bool isNeedPlayer = true;
-                        bool.TryParse(request.Params.Get("needPlayer"), out isNeedPlayer);
+                        if (!bool.TryParse(request.Params.Get("needPlayer"), out isNeedPlayer)) isNeedPlayer = true;
                         if (isNeedPlayer)
                         {
                             var groupHasRole = this.GetGroupIds(treeRoot);
