@@ -46,10 +46,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders
                 {
                     case "yyyy/MM/dd":
                         return RendaDex.Media.Constant.Common.NowWithM.ToString(
-                        "");
+                        "yyyy/MM/dd");
                     case "yyyy/MM/dd HH:mm:ss":
                         return RendaDex.Media.Constant.Common.NowWithM.ToString(
-                        "");
+                        "yyyy/MM/dd HH:mm:ss");
                     case "yyyy-MM-dd HH-mm-ss [zzz].ffffff":
                         return RendaDex.Media.Constant.Common.NowWithM.ToString(
                             "yyyy-MM-dd HH-mm-ss [zzz].ffffff");
