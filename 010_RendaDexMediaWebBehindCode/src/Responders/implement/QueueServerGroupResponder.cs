@@ -16,7 +16,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
     /// <summary>
     /// queueservergroup叫号服务器组表 接收数据响应类
     /// </summary>
-    public class QueueSqueueservergrouperverGroupResponder : BaseResponder, IResponder
+    public class QueueServerGroupResponder : BaseResponder, IResponder
     
     {
         /// <summary>
