@@ -10,7 +10,7 @@ out=$(mktemp)
 rc=0
 RDX_FRESH=1 bash scripts/start-web.sh || rc=1
 # The media server's statistics task (App_Data/StatisticConfiguration.xml) every 20 s in the run.
-STATCFG=015_RendaDexMediaServer/bin/Debug/App_Data/StatisticConfiguration.xml
+STATCFG=RendaDex.Media.Server/bin/Debug/App_Data/StatisticConfiguration.xml
 mkdir -p "$(dirname "$STATCFG")"
 echo '<Configuration><StatisticUrl>responderId=statistics&amp;action=statisticdb</StatisticUrl><Interval>20</Interval><Enable>true</Enable></Configuration>' >"$STATCFG"
 bash scripts/start-mediaserver.sh || rc=1

@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts MariaDB inside the test host's namespace (scripts/netns.sh) on 127.0.0.1:3306, with its
 # own data directory and socket under $RDX_STATE (default /var/tmp/rdx), creates the database
-# and its user if missing (anew with RDX_FRESH=1) and loads the schema (CREATE TABLE IF NOT EXISTS: safe to rerun) (014_RendaDexMediaDAO/sql/schema.sql).
+# and its user if missing (anew with RDX_FRESH=1) and loads the schema (CREATE TABLE IF NOT EXISTS: safe to rerun) (RendaDex.Media.DAO/sql/schema.sql).
 # "scripts/db.sh stop" stops it.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -41,5 +41,5 @@ fi
 # The database upgrade (DbUpgradeService) runs its scripts under an account it makes for them.
 $SQL -e "GRANT ALL ON rendadex.* TO 'rendadex'@'127.0.0.1', 'rendadex'@'localhost' WITH GRANT OPTION;
          GRANT CREATE USER ON *.* TO 'rendadex'@'127.0.0.1', 'rendadex'@'localhost';"
-$SQL rendadex < "$ROOT/014_RendaDexMediaDAO/sql/schema.sql"
+$SQL rendadex < "$ROOT/RendaDex.Media.DAO/sql/schema.sql"
 echo "MariaDB: 127.0.0.1:3306 inside namespace rdx, database rendadex (socket $SOCK)"

@@ -7,7 +7,7 @@
 #   bash scripts/start-mediaserver.sh stop   stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
-BIN=015_RendaDexMediaServer/bin/Debug
+BIN=RendaDex.Media.Server/bin/Debug
 PIDFILE=$BIN/mediaserver.pid
 CONVERTER=stubs/VideoConverter/bin/Debug
 WEATHER=stubs/WeatherSource/bin/Debug
@@ -26,7 +26,7 @@ if [ "${1:-}" = stop ]; then
 fi
 
 bash scripts/netns.sh
-[ -f "$BIN/RendaDex.Media.Server.exe" ] || dotnet build 015_RendaDexMediaServer/RendaDexMediaServer.csproj
+[ -f "$BIN/RendaDex.Media.Server.exe" ] || dotnet build RendaDex.Media.Server/RendaDex.Media.Server.csproj
 CFG=$BIN/App_Data/ServerConfiguration.xml
 IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
@@ -38,7 +38,7 @@ echo $! >"$PIDFILE"
 # The web writes its conversion tasks to Tasks beside its web root (MediaServerTool).
 [ -f "$CONVERTER/VideoConverter.exe" ] || dotnet build stubs/VideoConverter/VideoConverter.csproj
 ip netns exec "${RDX_NS:-rdx}" setsid mono "$CONVERTER/VideoConverter.exe" \
-    "$PWD/010_RendaDexMediaWebBehindCode/Tasks" /usr/bin/ffmpeg \
+    "$PWD/RendaDex.Media.Web.BehindCode/Tasks" /usr/bin/ffmpeg \
     "http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx" >"$BIN/logs/converter.log" 2>&1 &
 echo $! >"$CONVERTER/converter.pid"
 [ -f "$WEATHER/WeatherSource.exe" ] || dotnet build stubs/WeatherSource/WeatherSource.csproj

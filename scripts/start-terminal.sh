@@ -23,7 +23,7 @@ fi
 bash scripts/netns.sh
 mkdir -p "$STATE"
 [ -f "$EXE" ] || dotnet build stubs/Terminal/Terminal.csproj
-CFG=015_RendaDexMediaServer/App_Data/ServerConfiguration.xml
+CFG=RendaDex.Media.Server/App_Data/ServerConfiguration.xml
 IP=$(sed -n 's:.*<IP>\(.*\)</IP>.*:\1:p' "$CFG")
 PORT=$(sed -n 's:.*<ListenPort>\(.*\)</ListenPort>.*:\1:p' "$CFG")
 WEB="http://127.0.0.1:$(sed -n 's:.*<WebPort>\(.*\)</WebPort>.*:\1:p' "$CFG")/Services/DBService.asmx"

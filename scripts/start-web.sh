@@ -7,7 +7,7 @@
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 STATE="${RDX_STATE:-/var/tmp/rdx}"
-WEB="$ROOT/010_RendaDexMediaWebBehindCode/web"
+WEB="$ROOT/RendaDex.Media.Web.BehindCode/web"
 NS="ip netns exec ${RDX_NS:-rdx}"
 stop() {
     [ -f "$STATE/nginx.pid" ] && kill "$(cat "$STATE/nginx.pid")" 2>/dev/null || true

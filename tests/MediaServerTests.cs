@@ -24,11 +24,11 @@ namespace RendaDex.Media.Tests
         private static ServerConfiguration LoadConfiguration()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "015_RendaDexMediaServer")))
+            while (!Directory.Exists(Path.Combine(dir.FullName, "RendaDex.Media.Server")))
             {
                 dir = dir.Parent;
             }
-            return ServerConfiguration.LoadByXMLPath(Path.Combine(dir.FullName, "015_RendaDexMediaServer", "App_Data", "ServerConfiguration.xml"));
+            return ServerConfiguration.LoadByXMLPath(Path.Combine(dir.FullName, "RendaDex.Media.Server", "App_Data", "ServerConfiguration.xml"));
         }
 
         internal static Socket Connect()

@@ -29,12 +29,12 @@ namespace RendaDex.Media.Tests
     public class PlayerFilesTests
     {
         private static readonly string Root = FindRoot();
-        private static readonly string WebRoot = Path.Combine(Root, "010_RendaDexMediaWebBehindCode", "web");
+        private static readonly string WebRoot = Path.Combine(Root, "RendaDex.Media.Web.BehindCode", "web");
 
         private static string FindRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "015_RendaDexMediaServer"))) dir = dir.Parent;
+            while (!Directory.Exists(Path.Combine(dir.FullName, "RendaDex.Media.Server"))) dir = dir.Parent;
             return dir.FullName;
         }
 

@@ -112,7 +112,7 @@ namespace RendaDex.Media.Tests
                     string export = Unique("exp");
                     web.Json("sw.aspx", "responderID", "task", "action", "packageprogram", "id", id, "name", export,
                         "beginTime", "2026-01-01 00:00:00", "endTime", "2026-01-02 00:00:00");
-                    string exportRoot = Path.Combine(RepoRoot(), "010_RendaDexMediaWebBehindCode", "web", "opt", "temp", "program", "export");
+                    string exportRoot = Path.Combine(RepoRoot(), "RendaDex.Media.Web.BehindCode", "web", "opt", "temp", "program", "export");
                     string programFile = Directory.GetFiles(exportRoot, id + ".n", SearchOption.AllDirectories).Single(f => f.Contains(export));
 
                     var zip = new MemoryStream();
@@ -175,7 +175,7 @@ namespace RendaDex.Media.Tests
         internal static string RepoRoot()
         {
             DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "010_RendaDexMediaWebBehindCode"))) dir = dir.Parent;
+            while (!Directory.Exists(Path.Combine(dir.FullName, "RendaDex.Media.Web.BehindCode"))) dir = dir.Parent;
             return dir.FullName;
         }
 

@@ -246,8 +246,8 @@ namespace RendaDex.Media.Tests
         {
             string[] t = AddBedTerminal("Positions");
             DirectoryInfo root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(root.FullName, "010_RendaDexMediaWebBehindCode"))) root = root.Parent;
-            XDocument config = XDocument.Load(Path.Combine(root.FullName, "010_RendaDexMediaWebBehindCode", "web", "Web.config"));
+            while (!Directory.Exists(Path.Combine(root.FullName, "RendaDex.Media.Web.BehindCode"))) root = root.Parent;
+            XDocument config = XDocument.Load(Path.Combine(root.FullName, "RendaDex.Media.Web.BehindCode", "web", "Web.config"));
             int port = int.Parse(config.Descendants("add").Single(a => (string)a.Attribute("key") == "ThirdPartyRPCServerPort").Attribute("value").Value);
             var positions = new Dictionary<string, JObject> { [t[4]] = new JObject { ["location"] = "Ward 3, corridor" } };
             using (new InstantServer(port, id => positions.ContainsKey(id ?? "") ? positions[id] : null))

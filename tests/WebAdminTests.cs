@@ -81,7 +81,7 @@ namespace RendaDex.Media.Tests
         [Fact]
         public void ModuleClosedByRole_IsMissingFromTheNextLogin()
         {
-            string file = System.IO.Path.Combine(ProgramPublishingTests.RepoRoot(), "010_RendaDexMediaWebBehindCode/web/xml/module/modules.xml");
+            string file = System.IO.Path.Combine(ProgramPublishingTests.RepoRoot(), "RendaDex.Media.Web.BehindCode/web/xml/module/modules.xml");
             byte[] kept = System.IO.File.ReadAllBytes(file);
             Func<JObject> swu = () =>
             {
