@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 using NLog;
 
@@ -46,6 +47,13 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                     return true;
             }
             return false;
+        }
+        /// <summary>
+        /// 文件是否为服务器会执行的页面或配置（不能上传到站点下）
+        /// </summary>
+        public static bool IsServerScriptFile(string fileName)
+        {
+            return Regex.IsMatch(fileName, @"\.(asp|aspx|asa|asax|ascx|ashx|asmx|axd|cdx|cer|config|cshtml|vbhtml|master|rem|soap|svc|xamlx|shtm|shtml|stm|php|jsp)\.*$", RegexOptions.IgnoreCase);
         }
         /// <summary>
         /// 文件地址是否在资源路径下面，用于检查删除的文件是否合法。不能删除资源路径之外的文件

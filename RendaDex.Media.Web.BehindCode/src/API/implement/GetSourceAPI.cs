@@ -404,7 +404,7 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
                                     code.Data = fileName;
                                     this.ResponseWrite(code);
                                 }
-                                else if (IsServerScriptFile(path))
+                                else if (Utility.SecurityTool.IsServerScriptFile(path))
                                 {
                                     code.ErrorCode = "564";
                                     code.ErrorMsg = Translate("path is not valid");
@@ -723,11 +723,6 @@ namespace RendaDex.Media.Web.BehindCode.API.implement
             return rx.IsMatch(fileName);
         }
 
-        private bool IsServerScriptFile(string fileName)
-        {
-            Regex rx = new Regex(@"\.(asp|aspx|asa|asax|ascx|ashx|asmx|axd|cdx|cer|config|cshtml|vbhtml|master|rem|soap|svc|xamlx|shtm|shtml|stm|php|jsp)\.*$", RegexOptions.IgnoreCase);
-            return rx.IsMatch(fileName);
-        }
         #endregion
 
         private void GetResource(string strBaseDir, Media.Model.API.ResourceTreeModel resTr, string rootPath)

@@ -67,7 +67,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 {
                     Directory.CreateDirectory(savePath);
                 }
-                if (Regex.IsMatch(fileName, @"\.(asp|aspx|asa|asax|ascx|ashx|asmx|axd|cdx|cer|config|cshtml|vbhtml|master|rem|soap|svc|xamlx|shtm|shtml|stm|php|jsp)\.*$", RegexOptions.IgnoreCase))
+                if (SecurityTool.IsServerScriptFile(fileName))
                     throw new ArgumentException(fileName);
                 string newFileName = fileName;
                 string newPathfileName = Path.Combine(savePath, newFileName);
