@@ -14,12 +14,20 @@ namespace RendaDex.Media.Web.Services
     [System.Web.Services.Protocols.SoapDocumentService(RoutingStyle = System.Web.Services.Protocols.SoapServiceRoutingStyle.RequestElement)]
     public class FaceService : System.Web.Services.WebService
     {
+        /// <summary>
+        /// Callers name the class and method: only the library's business classes, and only the
+        /// public instance methods that such a class declares itself, may be called.
+        /// </summary>
+        private const string BLLNamespace = "NORTATRO.HWG.Face.BLL";
+        private const BindingFlags InterfaceMethod = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+
         [WebMethod]
         public string DoFaceMethod(string ClassName, string MethodName, string jsonStr)
         {
             Assembly assembly = System.Reflection.Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Face.BLL.dll"));
             System.Type type = assembly.GetType(ClassName);
-            System.Reflection.MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            System.Reflection.MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { jsonStr, "" };
             method.Invoke(classDynamic, uploadParam);
@@ -31,7 +39,8 @@ namespace RendaDex.Media.Web.Services
         {
             Assembly assembly = System.Reflection.Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Face.BLL.dll"));
             System.Type type = assembly.GetType(ClassName);
-            System.Reflection.MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            System.Reflection.MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { jsonStr, HelpStr, "" };
             method.Invoke(classDynamic, uploadParam);
@@ -43,7 +52,8 @@ namespace RendaDex.Media.Web.Services
         {
             Assembly assembly = Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Face.BLL.dll"));
             Type type = assembly.GetType(ClassName);
-            MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { "" };
             method.Invoke(classDynamic, uploadParam);

@@ -15,12 +15,20 @@ namespace RendaDex.Media.Web.Services
     [System.Web.Services.Protocols.SoapDocumentService(RoutingStyle = System.Web.Services.Protocols.SoapServiceRoutingStyle.RequestElement)]
     public class HWGService : System.Web.Services.WebService
     {
+        /// <summary>
+        /// Callers name the class and method: only the library's business classes, and only the
+        /// public instance methods that such a class declares itself, may be called.
+        /// </summary>
+        private const string BLLNamespace = "NORTATRO.HWG.Server.BLL";
+        private const System.Reflection.BindingFlags InterfaceMethod = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly;
+
         [WebMethod]
         public string DoHwgMethod(string ClassName, string MethodName, string jsonStr)
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Server.BLL.dll"));
             Type type = assembly.GetType(ClassName);
-            System.Reflection.MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            System.Reflection.MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { jsonStr, "" };
             method.Invoke(classDynamic, uploadParam);
@@ -32,7 +40,8 @@ namespace RendaDex.Media.Web.Services
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Server.BLL.dll"));
             Type type = assembly.GetType(ClassName);
-            System.Reflection.MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            System.Reflection.MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { jsonStr, HelpStr, "" };
             method.Invoke(classDynamic, uploadParam);
@@ -44,7 +53,8 @@ namespace RendaDex.Media.Web.Services
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(System.Web.HttpContext.Current.Server.MapPath("../bin/NORTATRO.HWG.Server.BLL.dll"));
             Type type = assembly.GetType(ClassName);
-            System.Reflection.MethodInfo method = type.GetMethod(MethodName);
+            if (type == null || !type.Namespace.StartsWith(BLLNamespace)) throw new ArgumentException("ClassName");
+            System.Reflection.MethodInfo method = type.GetMethod(MethodName, InterfaceMethod);
             object classDynamic = assembly.CreateInstance(ClassName);
             string[] uploadParam = { "" };
             method.Invoke(classDynamic, uploadParam);
