@@ -1065,6 +1065,12 @@ namespace RendaDex.Media.Web.Services
         {
             var presponse = new ResponseModel();
             presponse.First = true;
+            if (!ValidateUser())
+            {
+                presponse.First = false;
+                presponse.Third = MSG_FORBID;
+                return presponse;
+            }
             try
             {
                 var jobj = JObject.Parse(json);
