@@ -113,6 +113,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.HWG.HWGBLL
             string FileName = null;
 
             FileName = request.Params.Get("FileName");
+            if (!Utility.SecurityTool.CheckSecurityPath(FileName))
+                return false;
 
             try
             {
