@@ -77,12 +77,13 @@ namespace RendaDex.Media.Tests
                 Assert.All(copied, a => Assert.Equal("unchecked", (string)a["state"]));
                 Assert.DoesNotContain(copied, a => (string)a["id"] == a1);
 
-                // A user who may delete only his own ads can't delete the admin's.
+                // A user who may delete only his own ads can't delete the admin's, nor see them.
                 string account = Unique("u");
-                WebAdminTests.AddUser(web, account, "Abc123!x", WebAdminTests.AddGroup(web, Unique("g"), ""), WebAdminTests.AddRole(web, "ad_DeleteOwnAd"));
+                WebAdminTests.AddUser(web, account, "Abc123!x", WebAdminTests.AddGroup(web, Unique("g"), ""), WebAdminTests.AddRole(web, "ad_DeleteOwnAd", "selectAll"));
                 using (var user = new WebClientSession())
                 {
                     Assert.True(user.Login(account, "Abc123!x"));
+                    Assert.Empty(Ads(user, listId));
                     Assert.False((bool)Sw(user, "ad", "delete", "data", new JArray(b1).ToString())["first"]);
                 }
                 Assert.True((bool)Sw(web, "ad", "delete", "data", new JArray(b1).ToString())["first"]);

@@ -30,22 +30,28 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             switch (action)
             {
                 case "findbyadlistid":
-                    FindByAdListId(request, response);
+                    if (CheckPermission("selectAll"))
+                        FindByAdListId(request, response);
                     break;
                 case "save":
-                    Save(request, response);
+                    if (CheckPermission("ad_NewAd"))
+                        Save(request, response);
                     break;
                 case "delete":
-                    Delete(request, response);
+                    if (CheckPermission(new string[] { "ad_DeleteOwnAd", "ad_DeleteOthersAd" }, Logical.Or))
+                        Delete(request, response);
                     break;
                 case "check":
-                    Check(request, response);
+                    if (CheckPermission("ad_Check"))
+                        Check(request, response);
                     break;
                 case "uncheck":
-                    Uncheck(request, response);
+                    if (CheckPermission("ad_Dismiss"))
+                        Uncheck(request, response);
                     break;
                 case "resubmit":
-                    Resubmit(request, response);
+                    if (CheckPermission("ad_Resubmit"))
+                        Resubmit(request, response);
                     break;
 
             }
@@ -184,6 +190,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (var am in tmS.FindByIds(ids))
                 {
                     nameSb.AppendFormat("{0},", am.Name);
+                    if (am.SendUserId != user.Id && !CheckPermission("ad_DeleteOthersAd"))
+                        return;
                 }
                 nameSb.Remove(nameSb.Length - 1, 1);
 
@@ -344,15 +352,16 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 List<AdModel> ams = tmS.FindByAdListId(adListId);
                 UserModel currentUser = HttpContext.Current.Session["USER"] as UserModel;
                 //广告要绑制在广告列表的对象中所以单独加一个permission
-                if (createUserPermission == "all")
+                bool viewOthers = SystemUserConfiguration.HasAccount(currentUser.Account) || PermissionAdViewOthers(currentUser);
+                if (createUserPermission == "all" && viewOthers)
                 {
                     rm.Second = ams;
                 }
-                else if (createUserPermission == "own")
+                else if (createUserPermission == "own" || createUserPermission == "all")
                 {
                     rm.Second = from m in ams where m.SendUserId == currentUser.Id select m;
                 }
-                else if (createUserPermission == "other")
+                else if (createUserPermission == "other" && viewOthers)
                 {
                     rm.Second = from m in ams where m.SendUserId != currentUser.Id select m;
                 }

@@ -317,15 +317,16 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 AdService service = ServiceManager.GetByType(typeof(AdService)) as AdService;
                 List<AdModel> adModels = service.FindByAdListId(adListId);
                 UserModel currentUser = HttpContext.Current.Session["USER"] as UserModel;
-                if (viewPermission == "all")
+                bool viewOthers = SystemUserConfiguration.HasAccount(currentUser.Account) || PermissionAdViewOthers(currentUser);
+                if (viewPermission == "all" && viewOthers)
                 {
                     res.Second = adModels;
                 }
-                else if (viewPermission == "own")
+                else if (viewPermission == "own" || viewPermission == "all")
                 {
                     res.Second = adModels.Where((m) => m.SendUserId == currentUser.Id);
                 }
-                else if (viewPermission == "other")
+                else if (viewPermission == "other" && viewOthers)
                 {
                     res.Second = adModels.Where((m) => m.SendUserId != currentUser.Id);
                 }
