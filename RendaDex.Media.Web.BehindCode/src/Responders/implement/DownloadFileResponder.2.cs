@@ -181,7 +181,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 		{
 			string @params = request.Params.Get("src");
 			@params = request.MapPath(@params);
-			if (File.Exists(@params))
+			if (File.Exists(@params) && SecurityTool.CheckSecurityPath(@params))
 			{
 				FileInfo fileInfo = new FileInfo(@params);
 				response.Write(fileInfo.Length);
@@ -193,7 +193,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 		{
 			string @params = request.Params.Get("src");
 			@params = request.MapPath(@params);
-			if (File.Exists(@params))
+			if (File.Exists(@params) && SecurityTool.CheckSecurityPath(@params))
 			{
 				string orBuildFileHash = ServerTool.GetOrBuildFileHash(@params);
 				response.Write(orBuildFileHash);
@@ -217,7 +217,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 		{
 			string @params = request.Params.Get("src");
 			@params = request.MapPath(@params);
-			if (!File.Exists(@params))
+			if (!File.Exists(@params) || !SecurityTool.CheckSecurityPath(@params))
 			{
 				response.StatusCode = 404;
 				return;
@@ -296,7 +296,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 			string path = request.MapPath("/");
 			string @params = request.Params.Get("dir");
 			string path2 = request.MapPath(@params);
-			if (!Directory.Exists(path2))
+			if (!Directory.Exists(path2) || !SecurityTool.CheckSecurityPath(path2))
 			{
 				response.StatusCode = 404;
 				return;
@@ -321,7 +321,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 			string path = request.MapPath("/");
 			string @params = request.Params.Get("dir");
 			string path2 = request.MapPath(@params);
-			if (!Directory.Exists(path2))
+			if (!Directory.Exists(path2) || !SecurityTool.CheckSecurityPath(path2))
 			{
 				response.StatusCode = 404;
 				return;
@@ -346,7 +346,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 			string path = request.MapPath("/");
 			string @params = request.Params.Get("dir");
 			string path2 = request.MapPath(@params);
-			if (!Directory.Exists(path2))
+			if (!Directory.Exists(path2) || !SecurityTool.CheckSecurityPath(path2))
 			{
 				response.StatusCode = 404;
 				return;
