@@ -74,6 +74,8 @@ namespace RendaDex.Media.Tests
                     Assert.Equal(new[] { "Log", "UserManage" }, swu["modules"].Select(m => (string)m).OrderBy(m => m));
                     // A permission the role lacks is refused.
                     Assert.False((bool)user.Json("sw.aspx", "responderID", "group", "action", "add", "data", "{\"name\":\"x\",\"parentId\":\"\"}")["first"]);
+                    string today = DateTime.Today.ToString("yyyy-MM-dd");
+                    Assert.False((bool)user.Json("sw.aspx", "responderID", "log", "action", "deletelog", "beginDate", today, "endDate", today, "businessTypes", "loginLog", "keyword", "")["first"]);
                 }
             }
         }
@@ -107,6 +109,40 @@ namespace RendaDex.Media.Tests
                     System.IO.File.WriteAllBytes(file, kept);
                 }
                 Assert.Contains("GroupManagement", swu()["modules"].Select(m => (string)m));
+            }
+        }
+
+        /// <summary>
+        /// The outside user system signs a user on with its roles through Action.aspx, the query
+        /// encrypted with the shared LoginSecretKey; the same request sent in plain grants nothing.
+        /// </summary>
+        [Fact]
+        public void OutsideUserSystemLogin_CreatesTheUserWithItsRoles_OnlyThroughActionAspx()
+        {
+            using (var admin = new WebClientSession())
+            {
+                Assert.True(admin.Login());
+                string role = Unique("role"), account = Unique("u");
+                Assert.True((bool)admin.Json("sw.aspx", "responderID", "role", "action", "add", "role", new JObject { ["name"] = role }.ToString(), "permissions", new JArray("log_viewLog").ToString())["first"]);
+                string query = "responderID=login&action=login&account=" + account + "&password=Abc123!x&roles=" + role;
+                using (var plain = new WebClientSession())
+                {
+                    plain.Text("Login.aspx?" + query);
+                    Assert.False((bool)plain.Json("sw.aspx", "responderID", "login", "action", "check")["first"]);
+                }
+                Assert.Empty((JArray)admin.Json("sw.aspx", "responderID", "user", "action", "getpage", "start", "0", "limit", "10", "name", account)["second"]);
+
+                var des = new System.Security.Cryptography.DESCryptoServiceProvider();
+                des.Key = des.IV = System.Text.Encoding.UTF8.GetBytes("rendadex");
+                byte[] plainBytes = System.Text.Encoding.UTF8.GetBytes(query);
+                byte[] sealedBytes = des.CreateEncryptor().TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+                using (var user = new WebClientSession())
+                {
+                    user.Text("Action.aspx?" + BitConverter.ToString(sealedBytes).Replace("-", ""));
+                    Assert.True((bool)user.Json("sw.aspx", "responderID", "login", "action", "check")["first"]);
+                    JObject swu = JObject.Parse(user.Text("sw.aspx", "responderID", "login", "action", "swu").Substring("window.SWU=".Length).TrimEnd(';'));
+                    Assert.Equal(new[] { "Log" }, swu["modules"].Select(m => (string)m));
+                }
             }
         }
 

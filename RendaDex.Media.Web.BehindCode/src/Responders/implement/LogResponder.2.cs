@@ -49,7 +49,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     ExportLog(request, response);
                     break;
                 case "deletelog":
-                    DeleteLog(request, response);
+                    if (CheckPermission("log_deleteLog", true))
+                        DeleteLog(request, response);
                     break;
 
             }

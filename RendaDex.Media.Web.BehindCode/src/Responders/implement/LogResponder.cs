@@ -44,7 +44,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                 case "deletelog":
                     {
-                        if (CheckPermission("log_viewLog", true))
+                        if (CheckPermission("log_deleteLog", true))
                         {
                             DeleteLog(request, response);
                         }
