@@ -99,7 +99,7 @@ namespace RendaDex.Media.Tests
                 JToken picture = Tree(web, folder).Single(n => (string)n["text"] == "renamed.png");
 
                 // Deleted, it goes to the recycle bin and leaves the lists; undo brings it back; deleted again, and for good from the bin.
-                string filter = "rb.ObjIdNumber = " + (string)picture["resourceID"];
+                string filter = new JArray(new JObject { ["property"] = "ObjIdNumber", ["value"] = (string)picture["resourceID"] }).ToString();
                 Func<JArray> bin = () => (JArray)Do(web, "recyclebin", "action", "read", "start", "0", "limit", "10", "filter", filter)["second"];
                 Func<int> shown = () => Tree(web, folder).Count(n => (string)n["text"] == "renamed.png") + Grid(web, folder).Count(g => (string)g["name"] == "renamed.png");
                 string delete = new JArray(folder + "/renamed.png").ToString();
@@ -139,6 +139,15 @@ namespace RendaDex.Media.Tests
                 Assert.Equal("PK", Encoding.ASCII.GetString(bytes, 0, 2));
                 Assert.Contains("zipped.png", Encoding.UTF8.GetString(bytes));
                 Assert.False((bool)Do(web, Library, "action", "generatedownloadfile", "data", new JArray("/Web.config").ToString())["first"]);
+                // A user with no right to the others' files zips and copies none of them.
+                string account = Unique("u");
+                WebAdminTests.AddUser(web, account, "Abc123!x", WebAdminTests.AddGroup(web, Unique("g"), ""), WebAdminTests.AddRole(web, "log_viewLog"));
+                using (var user = new WebClientSession())
+                {
+                    Assert.True(user.Login(account, "Abc123!x"));
+                    Assert.False((bool)Do(user, Library, "action", "generatedownloadfile", "data", new JArray(folder + "/zipped.png").ToString())["first"]);
+                    Assert.False((bool)Do(user, Library, "action", "copy", "sourcePaths", new JArray(folder + "/zipped.png").ToString(), "destPath", folder)["first"]);
+                }
                 Do(web, Library, "action", "deletedirectory", "remotePath", Home, "oldName", folder.Substring(Home.Length + 1));
             }
         }

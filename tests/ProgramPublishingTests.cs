@@ -164,7 +164,7 @@ namespace RendaDex.Media.Tests
                     && ((JArray)web.Json("sw.aspx", "responderID", "program", "action", "findbystateuserid", "state", "n")["second"]).Any(p => (string)p["id"] == id);
                 Assert.True(listed());
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "program", "action", "destory", "data", new JArray(id).ToString())["first"]);
-                JToken recycled = ((JArray)web.Json("sw.aspx", "responderID", "recyclebin", "action", "read", "start", "0", "limit", "10", "filter", "rb.ObjIdStr = '" + id + "'")["second"]).Single();
+                JToken recycled = ((JArray)web.Json("sw.aspx", "responderID", "recyclebin", "action", "read", "start", "0", "limit", "10", "filter", new JArray(new JObject { ["property"] = "ObjIdStr", ["value"] = id }).ToString())["second"]).Single();
                 Assert.Equal("program", (string)recycled["recycleType"]);
                 Assert.False(listed());
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "recyclebin", "action", "undo", "data", new JArray((string)recycled["id"]).ToString())["first"]);

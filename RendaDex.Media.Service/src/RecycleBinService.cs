@@ -36,15 +36,16 @@ namespace RendaDex.Media.Service
         }
 
         /// <summary>
-        /// A page of entries; start or limit below 0 gives all entries of the filter.
+        /// A page of entries; start or limit below 0 gives all entries of the filter, whose values
+        /// are the parameters parms.
         /// </summary>
-        public IList<RecycleBinModel> PageFind(int start, int limit, string sort, string dir, string filter, ref int total)
+        public IList<RecycleBinModel> PageFind(int start, int limit, string sort, string dir, string filter, ref int total, params DbParameter[] parms)
         {
             using (DbConnection conn = GetConnection())
             {
                 if (conn.State != ConnectionState.Open) conn.Open();
-                total = rbdao.Count(filter, conn);
-                return rbdao.PageFind(start, limit, sort, dir, filter, conn);
+                total = rbdao.Count(filter, conn, parms);
+                return rbdao.PageFind(start, limit, sort, dir, filter, conn, parms);
             }
         }
 

@@ -35,17 +35,17 @@ namespace RendaDex.Media.DBDAO
             return Query<RecycleBinModel>(conn, Select + " where rb.`Id` in (" + InList(ids, parms) + ")", parms.ToArray());
         }
 
-        public IList<RecycleBinModel> PageFind(int start, int limit, string sort, string dir, string filter, DbConnection conn)
+        public IList<RecycleBinModel> PageFind(int start, int limit, string sort, string dir, string filter, DbConnection conn, params DbParameter[] parms)
         {
             string sql = Select + Where(filter) + PageHelper.OrderBy(sort, dir, "CreateTime");
             if (start < 0 || limit < 0)
-                return Query<RecycleBinModel>(conn, sql);
-            return Query<RecycleBinModel>(conn, sql + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));
+                return Query<RecycleBinModel>(conn, sql, parms);
+            return Query<RecycleBinModel>(conn, sql + " limit @pageStart, @pageLimit", parms.Concat(new[] { P("@pageStart", start), P("@pageLimit", limit) }).ToArray());
         }
 
-        public int Count(string filter, DbConnection conn)
+        public int Count(string filter, DbConnection conn, params DbParameter[] parms)
         {
-            return Count(conn, "select count(1) from (" + Select + Where(filter) + ") c");
+            return Count(conn, "select count(1) from (" + Select + Where(filter) + ") c", parms);
         }
     }
 }

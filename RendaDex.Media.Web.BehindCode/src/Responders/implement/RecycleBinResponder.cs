@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.IO;
+using System.Data.Common;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using RendaDex.Media.Model.Web;
 using RendaDex.Media.Constant;
 using RendaDex.Media.Model.DB;
@@ -79,9 +82,20 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             string param = string.Empty;
             string filter = string.Empty;
+            List<DbParameter> parms = new List<DbParameter>();
             param = request.Params.Get("filter");
+            // filter: a JSON array of {property, value}, each a column of the bin's list and the value it must equal
             if (!string.IsNullOrEmpty(param))
-                filter = param;
+            {
+                foreach (JToken item in JArray.Parse(param))
+                {
+                    string property = (string)item["property"];
+                    if (item["value"] == null || string.IsNullOrEmpty(property) || !Regex.IsMatch(property, "^[A-Za-z]+$"))
+                        continue;
+                    filter += (filter.Length > 0 ? " and " : string.Empty) + "rb.`" + property + "` = @filter" + parms.Count;
+                    parms.Add(RendaDex.DBUtility.DbHelper.MakeInParameter("@filter" + parms.Count, (string)item["value"]));
+                }
+            }
             int start = 0;
             param = request.Params.Get("start");
             if (!string.IsNullOrEmpty(param))
@@ -99,7 +113,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             try
             {
                 int total = 0;
-                IList<RecycleBinModel> resources = recycleBinService.PageFind(start, limit, sortField, direction, filter, ref total);
+                IList<RecycleBinModel> resources = recycleBinService.PageFind(start, limit, sortField, direction, filter, ref total, parms.ToArray());
                 responseModel.First = true;
                 responseModel.Second = resources;
                 responseModel.Third = total;
@@ -123,9 +137,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 string objNames = string.Empty;
                 if (ids != null && ids.Count > 0)
                 {
-                    string filter = string.Format(" rb.id in ('{0}')", string.Join("','", ids.Select(id => (id ?? string.Empty).Replace("'", "''"))));
+                    string filter = string.Format(" rb.id in ({0})", string.Join(",", ids.Select((id, i) => "@id" + i)));
                     int total = 0;
-                    IList<RecycleBinModel> rbs = recycleBinService.PageFind(-1, -1, string.Empty, string.Empty, filter, ref total);
+                    IList<RecycleBinModel> rbs = recycleBinService.PageFind(-1, -1, string.Empty, string.Empty, filter, ref total, ids.Select((id, i) => RendaDex.DBUtility.DbHelper.MakeInParameter("@id" + i, id)).ToArray());
                     if (rbs != null && rbs.Count > 0)
                         objNames = string.Join(",", rbs.Select(i => i.Name));
                 }
@@ -171,9 +185,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 string objNames = string.Empty;
                 if (ids != null && ids.Count > 0)
                 {
-                    string filter = string.Format(" rb.id in ('{0}')", string.Join("','", ids.Select(id => (id ?? string.Empty).Replace("'", "''"))));
+                    string filter = string.Format(" rb.id in ({0})", string.Join(",", ids.Select((id, i) => "@id" + i)));
                     int total = 0;
-                    IList<RecycleBinModel> rbs = recycleBinService.PageFind(-1, -1, string.Empty, string.Empty, filter, ref total);
+                    IList<RecycleBinModel> rbs = recycleBinService.PageFind(-1, -1, string.Empty, string.Empty, filter, ref total, ids.Select((id, i) => RendaDex.DBUtility.DbHelper.MakeInParameter("@id" + i, id)).ToArray());
                     if (rbs != null && rbs.Count > 0)
                         objNames = string.Join(",", rbs.Select(i => i.Name));
                 }
