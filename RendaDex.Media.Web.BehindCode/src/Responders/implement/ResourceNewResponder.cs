@@ -132,7 +132,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         GetPictureSize(request, response);
                     break;
                 case "copy":
-                    Past(request, response);
+                    if (CheckPermission(CommonPermission, true))
+                        Past(request, response);
                     break;
                 default:
                     break;
@@ -1991,6 +1992,13 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             destPath = request.MapPath(destPath);
            
             ResponseModel Result = new ResponseModel();
+            UserModel pastUser = HttpContext.Current.Session["USER"] as UserModel;
+            if (sourcePaths == null || !HasResourcePathPower(pastUser, request.Params.Get("destPath")) || sourcePaths.Any(p => !HasResourcePathPower(pastUser, p)))
+            {
+                Result.First = false;
+                ResponseWrite(Result);
+                return;
+            }
 
             try
             {
@@ -2194,7 +2202,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 foreach (var file in entrys)
                 {
                     string fileName = HttpContext.Current.Server.MapPath(file);
-                    if (!SecurityTool.CheckSecurityPath(fileName))
+                    if (!SecurityTool.CheckSecurityPath(fileName) || !HasResourcePathPower(HttpContext.Current.Session["USER"] as UserModel, file))
                         throw new Exception(Translate("path is not valid"));
                     CoptyFile(fileName, downloadFilePath2);
                 }
@@ -2341,6 +2349,20 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         private bool IsInDirectory(string path, string dir)
         {
             return !path.Split('/', '\\').Contains("..") && (path == dir || path.StartsWith(dir + "/"));
+        }
+
+        /// <summary>
+        /// Judge whether the user may operate on the resource path
+        /// </summary>
+        private bool HasResourcePathPower(UserModel user, string path)
+        {
+            if (user == null || string.IsNullOrEmpty(path) || path.Split('/', '\\').Contains(".."))
+                return false;
+            if (SystemUserConfiguration.HasAccount(user.Account) || IfViewAllResourcePower(user))
+                return true;
+            string[] userPath = path.Split('/');
+            return userPath.Length > 3 && userPath[0] == "" && userPath[1] == "opt" && userPath[2] == "resources"
+                && (userPath[3] == user.Name || IfUserSubName(userPath[3]));
         }
 
         /// <summary>
