@@ -208,6 +208,8 @@ namespace RendaDex.Media.Tests
             string answer = XDocument.Parse(new WebClientSession().Post("Services/DBService.asmx", content)).Descendants(XName.Get("GetDownloadInfoByDeviceIdResult", ns)).Single().Value;
             Assert.Contains("\"first\": true", answer);
             Assert.Contains("TransitType=212", TerminalLog().Substring(mark));
+            // A call with no header from another host may not turn on the terminal's debugging.
+            Assert.Contains("\"first\": false", Service("DebugByDeviceId", "deviceId", Device, "ip", "10.77.0.1", "port", "6200", "enable", "true").Value);
         }
     }
 }

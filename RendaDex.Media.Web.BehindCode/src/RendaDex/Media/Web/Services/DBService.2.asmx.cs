@@ -100,9 +100,11 @@ namespace RendaDex.Media.Web.Services
             service.Save(res);
         }
         [WebMethod]
+        [SoapHeader("Header")]
         public void DeleteResource(long id)
         {
             nlog.Trace("WebService.DeleteResource");
+            if (!ValidateUser()) return;
             var service_synVid = ServiceManager.GetByType(typeof(cacheserver_resourceService)) as cacheserver_resourceService;
             var service_resource = ServiceManager.GetByType(typeof(ResourceService)) as ResourceService;
 
@@ -881,9 +883,11 @@ namespace RendaDex.Media.Web.Services
         /// </summary>
         /// <param name="deviceId"></param>
         [WebMethod]
+        [SoapHeader("Header")]
         public void ClearDebugAndErrorLogs(string deviceId)
         {
             nlog.Debug("WebService.ClearDebugAndErrorLogs");
+            if (!ValidateUser()) return;
             var service = (LogsService)ServiceManager.GetByType(typeof(LogsService));
             service.ClearDebugAndErrorLogs(deviceId);
         }
@@ -897,6 +901,7 @@ namespace RendaDex.Media.Web.Services
         /// <param name="enable">是否启用</param>
         /// <returns>调试状态的JSON</returns>
         [WebMethod]
+        [SoapHeader("Header")]
         public string DebugByDeviceId(string deviceId, string ip, int port, bool enable)
         {
             nlog.Debug("WebService.DebugByDeviceId");
@@ -904,6 +909,11 @@ namespace RendaDex.Media.Web.Services
             result.First = false;
             result.Second = String.Empty;
             result.Third = String.Empty;
+            if (!ValidateUser())
+            {
+                result.Third = MSG_FORBID;
+                return JsonHelper.SerializeObject(result);
+            }
 
             var content = string.Empty;
 
@@ -938,10 +948,12 @@ namespace RendaDex.Media.Web.Services
         /// <param name="deviceId">终端ID</param>
         /// <returns>是否设置成功</returns>
         [WebMethod]
+        [SoapHeader("Header")]
         public bool UpdatePasswordByDeviceId(string deviceId)
         {
             nlog.Debug("WebService.UpdatePasswordByDeviceId");
             var flag = false;
+            if (!ValidateUser()) return flag;
             try
             {
                 var service = (PlayerPasswordService)ServiceManager.GetByType(typeof(PlayerPasswordService));

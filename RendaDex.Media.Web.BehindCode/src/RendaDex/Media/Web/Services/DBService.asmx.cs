@@ -121,9 +121,11 @@ namespace RendaDex.Media.Web.Services
         /// </summary>
         /// <param name="id"></param>
         [WebMethod]
+        [System.Web.Services.Protocols.SoapHeader("Header")]
         public void DeleteResource(long id)
         {
             nlog.Debug("WebService.DeleteResource");
+            if (!ValidateUser()) return;
             cacheserver_resourceService cache_ser = ServiceManager.GetByType(typeof(cacheserver_resourceService)) as cacheserver_resourceService;
             ResourceService ser = ServiceManager.GetByType(typeof(ResourceService)) as ResourceService;
             cache_ser.Delete_rsID(id);
@@ -799,14 +801,17 @@ namespace RendaDex.Media.Web.Services
         }
 
         [WebMethod]
+        [System.Web.Services.Protocols.SoapHeader("Header")]
         public void ClearDebugAndErrorLogs(string deviceId)
         {
             nlog.Debug("WebService.ClearDebugAndErrorLogs");
+            if (!ValidateUser()) return;
             LogsService ser = ServiceManager.GetByType(typeof(LogsService)) as LogsService;
             ser.ClearDebugAndErrorLogs(deviceId);
         }
 
         [WebMethod]
+        [System.Web.Services.Protocols.SoapHeader("Header")]
         public string DebugByDeviceId(string deviceId,string ip, int port, bool enable)
         {
             nlog.Debug("WebService.DebugByDeviceId");
@@ -814,6 +819,11 @@ namespace RendaDex.Media.Web.Services
             model.First = false;
             model.Second = string.Empty;
             model.Third = string.Empty;
+            if (!ValidateUser())
+            {
+                model.Third = MSG_FORBID;
+                return JsonHelper.SerializeObject(model);
+            }
 
             string result = string.Empty;
             try
@@ -840,10 +850,12 @@ namespace RendaDex.Media.Web.Services
         }
 
         [WebMethod]
+        [System.Web.Services.Protocols.SoapHeader("Header")]
         public bool UpdatePasswordByDeviceId(string deviceId)
         {
             nlog.Debug("WebService.UpdatePasswordByDeviceId");
             bool ret = false;
+            if (!ValidateUser()) return ret;
             try
             {
                 var ser = ServiceManager.GetByType(typeof(PlayerPasswordService)) as PlayerPasswordService;
