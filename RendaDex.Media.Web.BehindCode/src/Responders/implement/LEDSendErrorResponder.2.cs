@@ -30,10 +30,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             switch (action)
             {
                 case "loadall":
-                    LoadAll(request, response);
+                    if (CheckPermission(CommonPermission, true)) LoadAll(request, response);
                     break;
                 case "loadbydate":
-                    LoadByDate(request, response);
+                    if (CheckPermission(CommonPermission, true)) LoadByDate(request, response);
                     break;
              
             }

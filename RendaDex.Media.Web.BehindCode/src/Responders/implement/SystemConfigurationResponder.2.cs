@@ -36,10 +36,12 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             switch (action)
             {
                 case "getprogramelementtype":
-                    this.GetProgramElementType(request, response);
+                    if (this.CheckPermission(this.CommonPermission))
+                        this.GetProgramElementType(request, response);
                     break;
                 case "saveprogramelementtype":
-                    this.SaveProgramElementType(request, response);
+                    if (this.CheckPermission(this.CommonPermission))
+                        this.SaveProgramElementType(request, response);
                     break;
                 
             }

@@ -95,15 +95,18 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 			switch (key)
 			{
 				case "addTimepart":
-					this.AddTimePart(request, response);
+					if (this.CheckPermission(this.CommonPermission, true))
+						this.AddTimePart(request, response);
 					break;
 
 				case "deleteTimepart":
-					this.DeleteTimePart(request, response);
+					if (this.CheckPermission(this.CommonPermission, true))
+						this.DeleteTimePart(request, response);
 					break;
 
 				case "saveProgramLine":
-					this.SaveProgramLine(request, response);
+					if (this.CheckPermission(this.CommonPermission, true))
+						this.SaveProgramLine(request, response);
 					break;
 			}
 		}

@@ -43,22 +43,26 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     }
                 case "create":
                     {
-                        Create(request, response);
+                        if (CheckPermission("usermanage_AddUser", true))
+                            Create(request, response);
                         break;
                     }
                 case "delete":
                     {
-                        Delete(request, response);
+                        if (CheckPermission("usermanage_DeleteUser", true))
+                            Delete(request, response);
                         break;
                     }
                 case "deletebyname":
                     {
-                        DeleteByName(request, response);
+                        if (CheckPermission("usermanage_DeleteUser", true))
+                            DeleteByName(request, response);
                         break;
                     }
                 case "update":
                     {
-                        Update(request, response);
+                        if (CheckPermission("usermanage_ModifyUser", true))
+                            Update(request, response);
                         break;
                     }
                 case "modifybaseinfo":
