@@ -41,7 +41,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     Do(request, response);
                     break;
                 case "login":
-                    this.Login(request, response);
+                    // The roles are the outside user system's: taken only as Action.aspx hands them on, decrypted with LoginSecretKey.
+                    if (HttpContext.Current.Handler is RendaDex.Media.Web.Action)
+                        this.Login(request, response);
                     break;
                 case "check":
                     Check(request, response);

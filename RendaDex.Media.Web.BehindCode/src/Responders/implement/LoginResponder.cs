@@ -50,7 +50,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     GetPasswordEncrypt(request, response);//获取公钥，加密密码之后，再传到后台
                     break;
                 case "login":
-                    this.Login(request, response);//帐号，密码，后台角色登录
+                    // The roles are the outside user system's: taken only as Action.aspx hands them on, decrypted with LoginSecretKey.
+                    if (HttpContext.Current.Handler is RendaDex.Media.Web.Action)
+                        this.Login(request, response);//帐号，密码，后台角色登录
                     break;
                 case "check":
                     Check(request, response);
