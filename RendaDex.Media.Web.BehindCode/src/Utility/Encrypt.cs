@@ -8,7 +8,10 @@ namespace RendaDex.Media.Web.BehindCode.Utility
 {
     public static class Encrypt
     {
-        private static readonly string desKey = "CHANGEME";
+        /// <summary>
+        /// The site's own key (appSetting DESKey, 8 characters), for its cookies and stored tokens.
+        /// </summary>
+        private static readonly string desKey = System.Configuration.ConfigurationManager.AppSettings["DESKey"];
         private static NLog.Logger nlog = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
         /// 根据传入的加密key得到一个key加密字符串
