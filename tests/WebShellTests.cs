@@ -19,6 +19,8 @@ namespace RendaDex.Media.Tests
             {
                 Assert.False(web.Login(WebClientSession.AdminAccount, "Wrong@123"));
                 Assert.False((bool)web.Json("sw.aspx", "responderID", "token", "action", "findalltokens")["first"]);
+                // A wrong password remembered in the cookies does not stop the next login.
+                Assert.False((bool)web.Json("Login.aspx", "responderID", "login", "action", "do", "account", WebClientSession.AdminAccount, "password", "Wrong@123", "language", "en", "remember", "true")["first"]);
                 Assert.True(web.Login());
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "activeSession")["first"]);
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "token", "action", "findalltokens")["first"]);

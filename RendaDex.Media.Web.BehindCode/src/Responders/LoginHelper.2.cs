@@ -82,7 +82,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders
                 if (SystemUserConfiguration.HasAccount(account))
                 {
                     user = SystemUserConfiguration.Validate(account, password);
-                    user.Name = Translate(user.Name);
+                    if (user != null) user.Name = Translate(user.Name);
                 }
                 else
                 {

@@ -68,7 +68,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders
             if (SystemUserConfiguration.HasAccount(temp_account))
             {
                 user = SystemUserConfiguration.Validate(temp_account, temp_password);
-                user.Name = Translate(user.Name);
+                if (null != user) user.Name = Translate(user.Name);
             }
             else
             {

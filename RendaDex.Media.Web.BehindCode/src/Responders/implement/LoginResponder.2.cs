@@ -83,6 +83,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             HttpCookie cookie = new HttpCookie("southwing_cookie_key_code", EncryptHelper.Encrypt(code.ToLower()));
             cookie.Expires = DateTime.Now.AddDays(1);
             response.SetCookie(cookie);
+            HttpContext.Current.Session["southwing_cookie_key_code"] = cookie.Value;
             response.ContentType = "image/png";
             response.OutputStream.Write(byCode, 0, byCode.Length);
         }
@@ -164,8 +165,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             log.Account = account;
             bool hasSystemPermission = false;
             bool IsCode = true;//是否验证失败
-            HttpCookie codeCookie = request.Cookies.Get("southwing_cookie_key_code");
-            string cookie = codeCookie == null ? null : codeCookie.Value;
+            // The code is checked once, against the session's copy: a cookie sent again can't pass it.
+            string cookie = session["southwing_cookie_key_code"] as string;
+            session.Remove("southwing_cookie_key_code");
             IsCode = (cookie == null || code == null || EncryptHelper.Decrypt(cookie) != code.ToLower());
             UserLoginInfoModel info = new UserLoginInfoModel();
             info.Account = account;

@@ -136,7 +136,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 if (ConfigurationManager.AppSettings["isAddSecurityPolicy"] == "true")
                 {
-                    cookCode = EncryptHelper.Decrypt(request.Cookies.Get("evtezo_cookie_key_code").Value);
+                    cookCode = EncryptHelper.Decrypt((string)HttpContext.Current.Session["evtezo_cookie_key_code"]);
                     if (!String.IsNullOrWhiteSpace(cookCode) && cookCode.EndsWith(@"!@$%^*.123456789") && cookCode.Replace(@"!@$%^*.123456789", "") == code.ToLower())
                     {
                         isAddSecurityPolicy = false;
@@ -702,6 +702,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             cookie.Expires =   DateTime.Now.AddDays(1);
             cookie.HttpOnly = true;
             response.SetCookie(cookie);
+            // The code is checked against the session's copy, so a cookie sent again can't pass it twice.
+            HttpContext.Current.Session["evtezo_cookie_key_code"] = cookie.Value;
         }
 
         private void GetPasswordEncrypt(HttpRequest request, HttpResponse response)
@@ -712,10 +714,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 String code = request.Params.Get("code");
                 cd.First = false;
-                HttpCookie codecookie = request.Cookies.Get("evtezo_cookie_key_code");
-                if (codecookie != null && !string.IsNullOrWhiteSpace(codecookie.Value))
+                string codecookie = HttpContext.Current.Session["evtezo_cookie_key_code"] as string;
+                if (!string.IsNullOrWhiteSpace(codecookie))
                 {
-                    string codemw = EncryptHelper.Decrypt(codecookie.Value);
+                    string codemw = EncryptHelper.Decrypt(codecookie);
                     if (!string.IsNullOrWhiteSpace(codemw) && codemw == code.ToLower())
                     {
                         cd.First = true;

@@ -136,6 +136,8 @@ namespace RendaDex.Media.Web
 
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
+            // Only a Flash file upload, which sends no cookies, takes the session and ticket from its fields.
+            if (System.Web.HttpContext.Current.Request.Files.Count == 0) return;
             try
             {
                 string form_sess_name = "ASPSESSID";

@@ -173,7 +173,8 @@ namespace RendaDex.Media.Web
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
 
-            // workarounds for Flash Player bug where cookies are not sent
+            // workarounds for Flash Player bug where cookies are not sent: only its file uploads take the session and ticket from their fields
+            if (HttpContext.Current.Request.Files.Count == 0) return;
             try
             {
                 string aspCookieName = "ASPSESSID";
