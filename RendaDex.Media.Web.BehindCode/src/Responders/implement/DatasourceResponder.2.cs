@@ -120,10 +120,11 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
             paramStr = request.Params.Get("name");
             if (!string.IsNullOrEmpty(paramStr))
-                condition.AppendFormat("name like '%{0}%' and ", paramStr.Replace("'", "''"));
+                condition.Append("name like concat('%',@name,'%') and ");
+            string name = paramStr;
             paramStr = request.Params.Get("type");
             if (!string.IsNullOrEmpty(paramStr))
-                condition.AppendFormat("type= '{0}' and ", paramStr.Replace("'", "''"));
+                condition.Append("type= @type and ");
 
             if (condition.Length > 4)
                 condition.Remove(condition.Length - 4, 4);
@@ -134,7 +135,14 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             {
                 int totalRecords = 0;
                 var service = ServiceManager.GetByType(typeof(DatasourceService)) as DatasourceService;
-                IList<DatasourceModel> datasources = service.FindPage(start,limit, sortField, sortDirection, condition.ToString(), out totalRecords);
+                System.Data.Common.DbParameter[] parameters =
+                {
+                    RendaDex.DBUtility.DbHelper.MakeInParameter("@name", System.Data.DbType.String, 50, name),
+                    RendaDex.DBUtility.DbHelper.MakeInParameter("@type", System.Data.DbType.String, 50, paramStr),
+                    RendaDex.DBUtility.DbHelper.MakeInParameter("@start", System.Data.DbType.Int32, 20, start),
+                    RendaDex.DBUtility.DbHelper.MakeInParameter("@limit", System.Data.DbType.Int32, 20, limit)
+                };
+                IList<DatasourceModel> datasources = service.FindPage(start,limit, sortField, sortDirection, condition.ToString(), parameters, out totalRecords);
 
                 responseMode.First = true;
                 responseMode.Second = datasources;

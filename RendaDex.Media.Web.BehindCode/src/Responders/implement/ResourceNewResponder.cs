@@ -1236,7 +1236,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         private bool CheckFile(string fileName)
         {
             Regex reg = new Regex(@"\.(aspx|asp|asa|ashx|php|py|jsp|jspx|cgi|vbs|js|bat|ini)$", RegexOptions.IgnoreCase);
-            if (reg.IsMatch(fileName))
+            if (reg.IsMatch(fileName) || SecurityTool.IsServerScriptFile(fileName))
             {
                 throw new Exception("非法文件");
             }
