@@ -48,6 +48,19 @@ namespace RendaDex.Media.Tests
         }
 
         [Fact]
+        public void Countdown_TakesOffEachOfTheDecrementsMadeAtOnce()
+        {
+            var config = new SysConfigService();
+            string key = Unique("clientinfo-");
+            Assert.True(config.SaveClientInfo(new SysConfigModel { TagKey = key, Value = "20" }));
+            var users = Enumerable.Range(0, 20).Select(i => new System.Threading.Thread(() => config.ReduceValueTimes(key))).ToList();
+            users.ForEach(t => t.Start());
+            users.ForEach(t => t.Join());
+            Assert.Equal("0", config.FindByTagkey(key).Value);
+            Assert.True(config.Delete(key));
+        }
+
+        [Fact]
         public void Permissions_AreFoundThroughTheUsersRoles()
         {
             var roles = new RoleService();

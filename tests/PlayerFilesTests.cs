@@ -132,6 +132,10 @@ namespace RendaDex.Media.Tests
                 Assert.Equal(1, (int)page["third"]);
                 // The task grid sorts by the player's name.
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "read", "limit", "5", "sort", "[{\"property\":\"playerName\",\"direction\":\"ASC\"}]")["first"]);
+                // A page of one task counts all tasks, for the grid's pages.
+                string other = (string)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "create", "data", "{\"Mac\":\"" + NewPlayer().DeviceId + "\",\"PackageName\":\"" + NewPack("other") + "\"}")["second"]["id"];
+                int tasks = ((JArray)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "read", "limit", "100000")["second"]).Count;
+                Assert.Equal(tasks, (int)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "read", "limit", "1")["third"]);
 
                 // The player asks for its unfinished task, then reports it done.
                 string[] call = { "responderID", "common", "class", "PlayerUpdateTaskService", "method", "GetUnfinishedTaskByMac", "arguments", "[\"" + p.DeviceId + "\"]" };
@@ -143,7 +147,7 @@ namespace RendaDex.Media.Tests
                 page = web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "findpagebypackpath", "packPath", pack, "limit", "10");
                 Assert.Equal(1, (int)page["second"].Single()["state"]);
 
-                Assert.True((bool)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "destory", "data", "[\"" + taskId + "\"]")["first"]);
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "destory", "data", "[\"" + taskId + "\",\"" + other + "\"]")["first"]);
                 Assert.Equal(0, (int)web.Json("sw.aspx", "responderID", "playerUpdateTask", "action", "findpagebypackpath", "packPath", pack, "limit", "10")["third"]);
             }
         }

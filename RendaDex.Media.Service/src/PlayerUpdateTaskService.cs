@@ -139,7 +139,7 @@ namespace RendaDex.Media.Service
                     conn.Open();
                 }
                 IList<PlayerUpdateTaskModel> playerUpdateTaskModelList = playerUpdateTaskDAO.PageFind(start, limit, sort, dir, conn);
-                totalCount = playerUpdateTaskModelList.Count;
+                totalCount = playerUpdateTaskDAO.GetCount(conn);
                 return playerUpdateTaskModelList;
             }
         }

@@ -108,8 +108,8 @@ namespace RendaDex.Media.Service
 
                 using (DbTransaction transaction = conn.BeginTransaction(System.Data.IsolationLevel.RepeatableRead))
                 {
-                    // Read and write run inside one RepeatableRead transaction. A missing key
-                    // rolls back and returns false.
+                    // Read and write run inside one RepeatableRead transaction; the read locks the
+                    // row, so calls at once each take one off. A missing key rolls back and returns false.
                     SysConfigModel model = sysConfigDAO.FindByTagkey(tagkey, conn);
 
                     if (model == null)

@@ -88,6 +88,11 @@ namespace RendaDex.Media.DBDAO
             return Query<PlayerUpdateTaskModel>(conn, "select `PackageName`, max(`CreateTime`) as CreateTime from `playerupdatetask` group by `PackageName` order by CreateTime desc");
         }
 
+        public int GetCount(DbConnection conn)
+        {
+            return Count(conn, "select count(1) from `playerupdatetask`");
+        }
+
         public IList<PlayerUpdateTaskModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn)
         {
             return Query<PlayerUpdateTaskModel>(conn, WithPlayer + PageHelper.OrderBy(sort, dir, "CreateTime") + " limit @pageStart, @pageLimit", P("@pageStart", start), P("@pageLimit", limit));

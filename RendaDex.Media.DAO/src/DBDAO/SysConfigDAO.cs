@@ -52,7 +52,8 @@ namespace RendaDex.Media.DBDAO
 
         public SysConfigModel FindByTagkey(string tagkey, DbConnection conn)
         {
-            return QueryOne<SysConfigModel>(conn, "select * from `sysconfig` where `TagKey` = @tagkey", P("@tagkey", tagkey));
+            // Locks the row until the caller's transaction ends, so a read-then-write loses no other write.
+            return QueryOne<SysConfigModel>(conn, "select * from `sysconfig` where `TagKey` = @tagkey for update", P("@tagkey", tagkey));
         }
 
         public SysConfigModel FindByTagkeyAndValueAndName(string tagkey, string value, string name, DbConnection connection)

@@ -16,6 +16,7 @@ namespace RendaDex.Media.IDAO
         int GetByPackPathCount(string packageName, string filterString, DbParameter[] parameters, DbConnection conn);
         PlayerUpdateTaskModel GetUnfinishedTaskByMac(string mac, DbConnection conn);
         IList<PlayerUpdateTaskModel> GetUpdatePackList(DbConnection conn);
+        int GetCount(DbConnection conn);
         IList<PlayerUpdateTaskModel> PageFind(int start, int limit, string sort, string dir, DbConnection conn);
         int SetTaskError(string taskID, DbConnection conn);
         int SetTaskFinished(string taskID, DbConnection conn);
