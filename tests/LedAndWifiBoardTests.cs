@@ -228,7 +228,18 @@ namespace RendaDex.Media.Tests
 
                 var preview = web.Send("sw.aspx", "responderID", "wifiboard", "action", "preview", "id", programId, "mac", mac, "content", "Patient A");
                 Assert.Equal("image/png", preview.Content.Headers.ContentType.MediaType);
-                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, preview.Content.ReadAsByteArrayAsync().Result.Take(4));
+                byte[] png = preview.Content.ReadAsByteArrayAsync().Result;
+                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, png.Take(4));
+                Assert.Equal(new byte[] { 0xAE, 0x42, 0x60, 0x82 }, png.Skip(png.Length - 4));
+
+                // A copy of a data context is bound to the board; deleting by the board's mac removes it.
+                string contextName = Unique("context ");
+                Assert.True((bool)wifi("adddatacontext", new[] { "data", new JObject { ["name"] = contextName }.ToString() })["first"]);
+                int contextId = (int)wifi("getdatacontext", new string[0])["second"].Single(d => (string)d["name"] == contextName)["id"];
+                Assert.True((bool)wifi("binddatacontext", new[] { "mac", mac, "dtid", contextId.ToString(), "iscopy", "true" })["first"]);
+                Assert.NotEqual(contextId, (int)wifi("getdatacontext", new[] { "mac", mac })["second"].Single()["id"]);
+                Assert.Equal(1, (int)wifi("deletedatacontext", new[] { "mac", mac })["second"]);
+                Assert.Null(wifi("getdatacontext", new[] { "mac", mac })["second"].Single()["id"]);
             }
         }
 

@@ -82,7 +82,7 @@ namespace RendaDex.Media.Tests
                 Assert.Equal(1, (int)web.Json("sw.aspx", "responderID", "cacheServer", "action", "binding", "playerIds", p.Id, "cacheServerIds", id)["second"]);
                 Assert.Equal(id.Substring(2), (string)web.Json("sw.aspx", "responderID", "cacheServer", "action", "getbindingcacheservers", "playerId", p.Id)["second"]["value"]);
                 // The player asks for its download server: its own cache server unless it is in the "cl" list.
-                Assert.Equal("http://10.77.0.2:6101", player.Text("sw.aspx", "responderID", "downloadFile", "action", "getresourceserver", "deviceID", p.DeviceId, "cl", ""));
+                Assert.Equal("http://10.77.0.2:6101", player.Text("sw.aspx", "responderID", "downloadFile", "action", "getresourceserver", "deviceID", p.DeviceId));
                 Assert.Equal("", player.Text("sw.aspx", "responderID", "downloadFile", "action", "getresourceserver", "deviceID", p.DeviceId, "cl", "http://10.77.0.2:6101"));
                 Assert.Equal("10.77.0.2:6101", player.Text("sw.aspx", "responderID", "downloadFile", "action", "cacheserverinfo", "csid", id.Substring(2)));
                 Assert.Equal("csid is empty!", player.Text("sw.aspx", "responderID", "downloadFile", "action", "cacheserverinfo"));

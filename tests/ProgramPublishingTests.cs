@@ -326,6 +326,8 @@ namespace RendaDex.Media.Tests
                 // One send a planned day (Monday 1 and Wednesday 3 June) to the line's player.
                 Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "sendToPlayer", "programId", programId, "timePartIds", new JArray(partId).ToString())["first"]);
                 Assert.Equal(new[] { 1, 3 }, Sends(web, deviceId).Select(x => DateTimeOffset.FromUnixTimeMilliseconds((long)x["beginTime"].First).LocalDateTime.Day).OrderBy(d => d));
+                Assert.True((bool)web.Json("sw.aspx", "responderID", "timershaft", "action", "deleteAssociatedUsersByIds", "ids", new JArray(slot["id"]).ToString(), "userIds", users, "timePartIds", new JArray(partId).ToString())["first"]);
+                Assert.Empty(web.Json("sw.aspx", "responderID", "timershaft", "action", "findAssociatedUsersByTimeSlotId", "timePartId", partId)["second"]);
             }
         }
 

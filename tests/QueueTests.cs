@@ -90,6 +90,7 @@ namespace RendaDex.Media.Tests
                 Ok(Sw(web, "queueservergroup", "add", "data", new JObject { ["Id"] = "", ["ParentId"] = "", ["Name"] = parentName }.ToString()));
                 string parentId = (string)Ok(Sw(web, "queueservergroup", "findall"))["second"].Single(g => (string)g["groupName"] == parentName)["id"];
                 Ok(Sw(web, "queueservergroup", "add", "data", new JObject { ["Id"] = "", ["ParentId"] = parentId, ["Name"] = "desk" }.ToString()));
+                Assert.False((bool)Sw(web, "queueservergroup", "add", "data", new JObject { ["Id"] = "", ["ParentId"] = parentId, ["Name"] = "desk" }.ToString())["first"]);
 
                 var tree = Ok(Sw(web, "queueservergroup", "loadtree"))["second"];
                 var parent = tree["children"].Single(n => (string)n["id"] == parentId);

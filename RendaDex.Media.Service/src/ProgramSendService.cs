@@ -233,9 +233,9 @@ namespace RendaDex.Media.Service
 
                 using (DbTransaction transaction = connection.BeginTransaction(IsolationLevel.RepeatableRead))
                 {
-                    programSendDAO.FindByBatchAndProgram(batch, programId, connection);
+                    List<ProgramSendModel> sends = programSendDAO.FindByBatchAndProgram(batch, programId, connection);
                     transaction.Commit();
-                    return true;
+                    return sends.Count > 0;
                 }
             }
         }

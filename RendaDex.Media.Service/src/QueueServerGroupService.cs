@@ -87,10 +87,9 @@ namespace RendaDex.Media.Service
             using (AppEngineWCF queueEngine = BaseService.QueueEngine)
             {
                 bool flag = false;
-                queueservertype type = queueEngine.TryGetqueueservertypeByTypeName(model.GroupName);
-                if (type != null)
+                foreach (queueservergroup group in queueEngine.GetqueueservergroupsByParentID(model.ParentID))
                 {
-                    if (string.IsNullOrEmpty(model.GroupName) || type.GroupName != model.GroupName)
+                    if (group.GroupName == model.GroupName && group.ID != model.ID)
                     {
                         return true;
                     }

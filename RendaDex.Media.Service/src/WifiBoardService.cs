@@ -575,14 +575,15 @@ namespace RendaDex.Media.Service
                 using (DbConnection con = this.GetConnection())
                 {
                     con.Open();
-                    // With copy set, the stored data context with that id is reloaded and passed
-                    // to Add, and 0 is returned if it no longer exists. Otherwise the given data
-                    // is bound to mac.
+                    // With copy set, the stored data context with that id is reloaded and added
+                    // as a new one, which is bound to mac; 0 is returned if it no longer exists.
+                    // Otherwise the given data is bound to mac.
                     if (copy)
                     {
                         WifiBoardDataContext newDataItem = this.wifiDataContextDAO.Get(con, (long)data.id.Value);
-                        if (newDataItem != null) return this.wifiDataContextDAO.Add(con, new List<WifiBoardDataContext> { newDataItem });
-                        return 0;
+                        if (newDataItem == null) return 0;
+                        this.wifiDataContextDAO.Add(con, new List<WifiBoardDataContext> { newDataItem });
+                        data = newDataItem;
                     }
                     return this.wifiDataContextDAO.BindDatacontextToBoard(con, mac, data);
                 }

@@ -324,9 +324,8 @@ namespace RendaDex.Media.Model.ProgramData
 		}
 
 		/// <summary>
-		/// Same walk as the string version, but each file carries its resourceID. Here
-		/// taketicketbutton has no branch of its own, so its item src values are collected instead
-		/// of its button images.
+		/// Same walk as the string version, but each file carries its resourceID (0 for a
+		/// taketicketbutton's images).
 		/// </summary>
 		public static void CollectFiles(List<DownloadResourceItem> files, List<string> directories, ElementData data)
 		{
@@ -369,6 +368,19 @@ namespace RendaDex.Media.Model.ProgramData
 							directories.Add(src);
 						}
 					}
+				}
+			}
+			else if ("taketicketbutton" == type)
+			{
+				string background = data["background_up"];
+				if (!string.IsNullOrEmpty(background))
+				{
+					files.Add(new DownloadResourceItem(0, background));
+				}
+				background = data["background_down"];
+				if (!string.IsNullOrEmpty(background))
+				{
+					files.Add(new DownloadResourceItem(0, background));
 				}
 			}
 			else

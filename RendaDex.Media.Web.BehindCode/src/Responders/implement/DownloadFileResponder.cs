@@ -146,7 +146,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             string did = request.Params.Get("deviceID");
             string sIgnoreIP = request.Params.Get("cl");
-            string[] ignoreIPs = sIgnoreIP.Split(';');
+            string[] ignoreIPs = (sIgnoreIP ?? "").Split(';');
             string ip = "";
             if (string.IsNullOrEmpty(did))
             {
@@ -313,17 +313,19 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                             catch (IOException ioe)
                             {
                                 nlog.Error(ioe);
+                                return;
                             }
                             catch (HttpException he)
                             {
                                 nlog.Error(he);
+                                return;
                             }
                             catch (Exception ex)
                             {
                                 nlog.Error(ex);
-                                // Moving the stream back to span makes the next pass read and send
-                                // the same block again, since span did not grow.
-                                fileStream.Seek(span, SeekOrigin.Begin);
+                                // A failed write ends the download; the client resumes from its
+                                // offset.
+                                return;
                             }
                         }
                         else

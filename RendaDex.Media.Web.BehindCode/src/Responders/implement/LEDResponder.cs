@@ -669,11 +669,10 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 //传给引擎
                 using (LEDEngineWCF engine = TryGetAppEngine)
                 {
-                    // Success here only means the engine call returned without throwing. The
-                    // engine's flag and message are not copied to the response.
                     bool IsSucess = engine.Client.SetTimingProgram(out msg, xml);
+                    result.First = IsSucess;
+                    result.Fourth = msg;
                 }
-                result.First = true;
             }
             catch (Exception err)
             {

@@ -338,7 +338,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         object value = stat[key];
                         ActionStatisticModel item = new ActionStatisticModel();
                         item.type = type;
-                        item.url = tmp[1];
+                        item.url = tmp[0];
                         item.name = tmp[2];
                         try
                         {

@@ -1146,7 +1146,6 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                                 Account = user.Account,
                                 UserName = user.Name
                             });
-                            br = true;
                         }
                     }
                     catch (Exception ex)

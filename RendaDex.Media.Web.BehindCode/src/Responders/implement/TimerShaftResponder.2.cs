@@ -255,12 +255,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             ResponseModel resposeModel = new ResponseModel() { First = false };
             UserModel user = HttpContext.Current.Session["USER"] as UserModel;
-            List<string> ids = new List<string>();
-            List<string> userIds = new List<string>();
-            List<string> timePartIds = new List<string>();
-            ids.Add(request["ids"]);
-            userIds.Add(request["userIds"]);
-            timePartIds.Add(request["timePartIds"]);
+            List<string> ids = JsonHelper.DeserializeObject<List<string>>(request["ids"]);
+            List<string> userIds = JsonHelper.DeserializeObject<List<string>>(request["userIds"]);
+            List<string> timePartIds = JsonHelper.DeserializeObject<List<string>>(request["timePartIds"]);
             //获取时间段用户配置服务服务 TimerShaftService
             TimerShaftService service = ServiceManager.GetByType(typeof(TimerShaftService)) as TimerShaftService;
             //获取资源配方服务 ResourceRecipeService
@@ -596,7 +593,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
         {
             ResponseModel resposeModel = new ResponseModel() { First = false };
             TimeLineService service = ServiceManager.GetByType(typeof(TimeLineService)) as TimeLineService;
-            string programLineID = "";
+            string programLineID = request["id"];
             List<TimeLineModel> liTimeLine = service.LoadTimeLineByProgramLine(programLineID, true);
             resposeModel.First = true;
             resposeModel.Second = liTimeLine;

@@ -257,12 +257,9 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
             Model.Web.ResponseModel responseModel = new Model.Web.ResponseModel();
             responseModel.First = false;
             Model.DB.UserModel user = HttpContext.Current.Session["USER"] as Model.DB.UserModel;
-            List<string> idList = new List<string>();
-            List<string> userIdList = new List<string>();
-            List<string> timePartIdList = new List<string>();
-            idList.Add(request["ids"]);
-            userIdList.Add(request["userIds"]);
-            timePartIdList.Add(request["timePartIds"]);
+            List<string> idList = Serialization.JsonHelper.DeserializeObject<List<string>>(request["ids"]);
+            List<string> userIdList = Serialization.JsonHelper.DeserializeObject<List<string>>(request["userIds"]);
+            List<string> timePartIdList = Serialization.JsonHelper.DeserializeObject<List<string>>(request["timePartIds"]);
             Service.TimerShaftService timerShaftService = ServiceManager.GetByType(typeof(Service.TimerShaftService)) as Service.TimerShaftService;
             Service.ResourceRecipeService recipeService = ServiceManager.GetByType(typeof(Service.ResourceRecipeService)) as Service.ResourceRecipeService;
             bool actionResult = false;

@@ -1536,9 +1536,8 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                 WifiBoardResponder.nlog.Error(ex);
                 return_json.First = false;
                 return_json.Fourth = ex.Message;
+                ResponseWrite(return_json);
             }
-
-            ResponseWrite(return_json);
         }
         #endregion
         #region private void ReplaceOrAddView(HttpRequest request)
@@ -1923,7 +1922,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                     WifiBoardService service = ServiceManager.GetByType(typeof(WifiBoardService)) as WifiBoardService;
 
                     return_json.First = true;
-                    return_json.Second = service.DeleteWifiBoardDataContext(dtc);
+                    return_json.Second = string.IsNullOrEmpty(ids) ? service.GetWifiBoardDataContext(mac).Sum(d => service.DeleteWifiBoardDataContext(d)) : service.DeleteWifiBoardDataContext(dtc);
                 }
                 catch (Exception ex)
                 {
