@@ -225,6 +225,9 @@ namespace RendaDex.Media.Tests
                 JObject sent = wifi("sendprogram", new[] { "data", new JObject { ["programid"] = programId, ["programname"] = programName, ["target"] = target }.ToString() });
                 Assert.True((bool)sent["first"]);
                 Assert.Equal(programName, (string)wifi("gethistory", new[] { "name", mac })["second"].Single()["programname"]);
+                // A second send: one page of one record still reports both as the total.
+                Assert.True((bool)wifi("sendprogram", new[] { "data", new JObject { ["programid"] = programId, ["programname"] = programName, ["target"] = target }.ToString() })["first"]);
+                Assert.Equal(2, (int)wifi("gethistory", new[] { "name", mac, "limit", "1" })["third"]);
 
                 var preview = web.Send("sw.aspx", "responderID", "wifiboard", "action", "preview", "id", programId, "mac", mac, "content", "Patient A");
                 Assert.Equal("image/png", preview.Content.Headers.ContentType.MediaType);
@@ -238,6 +241,9 @@ namespace RendaDex.Media.Tests
                 int contextId = (int)wifi("getdatacontext", new string[0])["second"].Single(d => (string)d["name"] == contextName)["id"];
                 Assert.True((bool)wifi("binddatacontext", new[] { "mac", mac, "dtid", contextId.ToString(), "iscopy", "true" })["first"]);
                 Assert.NotEqual(contextId, (int)wifi("getdatacontext", new[] { "mac", mac })["second"].Single()["id"]);
+                // Saving by the board's mac writes the content of the board's context.
+                Assert.Equal(1, (int)wifi("savedatacontext", new[] { "mac", mac, "data", new JObject { ["name"] = contextName, ["content"] = new JArray(new JObject { ["mode"] = "fixed", ["value"] = "Room 3" }) }.ToString() })["second"]);
+                Assert.Equal("Room 3", (string)wifi("getdatacontext", new[] { "mac", mac })["second"].Single()["content"][0]["value"]);
                 Assert.Equal(1, (int)wifi("deletedatacontext", new[] { "mac", mac })["second"]);
                 Assert.Null(wifi("getdatacontext", new[] { "mac", mac })["second"].Single()["id"]);
             }

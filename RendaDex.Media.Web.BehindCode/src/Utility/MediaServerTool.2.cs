@@ -112,10 +112,11 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             finally
             {
                 // The catch above discards every exception, so null is the only failure signal
-                // callers get. Shutdown here can itself throw if the socket never connected.
+                // callers get. Shutdown runs only if the socket connected.
                 if (socket != null)
                 {
-                    socket.Shutdown(SocketShutdown.Both);
+                    if (socket.Connected)
+                        socket.Shutdown(SocketShutdown.Both);
                     socket.Close();
                     socket.Dispose();
                 }
@@ -864,8 +865,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 #endregion
                 socket.Send(MessageHelper.Pack((int)RendaDex.Media.Constant.Protocols.TransitEnd));
 
-                // The socket is closed before the finally block runs. The finally block's Shutdown
-                // then throws, and the inner catch there absorbs it.
+                // The socket is closed before the finally block runs, so that block skips Shutdown.
                 socket.Close();
                 // True only when the relay answers LEDTransitAsynReturned. Any reply body is read
                 // but not used.
@@ -881,7 +881,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }
@@ -949,7 +950,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }
@@ -1019,7 +1021,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }

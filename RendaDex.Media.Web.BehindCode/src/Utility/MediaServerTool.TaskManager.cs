@@ -101,7 +101,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (socket != null)
                     {
-                        socket.Shutdown(SocketShutdown.Both);
+                        if (socket.Connected)
+                            socket.Shutdown(SocketShutdown.Both);
                         socket.Close();
                         socket.Dispose();
                     }

@@ -100,7 +100,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             {
                 if (sKet != null)
                 {
-                    sKet.Shutdown(SocketShutdown.Both);
+                    if (sKet.Connected)
+                        sKet.Shutdown(SocketShutdown.Both);
                     sKet.Close();
                     sKet.Dispose();
                 }
@@ -695,8 +696,7 @@ namespace RendaDex.Media.Web.BehindCode.Utility
 
                 //结束连接
                 sKet.Send(MessageHelper.Pack(1));
-                // The socket is closed here, before finally runs, so Shutdown in finally throws;
-                // the inner empty catch absorbs that.
+                // The socket is closed here, before finally runs, so finally skips Shutdown.
                 sKet.Close();
                 return iHead == 1302;
             }
@@ -710,7 +710,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }
@@ -787,7 +788,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }
@@ -855,12 +857,13 @@ namespace RendaDex.Media.Web.BehindCode.Utility
             }
             finally
             {
-                // The socket may be closed already, so Shutdown may throw: the empty catch absorbs it.
+                // The socket may be closed already: Shutdown runs only on a connected socket.
                 try
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }
@@ -960,7 +963,8 @@ namespace RendaDex.Media.Web.BehindCode.Utility
                 {
                     if (sKet != null)
                     {
-                        sKet.Shutdown(SocketShutdown.Both);
+                        if (sKet.Connected)
+                            sKet.Shutdown(SocketShutdown.Both);
                         sKet.Close();
                         sKet.Dispose();
                     }

@@ -1033,7 +1033,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
 
                 return_json.First = true;//返回明确状态
                 return_json.Second = result;
-                return_json.Third = result.Count;//返回数量
+                return_json.Third = count;//返回数量
             }
             catch (Exception ex)
             {
@@ -1776,7 +1776,7 @@ namespace RendaDex.Media.Web.BehindCode.Responders.implement
                         WifiBoardService service = ServiceManager.GetByType(typeof(WifiBoardService)) as WifiBoardService;
 
                         return_json.First = true;
-                        return_json.Second = service.SaveWifiBoardDataContext(dtc);
+                        return_json.Second = string.IsNullOrEmpty(mac) ? service.SaveWifiBoardDataContext(dtc) : service.GetWifiBoardDataContext(mac).Sum(d => { dtc.id = d.id; return service.SaveWifiBoardDataContext(dtc); });
                     }
                 }
                 catch (Exception ex)
